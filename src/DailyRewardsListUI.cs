@@ -1,0 +1,6 @@
+using UnityEngine;
+using SelroVan.GameData;
+
+public class DailyRewardsListUI : MonoBehaviour
+{
+}

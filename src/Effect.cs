@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Effect : MonoBehaviour
+{
+	public int prefabId;
+}

@@ -1,0 +1,11 @@
+using SelroVan.AI.Brain;
+
+namespace SelroVan.GameData {
+    public abstract class QuestObjectData {
+        public readonly int questObjectId;
+
+        protected QuestObjectData(int questObjectId) {
+            this.questObjectId = questObjectId;
+        }
+    }
+}

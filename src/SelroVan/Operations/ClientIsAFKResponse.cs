@@ -1,0 +1,9 @@
+namespace SelroVan.Operations
+{
+    public class ClientIsAFKResponse : AbstractResponse
+    {
+        public ClientIsAFKResponse() : base(OperationCodes.ClientIsAFK)
+        {
+        }
+    }
+}

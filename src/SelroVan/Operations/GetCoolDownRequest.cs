@@ -1,0 +1,9 @@
+namespace SelroVan.Operations
+{
+    public class GetCoolDownRequest : AbstractOperation
+    {
+        public GetCoolDownRequest() : base(OperationCodes.GetCoolDown)
+        {
+        }
+    }
+}
