@@ -2,8 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using SelroVan;
-using SelroVan.GameData.InappData;
-using SelroVan.GameData.Matchmaking;
+using static SelroVan.GameData.InappData;
 using SelroVan.Operations;
 using SelroVan.QuestEvents;
 
@@ -168,7 +167,7 @@ public class AnalyticsHelper : SingletonCrossScene<AnalyticsHelper>
         string eventName = "IAP";
         LogEvent(eventName, parameters);
 		
-		if (Utils.GetPlatformProvider() == SelroVan.Store.Amazon)
+		if (Utils.GetPlatformProvider() == SelroVan.GameData.Store.Amazon)
 		{
 			return;
 		}

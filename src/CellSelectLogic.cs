@@ -1,7 +1,6 @@
 using IF;
 using UnityEngine;
 using System;
-using SelroVan.ServerUnit;
 
 internal class CellSelectLogic : SelectLogic
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using OnePF;
 using SelroVan.GameData;
 using SelroVan.Operations;
-using SelroVan.GameData.Iterators;
 using System.Linq;
 
 public static class CreditsUtil

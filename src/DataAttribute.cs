@@ -1,6 +1,6 @@
 using System;
 
-[AttributeUsage (AttributeTargets.Property)]
+[AttributeUsage (AttributeTargets.Field)]
 public class DataAttribute : Attribute
 {
 	public byte code {

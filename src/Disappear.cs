@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SelroVan.Protocol;
 using SelroVan.GameData;
 
 public abstract class Disappear : MonoBehaviour 

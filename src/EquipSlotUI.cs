@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using SelroVan.ServerUnit;
+using static SelroVan.ServerUnit;
 
 public class EquipSlotUI :MonoBehaviour {
     public enum EquipSlotHand

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using SelroVan;
-using SelroVan.GameData.InappData;
 using SelroVan.Operations;
 
 using OnePF;

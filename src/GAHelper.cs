@@ -1,6 +1,6 @@
 using UnityEngine;
 using SelroVan;
-using SelroVan.GameData.InappData;
+using static SelroVan.GameData.InappData;
 using SelroVan.Operations;
 
 using OnePF;

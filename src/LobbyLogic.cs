@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.Events;
-using SelroVan.GameData.InappData;
+using static SelroVan.GameData.InappData;
 using SelroVan.GameData;
 
 public class LobbyLogic : SingletonOneScene<LobbyLogic>

@@ -1,6 +1,6 @@
 using UnityEngine;
-using UnitsTypes;
-using SelroVan.GameData.AccountData;
+using static UnitsTypes;
+using static SelroVan.GameData.AccountData;
 
 public class MissionParams : MonoBehaviour {
 

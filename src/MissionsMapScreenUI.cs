@@ -3,7 +3,6 @@ using SelroVan.GameData;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Data;
 using UnityEngine;
 
 public class MissionsMapScreenUI : SwitchableScreen {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SelroVan;
-using SelroVan.ServerUnit;
+using static SelroVan.ServerUnit;
 using SelroVan.PathFind;
 using SelroVan.GameData;
 using SelroVan.Events;

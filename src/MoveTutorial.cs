@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using WarhammerCommon.Models;
-using WarhammerCommon.Communication;
 
 public class MoveTutorial : AbstractTutorial
 {

@@ -1,5 +1,4 @@
 using System;
-using Data;
 using SelroVan.GameData;
 
 public class NecronsShop : SingletonOneScene<NecronsShop>

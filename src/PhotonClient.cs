@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using WarhammerCommon.Protocol;
-using WarhammerCommon.Protocol.Requests;
 using WarhammerCommon.Protocol.Responses;
 using SelroVan;
 using SelroVan.Events;
@@ -10,7 +9,6 @@ using SelroVan.GameData;
 using SelroVan.Operations;
 using SelroVan.Utils;
 using GooglePlayGames;
-using SelroVan.GameData.AccountData;
 
 public class PhotonClient : IPhotonPeerListener
 {

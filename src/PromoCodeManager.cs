@@ -1,5 +1,4 @@
 using System;
-using Data;
 using SelroVan.Operations;
 
 public class PromoCodeManager : SingletonOneScene<PromoCodeManager>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using SelroVan.GameData;
-using SelroVan.GameData.AccountData;
 
 public class SelectMateUI : MonoBehaviour
 {

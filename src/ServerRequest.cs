@@ -411,13 +411,14 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
     }
 
     private static void Execute(AbstractOperation operation, Action<AbstractResponse> listener) {
+        if (operation.operationCode != OperationCodes.LogEvent)
+			LocalSetOneTimeResponseListener(listener, operation.requestUID);
+
         if (isOfflinePlay) {
             _delayedRequests.Add(new DelayedRequest(operation, 1.0f / 20f));
             return;
         }
 
-        if (operation.operationCode != OperationCodes.LogEvent)
-			LocalSetOneTimeResponseListener(listener, operation.requestUID);
         _photonClient.ExecuteRequest(operation);
     }
 

@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelroVan;
-using WarhammerCommon.Models;
-using SelroVan.Maps;
 using SelroVan.GameData;
-using WarhammerCommon.Models.Projectile;
-using WarhammerCommon.Models.Weapon;
 
 public class TriggerTutorial : AbstractTutorial
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using SelroVan;
-using SelroVan.Maps;
 
 public class TutorialManager : MonoBehaviour
 {

@@ -12,6 +12,26 @@ public class UIDockPanelObject : MonoBehaviour {
         Bottom	= 0
     }
 
+    public enum AligmentDock
+    {
+        Top,
+        TopLeft,
+        TopRight,
+        Left,
+        Right,
+        Bottom,
+        BottomLeft,
+        BottomRight,
+        Fill
+    }
+
+    public enum StretchDock
+    {
+        None,
+        Horizontal,
+        Vertical
+    }
+
     public Vector2 size; //Размер панели
 
     public AligmentDock dock; //Тип выравнивания

@@ -1,4 +1,3 @@
-using RenvadorUtils;
 using UnityEngine;
 using SelroVan.GameData;
 using SelroVan.Statuses;

@@ -1,4 +1,3 @@
-using RenvadorUtils;
 using UnityEngine;
 
 public class UnitTrackerUI : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RenvadorUtils;
 using UnityEngine;
 using SelroVan.GameData;
 

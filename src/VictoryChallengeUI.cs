@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using WarhammerCommon;
 using SelroVan.GameData;
 using SelroVan.QuestEvents;
 

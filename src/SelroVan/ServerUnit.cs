@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using SelroVan.AI.Brain;
+using static SelroVan.AI.Brain;
 using SelroVan.Buffs;
 using SelroVan.Events;
 using SelroVan.GameData;

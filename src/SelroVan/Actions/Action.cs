@@ -279,6 +279,11 @@ namespace SelroVan.Actions
             return _cardMutableData.parameters[index];
         }
 
+        protected int GetParameter(System.Enum index)
+        {
+            return GetParameter(System.Convert.ToInt32(index));
+        }
+
         protected bool IsAdditionalAction()
         {
             return _dataType == DataType.Additional;

@@ -1,15 +1,9 @@
 using UnityEngine;
 using SelroVan.Events;
 
-using TDictOfKeysInt = System.Collections.Generic.Dictionary<int, PhotonHashtable>;
-using TDictOfKeysVal = System.Collections.Generic.Dictionary<PhotonDataType, PhotonHashtable>;
-using TDictOfKeysObj = System.Collections.Generic.Dictionary<object, PhotonHashtable>;
-using TDictOfReply = System.Collections.Generic.Dictionary<PhotonReply, PhotonHashtable>;
 
 using System.Collections.Generic;
-using SelroVan.Interface.Network;
 using SelroVan.GameData;
-using SelroVan.Gamemodes;
 
 // Для сериализации событий сервера в отправляемые в Photon хешмапы пакеты.
 

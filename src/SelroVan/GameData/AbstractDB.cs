@@ -23,8 +23,8 @@ namespace SelroVan.GameData {
             return AbstractDB<ThisType, DataType>._instance;
         }
 
-        public static IEnumerable<Object> Iterator() {
-            return AbstractDB<ThisType, DataType>._items.Values;
+        public static IEnumerable<DataType> Iterator() {
+            return AbstractDB<ThisType, DataType>._items.Values.Cast<DataType>();
         }
 
         public List<DataType> GetAll() {

@@ -1,4 +1,3 @@
-using WarhammerCommon;
 
 namespace SelroVan.GameData
 {

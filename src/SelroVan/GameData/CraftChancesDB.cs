@@ -1,6 +1,4 @@
 using System;
-using AssemblyCSharp;
-using WarhammerCommon;
 
 namespace SelroVan.GameData
 {

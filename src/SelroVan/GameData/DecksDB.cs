@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using MTGame.Main;
 
 namespace SelroVan.GameData
 {

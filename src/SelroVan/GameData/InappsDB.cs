@@ -136,7 +136,9 @@ namespace SelroVan.GameData
             RevolverSuggestion_87,
             RevolverSuggestion_88,
             RevolverSuggestion_89,
-            RevolverSuggestion_90
+            RevolverSuggestion_90,
+            NecronsKey,
+            EventsKey
         }
     }
 

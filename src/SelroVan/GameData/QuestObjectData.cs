@@ -1,4 +1,3 @@
-using SelroVan.AI.Brain;
 
 namespace SelroVan.GameData {
     public abstract class QuestObjectData {

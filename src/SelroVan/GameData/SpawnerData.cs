@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SelroVan.AI.Brain;
 
 namespace SelroVan.GameData {
     public class SpawnerData : QuestObjectData {

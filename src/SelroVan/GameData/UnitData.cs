@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SelroVan.AI.Brain;
+using static SelroVan.AI.Brain;
 
 namespace SelroVan.GameData
 {

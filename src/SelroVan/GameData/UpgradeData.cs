@@ -18,7 +18,9 @@ namespace SelroVan.GameData {
             Mate3,
             Mate4,
             Mate5,
-            Mate6
+            Mate6,
+            Unit = HeroGenetic,     // the hero's own (genes) slots: armors before it, mates after it
+            MatesMax = Mate1        // from here on levels are capped by GameParameters.maxMateLevelAvailable
         }
         public enum SlotType {
             Armor,

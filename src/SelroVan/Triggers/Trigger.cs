@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using SelroVan.Actions;
+using Action = SelroVan.Actions.Action;
 using SelroVan.GameData;
 using SelroVan.Areas;
 
@@ -252,7 +253,7 @@ namespace SelroVan.Triggers {
 			case Condition.Type.UnitsNumGreaterEqual:
 				int num = 0;
 				foreach (var unit in _level.units) {
-					if (unit.IsDead() || unit.team != _cardOwner.team || unit == _cardOwner || unit.GetUnitType() != (UnitData.UnitType)condition.param1) {
+					if (unit.IsDead() || unit.team != _cardOwner.team || unit == _cardOwner || unit.GetUnitType() != (ServerUnit.UnitType)condition.param1) {
 						continue;
 					}
 					num++;
@@ -281,7 +282,7 @@ namespace SelroVan.Triggers {
 				break;
 			case Condition.Type.WeaponAmmoType:
 				result = userCard.IsWeapon() && userCard.weapon != null 
-					&& userCard.weapon.ammoType == condition.param1;
+					&& (int)userCard.weapon.ammoType == condition.param1;
 				break;
 			case Condition.Type.ForEachDefencePoint:
 				result = _cardOwner.defencePoints > 0;

@@ -1,0 +1,137 @@
+// The start: does the Unity player's part. It loads the first scene, runs frames and reads typed
+// commands from standard input that stand for the player's touches (see README, "Playing").
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class Program
+{
+    public const string FIRST_SCENE = "Lobby";
+    public const float FRAME_TIME = 1f / 30f;
+
+    public static int Main(string[] args)
+    {
+        string save = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".selrovan");
+        string scene = FIRST_SCENE;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--save") save = args[i + 1];
+            else if (args[i] == "--scene") scene = args[i + 1];
+        }
+        Start(save, scene);
+        string line;
+        while (!EngineHost.QuitRequested && (line = Console.In.ReadLine()) != null)
+        {
+            Console.Out.Write(Execute(line));
+            Console.Out.Flush();
+        }
+        return 0;
+    }
+
+    public static void Start(string saveFolder, string scene)
+    {
+        EngineHost.Reset();
+        EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+        EngineHost.PersistentDataPath = saveFolder;
+        EngineHost.SceneBuilder = SceneBuilder.Build;
+        Application.LoadLevel(scene);
+        RunFrames(2);
+    }
+
+    public static void RunFrames(int count)
+    {
+        for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+        {
+            EngineHost.RunFrame(FRAME_TIME);
+        }
+    }
+
+    // One typed command; returns what it prints.
+    public static string Execute(string line)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return "";
+        string arg1 = words.Length > 1 ? words[1] : null;
+        string rest = words.Length > 2 ? words[2] : null;
+        switch (words[0])
+        {
+            case "frames":
+                RunFrames(arg1 == null ? 1 : int.Parse(arg1));
+                return "";
+            case "labels":
+                return Labels();
+            case "send":
+            case "click":
+            {
+                GameObject target = Find(arg1);
+                if (target == null) return "no active object holds " + arg1 + "\n";
+                if (words[0] == "click") UICamera.Notify(target, "OnClick", null);
+                else if (rest == null) return "usage: send <component> <method> [argument]\n";
+                else
+                {
+                    string[] call = rest.Split(new[] { ' ' }, 2);
+                    if (call.Length > 1) target.SendMessage(call[0], Argument(call[1]), SendMessageOptions.RequireReceiver);
+                    else target.SendMessage(call[0]);
+                }
+                RunFrames(1);
+                return "";
+            }
+            case "type":
+            {
+                GameObject target = Find(arg1);
+                UIInput input = target == null ? null : target.GetComponentInChildren<UIInput>();
+                if (input == null) return "no input on " + arg1 + "\n";
+                input.value = rest ?? "";
+                return "";
+            }
+            case "load":
+                Application.LoadLevel(arg1);
+                RunFrames(2);
+                return "";
+            case "scene":
+                return Application.loadedLevelName + "\n";
+            case "quit":
+                Application.Quit();
+                EngineHost.QuitRequested = true;
+                return "";
+            default:
+                return "commands: frames [n] | labels | click <component> | send <component> <method> [argument] | type <component> <text> | load <scene> | scene | quit\n";
+        }
+    }
+
+    private static object Argument(string text)
+    {
+        if (text == "true" || text == "false") return text == "true";
+        int number;
+        if (int.TryParse(text, out number)) return number;
+        return text;
+    }
+
+    // The object holding a component of that type name (or named so), active ones first.
+    public static GameObject Find(string name)
+    {
+        if (name == null) return null;
+        var objects = EngineHost.SceneObjects().Where(go => go != null).OrderBy(go => go.activeInHierarchy ? 0 : 1).ToList();
+        foreach (GameObject go in objects)
+        {
+            if (go.GetComponents<Component>().Any(c => c != null && c.GetType().Name == name)) return go;
+        }
+        return objects.FirstOrDefault(go => go.name == name);
+    }
+
+    public static string Labels()
+    {
+        var text = new System.Text.StringBuilder();
+        foreach (GameObject go in EngineHost.SceneObjects())
+        {
+            if (go == null || !go.activeInHierarchy) continue;
+            foreach (UILabel label in go.GetComponents<UILabel>())
+            {
+                if (label.enabled && !string.IsNullOrEmpty(label.text)) text.Append(go.name).Append(": ").Append(label.text).Append('\n');
+            }
+        }
+        return text.ToString();
+    }
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+
+/// <summary>
+/// Creates an instance of a prefab under itself at run time (the object is shared by many
+/// screens as one prefab, like ButtonReference does for buttons).
+/// </summary>
+public class ObjectReference : MonoBehaviour
+{
+    public GameObject prefab;
+
+    private GameObject _instance;
+
+    public GameObject instance
+    {
+        get
+        {
+            Init();
+            return _instance;
+        }
+    }
+
+    void Awake()
+    {
+        Init();
+    }
+
+    public void Init()
+    {
+        if (_instance != null || prefab == null)
+        {
+            return;
+        }
+
+        _instance = (GameObject)Instantiate(prefab);
+        _instance.name = prefab.name;
+        Utils.ParentTo(_instance, transform);
+        _instance.transform.localScale = Vector3.one;
+        _instance.layer = gameObject.layer;
+    }
+}

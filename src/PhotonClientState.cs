@@ -1,0 +1,10 @@
+public enum PhotonClientState
+{
+    None,
+    Connecting,
+    Connected,
+    EncryptionEstablished,
+    Authorized,
+    Disconnected,
+    ConnectionError
+}

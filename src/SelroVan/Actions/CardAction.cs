@@ -1,0 +1,13 @@
+namespace SelroVan.Actions
+{
+    public static class CardAction
+    {
+        // How a damaging action treats the target's defence points.
+        public enum DefenceInteraction
+        {
+            Normal,     // defence halves the damage and loses one point
+            No,         // defence is ignored
+            DestroyAll  // defence halves the damage and loses all its points
+        }
+    }
+}

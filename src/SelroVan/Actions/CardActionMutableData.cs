@@ -1,0 +1,57 @@
+using SelroVan.GameData;
+
+namespace SelroVan.Actions
+{
+    // A per-use copy of the card's action parameters. Modifier actions (ModifyParam triggers,
+    // statuses) change it before the main action reads its parameters.
+    public class CardActionMutableData
+    {
+        public readonly CardData card;
+        public readonly CardData.ActionType actionType;
+
+        public int accuracy;
+        public int[] parameters;
+
+        public CardActionMutableData(CardData card, CardData.ActionType actionType, int[] parameters)
+        {
+            this.card = card;
+            this.actionType = actionType;
+
+            accuracy = card != null ? card.accuracy : 0;
+
+            this.parameters = parameters != null
+                ? (int[])parameters.Clone()
+                : new int[0];
+        }
+
+        public int GetParameter(int index)
+        {
+            if (index < 0 || index >= parameters.Length)
+            {
+                return 0;
+            }
+
+            return parameters[index];
+        }
+
+        public void SetParameter(int index, int value)
+        {
+            if (index < 0)
+            {
+                return;
+            }
+
+            if (index >= parameters.Length)
+            {
+                System.Array.Resize(ref parameters, index + 1);
+            }
+
+            parameters[index] = value;
+        }
+
+        public override string ToString()
+        {
+            return "(accuracy: " + accuracy + "; params: " + ArrayUtils.ToString(parameters) + ")";
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace SelroVan.Events {
+	public class KillUnitsEvent : AbstractGameEvent {
+		[DataAttribute(code = 0)]
+		public readonly int[] unitIds;
+
+		// Killed by a quest game event rather than by an attack
+		[DataAttribute(code = 1)]
+		public readonly bool forGameEvent;
+
+		public KillUnitsEvent(int unitId, bool forGameEvent) : base(EventId.KillUnits) {
+			this.unitIds = new int[] { unitId };
+			this.forGameEvent = forGameEvent;
+		}
+
+		public KillUnitsEvent() : base(EventId.KillUnits) {}
+	}
+}

@@ -1,0 +1,9 @@
+namespace SelroVan.GameData
+{
+    public enum Store
+    {
+        NONE,
+        GooglePlay,
+        Amazon
+    }
+}

@@ -1,0 +1,51 @@
+namespace SelroVan.GameEvents {
+    /// <summary>
+    /// Kinds of in-game events passed between the game logic, quests and the scene
+    /// </summary>
+    public enum GameEventType {
+        Empty,
+
+        // Mission
+        MissionWon,
+        MissionLose,
+        MissionEnded,
+        ChallengeComplete,
+        RewardCollected,
+        ChangeAccountRating,
+
+        // Units
+        SpawnUnits,
+        SpawnedUnit,
+        UnitPreparedForTurn,
+        UnitUseCard,
+        UnitTakeDamage,
+        UnitDied,
+        UnitActionPointsAdded,
+        PlayActionEffectOnUnit,
+
+        // Quest objects and trigger zones
+        ActivateQuestObject,
+        DeactivateQuestObject,
+        EnterTriggerZone,
+        DamageUnitsInTriggerZone,
+        DamageUnitsWithQuestObjectId,
+        KillUnitsInTriggerZone,
+        KillUnitsInTriggerZoneInstantly,
+        KillUnitsInTriggerZoneNoRevive,
+        KillUnitsWithQuestObjectId,
+        KillUnitsWithQuestObjectIdInstantly,
+        KillUnitsWithQuestObjectIdNoRevive,
+        InsertCardInDeckInTriggerZone,
+        InsertCardInDeckWithObjectId,
+
+        // Quest parameters
+        ChangeQuestGlobalParam,
+        QuestGlobalParamChanged,
+
+        // Messages
+        GameMessage,
+        GamePopupMessage,
+        GameRewardMessage,
+        GameCurrentWaveMessage
+    }
+}

@@ -1,0 +1,5 @@
+namespace SelroVan.GameEvents {
+    public interface IGameEventsListener {
+        void OnGameEvent(GameEvent e);
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelroVan.Operations
+{
+    public class UnlockAddonRequest : AbstractOperation
+    {
+        public UnlockAddonRequest() : base(OperationCodes.UnlockAddon)
+        {
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using SelroVan.GameData;
+
+namespace SelroVan
+{
+    public static class RewardManager
+    {
+        private const int PRECALCULATED = -2;
+
+        // Turns the random parts of a reward into fixed items:
+        //  - of the items with a probability weight one is picked by weight, the others are dropped;
+        //  - credits and parts with a range (valueMax) get a value in it;
+        //  - a random card becomes a specific card crafted at the item's craft level.
+        // Fixed items come out marked as precalculated; items already resolved stay as they are.
+        public static RewardItemData[] ResolveRandomFactors(RewardItemData[] rewards, AccountData account)
+        {
+            List<RewardItemData> result = new List<RewardItemData>();
+            if (rewards == null)
+            {
+                return result.ToArray();
+            }
+
+            List<RewardItemData> weighted = new List<RewardItemData>();
+            int totalWeight = 0;
+            foreach (RewardItemData item in rewards)
+            {
+                if (item.IsPrecalculatedRandom())
+                {
+                    result.Add(item);
+                }
+                else if (item.IsHaveProbabity())
+                {
+                    weighted.Add(item);
+                    totalWeight += item.GetProbabilityWeight();
+                }
+                else
+                {
+                    result.Add(Resolve(item, account));
+                }
+            }
+
+            if (weighted.Count > 0)
+            {
+                int roll = GameUtils.Random(totalWeight);
+                foreach (RewardItemData item in weighted)
+                {
+                    if (roll < item.GetProbabilityWeight() || item == weighted[weighted.Count - 1])
+                    {
+                        result.Add(Resolve(item, account));
+                        break;
+                    }
+                    roll -= item.GetProbabilityWeight();
+                }
+            }
+            return result.ToArray();
+        }
+
+        private static RewardItemData Resolve(RewardItemData item, AccountData account)
+        {
+            RewardItemData resolved = item.Clone();
+            if (item.IsCashFromRange())
+            {
+                resolved.value = GameUtils.RandomRange(item.value, item.valueMax + 1);
+            }
+            else if (item.type == RewardType.RandomCard)
+            {
+                resolved.type = RewardType.SpecificCard;
+                resolved.value = item.GetCard(account);
+            }
+            resolved.valueMax = -1;
+            resolved.probabilityWeight = PRECALCULATED;
+            return resolved;
+        }
+    }
+}

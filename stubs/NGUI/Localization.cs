@@ -1,0 +1,45 @@
+// Stand-in for NGUI 3 (Tasharen): Localization, the static key -> text table of the current language.
+using System.Collections.Generic;
+
+public static class Localization
+{
+    private static Dictionary<string, string> mDictionary = new Dictionary<string, string>();
+    private static string mLanguage = "";
+
+    /// <summary>Name of the language whose table is loaded.</summary>
+    public static string language
+    {
+        get
+        {
+            return mLanguage;
+        }
+    }
+
+    /// <summary>Replaces the table and the language, then refreshes every live UILocalize.</summary>
+    public static void Set(string languageName, Dictionary<string, string> dictionary)
+    {
+        mLanguage = languageName ?? "";
+        mDictionary = dictionary ?? new Dictionary<string, string>();
+        UILocalize.RefreshAll();
+    }
+
+    /// <summary>The text for the key, or the key itself when the table has none.</summary>
+    public static string Get(string key)
+    {
+        if (key == null)
+        {
+            return null;
+        }
+        string value;
+        if (mDictionary.TryGetValue(key, out value))
+        {
+            return value;
+        }
+        return key;
+    }
+
+    public static bool Exists(string key)
+    {
+        return key != null && mDictionary.ContainsKey(key);
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for NGUI 3 (Tasharen): RealTime, frame time that ignores the time scale.
+using UnityEngine;
+
+public class RealTime : MonoBehaviour
+{
+    /// <summary>Length of the last frame in seconds, clamped to 0..1.</summary>
+    public static float deltaTime
+    {
+        get
+        {
+            return Mathf.Clamp(Time.unscaledDeltaTime, 0f, 1f);
+        }
+    }
+}

@@ -1,0 +1,136 @@
+// Stand-in for NGUI 3 (Tasharen): UICenterOnChild, which centres the scroll view above it on the
+// nearest child of its object after a scroll, then calls onFinished.
+using UnityEngine;
+
+public class UICenterOnChild : MonoBehaviour
+{
+    public delegate void OnFinished();
+
+    public delegate void OnCenterCallback(GameObject centeredObject);
+
+    /// <summary>Called once the view has been centred.</summary>
+    public OnFinished onFinished;
+
+    /// <summary>Called with the object the view was centred on.</summary>
+    public OnCenterCallback onCenter;
+
+    [System.NonSerialized]
+    private UIScrollView mScrollView;
+    [System.NonSerialized]
+    private GameObject mCenteredObject;
+
+    public GameObject centeredObject
+    {
+        get
+        {
+            return mCenteredObject;
+        }
+    }
+
+    private void Start()
+    {
+        Recenter();
+    }
+
+    private void OnEnable()
+    {
+        if (mScrollView != null)
+        {
+            mScrollView.centerOnChild = this;
+            Recenter();
+        }
+    }
+
+    private bool FindScrollView()
+    {
+        if (mScrollView == null)
+        {
+            mScrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
+            if (mScrollView == null)
+            {
+                return false;
+            }
+            mScrollView.centerOnChild = this;
+        }
+        return true;
+    }
+
+    /// <summary>Centres the view on the active child nearest to the panel's centre.</summary>
+    public void Recenter()
+    {
+        if (!FindScrollView())
+        {
+            return;
+        }
+        UIPanel panel = mScrollView.panel;
+        if (panel == null)
+        {
+            return;
+        }
+
+        Transform panelTrans = panel.transform;
+        Vector4 cr = panel.finalClipRegion;
+        Vector3 center = new Vector3(cr.x, cr.y, 0f);
+
+        Transform closest = null;
+        float min = float.MaxValue;
+        Transform trans = transform;
+        for (int i = 0; i < trans.childCount; ++i)
+        {
+            Transform t = trans.GetChild(i);
+            if (!t.gameObject.activeInHierarchy)
+            {
+                continue;
+            }
+            Vector3 local = panelTrans.InverseTransformPoint(t.position);
+            local.z = 0f;
+            float sqr = (local - center).sqrMagnitude;
+            if (sqr < min)
+            {
+                min = sqr;
+                closest = t;
+            }
+        }
+        if (closest != null)
+        {
+            CenterOn(closest);
+        }
+    }
+
+    /// <summary>Centres the view on the given child.</summary>
+    public void CenterOn(Transform target)
+    {
+        if (target == null || !FindScrollView())
+        {
+            return;
+        }
+        UIPanel panel = mScrollView.panel;
+        if (panel == null)
+        {
+            return;
+        }
+
+        Vector4 cr = panel.finalClipRegion;
+        Vector3 local = panel.transform.InverseTransformPoint(target.position);
+        Vector3 offset = new Vector3(local.x - cr.x, local.y - cr.y, 0f);
+        if (!mScrollView.canMoveHorizontally)
+        {
+            offset.x = 0f;
+        }
+        if (!mScrollView.canMoveVertically)
+        {
+            offset.y = 0f;
+        }
+        mScrollView.Move(offset * -1f);
+
+        mCenteredObject = target.gameObject;
+        if (onCenter != null)
+        {
+            onCenter(mCenteredObject);
+        }
+        if (onFinished != null)
+        {
+            onFinished();
+        }
+    }
+}

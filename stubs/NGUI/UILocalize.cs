@@ -1,0 +1,98 @@
+// Stand-in for NGUI 3 (Tasharen): UILocalize, which puts the localized text of `key` on the UILabel
+// of its object (or, on an input field, its default text) when started, enabled and when the
+// language changes.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UILocalize : MonoBehaviour
+{
+    private static readonly List<UILocalize> mLive = new List<UILocalize>();
+
+    /// <summary>Localization key.</summary>
+    public string key;
+
+    /// <summary>Sets the text on the object's label (or input field).</summary>
+    public string value
+    {
+        set
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return;
+            }
+            UILabel label = GetComponent<UILabel>();
+            if (label != null)
+            {
+                UIInput input = NGUITools.FindInParents<UIInput>(gameObject);
+                if (input != null && input.label == label)
+                {
+                    input.defaultText = value;
+                }
+                else
+                {
+                    label.text = value;
+                }
+                return;
+            }
+            UIInput own = GetComponent<UIInput>();
+            if (own != null)
+            {
+                own.defaultText = value;
+            }
+        }
+    }
+
+    private void OnEnable()
+    {
+        if (!mLive.Contains(this))
+        {
+            mLive.Add(this);
+        }
+        OnLocalize();
+    }
+
+    private void OnDisable()
+    {
+        mLive.Remove(this);
+    }
+
+    private void OnDestroy()
+    {
+        mLive.Remove(this);
+    }
+
+    private void Start()
+    {
+        OnLocalize();
+    }
+
+    /// <summary>Applies Localization.Get(key); with no key, the label's current text is the key.</summary>
+    public void OnLocalize()
+    {
+        if (string.IsNullOrEmpty(key))
+        {
+            UILabel label = GetComponent<UILabel>();
+            if (label != null)
+            {
+                key = label.text;
+            }
+        }
+        if (!string.IsNullOrEmpty(key))
+        {
+            value = Localization.Get(key);
+        }
+    }
+
+    /// <summary>Refreshes every enabled UILocalize (after the language changed).</summary>
+    public static void RefreshAll()
+    {
+        UILocalize[] live = mLive.ToArray();
+        foreach (UILocalize loc in live)
+        {
+            if (loc != null && loc.isActiveAndEnabled)
+            {
+                loc.OnLocalize();
+            }
+        }
+    }
+}

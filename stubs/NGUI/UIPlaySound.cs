@@ -1,0 +1,59 @@
+// Stand-in for NGUI 3 (Tasharen), locally extended: UIPlaySound, plays a clip when its object is clicked
+// or when Play() is called. Nothing is heard; the last clip played and the count are kept.
+// Local addition kept: switchSounds (stored only).
+using UnityEngine;
+
+public class UIPlaySound : MonoBehaviour
+{
+    public AudioClip audioClip;
+
+    [Range(0f, 1f)]
+    public float volume = 1f;
+
+    [Range(0f, 2f)]
+    public float pitch = 1f;
+
+    /// <summary>Local addition to NGUI; kept as set.</summary>
+    public bool switchSounds;
+
+    [System.NonSerialized]
+    private AudioClip mLastPlayed;
+    [System.NonSerialized]
+    private int mPlayCount;
+
+    /// <summary>The clip the last Play() played (null when there was none).</summary>
+    public AudioClip lastPlayedClip
+    {
+        get
+        {
+            return mLastPlayed;
+        }
+    }
+
+    /// <summary>How many times a clip has been played.</summary>
+    public int playCount
+    {
+        get
+        {
+            return mPlayCount;
+        }
+    }
+
+    private void OnClick()
+    {
+        if (enabled)
+        {
+            Play();
+        }
+    }
+
+    public void Play()
+    {
+        if (audioClip == null)
+        {
+            return;
+        }
+        mLastPlayed = audioClip;
+        ++mPlayCount;
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for NGUI 3 (Tasharen): UIRect, the common base of widgets and panels (alpha).
+using UnityEngine;
+
+public abstract class UIRect : MonoBehaviour
+{
+    /// <summary>Transparency of this rectangle.</summary>
+    public abstract float alpha { get; set; }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts the game from a fresh save folder, as a new user would.
+public abstract class GameTest : IDisposable
+{
+    protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "selrovan-test-" + Guid.NewGuid().ToString("N"));
+
+    protected void StartGame(string scene)
+    {
+        Program.Start(saveFolder, scene);
+    }
+
+    protected static string Run(string command)
+    {
+        return Program.Execute(command);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        if (Directory.Exists(saveFolder)) Directory.Delete(saveFolder, true);
+    }
+}
