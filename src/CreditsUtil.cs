@@ -95,7 +95,7 @@ public static class CreditsUtil
 
     private static string GetCountTextId(ConvertCashRequest.CashConversionPack pack)
     {
-        if (pack == ConvertCashRequest.CashConversionPack.CreditsPack1)
+        if (pack == ConvertCashRequest.CashConversionPack.BoosterPack1)
             return "booster_pack_one";
         if (pack < ConvertCashRequest.CashConversionPack.CraftRunesPack1)
             return "booster_pack_count";

@@ -1,4 +1,3 @@
-using FyberPlugin;
 using GooglePlayGames;
 using UnityEngine;
 using SelroVan.GameData;

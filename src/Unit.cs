@@ -220,6 +220,14 @@ public class Unit : QuestObject, UnitAnimation.IListener, ServerUnit.UnitEventsL
 		return GetAnimation() ? GetAnimation().chestPoint : null;
 	}
 
+	public Vector3 GetHitPointPosition(Unit target)
+	{
+		Transform point = target.GetHitPoint();
+		if (point == null)
+			point = target.GetChestPoint();
+		return point != null ? point.position : target.GetTransform().position;
+	}
+
 	public void EnableEnemyHead(bool val)
 	{
 		if (allyHead != null)

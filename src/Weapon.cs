@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.GameData;
-using EnumFlags = EnumFlagsAttribute;
 
 public class Weapon : MonoBehaviour
 {

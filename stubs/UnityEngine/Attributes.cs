@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the inspector and component attributes (no effect at run time).
+// Stand-in for the Unity engine (UnityEngine): the inspector and component attributes (only RequireComponent acts, in AddComponent).
 using System;
 
 namespace UnityEngine
@@ -42,7 +42,7 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0;

@@ -74,7 +74,11 @@ namespace UnityEngine
             }
             RunCoroutines(true);
             RunPendingDestroys();
-            RunSceneLoads();
+            if (pendingLoads.Count > 0)
+            {
+                RunSceneLoads();
+                RunPendingDestroys();
+            }
             Input.EndFrame();
         }
 
@@ -183,12 +187,13 @@ namespace UnityEngine
             return load.operation;
         }
 
+        // Loads asked while these run wait for the next frame.
         static void RunSceneLoads()
         {
-            while (pendingLoads.Count > 0)
+            PendingLoad[] loads = pendingLoads.ToArray();
+            pendingLoads.Clear();
+            foreach (PendingLoad load in loads)
             {
-                PendingLoad load = pendingLoads[0];
-                pendingLoads.RemoveAt(0);
                 LoadScene(load);
             }
         }

@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> heldBack = new List<MonoBehaviour>();
 
         static readonly List<Object> pendingDestroy = new List<Object>();
-        static readonly HashSet<Object> pendingDestroySet = new HashSet<Object>();
+        static readonly HashSet<Object> pendingDestroySet = new HashSet<Object>(ReferenceEqualityComparer.Instance);
 
         internal static void Register(GameObject go)
         {

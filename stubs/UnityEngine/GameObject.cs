@@ -110,8 +110,17 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
+        // Components the type requires ([RequireComponent]) are added first, as Unity does.
         public Component AddComponent(Type componentType)
         {
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                Type needed = required.m_Type0;
+                if (needed != null && !needed.IsAbstract && needed != typeof(Transform) && Object.IsNull(GetComponent(needed)))
+                {
+                    AddComponent(needed);
+                }
+            }
             Component c = EngineHost.CreateComponent(componentType);
             EngineHost.Attach(this, c);
             return c;

@@ -33,6 +33,14 @@ namespace UnityEngine
 
         internal static void Forget()
         {
+            foreach (GameObject prefab in prefabs.Values)
+            {
+                foreach (Component c in prefab.components)
+                {
+                    c.destroyed = true;
+                }
+                prefab.destroyed = true;
+            }
             prefabs.Clear();
         }
 

@@ -19,9 +19,20 @@ namespace SelroVan.Actions
 
             accuracy = card != null ? card.accuracy : 0;
 
-            this.parameters = parameters != null
-                ? (int[])parameters.Clone()
-                : new int[0];
+            // every parameter a modifier can name exists; those the card does not list are 0
+            int length = ModifyParamAction.ParamName.ActionParameter7 - ModifyParamAction.ParamName.ActionParameter0 + 1;
+
+            if (parameters != null && parameters.Length > length)
+            {
+                length = parameters.Length;
+            }
+
+            this.parameters = new int[length];
+
+            if (parameters != null)
+            {
+                System.Array.Copy(parameters, this.parameters, parameters.Length);
+            }
         }
 
         public int GetParameter(int index)

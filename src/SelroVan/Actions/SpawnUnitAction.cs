@@ -58,16 +58,7 @@ namespace SelroVan.Actions
             }
             unit.SetCell(_target);
 
-            _level.units.Add(unit);
-
-            if (unit.IsOoze())
-            {
-                _level.oozes.Add(unit);
-            }
-            else if (unit.IsMine())
-            {
-                _level.landMines.Add(unit);
-            }
+            _level.AddUnit(unit);
 
             ServerGameLogic logic = _level.GetServerLogic();
 
@@ -100,7 +91,7 @@ namespace SelroVan.Actions
 
             _parameters[(int)SpawnUnitParam.UnitDataId] = unitDataId;
             _parameters[(int)SpawnUnitParam.UnitLevel] = unitLevel;
-            _parameters[(int)SpawnUnitParam.SpawnedUnitId] = CanSpawn(unitDataId) ? GetNextUnitId() : -1;
+            _parameters[(int)SpawnUnitParam.SpawnedUnitId] = CanSpawn(unitDataId) ? _level.GetNextUnitId() : -1;
         }
 
         private bool CanSpawn(int unitDataId)
@@ -124,21 +115,6 @@ namespace SelroVan.Actions
                               && data.type != ServerUnit.UnitType.PowerUp;
 
             return !blocksCell || (!_target.isBusy && _target.occupant == null);
-        }
-
-        private int GetNextUnitId()
-        {
-            int maxId = 0;
-
-            foreach (var unit in _level.units)
-            {
-                if (unit != null && unit.id > maxId)
-                {
-                    maxId = unit.id;
-                }
-            }
-
-            return maxId + 1;
         }
 
         protected override int GetMaxParameter()

@@ -121,11 +121,13 @@ namespace SelroVan.GameData
 
         public bool IsHuman(int team)
         {
-            Dictionary<int, bool> humanity = _serverLogic != null
-                ? _serverLogic.GetTeamsHumanity()
-                : ServerRequest.recievedTeamsHumanity;
+            if (_serverLogic != null)
+            {
+                return _serverLogic.IsHumanTeam(team);
+            }
             bool isHuman;
-            if (humanity != null && humanity.TryGetValue(team, out isHuman))
+            if (ServerRequest.recievedTeamsHumanity != null &&
+                ServerRequest.recievedTeamsHumanity.TryGetValue(team, out isHuman))
             {
                 return isHuman;
             }

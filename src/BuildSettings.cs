@@ -1,0 +1,26 @@
+/// <summary>
+/// The settings this build was made with; the server is told the build type when the player signs in.
+/// </summary>
+public class BuildSettings
+{
+    private static BuildSettings _instance;
+
+    public static BuildSettings Instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = new BuildSettings();
+            }
+            return _instance;
+        }
+    }
+
+    public string BuildType { get; private set; }
+
+    private BuildSettings()
+    {
+        BuildType = "release";
+    }
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Build-wide switches.
+/// </summary>
+public static class Constants
+{
+    // this build plays offline: it follows ServerRequest.isOfflinePlay
+    public static bool IS_OFFLINE_BUILD
+    {
+        get { return ServerRequest.isOfflinePlay; }
+    }
+}
