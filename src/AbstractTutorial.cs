@@ -44,8 +44,8 @@ public abstract class AbstractTutorial : MonoBehaviour
     public void Init(TutorialManager owner)
     {
         _owner = owner;
-        _gameUI = SingletonOneScene<GameLogic>.IsExists() ? SingletonOneScene<GameLogic>.Instance().gameUi : null;
         _currentMessage = -1;
+        UpdateGameUI();
     }
 
     public bool IsComplete()
@@ -58,6 +58,11 @@ public abstract class AbstractTutorial : MonoBehaviour
         if (_isComplete)
         {
             return;
+        }
+
+        if (_gameUI == null)
+        {
+            UpdateGameUI();
         }
 
         if (!isPrepared)
@@ -324,6 +329,11 @@ public abstract class AbstractTutorial : MonoBehaviour
         }
 
         return false;
+    }
+
+    private void UpdateGameUI()
+    {
+        _gameUI = SingletonOneScene<GameLogic>.IsExists() ? SingletonOneScene<GameLogic>.Instance().gameUi : null;
     }
 
     private LogicProcessor GetLogicProcessor()

@@ -370,7 +370,7 @@ public static class UIUtils
             }
             else
             {
-                bounds.Encapsulate(objectBounds);
+                bounds.SetMinMax(Vector3.Min(bounds.min, objectBounds.min), Vector3.Max(bounds.max, objectBounds.max));
             }
         }
         if (!found)

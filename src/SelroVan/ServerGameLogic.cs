@@ -58,6 +58,9 @@ namespace SelroVan
         private bool _heroCanRevive = true;
         private bool _qteTimeReserved;
         private readonly List<int> _collectedRewards = new List<int>();
+        // the end of the mission is told after the events that led to it
+        private readonly List<KeyValuePair<AbstractUser, MissionCompletedEvent>> _missionEndEvents =
+            new List<KeyValuePair<AbstractUser, MissionCompletedEvent>>();
 
         public ServerGameLogic(MissionData mission, bool isPvp)
         {
@@ -755,6 +758,7 @@ namespace SelroVan
                     user.Value.SendServerEvent(e);
                 }
             }
+            SendMissionEndEvents();
         }
 
         // Resolves what waits to be resolved (deaths: death cards, freed cells) and gives the queued events
@@ -764,6 +768,7 @@ namespace SelroVan
             return _delayedEvents.ToArray();
         }
 
+        // Called when an operation is over: its response has taken the queued events
         public void ClearDelayedEvents(bool clearDiedUnits)
         {
             _delayedEvents.Clear();
@@ -771,6 +776,7 @@ namespace SelroVan
             {
                 _diedUnits.Clear();
             }
+            SendMissionEndEvents();
         }
 
         // Sends an event of the match to every human player, with the events queued until now
@@ -795,6 +801,7 @@ namespace SelroVan
                     user.Value.SendServerEvent(e);
                 }
             }
+            SendMissionEndEvents();
         }
 
         public void OnGameEvent(GameEvent e)
@@ -1344,7 +1351,18 @@ namespace SelroVan
                     reward = CreateReward(account);
                     ApplyReward(account, reward);
                 }
-                user.Value.SendServerEvent(new MissionCompletedEvent(reward));
+                _missionEndEvents.Add(new KeyValuePair<AbstractUser, MissionCompletedEvent>(user.Value,
+                    new MissionCompletedEvent(reward)));
+            }
+        }
+
+        private void SendMissionEndEvents()
+        {
+            while (_missionEndEvents.Count > 0)
+            {
+                KeyValuePair<AbstractUser, MissionCompletedEvent> e = _missionEndEvents[0];
+                _missionEndEvents.RemoveAt(0);
+                e.Key.SendServerEvent(e.Value);
             }
         }
 

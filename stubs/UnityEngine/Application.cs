@@ -52,6 +52,9 @@ namespace UnityEngine
 
         public static string loadedLevelName { get; internal set; } = "";
 
+        // Kept only: frames run at the host's pace.
+        public static int targetFrameRate { get; set; } = -1;
+
         public static void LoadLevel(string name)
         {
             EngineHost.RequestLoad(name, false);

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): PlayerPrefs, kept in the file PlayerPrefs.txt in persistentDataPath.
+// Stand-in for the Unity engine (UnityEngine): PlayerPrefs, kept in the file Prefs/PlayerPrefs.txt under persistentDataPath
+// (apart from the game's own files there, as a device keeps them).
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -7,7 +8,7 @@ namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        const string FileName = "PlayerPrefs.txt";
+        static readonly string FileName = Path.Combine("Prefs", "PlayerPrefs.txt");
         static Dictionary<string, string> values;
 
         // Drops the in-memory copy; the file is read again on next use.
@@ -86,7 +87,7 @@ namespace UnityEngine
             {
                 text.Append(Escape(pair.Key)).Append('\t').Append(Escape(pair.Value)).Append('\n');
             }
-            Directory.CreateDirectory(EngineHost.PersistentDataPath);
+            Directory.CreateDirectory(Path.Combine(EngineHost.PersistentDataPath, "Prefs"));
             File.WriteAllText(Path.Combine(EngineHost.PersistentDataPath, FileName), text.ToString(), new UTF8Encoding(false));
         }
 

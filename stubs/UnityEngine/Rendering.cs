@@ -303,6 +303,10 @@ namespace UnityEngine
         Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 
+        Material()
+        {
+        }
+
         internal Material(string name)
         {
             this.name = name;
