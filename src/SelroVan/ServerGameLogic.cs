@@ -56,11 +56,10 @@ namespace SelroVan
         private bool _aborted;
         private bool _aiIsActing;
         private bool _heroCanRevive = true;
-        private bool _qteTimeReserved;
         private readonly List<int> _collectedRewards = new List<int>();
-        // the end of the mission is told after the events that led to it
-        private readonly List<KeyValuePair<AbstractUser, MissionCompletedEvent>> _missionEndEvents =
-            new List<KeyValuePair<AbstractUser, MissionCompletedEvent>>();
+        private bool _missionEndPending;
+        private bool _missionWon;
+        private int _winnerTeam;
 
         public ServerGameLogic(MissionData mission, bool isPvp)
         {
@@ -398,15 +397,9 @@ namespace SelroVan
             RunTurns(afk);
         }
 
-        // Offline turns have no timer; the reservation only lasts for the current turn
+        // A PvP player asks for more time for a rage quick-time event; turns played here have no timer to extend
         public void PlayerReserverQteTime()
         {
-            _qteTimeReserved = true;
-        }
-
-        public bool IsQteTimeReserved()
-        {
-            return _qteTimeReserved;
         }
 
         // Gives the turn to the next units, plays those of the AI, and stops at a unit of a human player
@@ -479,7 +472,6 @@ namespace SelroVan
             _currentUnit = unit;
             UnitTurnIndex++;
             canUnitTurn = false;
-            _qteTimeReserved = false;
             _oozeCheckedCells[unit.id] = unit.GetCell();
 
             int effort = unit.GetEffort();
@@ -644,18 +636,19 @@ namespace SelroVan
                     {
                         break;
                     }
-                    AbstractGameOperation request = _brain.Think(unit);
-                    if (request == null)
-                    {
-                        break;
-                    }
-                    request.unitTurnIndex = UnitTurnIndex;
                     try
                     {
+                        AbstractGameOperation request = _brain.Think(unit);
+                        if (request == null)
+                        {
+                            break;
+                        }
+                        request.unitTurnIndex = UnitTurnIndex;
                         request.Execute(this);
                     }
                     catch (Exception e)
                     {
+                        // the unit ends its turn; the events queued so far go with the next event
                         Log.Error("ServerGameLogic: the AI of unit " + unit.id + " failed", e);
                         break;
                     }
@@ -820,7 +813,7 @@ namespace SelroVan
                         _pendingDeaths.Add(unit);
                     }
                 }
-                    break;
+                break;
 
                 case GameEventType.UnitTakeDamage:
                 {
@@ -830,7 +823,7 @@ namespace SelroVan
                         _level.AddAggredGroup(unit.creepGroup);
                     }
                 }
-                    break;
+                break;
 
                 case GameEventType.SpawnUnits:
                 {
@@ -845,7 +838,7 @@ namespace SelroVan
                         SpawnFromSpawner(spawner);
                     }
                 }
-                    break;
+                break;
 
                 case GameEventType.KillUnitsInTriggerZone:
                 case GameEventType.KillUnitsInTriggerZoneNoRevive:
@@ -867,7 +860,7 @@ namespace SelroVan
                         unit.Damage(questEvent.value, null, null);
                     }
                 }
-                    break;
+                break;
 
                 case GameEventType.DamageUnitsWithQuestObjectId:
                 {
@@ -877,7 +870,7 @@ namespace SelroVan
                         unit.Damage(questEvent.value, null, null);
                     }
                 }
-                    break;
+                break;
 
                 case GameEventType.InsertCardInDeckInTriggerZone:
                 case GameEventType.InsertCardInDeckWithObjectId:
@@ -895,7 +888,7 @@ namespace SelroVan
                         unit.InsertCardToHand(questEvent.value);
                     }
                 }
-                    break;
+                break;
 
                 case GameEventType.RewardCollected:
                 {
@@ -905,14 +898,14 @@ namespace SelroVan
                         _collectedRewards.Add(rewardEvent.rewardId);
                     }
                 }
-                    break;
+                break;
 
                 case GameEventType.MissionWon:
                 {
                     GameEventWithValue wonEvent = e as GameEventWithValue;
                     EndMission(true, wonEvent != null ? wonEvent.value : GetFirstHumanTeam());
                 }
-                    break;
+                break;
 
                 case GameEventType.MissionLose:
                     EndMission(false, -1);
@@ -1023,21 +1016,11 @@ namespace SelroVan
                     _heroCanRevive = false;
                 }
             }
-            AddTriggeredEvent(CreateQuestKillUnitsEvent(ids.ToArray()));
+            AddTriggeredEvent(new KillUnitsEvent(ids.ToArray(), true));
             foreach (ServerUnit unit in units)
             {
                 unit.Kill(null);
             }
-        }
-
-        private static KillUnitsEvent CreateQuestKillUnitsEvent(int[] unitIds)
-        {
-            // the event has a constructor for one unit only: its data form takes the whole list
-            KillUnitsEvent e = new KillUnitsEvent();
-            Dictionary<byte, object> data = Serializer.ToData(new KillUnitsEvent(0, true));
-            data[0] = unitIds;
-            Serializer.FromData(data, e);
-            return e;
         }
 
         private List<ServerUnit> GetUnitsInZone(int questObjectId)
@@ -1329,6 +1312,8 @@ namespace SelroVan
 
         #region Mission end
 
+        // The quests' work on the event that ended the mission goes on after this: the rewards are
+        // worked out when the end is told (after the events that led to it)
         private void EndMission(bool won, int winnerTeam)
         {
             if (_gameOver)
@@ -1336,6 +1321,18 @@ namespace SelroVan
                 return;
             }
             _gameOver = true;
+            _missionEndPending = true;
+            _missionWon = won;
+            _winnerTeam = winnerTeam;
+        }
+
+        private void SendMissionEndEvents()
+        {
+            if (!_missionEndPending)
+            {
+                return;
+            }
+            _missionEndPending = false;
 
             foreach (KeyValuePair<int, AbstractUser> user in _users)
             {
@@ -1343,7 +1340,7 @@ namespace SelroVan
                 {
                     continue;
                 }
-                bool teamWon = won && (!IsPvpGame || winnerTeam == user.Key);
+                bool teamWon = _missionWon && (!IsPvpGame || _winnerTeam == user.Key);
                 AccountData account = user.Value.GetAccountData();
                 MissionCompletedEvent.Reward reward = new MissionCompletedEvent.Reward();
                 if (teamWon && account != null)
@@ -1351,18 +1348,7 @@ namespace SelroVan
                     reward = CreateReward(account);
                     ApplyReward(account, reward);
                 }
-                _missionEndEvents.Add(new KeyValuePair<AbstractUser, MissionCompletedEvent>(user.Value,
-                    new MissionCompletedEvent(reward)));
-            }
-        }
-
-        private void SendMissionEndEvents()
-        {
-            while (_missionEndEvents.Count > 0)
-            {
-                KeyValuePair<AbstractUser, MissionCompletedEvent> e = _missionEndEvents[0];
-                _missionEndEvents.RemoveAt(0);
-                e.Key.SendServerEvent(e.Value);
+                user.Value.SendServerEvent(new MissionCompletedEvent(reward));
             }
         }
 
@@ -1383,7 +1369,7 @@ namespace SelroVan
                 // in the order of the quests, as the client counts the reward cards
                 foreach (QuestEvent questEvent in quests.GetEvents())
                 {
-                    if (!questEvent.IsChallenge() || !completed.Contains(questEvent) ||
+                    if (!questEvent.IsChallenge() || !questEvent.IsComplete() && !completed.Contains(questEvent) ||
                         challenges.Contains(questEvent.challengeId))
                     {
                         continue;

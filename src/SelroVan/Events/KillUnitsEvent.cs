@@ -7,8 +7,10 @@ namespace SelroVan.Events {
 		[DataAttribute(code = 1)]
 		public readonly bool forGameEvent;
 
-		public KillUnitsEvent(int unitId, bool forGameEvent) : base(EventId.KillUnits) {
-			this.unitIds = new int[] { unitId };
+		public KillUnitsEvent(int unitId, bool forGameEvent) : this(new int[] { unitId }, forGameEvent) {}
+
+		public KillUnitsEvent(int[] unitIds, bool forGameEvent) : base(EventId.KillUnits) {
+			this.unitIds = unitIds;
 			this.forGameEvent = forGameEvent;
 		}
 

@@ -244,11 +244,7 @@ namespace SelroVan.GameData
         // A chest next to the cell where a walk ends is opened
         private void TouchChests(ServerUnit unit, CellData cell)
         {
-            CellData[] occupied = unit.GetOccupiedCells(cell);
-            if (occupied == null)
-            {
-                return;
-            }
+            CellData[] occupied = unit.size > 1 ? unit.GetOccupiedCells(cell) : new[] {cell};
             foreach (CellData c in occupied)
             {
                 if (c == null || c.neighbours == null)

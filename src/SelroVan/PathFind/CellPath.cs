@@ -17,11 +17,6 @@ namespace SelroVan.PathFind
             TotalCost = totalCost;
         }
 
-        public int Count
-        {
-            get { return _cells.Count; }
-        }
-
         public IEnumerator<CellData> GetEnumerator()
         {
             return _cells.GetEnumerator();

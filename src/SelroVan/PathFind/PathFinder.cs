@@ -82,9 +82,8 @@ namespace SelroVan.PathFind
                 return false;
             }
 
-            CellData[] cells = unit != null && level != null && level.map != null
-                ? unit.GetOccupiedCells(cell)
-                : new[] {cell};
+            // a big unit needs all the cells it covers
+            CellData[] cells = unit != null && unit.size > 1 ? unit.GetOccupiedCells(cell) : new[] {cell};
             foreach (CellData c in cells)
             {
                 if (c == null)
