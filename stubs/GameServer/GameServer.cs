@@ -1,0 +1,334 @@
+// Stands in for the game's server: the login server (Photon application "WarhammerLoginServer") and the
+// game server ("SelroVan") the online path talks to. It is attached to the Photon peer stand-in in
+// process (PhotonPeer.Server), so nothing is dialled. It answers each request from the request itself:
+// login with the game server's address, authorization with an account kept in memory per device, the
+// operations by running the game's own operation code, and it plays the matches with the game's
+// ServerGameLogic (a PvP opponent is a bot).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using SelroVan;
+using SelroVan.Events;
+using SelroVan.GameData;
+using SelroVan.GameOperations;
+using SelroVan.Operations;
+using SelroVan.Utils;
+using WarhammerCommon.Protocol;
+
+public class GameServer : IPhotonServer
+{
+    public const string LOGIN_APPLICATION = "WarhammerLoginServer";
+    public const string GAME_SERVER_ADDRESS = "localhost:5056";
+    // The client version this server serves: the one ServerRequest.Login sends
+    public const string CLIENT_VERSION = "1.2.4";
+    private const short RETURN_CODE_FAILED = -1;
+
+    private class Session
+    {
+        public AccountData account;
+        public ServerGameLogic match;
+    }
+
+    // A player of a match: the connected client, or a bot (no peer) that the match's AI plays
+    private class MatchUser : AbstractUser
+    {
+        private readonly PhotonPeer _peer;
+        private readonly AccountData _account;
+
+        public MatchUser(PhotonPeer peer, AccountData account)
+        {
+            _peer = peer;
+            _account = account;
+        }
+
+        public override void SendServerEvent(AbstractEvent e)
+        {
+            if (_peer != null)
+            {
+                Send(_peer, e);
+            }
+        }
+
+        public override AccountData GetAccountData()
+        {
+            return _account;
+        }
+
+        public override bool IsAi()
+        {
+            return _peer == null;
+        }
+    }
+
+    private readonly object _lock = new object();
+    private readonly Dictionary<string, AccountData> _accounts = new Dictionary<string, AccountData>();
+    private readonly Dictionary<PhotonPeer, Session> _sessions = new Dictionary<PhotonPeer, Session>();
+    private Dictionary<OperationCodes, Type> _operations;
+
+    public void OnConnect(PhotonPeer peer)
+    {
+    }
+
+    public void OnDisconnect(PhotonPeer peer)
+    {
+        lock (_lock)
+        {
+            Session session;
+            if (_sessions.TryGetValue(peer, out session) && session.match != null)
+            {
+                session.match.AbortGame();
+            }
+            _sessions.Remove(peer);
+        }
+    }
+
+    public void OnOperationRequest(PhotonPeer peer, OperationRequest request)
+    {
+        lock (_lock)
+        {
+            // The game's operations work on ServerRequest.account: while a request is served, it is the
+            // account this server keeps for the player
+            AccountData clientAccount = ServerRequest.account;
+            Session session;
+            ServerRequest.account = _sessions.TryGetValue(peer, out session) ? session.account : null;
+            try
+            {
+                AbstractOperation operation = Decode(request);
+                AbstractResponse response = Serve(peer, operation);
+                if (response != null)
+                {
+                    Answer(peer, operation, response);
+                }
+            }
+            catch (Exception e)
+            {
+                peer.SendOperationResponse(new OperationResponse
+                {
+                    OperationCode = request.OperationCode,
+                    ReturnCode = RETURN_CODE_FAILED,
+                    DebugMessage = e.Message
+                });
+            }
+            finally
+            {
+                ServerRequest.account = clientAccount;
+            }
+        }
+    }
+
+    // The request as the client built it: its operation class, filled from the parameters
+    private AbstractOperation Decode(OperationRequest request)
+    {
+        if (_operations == null)
+        {
+            _operations = new Dictionary<OperationCodes, Type>();
+            foreach (Type type in typeof(AbstractOperation).Assembly.GetTypes())
+            {
+                if (type.IsAbstract || !type.IsSubclassOf(typeof(AbstractOperation)) ||
+                    type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                {
+                    continue;
+                }
+                AbstractOperation instance = (AbstractOperation) Activator.CreateInstance(type, true);
+                _operations[instance.operationCode] = type;
+            }
+        }
+
+        Type operationType;
+        if (!_operations.TryGetValue((OperationCodes) request.OperationCode, out operationType))
+        {
+            throw new Exception("Unknown operation " + request.OperationCode);
+        }
+        AbstractOperation operation = (AbstractOperation) Activator.CreateInstance(operationType, true);
+        Serializer.FromData(request.Parameters, operation);
+        return operation;
+    }
+
+    private AbstractResponse Serve(PhotonPeer peer, AbstractOperation operation)
+    {
+        OperationCodes code = operation.operationCode;
+        if ((peer.ApplicationName == LOGIN_APPLICATION) != (code == OperationCodes.Login))
+        {
+            throw new Exception(code + " is not served by " + peer.ApplicationName);
+        }
+        if (code == OperationCodes.Login)
+        {
+            return Login((LoginRequest) operation);
+        }
+        if (code == OperationCodes.Authorize)
+        {
+            return Authorize(peer, (AuthorizationRequest) operation);
+        }
+
+        Session session;
+        if (!_sessions.TryGetValue(peer, out session))
+        {
+            throw new Exception(code + " before authorization");
+        }
+        if (operation.accountPrefs != null)
+        {
+            session.account.prefs = operation.accountPrefs;
+        }
+
+        ServerGameLogic match = session.match;
+        switch (code)
+        {
+            case OperationCodes.StartGame:
+                StartGameRequest start = (StartGameRequest) operation;
+                session.account.selectedMates = start.selectedMates ?? new AccountData.PlayerUnits[0];
+                session.account.selectedArmor = start.selectedArmor;
+                StartMatch(peer, session, operation, start.isPvp ? FindPvpMission() : MissionsDB.Get(start.missionId), start.isPvp);
+                return null;
+            case OperationCodes.AbortMatchMaking:
+                // the match is made at once: once it is made there is no search left to abort
+                return new AbortMatchMakingResponse { isAborted = match == null };
+            case OperationCodes.PurchaseCash:
+                // no store to check the receipt with: no purchase is granted
+                return new PaidOperationResponse(code) { alreadyProcessed = true };
+            case OperationCodes.RestartGame:
+                StartMatch(peer, session, operation, match.GetMission(), match.IsPvpGame);
+                return null;
+            case OperationCodes.AbortGame:
+                match.AbortGame();
+                session.match = null;
+                return new AbstractResponse(code);
+            // Offline these act on the client's own match through ServerRequest; here on the player's match
+            case OperationCodes.ClientReady:
+                match.Start();
+                return MatchResponse(code, match);
+            case OperationCodes.ReviveMainHero:
+                match.ReviveHero();
+                return MatchResponse(code, match);
+            case OperationCodes.EndArenaGame:
+                match.EndArenaGame();
+                return MatchResponse(code, match);
+        }
+
+        AbstractGameOperation gameOperation = operation as AbstractGameOperation;
+        return gameOperation != null ? gameOperation.Execute(match) : operation.ExecuteLocal();
+    }
+
+    private static LoginResponse Login(LoginRequest request)
+    {
+        LoginResponse response = new LoginResponse();
+        if (request.clientVersion != CLIENT_VERSION)
+        {
+            response.error = LoginResponse.LoginError.ClientOutdated;
+            return response;
+        }
+        response.gameServerAdress = GAME_SERVER_ADDRESS;
+        return response;
+    }
+
+    // The account of the device (a new one on its first authorization); no data updates are sent
+    private AuthorizationResponse Authorize(PhotonPeer peer, AuthorizationRequest request)
+    {
+        string key = request.deviceId ?? request.login;
+        AccountData account;
+        if (!_accounts.TryGetValue(key, out account))
+        {
+            account = new AccountData();
+            account.id = _accounts.Count + 1;
+            _accounts[key] = account;
+        }
+        _sessions[peer] = new Session { account = account };
+
+        return new AuthorizationResponse
+        {
+            account = account,
+            isDailyRewardAvailable = AccountUtils.GetCurrentDailyReward(account) >= 0
+        };
+    }
+
+    // Makes the match (a bot plays the PvP opponent), answers the request, then tells the client the
+    // game is ready
+    private static void StartMatch(PhotonPeer peer, Session session, AbstractOperation request, MissionData mission, bool isPvp)
+    {
+        if (mission == null)
+        {
+            throw new Exception("No mission to play");
+        }
+        if (session.match != null)
+        {
+            session.match.AbortGame();
+        }
+        session.account.savedMissionId = mission.id;
+
+        ServerGameLogic match = new ServerGameLogic(mission, isPvp);
+        match.RegisterUser(new MatchUser(peer, session.account), true);
+        GameReadyEvent.OpponentData opponent = null;
+        if (isPvp)
+        {
+            AccountData bot = new AccountData { name = "Bot", pvpRating = session.account.pvpRating };
+            match.RegisterUser(new MatchUser(null, bot), false);
+            opponent = new GameReadyEvent.OpponentData
+            {
+                name = bot.name,
+                pvpRating = bot.pvpRating,
+                deck = bot.GetActiveDeck().ToCardsList().Select(card => card.id).ToArray()
+            };
+        }
+        match.EndRegistration();
+
+        Stream level = Utils.LoadBinary("/Export/" + mission.sceneName);
+        Stream events = Utils.LoadBinary("/Export/" + mission.sceneName + "_events");
+        if (level == null)
+        {
+            throw new Exception("No level export for " + mission.sceneName);
+        }
+        match.Init(level, events, null);
+        level.Close();
+        if (events != null)
+        {
+            events.Close();
+        }
+        session.match = match;
+
+        Answer(peer, request, new AbstractResponse(request.operationCode));
+        Send(peer, new GameReadyEvent
+        {
+            missionId = mission.id,
+            team = 0,
+            teamsHumanity = match.GetTeamsHumanity(),
+            opponentData = opponent,
+            randomNumber = match.randomNumber,
+            precalculatedChallengeRewards = match.GetPrecalculatedChallengeRewards()
+        });
+    }
+
+    private static MissionData FindPvpMission()
+    {
+        List<MissionData> missions = MissionsDB.Iterator()
+            .Where(mission => mission.sceneName != null && mission.sceneName.IndexOf("pvp", StringComparison.OrdinalIgnoreCase) >= 0)
+            .ToList();
+        return missions.Count > 0 ? missions[GameUtils.Random(missions.Count)] : null;
+    }
+
+    // The answer of an operation on the match, with the events it triggered
+    private static AbstractResponse MatchResponse(OperationCodes code, ServerGameLogic match)
+    {
+        AbstractResponse response = new AbstractResponse(code);
+        response.triggeredEvents = match.ProcessDelayedEvents();
+        match.ClearDelayedEvents(true);
+        return response;
+    }
+
+    private static void Answer(PhotonPeer peer, AbstractOperation request, AbstractResponse response)
+    {
+        response.requestUID = request.requestUID;
+        peer.SendOperationResponse(new OperationResponse
+        {
+            OperationCode = (byte) request.operationCode,
+            ReturnCode = (short) ErrorCodes.OK,
+            Parameters = Serializer.ToData(response)
+        });
+    }
+
+    private static void Send(PhotonPeer peer, AbstractEvent e)
+    {
+        peer.SendEvent(new EventData { Code = (byte) e.id, Parameters = Serializer.ToData(e) });
+    }
+}
