@@ -16,6 +16,7 @@ public class Card
 
 	public enum Type
 	{
+		None = -1,
 		Move = 0,
 		Attack = 1,
 		End = 2

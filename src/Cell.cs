@@ -16,6 +16,7 @@ public class Cell : MonoBehaviour, CellData.IListener
         TargetSelectedFriend,
         TargetRadius,
         TargetRadiusFriend,
+        TargetAllyHover, TargetEnemyHover,
         TargetRange,
         ArrowUp,
         ArrowUpSelected,
@@ -26,6 +27,7 @@ public class Cell : MonoBehaviour, CellData.IListener
         ArrowLeft,
         ArrowLeftSelected,
         ExtendedRange,
+        TargetAllyRange, TargetEnemyRange, Walk3,
     }
 
     public enum Mask

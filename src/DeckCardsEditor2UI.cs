@@ -1132,6 +1132,18 @@ public class DeckCardsEditor2UI : SwitchableScreen
         SetDeck(deck);
         decksAnimator.PlayForward(_deckCards.Count+1);
     }
+
+    // Opens the editor on the deck of the armour (DecksScreenUI's per-armour deck buttons).
+    public void SetUserAndDeck(AccountData account, AccountData.ArmorType armorType)
+    {
+        ActivateScreen(this);
+        _account = account;
+        DeckContaner deck;
+        if (_currentDeck == null && decks != null && decks.TryGetValue((int)armorType, out deck))
+        {
+            OnDeckClick(deck);
+        }
+    }
     #endregion New Deck functional
 
     private CardLevelsContainerData2 FindContainer(int cardId)

@@ -2,7 +2,7 @@ using SelroVan.GameData;
 
 public class DecksScreenUI : SwitchableScreen
 {
-	public DeckCardsEditorUI deckCardsEditor;
+	public DeckCardsEditor2UI deckCardsEditor;
 	public DeckUI[] decks;
 
 	private AccountData.ArmorType _currentDeck;

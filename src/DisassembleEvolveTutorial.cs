@@ -26,7 +26,7 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 	public TutorialPart tutorialPart;
 
 	public GameObject enterScreenButton;
-	public CardsScreenUI screen;
+	public DeckCardsEditor2UI screen;
 	public GameObject evolveButton;
 
 	public int cardId = -1;
@@ -164,7 +164,7 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 				{
 					ShowMessage(isDisassemble ? 2 : 1);
 
-					List<CardLevelsContainer> cardContainers = screen.cardsTable.GetCardLevelContainers();
+					List<CardLevelsContainer2> cardContainers = screen.cardsTable.GetCardLevelContainers();
 					if (cardContainers != null && cardIndex >= 0 && cardIndex < cardContainers.Count)
 					{
 						UICamera.fixedInputHandler = cardContainers[cardIndex].gameObject;

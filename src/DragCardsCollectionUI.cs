@@ -2,12 +2,12 @@ using UnityEngine;
 
 public class DragCardsCollectionUI : MonoBehaviour
 {
-	public CardsCollectionUI cardsCollection;
+	public CardsCollection2UI cardsCollection;
 	public CardsCollection2UI cardsCollection2;
 
 	private UnityEngine.Transform _trans;
 	
-	private CardsCollectionUI _collection;
+	private CardsCollection2UI _collection;
 	private CardsCollection2UI _collection2;
 	private bool _autoFind;
 
@@ -22,7 +22,7 @@ public class DragCardsCollectionUI : MonoBehaviour
 
 	private void FindScrollView()
 	{
-		CardsCollectionUI inTransform = NGUITools.FindInParents<CardsCollectionUI>(_trans);
+		CardsCollection2UI inTransform = NGUITools.FindInParents<CardsCollection2UI>(_trans);
 		if (this.cardsCollection == null)
 		{
 			this.cardsCollection = inTransform;
@@ -64,12 +64,12 @@ public class DragCardsCollectionUI : MonoBehaviour
 			this._collection2 = this.cardsCollection2;
 			this._autoFind = false;
 		}
-		if (this.cardsCollection && base.enabled && NGUITools.GetActive(base.gameObject))
+		if (this.cardsCollection && this.cardsCollection != this.cardsCollection2 && base.enabled && NGUITools.GetActive(base.gameObject))
 		{
 			this.cardsCollection.OnPress(pressed);
 			if (!pressed && this._autoFind)
 			{
-				this.cardsCollection = NGUITools.FindInParents<CardsCollectionUI>(this._trans);
+				this.cardsCollection = NGUITools.FindInParents<CardsCollection2UI>(this._trans);
 				this._collection = this.cardsCollection;
 			}
         }
@@ -86,7 +86,7 @@ public class DragCardsCollectionUI : MonoBehaviour
 
 	private void OnDrag(Vector2 delta)
 	{
-		if (this.cardsCollection && NGUITools.GetActive(this))
+		if (this.cardsCollection && this.cardsCollection != this.cardsCollection2 && NGUITools.GetActive(this))
 		{
 			this.cardsCollection.OnDrag(delta);
 		}

@@ -13,6 +13,7 @@ public class EffectsManager : SingletonOneScene<EffectsManager>
 	
 	public enum UnitType 
 	{
+		None = -1,
 		SpaceMarine,
 		XRaySkull,
 		Necron,		

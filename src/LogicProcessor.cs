@@ -687,7 +687,7 @@ public class LogicProcessor
             var level = GameLogic.Instance().GetLevel();
             foreach (var unit in level.units.Where(u => u.questObjectId == e.questObjectId && !u.IsDead()))
             {
-                unit.Damage(e.value, null);
+                unit.Damage(e.value, null, null);
             }
         });
 
@@ -706,7 +706,7 @@ public class LogicProcessor
             var units = zone.GetUnitsInZone();
             foreach (var unit in units)
             {
-                unit.Damage(e.value, null);
+                unit.Damage(e.value, null, null);
             }
         });
 

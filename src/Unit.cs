@@ -602,7 +602,7 @@ public class Unit : QuestObject, UnitAnimation.IListener, ServerUnit.UnitEventsL
 				time *= 0.2f;
 			}
 
-			_rotator.Prepare(trans, trans.position, rotation, time);
+			_rotator.Prepare(trans, trans.position, rotation, time, false);
 			_isRotate = true;
 		}
 	}

@@ -18,6 +18,7 @@ public abstract class UnitAnimation
         Skyclaw     = 7,
         ChaosSorcerer = 8,
         NecronWarrior = 9,
+        Human = 10,
     }
 
     public enum TurnType
@@ -346,7 +347,7 @@ public abstract class UnitAnimation
             return;
         }
         Unit unit = GetComponent<Unit>();
-        if (unit.deathCard != Card.Type.None)
+        if (unit.deathCard != (int)Card.Type.None)
         {
             SingletonOneScene<GameLogic>.Instance().SendEvent(GameLogic.Events.Death, unit.id);
         }

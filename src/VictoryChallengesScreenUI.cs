@@ -280,7 +280,7 @@ public class VictoryChallengesScreenUI : MonoBehaviour, CardUI.IListener
 		{
 			_rewardCards = null;
 			_randomRewardCards = null;
-			_questEventManager.GetRewardCards(out _rewardCards, out _randomRewardCards);
+			_questEventManager.GetRewardCards(ref _rewardCards, ref _randomRewardCards);
 			
 			_state = VictoryChallengesScreenState.Cards;
 			InitCardsScreen(_rewardCards, false);

@@ -7,6 +7,7 @@ public class Weapon : MonoBehaviour
 	public enum Type
 	{
 		None,
+		None_0 = None,
 		Bolter,
 		Chainsword,
 		HeavyBolter,
@@ -85,6 +86,7 @@ public class Weapon : MonoBehaviour
 	{
 		None,
 		Bolter,
+		Bolter_1 = Bolter,
 		Sword,
 		HeavyBolter,
 		Hammer,
@@ -150,7 +152,8 @@ public class Weapon : MonoBehaviour
 		MultiShot,
 		SingleKick,
 		MultiKick,
-		Flamer
+		Flamer,
+		Melee
 	}
 
 	public enum CameraType

@@ -1747,6 +1747,7 @@ namespace SelroVan
                 int cardId = reader.ReadInt32();
                 if (cardId == 0)
                 {
+                    slot.card = null;
                     continue;
                 }
                 slot.card = CardsDB.Get(cardId);

@@ -99,7 +99,7 @@ namespace SmallScreensUI
             }
             if (ApplicationWrapper.IsSmallScreen && ModifyCardsCollectionUI)
             {
-                CardsCollectionUI cardsCollection = GetComponent<CardsCollectionUI>();
+                CardsCollection2UI cardsCollection = GetComponent<CardsCollection2UI>();
                 if (cardsCollection != null)
                 {
                     cardsCollection.numCol = (int)CardsCollectionDim.x;

@@ -1,18 +1,18 @@
 using System.Collections.Generic;
 using SelroVan.GameData;
 
-public class CardLevelsContainerData
+public class CardLevelsContainerData2
 {
 	public interface IListener
 	{
-		void OnDataChanged(CardLevelsContainerData data);
+		void OnDataChanged(CardLevelsContainerData2 data);
 	}
 
 	private CardData _initialCard;
 
 	private bool _isSpawnCompanion;
 
-	private CardLevelsContainerData.IListener _listener;
+	private CardLevelsContainerData2.IListener _listener;
 
 	private Dictionary<int, int> _cards = new Dictionary<int, int>();
 
@@ -22,7 +22,7 @@ public class CardLevelsContainerData
 
 	private int _maxCardsNumInDeck = -1;
 
-	public CardLevelsContainerData()
+	public CardLevelsContainerData2()
 	{
 	}
 
@@ -53,7 +53,7 @@ public class CardLevelsContainerData
 		this._currentCardsNum = this._initialCardsNum;
 	}
 
-	public void SetListener(CardLevelsContainerData.IListener listener)
+	public void SetListener(CardLevelsContainerData2.IListener listener)
 	{
 		this._listener = listener;
 	}
@@ -121,6 +121,18 @@ public class CardLevelsContainerData
 	public bool Contains(int cardId)
 	{
 		return this._cards.ContainsKey(cardId);
+	}
+
+	// Whether count more copies of the card (fewer when count is negative) fit into the deck being edited;
+	// the copies themselves move with DecreaseCardsNum / IncreaseCardsNum.
+	public bool AddCardToDeck(int cardId, int count)
+	{
+		if (!this.IsDeckEditorMode() || !this.Contains(cardId))
+		{
+			return false;
+		}
+		int cardsInDeck = this.GetCardsInDeck() + count;
+		return cardsInDeck >= 0 && cardsInDeck <= this._maxCardsNumInDeck;
 	}
 
 	public void AddCard(CardData card, int num)

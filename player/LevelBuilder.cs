@@ -1,0 +1,739 @@
+// The builder of a mission level. A level scene held the board of cells, the spawners, the units
+// standing on the board, the cameras, the HUD and the scene's managers; here they are made from the
+// level's export (Resources Export/<scene>, read by the game's own LevelData). Each unit the level
+// spawns gets a blank prefab in Resources (Units/...), as Resources.Load gives it to the spawners.
+// Game types are named, as in SceneBuilder: a type the build lacks is skipped.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class LevelBuilder
+{
+    // the side of a cell in world units
+    private const float CELL_SIZE = 2f;
+    private const int HAND_SIZE = 6;
+    private const int EQUIP_SLOTS = 2;
+    private const string PLAYER_UNITS_PATH = "Units/Player/";
+    // the mission whose tutorial steps the level holds
+    private const int TUTORIAL_MISSION_ID = 1;
+
+    // The scene's managers, each on its own object
+    private static readonly string[] Managers =
+    {
+        "InputManager", "SoundManager", "EffectsManager", "SpawnObjectManager", "WeaponManager", "XRayManager",
+        "MaterialManager", "LightProbesEffectsManager", "AIHasteManager", "QuickTimeEventManager"
+    };
+
+    // The HUD's windows that are closed when the mission starts
+    private static readonly string[] ClosedWindows =
+    {
+        "menuDialog", "settingsMenu", "victoryDialog", "defeatDialog", "useReviveRuneDialog", "endTurnConfirmDialog",
+        "equipConfirmDialog", "dropCardsConfirmDialog", "dropCardsHintDialog", "reloadHintDialog", "equipHintDialog",
+        "waitingOpponentAndTimerDialog", "timerPanel", "bigCardContainer", "bigCardMask", "smallMoveHint", "skullsPanel"
+    };
+
+    // The sound configuration of the sounds the mission plays by name (the clips are blank)
+    private const string SOUNDS = "<sound><ambient path=\"Sounds/ambient\"/><weapons_equip path=\"Sounds/weapons_equip\"/>" +
+                                  "<weapons_reload path=\"Sounds/weapons_reload\"/></sound>";
+
+    // The player's units by their place in the player's spawner (AccountData.PlayerUnits)
+    private static readonly string[] PlayerUnits = { "Hero", "MATE_1", "MATE_2", "MATE_3", "MATE_4", "MATE_5", "MATE_6" };
+
+    private static readonly Assembly Game = Assembly.Load("Game");
+
+    public static void Build(string scene)
+    {
+        CallStatic("GameDataManager", "CheckDataIsLoaded");
+        object level = LoadLevel(scene);
+
+        List<Component> roots = new List<Component>();
+
+        Transform uiRoot = CreateUiRoot();
+        Dictionary<long, Component> cells = CreateCells(level);
+        int cellNumI = level != null ? (int)Get(Get(level, "map"), "cellNumI") : 0;
+        int cellNumJ = level != null ? (int)Get(Get(level, "map"), "cellNumJ") : 0;
+
+        Component cellMap = Add(new GameObject("CellMap"), "CellMap");
+        Set(cellMap, "cellSize", CELL_SIZE);
+        Set(cellMap, "cellNumX", cellNumI);
+        Set(cellMap, "cellNumZ", cellNumJ);
+
+        GameObject owner = new GameObject("GameLogic");
+        Component gameLogic = Add(owner, "GameLogic");
+        Component missionParams = Add(owner, "MissionParams");
+        SetMissionParams(missionParams, scene);
+        roots.Add(gameLogic);
+        roots.Add(missionParams);
+
+        roots.Add(CreateCameras(cellNumI, cellNumJ));
+
+        foreach (string manager in Managers)
+        {
+            Component component = Add(new GameObject(manager), manager);
+            if (component != null)
+            {
+                roots.Add(component);
+            }
+        }
+        SetSounds(roots.Find(root => root != null && root.GetType().Name == "SoundManager"));
+
+        Component gameUi = CreateGameUi(uiRoot);
+        Set(gameLogic, "gameUi", gameUi);
+        roots.Add(gameUi);
+
+        if (level != null)
+        {
+            CreateSpawners(level, cells);
+            CreateLevelUnits(level);
+        }
+
+        Component tutorial = CreateTutorial(scene, uiRoot, gameUi, cells);
+        if (tutorial != null)
+        {
+            roots.Add(tutorial);
+        }
+
+        foreach (Component root in roots)
+        {
+            if (root != null)
+            {
+                SceneBuilder.Wire(root, 0);
+            }
+        }
+
+        foreach (string window in ClosedWindows)
+        {
+            GameObject closed = Get(gameUi, window) as GameObject;
+            if (closed != null)
+            {
+                closed.SetActive(false);
+            }
+        }
+    }
+
+    // The level's ambient music and the sound configuration
+    private static void SetSounds(Component soundManager)
+    {
+        Type ambientType = Game.GetType("SoundManager+AmbientMusic");
+        if (soundManager == null || ambientType == null)
+        {
+            return;
+        }
+
+        object ambient = Activator.CreateInstance(ambientType);
+        Set(ambient, "type", Get(soundManager, "locationType"));
+        Set(ambient, "soundId", "ambient");
+        Array ambientMusic = Array.CreateInstance(ambientType, 1);
+        ambientMusic.SetValue(ambient, 0);
+        Set(soundManager, "ambientMusic", ambientMusic);
+
+        TextAsset config = Resources.Load<TextAsset>("SoundConfig");
+        if (config == null)
+        {
+            config = (TextAsset)Activator.CreateInstance(typeof(TextAsset), BindingFlags.Instance | BindingFlags.NonPublic, null,
+                new object[] { System.Text.Encoding.UTF8.GetBytes(SOUNDS) }, null);
+        }
+        Set(soundManager, "m_SoundConfig", config);
+    }
+
+    // The level as the game reads it; null when the scene has no export
+    private static object LoadLevel(string scene)
+    {
+        TextAsset export = Resources.Load<TextAsset>("Export/" + scene);
+        Type levelType = Game.GetType("SelroVan.GameData.LevelData");
+        if (export == null || levelType == null)
+        {
+            Debug.LogError("LevelBuilder: no export of level " + scene);
+            return null;
+        }
+
+        object level = Activator.CreateInstance(levelType, false, null);
+        using (MemoryStream stream = new MemoryStream(export.bytes, false))
+        {
+            levelType.GetMethod("Load").Invoke(level, new object[] { stream });
+        }
+        return level;
+    }
+
+    private static Transform CreateUiRoot()
+    {
+        GameObject ui = new GameObject("UI Root");
+        ui.AddComponent<UIRoot>();
+        GameObject camera = new GameObject("UICamera");
+        camera.transform.parent = ui.transform;
+        camera.AddComponent<Camera>();
+        camera.AddComponent<UICamera>();
+        return ui.transform;
+    }
+
+    // The cells of the board, each at its place (the centre of its square), keyed by i and j
+    private static Dictionary<long, Component> CreateCells(object level)
+    {
+        Dictionary<long, Component> cells = new Dictionary<long, Component>();
+        if (level == null)
+        {
+            return cells;
+        }
+
+        object map = Get(level, "map");
+        int cellNumI = (int)Get(map, "cellNumI");
+        int cellNumJ = (int)Get(map, "cellNumJ");
+        MethodInfo getCellData = map.GetType().GetMethod("GetCellData");
+        GameObject board = new GameObject("Board");
+        int cellLayer = LayerMask.NameToLayer("Cell");
+
+        for (int i = 0; i < cellNumI; i++)
+        {
+            for (int j = 0; j < cellNumJ; j++)
+            {
+                if (getCellData.Invoke(map, new object[] { i, j }) == null)
+                {
+                    continue;
+                }
+
+                GameObject go = new GameObject("Cell_" + i + "_" + j);
+                go.transform.parent = board.transform;
+                go.transform.position = CellPosition(i, j);
+                if (cellLayer >= 0)
+                {
+                    go.layer = cellLayer;
+                }
+                go.AddComponent<MeshRenderer>();
+                go.AddComponent<BoxCollider>().size = new Vector3(CELL_SIZE, 0.1f, CELL_SIZE);
+
+                Component cell = Add(go, "Cell");
+                Set(cell, "position", go.transform.position);
+                Set(cell, "size", CELL_SIZE);
+                Set(cell, "i", i);
+                Set(cell, "j", j);
+                FieldInfo neighbours = cell.GetType().GetField("neighbours");
+                neighbours.SetValue(cell, Activator.CreateInstance(neighbours.FieldType));
+                cells[Key(i, j)] = cell;
+            }
+        }
+
+        foreach (KeyValuePair<long, Component> pair in cells)
+        {
+            int i = (int)Get(pair.Value, "i");
+            int j = (int)Get(pair.Value, "j");
+            foreach (long neighbour in new[] { Key(i + 1, j), Key(i - 1, j), Key(i, j + 1), Key(i, j - 1) })
+            {
+                Component other;
+                if (cells.TryGetValue(neighbour, out other))
+                {
+                    Call(pair.Value, "AddNeighbour", other);
+                }
+            }
+        }
+        return cells;
+    }
+
+    // The board's camera: the rig CameraMovement moves and turns, the main camera looking down at it
+    // from behind, and the cinematic camera of the attacks
+    private static Component CreateCameras(int cellNumI, int cellNumJ)
+    {
+        GameObject rig = new GameObject("CameraRig");
+        rig.transform.position = new Vector3(cellNumI * CELL_SIZE / 2f, 0f, cellNumJ * CELL_SIZE / 4f);
+
+        GameObject main = new GameObject("MainCamera");
+        main.tag = "MainCamera";
+        main.transform.parent = rig.transform;
+        main.transform.localPosition = new Vector3(0f, 14f, -10f);
+        Camera camera = main.AddComponent<Camera>();
+        main.transform.LookAt(rig.transform);
+
+        GameObject bounds = new GameObject("CameraBounds");
+        bounds.transform.position = rig.transform.position;
+        bounds.AddComponent<MeshRenderer>();
+
+        Component movement = Add(rig, "CameraMovement");
+        Set(movement, "mainCamera", camera);
+        Set(movement, "rootTransform", rig.transform);
+        Set(movement, "boundingBox", bounds);
+
+        GameObject cinematic = new GameObject("CinematicCamera");
+        Animator animator = cinematic.AddComponent<Animator>();
+        Component mecanim = Add(cinematic, "CameraMecanimMovement");
+        Set(mecanim, "animator", animator);
+        return movement;
+    }
+
+    private static void SetMissionParams(Component missionParams, string scene)
+    {
+        object mission = FindMission(scene);
+        if (missionParams == null || mission == null)
+        {
+            return;
+        }
+
+        Set(missionParams, "sceneIdReadOnly", Get(mission, "id"));
+        Set(missionParams, "noMates", Get(mission, "noMates"));
+        Set(missionParams, "minCreepsLevel", Get(mission, "minCreepsLevel"));
+        Set(missionParams, "maxCreepsLevel", Get(mission, "maxCreepsLevel"));
+        FieldInfo forcedMate = missionParams.GetType().GetField("forcedMateId");
+        forcedMate.SetValue(missionParams, Enum.ToObject(forcedMate.FieldType, (int)Get(mission, "forcedMateId")));
+    }
+
+    private static object FindMission(string scene)
+    {
+        Type missions = Game.GetType("SelroVan.GameData.MissionsDB");
+        MethodInfo iterator = missions != null ? missions.GetMethod("Iterator", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy) : null;
+        if (iterator == null)
+        {
+            return null;
+        }
+        foreach (object mission in (IEnumerable)iterator.Invoke(null, null))
+        {
+            if ((string)Get(mission, "sceneName") == scene)
+            {
+                return mission;
+            }
+        }
+        return null;
+    }
+
+    // The HUD: its dialogs have the buttons GameUI finds by name, its hand cards know the HUD, its
+    // equipment slots and target icons send their taps to it
+    private static Component CreateGameUi(Transform uiRoot)
+    {
+        GameObject go = new GameObject("GameUI");
+        go.transform.parent = uiRoot;
+        Component gameUi = Add(go, "GameUI");
+        if (gameUi == null)
+        {
+            return null;
+        }
+
+        Set(gameUi, "victoryDialog", Dialog(go.transform, "victoryDialog", "OkButton", "RestartButton"));
+        Set(gameUi, "menuDialog", Dialog(go.transform, "menuDialog", "ButtonLobby", "ButtonRestart"));
+
+        // the victory screen is closed, with one skull its experience row is made of
+        GameObject victory = Child(go.transform, "victoryChallengeScreen");
+        victory.SetActive(false);
+        Component victoryScreen = Add(victory, "VictoryChallengesScreenUI");
+        Set(victoryScreen, "xpSkulls", new[] { Child(victory.transform, "xpSkull") });
+        SceneBuilder.Wire(victoryScreen, 1);
+        Set(gameUi, "victoryChallengeScreen", victoryScreen);
+
+        GameObject container = Child(go.transform, "SmallCardContainer");
+        Component smallCard = Add(container, "SmallCardContainer");
+        Set(smallCard, "gameUI", gameUi);
+        SceneBuilder.Wire(smallCard, 1);
+        Set(gameUi, "smallCardContainerPrefab", smallCard);
+
+        Array equipSlots = Buttons(go.transform, gameUi, "EquipSlotUI", "EquipSlot", EQUIP_SLOTS, "OnEquipSlotClick", true);
+        for (int index = 0; index < equipSlots.Length; index++)
+        {
+            Component slot = (Component)equipSlots.GetValue(index);
+            Set(slot, "neighborSlot", equipSlots.GetValue(equipSlots.Length - 1 - index));
+            SceneBuilder.Wire(slot, 1);
+            FillObjects(slot, slot.transform);
+        }
+        Set(gameUi, "equipSlots", equipSlots);
+        Set(gameUi, "targetsIcons", Buttons(go.transform, gameUi, "TargetSelectionUI", "Target", HAND_SIZE, "OnTargetClick", false));
+        return gameUi;
+    }
+
+    private static GameObject Dialog(Transform parent, string name, params string[] buttons)
+    {
+        GameObject dialog = Child(parent, name);
+        foreach (string button in buttons)
+        {
+            Child(dialog.transform, button);
+        }
+        return dialog;
+    }
+
+    // Components named <prefix><index>, each with a UIButtonMessage sending its object to the HUD
+    private static Array Buttons(Transform parent, Component gameUi, string typeName, string prefix, int count, string function, bool indexed)
+    {
+        Type type = Game.GetType(typeName);
+        Array buttons = Array.CreateInstance(type, count);
+        for (int index = 0; index < count; index++)
+        {
+            GameObject go = Child(parent, prefix + index);
+            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+            message.target = gameUi.gameObject;
+            message.functionName = function;
+
+            Component button = go.AddComponent(type);
+            if (indexed)
+            {
+                Set(button, "index", index);
+            }
+            else
+            {
+                SceneBuilder.Wire(button, 1);
+            }
+            buttons.SetValue(button, index);
+        }
+        return buttons;
+    }
+
+    // A spawner for each of the level's, on its cells; a player's spawner has a unit for each of the
+    // player's units, the others one for each unit they spawn
+    private static void CreateSpawners(object level, Dictionary<long, Component> cells)
+    {
+        Type spawnCellType = Game.GetType("Spawner+SpawnCell");
+        Type spawnUnitType = Game.GetType("Spawner+SpawnUnit");
+        if (spawnCellType == null || spawnUnitType == null)
+        {
+            return;
+        }
+
+        foreach (object data in (IEnumerable)Get(level, "spawners"))
+        {
+            bool isPlayerSpawn = (bool)Get(data, "isPlayerSpawn");
+            int questObjectId = (int)Get(data, "questObjectId");
+            IList dataCells = (IList)Get(data, "cells");
+
+            GameObject go = new GameObject("Spawner_" + questObjectId);
+            if (dataCells.Count > 0)
+            {
+                go.transform.position = CellPosition((int)Get(dataCells[0], "i"), (int)Get(dataCells[0], "j"));
+            }
+            Component spawner = Add(go, isPlayerSpawn ? "PlayerSpawner" : "Spawner");
+            Set(spawner, "questObjectId", questObjectId);
+            Set(spawner, "spawnOnStart", Get(data, "spawnOnStart"));
+
+            Array spawnCells = Array.CreateInstance(spawnCellType, dataCells.Count);
+            for (int k = 0; k < dataCells.Count; k++)
+            {
+                object spawnCell = Activator.CreateInstance(spawnCellType);
+                Component cell;
+                cells.TryGetValue(Key((int)Get(dataCells[k], "i"), (int)Get(dataCells[k], "j")), out cell);
+                Set(spawnCell, "cell", cell);
+                spawnCells.SetValue(spawnCell, k);
+            }
+            Set(spawner, "spawnCells", spawnCells);
+
+            List<string> paths = new List<string>();
+            if (isPlayerSpawn)
+            {
+                foreach (string playerUnit in PlayerUnits)
+                {
+                    paths.Add(PLAYER_UNITS_PATH + playerUnit);
+                    PrepareUnitPrefab(PLAYER_UNITS_PATH + playerUnit, 0);
+                }
+            }
+            else
+            {
+                foreach (int unitDataId in (IEnumerable<int>)Get(data, "units"))
+                {
+                    paths.Add(UnitPath(unitDataId));
+                    PrepareUnitPrefab(UnitPath(unitDataId), unitDataId);
+                }
+            }
+
+            Array spawnUnits = Array.CreateInstance(spawnUnitType, paths.Count);
+            for (int k = 0; k < paths.Count; k++)
+            {
+                object spawnUnit = Activator.CreateInstance(spawnUnitType);
+                Set(spawnUnit, "path", paths[k]);
+                spawnUnits.SetValue(spawnUnit, k);
+            }
+            Set(spawner, "spawnUnits", spawnUnits);
+        }
+    }
+
+    // The units on the board when the level starts stand on their cells; each kind has its prefab
+    // too, for a resumed game and for the units cards make
+    private static void CreateLevelUnits(object level)
+    {
+        foreach (object unit in (IEnumerable)Get(level, "units"))
+        {
+            object cell = Call(unit, "GetCell");
+            int dataId = (int)Get(unit, "dataId");
+            PrepareUnitPrefab(UnitPath(dataId), dataId);
+            if (cell == null)
+            {
+                continue;
+            }
+
+            GameObject go = new GameObject("Unit_" + Get(unit, "id"));
+            go.transform.position = CellPosition((int)Get(cell, "i"), (int)Get(cell, "j"));
+            ComposeUnit(go, dataId);
+        }
+    }
+
+    private static string UnitPath(int unitDataId)
+    {
+        MethodInfo path = Game.GetType("Spawner").GetMethod("GetUnitPath");
+        return (string)path.Invoke(null, new object[] { unitDataId });
+    }
+
+    // The prefab Resources keeps at that path, made a unit once
+    private static void PrepareUnitPrefab(string path, int unitDataId)
+    {
+        GameObject prefab = Resources.Load<GameObject>(path);
+        Type unitType = Game.GetType("Unit");
+        if (prefab != null && unitType != null && prefab.GetComponent(unitType) == null)
+        {
+            ComposeUnit(prefab, unitDataId);
+        }
+    }
+
+    // A blank unit: its body has no model, so the animator animates the unit's own object. Its lists
+    // are empty and what it would show (a highlight, a stats panel, weapon bones) it has not.
+    private static void ComposeUnit(GameObject go, int unitDataId)
+    {
+        Component unitParams = Add(go, "UnitParams");
+        if (unitParams != null)
+        {
+            FieldInfo dataId = unitParams.GetType().GetField("dataId");
+            dataId.SetValue(unitParams, Enum.ToObject(dataId.FieldType, unitDataId));
+        }
+        Add(go, "Health");
+        Add(go, "DamageTextSpawner");
+        Add(go, "WeaponHolder");
+        Add(go, "UnitHUD");
+        go.AddComponent<Animator>();
+        Component animation = Add(go, "UnitMecanimAnimation");
+        Set(animation, "mesh", go);
+        Add(go, "Unit");
+
+        foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
+        {
+            FillEmpty(component);
+        }
+    }
+
+    // The component's lists, arrays and texts the scene left empty
+    private static void FillEmpty(object target)
+    {
+        foreach (FieldInfo field in SerializedFields(target))
+        {
+            if (field.GetValue(target) != null)
+            {
+                continue;
+            }
+            Type type = field.FieldType;
+            if (type.IsArray)
+            {
+                field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+            }
+            else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                field.SetValue(target, Activator.CreateInstance(type));
+            }
+            else if (type == typeof(string))
+            {
+                field.SetValue(target, "");
+            }
+        }
+    }
+
+    // The serialized plain objects of a component (a slot's visuals...): each gets an object under the
+    // parent as its root, with what it refers to under that root
+    private static void FillObjects(object target, Transform parent)
+    {
+        foreach (FieldInfo field in SerializedFields(target))
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(target) != null || !type.IsClass || typeof(UnityEngine.Object).IsAssignableFrom(type) ||
+                !type.IsDefined(typeof(SerializableAttribute), false) || type == typeof(string) || type.IsArray || type.IsGenericType)
+            {
+                continue;
+            }
+
+            object value = Activator.CreateInstance(type);
+            GameObject root = Child(parent, field.Name);
+            foreach (FieldInfo member in SerializedFields(value))
+            {
+                if (member.FieldType == typeof(GameObject))
+                {
+                    member.SetValue(value, member.Name == "root" ? root : Child(root.transform, member.Name));
+                }
+                else if (typeof(Component).IsAssignableFrom(member.FieldType) && !member.FieldType.IsAbstract)
+                {
+                    Component component = Child(root.transform, member.Name).AddComponent(member.FieldType);
+                    SceneBuilder.Wire(component, 2);
+                    member.SetValue(value, component);
+                }
+            }
+            FillEmpty(value);
+            field.SetValue(target, value);
+        }
+    }
+
+    private static IEnumerable<FieldInfo> SerializedFields(object target)
+    {
+        for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
+                {
+                    continue;
+                }
+                if (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                {
+                    yield return field;
+                }
+            }
+        }
+    }
+
+    // The steps of the first mission's tutorial: the intro messages, then a move to the cell ahead of
+    // the hero, then the end of the turn
+    private static Component CreateTutorial(string scene, Transform uiRoot, Component gameUi, Dictionary<long, Component> cells)
+    {
+        object mission = FindMission(scene);
+        Type sequenceType = Game.GetType("TutorialManager+TutorialSequence");
+        if (mission == null || (int)Get(mission, "id") != TUTORIAL_MISSION_ID || sequenceType == null || gameUi == null)
+        {
+            return null;
+        }
+
+        GameObject go = new GameObject("TutorialManager");
+        go.transform.parent = uiRoot;
+        Component manager = Add(go, "TutorialManager");
+
+        Component intro = Step(go, "TapToContinueTutorial", "tutorial_intro", 2);
+        Component chooseCard = Step(go, "ChooseCardTutorial", "tutorial_choose_card", 1);
+        Set(chooseCard, "cardIndex", 0);
+        Component chooseMove = Step(go, "ChooseCardActionTutorial", "tutorial_choose_move", 1);
+        Component move = Step(go, "MoveTutorial", "tutorial_move", 3);
+        Component endTurn = Step(go, "PressButtonTutorial", "tutorial_end_turn", 1);
+        Set(endTurn, "button", Get(gameUi, "endTurnButton") ?? Child(gameUi.transform, "endTurnButton"));
+        Set(endTurn, "isEndTurnConfirmation", false);
+
+        // the hero comes on the first cell of the player's spawner, facing up (+j)
+        Component heroCell = FindPlayerSpawnCell(cells);
+        if (heroCell != null)
+        {
+            int i = (int)Get(heroCell, "i");
+            int j = (int)Get(heroCell, "j");
+            Component target;
+            Component direction;
+            if (cells.TryGetValue(Key(i, j + 1), out target) && cells.TryGetValue(Key(i, j + 2), out direction))
+            {
+                Set(move, "fixedCell", target);
+                Set(move, "fixedDirectionCell", direction);
+            }
+        }
+
+        object sequence = Activator.CreateInstance(sequenceType);
+        IList steps = (IList)Get(sequence, "tutorials");
+        foreach (Component step in new[] { intro, chooseCard, chooseMove, move, endTurn })
+        {
+            if (step != null)
+            {
+                steps.Add(step);
+            }
+        }
+        IList sequences = (IList)Get(manager, "tutorialSequences");
+        sequences.Add(sequence);
+        return manager;
+    }
+
+    private static Component FindPlayerSpawnCell(Dictionary<long, Component> cells)
+    {
+        Type playerSpawner = Game.GetType("PlayerSpawner");
+        foreach (GameObject go in EngineHost.SceneObjects())
+        {
+            Component spawner = playerSpawner != null ? go.GetComponent(playerSpawner) : null;
+            Array spawnCells = spawner != null ? (Array)Get(spawner, "spawnCells") : null;
+            if (spawnCells != null && spawnCells.Length > 0)
+            {
+                return (Component)Get(spawnCells.GetValue(0), "cell");
+            }
+        }
+        return null;
+    }
+
+    // A step of the tutorial that runs while the player's last mission is this one, with its messages
+    // keyed <text>_<n>_header and <text>_<n>_text
+    private static Component Step(GameObject manager, string typeName, string text, int messages)
+    {
+        Component step = Add(manager, typeName);
+        Type messageType = Game.GetType("AbstractTutorial+Message");
+        if (step == null || messageType == null)
+        {
+            return step;
+        }
+
+        Set(step, "lastMissionId", TUTORIAL_MISSION_ID);
+        IList list = (IList)Get(step, "messages");
+        for (int n = 0; n < messages; n++)
+        {
+            object message = Activator.CreateInstance(messageType);
+            Set(message, "headerKey", text + "_" + n + "_header");
+            Set(message, "textKey", text + "_" + n + "_text");
+            list.Add(message);
+        }
+        return step;
+    }
+
+    private static Vector3 CellPosition(int i, int j)
+    {
+        return new Vector3((i + 0.5f) * CELL_SIZE, 0f, (j + 0.5f) * CELL_SIZE);
+    }
+
+    private static long Key(int i, int j)
+    {
+        return ((long)i << 32) | (uint)j;
+    }
+
+    private static GameObject Child(Transform parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent;
+        return go;
+    }
+
+    private static Component Add(GameObject go, string typeName)
+    {
+        Type type = Game.GetType(typeName);
+        return type == null ? null : go.AddComponent(type);
+    }
+
+    private static object Get(object target, string name)
+    {
+        if (target == null)
+        {
+            return null;
+        }
+        Type type = target.GetType();
+        FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (field != null)
+        {
+            return field.GetValue(target);
+        }
+        PropertyInfo property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        return property != null ? property.GetValue(target) : null;
+    }
+
+    private static void Set(object target, string name, object value)
+    {
+        if (target == null)
+        {
+            return;
+        }
+        FieldInfo field = target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (field != null)
+        {
+            field.SetValue(target, value);
+        }
+    }
+
+    private static object Call(object target, string method, params object[] args)
+    {
+        MethodInfo info = target.GetType().GetMethods().FirstOrDefault(m => m.Name == method && m.GetParameters().Length == args.Length);
+        return info != null ? info.Invoke(target, args) : null;
+    }
+
+    private static void CallStatic(string typeName, string method)
+    {
+        Type type = Game.GetType(typeName);
+        MethodInfo info = type != null ? type.GetMethod(method, BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null) : null;
+        if (info != null)
+        {
+            info.Invoke(null, null);
+        }
+    }
+}

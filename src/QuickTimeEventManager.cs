@@ -1,0 +1,121 @@
+using UnityEngine;
+
+// The rage attack's quick-time event: the game slows down and the player taps as fast as he can
+// (QuickTimeEventUI); the percent he reaches goes to the listener, the logic of the attack.
+// An enemy's rage attack replayed from the server shows the slow motion only.
+public class QuickTimeEventManager : SingletonOneScene<QuickTimeEventManager>
+{
+	public interface IListener
+	{
+		void OnQuickTimeEventEnd(float finalPercent);
+	}
+
+	public QuickTimeEventUI quickTimeEventUI;
+	// the screen effects on while the event runs
+	public GameObject[] screenEffects = new GameObject[0];
+	public float duration = 3f;
+	public float maxPercent = 200f;
+	public float slowMotionTimeScale = 0.2f;
+	public int[] clicksPerSector = new int[0];
+
+	private IListener _listener;
+	private bool _fromServerEvent;
+	private bool _isSlowMotion;
+	private float _savedTimeScale = 1f;
+
+	private void Start()
+	{
+		if (quickTimeEventUI != null && clicksPerSector != null && clicksPerSector.Length > 0)
+		{
+			quickTimeEventUI.SetClicksPerSector(clicksPerSector);
+		}
+		SetScreenEffectsVisible(false);
+	}
+
+	public void SetListener(IListener listener)
+	{
+		_listener = listener;
+	}
+
+	public void StartQte(float increaseDurationPercent, bool fromServerEvent)
+	{
+		_fromServerEvent = fromServerEvent;
+		SetScreenEffectsVisible(true);
+
+		if (fromServerEvent)
+		{
+			return;
+		}
+
+		StartSlowMotion();
+		if (quickTimeEventUI == null)
+		{
+			OnQuickTimeEventEnd(0f);
+			return;
+		}
+		quickTimeEventUI.Prepare(maxPercent, duration * (1f + increaseDurationPercent / 100f));
+	}
+
+	// The time of the event is over: the percent reached, 0 to 100
+	public void OnQuickTimeEventEnd(float percent)
+	{
+		if (_fromServerEvent || _listener == null)
+		{
+			return;
+		}
+		_listener.OnQuickTimeEventEnd(percent);
+	}
+
+	// The attack goes on: the event's window goes away and the time runs as before
+	public void Unpause()
+	{
+		if (quickTimeEventUI != null && !_fromServerEvent)
+		{
+			quickTimeEventUI.Unpause();
+		}
+		StopSlowMotion();
+	}
+
+	// After the attack's camera track; an x-ray shot has ended its own effect by then
+	public void RestoreScreenEffects(bool needXRay)
+	{
+		StopSlowMotion();
+		SetScreenEffectsVisible(false);
+	}
+
+	private void StartSlowMotion()
+	{
+		if (_isSlowMotion)
+		{
+			return;
+		}
+		_isSlowMotion = true;
+		_savedTimeScale = Time.timeScale;
+		Time.timeScale = slowMotionTimeScale;
+	}
+
+	private void StopSlowMotion()
+	{
+		if (!_isSlowMotion)
+		{
+			return;
+		}
+		_isSlowMotion = false;
+		Time.timeScale = _savedTimeScale;
+	}
+
+	private void SetScreenEffectsVisible(bool visible)
+	{
+		if (screenEffects == null)
+		{
+			return;
+		}
+		foreach (GameObject effect in screenEffects)
+		{
+			if (effect != null)
+			{
+				effect.SetActive(visible);
+			}
+		}
+	}
+}
