@@ -308,6 +308,12 @@ public static class LevelBuilder
             return null;
         }
 
+        // the card in use says what it is used for: a text of the key's family by the use (move, use, equip, reload)
+        GameObject useType = Child(go.transform, "currentUseCardType");
+        useType.AddComponent<UILocalize>().key = "label_card_use_0";
+        Set(gameUi, "currentUseCardType", useType.AddComponent<UILabel>());
+
+        Set(gameUi, "messageBox", CreateMessageBox(go.transform));
         Set(gameUi, "victoryDialog", Dialog(go.transform, "victoryDialog", "OkButton", "RestartButton"));
         Set(gameUi, "menuDialog", Dialog(go.transform, "menuDialog", "ButtonLobby", "ButtonRestart"));
 
@@ -336,6 +342,28 @@ public static class LevelBuilder
         Set(gameUi, "equipSlots", equipSlots);
         Set(gameUi, "targetsIcons", Buttons(go.transform, gameUi, "TargetSelectionUI", "Target", HAND_SIZE, "OnTargetClick", false));
         return gameUi;
+    }
+
+    // The message box the HUD makes its own of: its buttons tell it which was pressed
+    private static Component CreateMessageBox(Transform parent)
+    {
+        GameObject go = Child(parent, "messageBox");
+        Component messageBox = Add(go, "MessageBox");
+        if (messageBox == null)
+        {
+            return null;
+        }
+
+        foreach (string name in new[] { "leftButton", "middleButton", "rightButton" })
+        {
+            Component button = Add(Child(go.transform, name), "ButtonReference");
+            Set(button, "target", go);
+            Set(button, "targetFunction", "OnButtonClick");
+            SceneBuilder.Wire(button, 2);
+            Set(messageBox, name, button);
+        }
+        SceneBuilder.Wire(messageBox, 1);
+        return messageBox;
     }
 
     private static GameObject Dialog(Transform parent, string name, params string[] buttons)

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using ExitGames.Client.Photon;
 using UnityEngine;
 
 public static class Program
@@ -15,12 +16,14 @@ public static class Program
     {
         string save = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".selrovan");
         string scene = FIRST_SCENE;
+        bool online = args.Contains("--online");
+        args = args.Where(arg => arg != "--online").ToArray();
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             if (args[i] == "--save") save = args[i + 1];
             else if (args[i] == "--scene") scene = args[i + 1];
         }
-        Start(save, scene);
+        Start(save, scene, online);
         string line;
         while (!EngineHost.QuitRequested && (line = Console.In.ReadLine()) != null)
         {
@@ -30,12 +33,24 @@ public static class Program
         return 0;
     }
 
-    public static void Start(string saveFolder, string scene)
+    // Online, the game-server stand-in is attached to the Photon peer in process and the game starts at the
+    // ConnectionScene, which connects to the server address of the setting; offline that setting is cleared.
+    public static void Start(string saveFolder, string scene, bool online = false)
     {
         EngineHost.Reset();
         EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
         EngineHost.PersistentDataPath = saveFolder;
         EngineHost.SceneBuilder = SceneBuilder.Build;
+        if (online)
+        {
+            PhotonPeer.Server = new GameServer();
+            PlayerPrefs.SetString(ConnectionLogic.SERVER_ADDRESS_KEY, ConnectionLogic.DEFAULT_SERVER_ADDRESS);
+            scene = "ConnectionScene";
+        }
+        else
+        {
+            PlayerPrefs.SetString(ConnectionLogic.SERVER_ADDRESS_KEY, "");
+        }
         Application.LoadLevel(scene);
         RunFrames(2);
     }

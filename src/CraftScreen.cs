@@ -114,7 +114,6 @@ public class CraftScreen : SwitchableScreen
 
     private void PerformCraft(int[] price)
     {
-        MessageBox.HideMessage();
         ServerRequest.account.ChargeCash(price);
         Utils.SaveAccount();
 

@@ -18,12 +18,13 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
 
     // shown when no screen is open
     public GameObject mainScreen;
+    // the main screen's Play: the missions map or PvP
+    public GameObject playDialog;
     public UILabel statusLabel;
 
     public MessageBox messageBox;
     public ProgressDialogUI progressDialog;
     public SettingsUI settings;
-    public RewardsScreenUI rewardsScreen;
 
     public MissionsMapScreenUI screenMissions;
     public MissionConfigScreenUI screenMissionConfig;
@@ -64,10 +65,11 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         ProgressDialogUI.SetInstance(progressDialog);
         UIUtils.SetActive(messageBox != null ? messageBox.gameObject : null, false);
         UIUtils.SetActive(settings != null ? settings.gameObject : null, false);
-        if (rewardsScreen != null && RewardsScreenUI.Instance() == rewardsScreen)
+        UIUtils.SetActive(playDialog, false);
+        // the shared rewards screen is looked up while it is still shown, then hidden until there is something to show
+        if (RewardsScreenUI.Instance() != null)
         {
-            // shown over the lobby when there is something to show
-            UIUtils.SetActive(rewardsScreen.gameObject, false);
+            UIUtils.SetActive(RewardsScreenUI.Instance().gameObject, false);
         }
 
         if (_loadingScreen != null)
@@ -135,13 +137,21 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
 
     #region main screen buttons
 
+    public void OnPlayClick()
+    {
+        UIUtils.SetActive(playDialog, true);
+        SingletonCrossScene<HardwareButtonController>.Instance().Subscribe(playDialog);
+    }
+
     public void OnMissionsClick()
     {
+        UIUtils.SetActive(playDialog, false);
         SwitchableScreen.ActivateScreen(screenMissions);
     }
 
     public void OnPvpClick()
     {
+        UIUtils.SetActive(playDialog, false);
         screenMissionConfig.Setup(MissionConfigScreenUI.PVP_MISSION_ID);
         SwitchableScreen.ActivateScreen(screenMissionConfig);
     }

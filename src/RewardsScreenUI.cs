@@ -37,6 +37,14 @@ public class RewardsScreenUI : SingletonOneScene<RewardsScreenUI>
     {
         UIUtils.SetActive(gameObject, true);
 
+        int cardsCount = reward != null && reward.cards != null ? reward.cards.Length : 0;
+        if (titleLabel != null)
+        {
+            titleLabel.text = cardsCount > 0
+                ? LocalizationUtils.LocalizeText("popup_receive_reward_cards", cardsCount)
+                : LocalizationUtils.LocalizeText("popup_receive_reward");
+        }
+
         int itemsCount = 0;
         if (reward != null && reward.cash != null)
         {
@@ -48,13 +56,11 @@ public class RewardsScreenUI : SingletonOneScene<RewardsScreenUI>
                 }
             }
         }
-        int cardsCount = 0;
         if (reward != null && reward.cards != null)
         {
             foreach (int cardId in reward.cards)
             {
                 GetItem(itemsCount++).SetupByReward(cardId, RewardType.SpecificCard);
-                cardsCount++;
             }
         }
         for (int i = 0; i < _items.Count; i++)
@@ -64,13 +70,6 @@ public class RewardsScreenUI : SingletonOneScene<RewardsScreenUI>
         if (rewardsGrid != null)
         {
             rewardsGrid.repositionNow = true;
-        }
-
-        if (titleLabel != null)
-        {
-            titleLabel.text = cardsCount > 0
-                ? LocalizationUtils.LocalizeText("popup_receive_reward_cards", cardsCount)
-                : LocalizationUtils.LocalizeText("popup_receive_reward");
         }
 
         SingletonCrossScene<HardwareButtonController>.Instance().Subscribe(Close);

@@ -325,6 +325,53 @@ public class RulesTests : GameTest, IDisposable
         Assert.Equal(7, replica.FindUnit(3).health);
     }
 
+    [Fact]
+    public void DisassemblingAndEvolvingKeepEveryDeckPlayable()
+    {
+        AccountData account = ServerRequest.account;
+        int size = GameParameters.minDeckSize;
+        AccountUtils.AddAccountCard(account, RulesData.LESSER, 3);
+        AccountUtils.AddAccountCard(account, RulesData.MOVE, size);
+        AccountUtils.ModifyDeck(account, AccountData.ArmorType.Terminator,
+            new Dictionary<int, int> {{RulesData.LESSER, 2}, {RulesData.MOVE, size - 2}}); // just the minimal size
+
+        Assert.True(AccountUtils.CanDisassembleCard(account, RulesData.LESSER, 1)); // the spare copy
+        Assert.False(AccountUtils.CanDisassembleCard(account, RulesData.LESSER, 2)); // the deck would fall short
+        Assert.False(AccountUtils.CanDisassembleCard(account, RulesData.GREATER, 1)); // none owned
+        int[] reward = OperationsCalculator.GetDisassembleReward(RulesData.LESSER, 1);
+        Assert.True(OperationsCalculator.GetParts(reward) > 0);
+        Assert.Equal(reward.Select(value => 2 * value), OperationsCalculator.GetDisassembleReward(RulesData.LESSER, 2));
+
+        // two copies evolve into the greater card, which takes the place of the copy the deck loses
+        Assert.True(AccountUtils.CanUpgradeCard(account, RulesData.LESSER, 1));
+        Assert.False(AccountUtils.CanUpgradeCard(account, RulesData.LESSER, 2));
+        AccountUtils.UpgradeCard2(account, RulesData.LESSER, 1);
+        AccountData.AccountDeck deck = account.GetDeck(AccountData.ArmorType.Terminator);
+        Assert.Equal(new[] {1, 1}, new[] {account.GetCardsCount(RulesData.LESSER), account.GetCardsCount(RulesData.GREATER)});
+        Assert.Equal(new[] {1, 1}, new[] {deck.GetCount(RulesData.LESSER), deck.GetCount(RulesData.GREATER)});
+        Assert.Equal(size, deck.GetSize());
+    }
+
+    [Fact]
+    public void CraftIsRefusedWhenThePartsAreShort()
+    {
+        ServerRequest.account = null;
+        StartGame("Lobby");
+        Run("frames 3");
+        AccountData account = ServerRequest.account;
+        account.cash[1] = GameParameters.craft1Cost - 1;
+        int[] cash = (int[]) account.cash.Clone();
+        int cards = account.cardsOwned.Values.Sum(card => card.count);
+
+        Run("send LobbyUI OnCraftClick");
+        Run("send CraftScreen OnCraftClick");
+        Run("frames 5");
+
+        Assert.Equal(cash, ServerRequest.account.cash);
+        Assert.Equal(cards, ServerRequest.account.cardsOwned.Values.Sum(card => card.count));
+        Assert.NotEqual("screenRewards", SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
+    }
+
     // A human player's side of the match: LocalUser, keeping the events it is sent
     private class RecordingUser : LocalUser
     {
@@ -404,7 +451,7 @@ public class RulesTests : GameTest, IDisposable
     private static class RulesData
     {
         public const int HERO = 9101, GRUNT = 9102, SENTRY = 9103, TROOPER = 9104;
-        public const int SHOT = 9201, MOVE = 9202, OVERWATCH_GUN = 9203, BLAST = 9204, MOVE_B = 9205, DISARM = 9206;
+        public const int SHOT = 9201, MOVE = 9202, OVERWATCH_GUN = 9203, BLAST = 9204, MOVE_B = 9205, DISARM = 9206, LESSER = 9207, GREATER = 9208;
         public const int HERO_DECK = 9301, ENEMY_DECK = 9302;
         public const int CHALLENGE = 9501;
         public const string REWARD = "rules_win";
@@ -421,7 +468,9 @@ public class RulesTests : GameTest, IDisposable
                     "selection_type", (int) CardData.SelectionType.Unit, "target_type", (int) CardData.TargetType.Enemy,
                     "equip_type", (int) CardData.EquipType.Active, "ammo_capacity", 2);
                 AddCard(BLAST, CardData.ActionType.Damage, new[] {3, 0, 0}, "radius", 1);
-                AddCard(DISARM, CardData.ActionType.DestroyEquipment, new int[0], "max_range", 3, "min_range", 1,
+                AddCard(LESSER, CardData.ActionType.None, new int[0], "move_points", 1, "rarity", 1, "greater_card_id", GREATER);
+            AddCard(GREATER, CardData.ActionType.None, new int[0], "move_points", 2, "rarity", 1, "lesser_card_id", LESSER);
+            AddCard(DISARM, CardData.ActionType.DestroyEquipment, new int[0], "max_range", 3, "min_range", 1,
                     "selection_type", (int) CardData.SelectionType.Unit, "target_type", (int) CardData.TargetType.Enemy);
             }
             if (!DecksHave(HERO_DECK))
