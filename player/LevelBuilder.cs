@@ -36,6 +36,40 @@ public static class LevelBuilder
         "waitingOpponentAndTimerDialog", "timerPanel", "bigCardContainer", "bigCardMask", "smallMoveHint", "skullsPanel"
     };
 
+    // The HUD's buttons: the window they are in (a field of GameUI, none for the HUD itself), their name
+    // (a field of GameUI when it has one) and the handler of GameUI they send their tap to
+    private static readonly string[,] HudButtons =
+    {
+        { null, "moveButton", "OnMoveClick" },
+        { null, "useButton", "OnUseClick" },
+        { null, "equipButton", "OnEquipClick" },
+        { null, "reloadButton", "OnReloadClick" },
+        { null, "cancelButton", "OnCancelLogicClick" },
+        { null, "currentUseCardCancel", "OnCancelLogicClick" },
+        { null, "endTurnButton", "OnEndTurnClick" },
+        { null, "dropCardsButton", "OnDropCardsClick" },
+        { "gameSpeedButton", "gameSpeedUpButton", "ChangeSpeed" },
+        { null, "menuButton", "OnMenuClick" },
+        { null, "rotateButton", "OnRotateClick" },
+        { null, "objectivesButton", "OnObjectivesClick" },
+        { "endTurnConfirmDialog", "endTurnConfirmButton", "OnEndTurnConfirmClick" },
+        { "endTurnConfirmDialog", "endTurnCancelButton", "OnEndTurnCancelClick" },
+        { "equipConfirmDialog", "equipConfirmButton", "OnEquipConfirmClick" },
+        { "equipConfirmDialog", "equipCancelButton", "OnEquipCancelClick" },
+        { "dropCardsConfirmDialog", "dropCardsConfirmButton", "OnDropCardsClick" },
+        { "dropCardsConfirmDialog", "dropCardsCancelButton", "OnCancelLogicClick" },
+        { "menuDialog", "ButtonResume", "OnResumeClick" },
+        { "menuDialog", "ButtonLobby", "OnExitClick" },
+        { "menuDialog", "ButtonRestart", "OnRestartClick" },
+        { "menuDialog", "ButtonObjectives", "OnObjectivesClick" },
+        { "menuDialog", "ButtonSettings", "OnSettingsClick" },
+        { "defeatDialog", "reviveButton", "OnReviveClick" },
+        { "defeatDialog", "restartButton", "OnRestartClick" },
+        { "defeatDialog", "abandonButton", "OnExitClick" },
+        { "victoryDialog", "OkButton", "OnExitClick" },
+        { "victoryDialog", "RestartButton", "OnRestartClick" },
+    };
+
     // The sound configuration of the sounds the mission plays by name (the clips are blank)
     private const string SOUNDS = "<sound><ambient path=\"Sounds/ambient\"/><weapons_equip path=\"Sounds/weapons_equip\"/>" +
                                   "<weapons_reload path=\"Sounds/weapons_reload\"/></sound>";
@@ -314,8 +348,7 @@ public static class LevelBuilder
         Set(gameUi, "currentUseCardType", useType.AddComponent<UILabel>());
 
         Set(gameUi, "messageBox", CreateMessageBox(go.transform));
-        Set(gameUi, "victoryDialog", Dialog(go.transform, "victoryDialog", "OkButton", "RestartButton"));
-        Set(gameUi, "menuDialog", Dialog(go.transform, "menuDialog", "ButtonLobby", "ButtonRestart"));
+        CreateHudButtons(gameUi);
 
         // the victory screen is closed, with one skull its experience row is made of
         GameObject victory = Child(go.transform, "victoryChallengeScreen");
@@ -366,14 +399,33 @@ public static class LevelBuilder
         return messageBox;
     }
 
-    private static GameObject Dialog(Transform parent, string name, params string[] buttons)
+    private static void CreateHudButtons(Component gameUi)
     {
-        GameObject dialog = Child(parent, name);
-        foreach (string button in buttons)
+        for (int k = 0; k < HudButtons.GetLength(0); k++)
         {
-            Child(dialog.transform, button);
+            Transform parent = gameUi.transform;
+            string window = HudButtons[k, 0];
+            if (window != null)
+            {
+                GameObject dialog = Get(gameUi, window) as GameObject;
+                if (dialog == null)
+                {
+                    dialog = Child(gameUi.transform, window);
+                    Set(gameUi, window, dialog);
+                }
+                parent = dialog.transform;
+            }
+
+            string name = HudButtons[k, 1];
+            GameObject button = Child(parent, name);
+            if (Get(gameUi, name) == null)
+            {
+                Set(gameUi, name, button);
+            }
+            UIButtonMessage message = button.AddComponent<UIButtonMessage>();
+            message.target = gameUi.gameObject;
+            message.functionName = HudButtons[k, 2];
         }
-        return dialog;
     }
 
     // Components named <prefix><index>, each with a UIButtonMessage sending its object to the HUD

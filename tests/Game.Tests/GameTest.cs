@@ -10,8 +10,11 @@ public abstract class GameTest : IDisposable
 {
     protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "selrovan-test-" + Guid.NewGuid().ToString("N"));
 
+    // a start of the program: nothing of the last run is in memory
     protected void StartGame(string scene)
     {
+        ServerRequest.account = null;
+        ServerRequest.missionData = null;
         Program.Start(saveFolder, scene);
     }
 

@@ -9,11 +9,8 @@ using Xunit;
 // sends, with the button's object as NGUI passes it) and the Escape key.
 public class LobbyTests : GameTest
 {
-    // a start of the program: nothing of the last run is in memory
     private LobbyUI StartLobby()
     {
-        ServerRequest.account = null;
-        ServerRequest.missionData = null;
         StartGame("Lobby");
         Run("frames 3");
         return SingletonOneScene<LobbyUI>.Instance();

@@ -28,6 +28,11 @@ public class OnlineTests : GameTest
         finally
         {
             ServerRequest.Disconnect();
+            for (int i = 0; i < 200 && ServerRequest.IsConnected(); i++)
+            {
+                Thread.Sleep(10);
+                Run("frames 1");
+            }
             ServerRequest.isOfflinePlay = true;
             PhotonPeer.Server = null;
         }
