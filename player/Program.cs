@@ -87,7 +87,7 @@ public static class Program
                 else
                 {
                     string[] call = rest.Split(new[] { ' ' }, 2);
-                    if (call.Length > 1) target.SendMessage(call[0], Argument(call[1]), SendMessageOptions.RequireReceiver);
+                    if (call.Length > 1) target.SendMessage(call[0], Argument(target, call[0], call[1]), SendMessageOptions.RequireReceiver);
                     else target.SendMessage(call[0]);
                 }
                 RunFrames(1);
@@ -101,6 +101,10 @@ public static class Program
                 input.value = rest ?? "";
                 return "";
             }
+            case "key":
+                EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg1));
+                RunFrames(1);
+                return "";
             case "load":
                 Application.LoadLevel(arg1);
                 RunFrames(2);
@@ -112,15 +116,24 @@ public static class Program
                 EngineHost.QuitRequested = true;
                 return "";
             default:
-                return "commands: frames [n] | labels | click <component> | send <component> <method> [argument] | type <component> <text> | load <scene> | scene | quit\n";
+                return "commands: frames [n] | labels | click <component> | send <component> <method> [argument] | type <component> <text> | key <KeyCode> | load <scene> | scene | quit\n";
         }
     }
 
-    private static object Argument(string text)
+    // The handler's argument, typed as the handler takes it: a button's object is named, an enum value by its name.
+    private static object Argument(GameObject target, string method, string text)
     {
-        if (text == "true" || text == "false") return text == "true";
-        int number;
-        if (int.TryParse(text, out number)) return number;
+        foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>())
+        {
+            MethodInfo handler = behaviour.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(m => m.Name == method && m.GetParameters().Length == 1);
+            if (handler == null) continue;
+            Type type = handler.GetParameters()[0].ParameterType;
+            if (type == typeof(GameObject)) return Find(text);
+            if (type.IsEnum) return Enum.Parse(type, text);
+            if (type != typeof(string) && type != typeof(object)) return Convert.ChangeType(text, type);
+            return text;
+        }
         return text;
     }
 
