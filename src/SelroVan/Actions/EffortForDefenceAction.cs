@@ -36,10 +36,16 @@ namespace SelroVan.Actions
             if (defencePoints > 0)
             {
                 unit.DecreaseDefence(defencePoints);
-                unit.DecreaseEffort(_parameters[(int)EffortForDefenceParam.Effort]);
+                ForDefence(unit, _parameters[(int)EffortForDefenceParam.Effort]);
             }
 
             PlayEffectOn(unit);
+        }
+
+        // What the target gets for the defence it gave up
+        protected virtual void ForDefence(ServerUnit unit, int amount)
+        {
+            unit.DecreaseEffort(amount);
         }
 
         protected override void OnSetData()
