@@ -17,6 +17,7 @@ public static class LevelBuilder
     private const float CELL_SIZE = 2f;
     private const int HAND_SIZE = 6;
     private const int EQUIP_SLOTS = 2;
+    private const int QTE_SECTORS = 4;
     private const string PLAYER_UNITS_PATH = "Units/Player/";
     // the mission whose tutorial steps the level holds
     private const int TUTORIAL_MISSION_ID = 1;
@@ -37,17 +38,18 @@ public static class LevelBuilder
     };
 
     // The HUD's buttons: the window they are in (a field of GameUI, none for the HUD itself), their name
-    // (a field of GameUI when it has one) and the handler of GameUI they send their tap to
+    // (a field of GameUI when it has one) and the handler of GameUI they send their tap to. The big
+    // card has the buttons of its uses.
     private static readonly string[,] HudButtons =
     {
-        { null, "moveButton", "OnMoveClick" },
-        { null, "useButton", "OnUseClick" },
-        { null, "equipButton", "OnEquipClick" },
-        { null, "reloadButton", "OnReloadClick" },
+        { "bigCardContainer", "moveButton", "OnMoveClick" },
+        { "bigCardContainer", "useButton", "OnUseClick" },
+        { "bigCardContainer", "equipButton", "OnEquipClick" },
+        { "bigCardContainer", "reloadButton", "OnReloadClick" },
         { null, "cancelButton", "OnCancelLogicClick" },
         { null, "currentUseCardCancel", "OnCancelLogicClick" },
-        { null, "endTurnButton", "OnEndTurnClick" },
-        { null, "dropCardsButton", "OnDropCardsClick" },
+        { "endTurn", "endTurnButton", "OnEndTurnClick" },
+        { "unitControls", "dropCardsButton", "OnDropCardsClick" },
         { "gameSpeedButton", "gameSpeedUpButton", "ChangeSpeed" },
         { null, "menuButton", "OnMenuClick" },
         { null, "rotateButton", "OnRotateClick" },
@@ -68,6 +70,15 @@ public static class LevelBuilder
         { "defeatDialog", "abandonButton", "OnExitClick" },
         { "victoryDialog", "OkButton", "OnExitClick" },
         { "victoryDialog", "RestartButton", "OnRestartClick" },
+    };
+
+    // The prefabs a scene's component copies (GameUI's popups and hand card, the tutorial's hint):
+    // they are kept closed, only their copies show
+    private static readonly string[] Prefabs =
+    {
+        "messageBox", "progressDialog", "popupMessage", "popupRewardMessage", "popupRageFx", "popupOverwatchFx",
+        "popupYourTurnFx", "popupEnemyTurnFx", "popupVictoryFx", "popupDefeatFx", "smallCardContainerPrefab",
+        "hintWindowPrefab", "highlightPrefab"
     };
 
     // The sound configuration of the sounds the mission plays by name (the clips are blank)
@@ -114,6 +125,7 @@ public static class LevelBuilder
             }
         }
         SetSounds(roots.Find(root => root != null && root.GetType().Name == "SoundManager"));
+        CreateQuickTimeEventUi(uiRoot, roots.Find(root => root != null && root.GetType().Name == "QuickTimeEventManager"));
 
         Component gameUi = CreateGameUi(uiRoot);
         Set(gameLogic, "gameUi", gameUi);
@@ -125,7 +137,7 @@ public static class LevelBuilder
             CreateLevelUnits(level);
         }
 
-        Component tutorial = CreateTutorial(scene, uiRoot, gameUi, cells);
+        Component tutorial = CreateTutorial(scene, level, uiRoot, gameUi, cells);
         if (tutorial != null)
         {
             roots.Add(tutorial);
@@ -147,6 +159,42 @@ public static class LevelBuilder
                 closed.SetActive(false);
             }
         }
+        foreach (Component root in new[] { gameUi, tutorial })
+        {
+            foreach (string prefab in Prefabs)
+            {
+                Component template = Get(root, prefab) as Component;
+                if (template != null)
+                {
+                    template.gameObject.SetActive(false);
+                }
+            }
+        }
+    }
+
+    // The rage attack's window: its sectors fill as the player taps; it opens when the event starts
+    private static void CreateQuickTimeEventUi(Transform uiRoot, Component manager)
+    {
+        if (manager == null)
+        {
+            return;
+        }
+
+        GameObject go = Child(uiRoot, "QuickTimeEventUI");
+        Component ui = Add(go, "QuickTimeEventUI");
+        Set(ui, "clickButton", Child(go.transform, "clickButton"));
+        UISprite[] sectors = new UISprite[QTE_SECTORS];
+        UISprite[] fullSectors = new UISprite[QTE_SECTORS];
+        for (int k = 0; k < QTE_SECTORS; k++)
+        {
+            sectors[k] = Child(go.transform, "sector" + k).AddComponent<UISprite>();
+            fullSectors[k] = Child(go.transform, "sectorFull" + k).AddComponent<UISprite>();
+        }
+        Set(ui, "percentSectors", sectors);
+        Set(ui, "percentSectorsFull", fullSectors);
+        SceneBuilder.Wire(ui, 1);
+        go.SetActive(false);
+        Set(manager, "quickTimeEventUI", ui);
     }
 
     // The level's ambient music and the sound configuration
@@ -343,9 +391,18 @@ public static class LevelBuilder
         }
 
         // the card in use says what it is used for: a text of the key's family by the use (move, use, equip, reload)
-        GameObject useType = Child(go.transform, "currentUseCardType");
+        GameObject usePanel = Child(go.transform, "currentUseCardPanel");
+        Set(gameUi, "currentUseCardPanel", usePanel);
+        GameObject useType = Child(usePanel.transform, "currentUseCardType");
         useType.AddComponent<UILocalize>().key = "label_card_use_0";
         Set(gameUi, "currentUseCardType", useType.AddComponent<UILabel>());
+
+        // the unit's controls: its hand, its actions, its equipment slots, the end of its turn
+        GameObject controls = Child(go.transform, "unitControls");
+        Set(gameUi, "unitControls", controls);
+        Set(gameUi, "cardsPanel", Child(controls.transform, "cardsPanel").transform);
+        Set(gameUi, "actionsLeftLabel", Child(controls.transform, "actionsLeftLabel").AddComponent<UILabel>());
+        Set(gameUi, "endTurn", Child(controls.transform, "endTurn"));
 
         Set(gameUi, "messageBox", CreateMessageBox(go.transform));
         CreateHudButtons(gameUi);
@@ -355,6 +412,14 @@ public static class LevelBuilder
         victory.SetActive(false);
         Component victoryScreen = Add(victory, "VictoryChallengesScreenUI");
         Set(victoryScreen, "xpSkulls", new[] { Child(victory.transform, "xpSkull") });
+        Set(victoryScreen, "frame", CreateFrame(victory.transform));
+        // each challenge slides in after the one before
+        GameObject challenge = Child(victory.transform, "challengePrefab");
+        challenge.AddComponent<TweenPosition>();
+        Component challengeUi = Add(challenge, "VictoryChallengeUI");
+        SceneBuilder.Wire(challengeUi, 2);
+        FillObjects(challengeUi, challenge.transform);
+        Set(victoryScreen, "challengePrefab", challengeUi);
         SceneBuilder.Wire(victoryScreen, 1);
         Set(gameUi, "victoryChallengeScreen", victoryScreen);
 
@@ -364,7 +429,7 @@ public static class LevelBuilder
         SceneBuilder.Wire(smallCard, 1);
         Set(gameUi, "smallCardContainerPrefab", smallCard);
 
-        Array equipSlots = Buttons(go.transform, gameUi, "EquipSlotUI", "EquipSlot", EQUIP_SLOTS, "OnEquipSlotClick", true);
+        Array equipSlots = Buttons(controls.transform, gameUi, "EquipSlotUI", "EquipSlot", EQUIP_SLOTS, "OnEquipSlotClick", true);
         for (int index = 0; index < equipSlots.Length; index++)
         {
             Component slot = (Component)equipSlots.GetValue(index);
@@ -375,6 +440,25 @@ public static class LevelBuilder
         Set(gameUi, "equipSlots", equipSlots);
         Set(gameUi, "targetsIcons", Buttons(go.transform, gameUi, "TargetSelectionUI", "Target", HAND_SIZE, "OnTargetClick", false));
         return gameUi;
+    }
+
+    // A screen's frame (its copy is made by the screen): its top comes in by a tween, whose end the
+    // screen hears
+    private static Component CreateFrame(Transform parent)
+    {
+        GameObject go = Child(parent, "frame");
+        Component frame = Add(go, "Frame");
+        if (frame == null)
+        {
+            return null;
+        }
+
+        GameObject top = Child(go.transform, "topCeneter");
+        top.AddComponent<TweenPosition>();
+        Set(frame, "topCeneter", top.transform);
+        SceneBuilder.Wire(frame, 2);
+        go.SetActive(false);
+        return frame;
     }
 
     // The message box the HUD makes its own of: its buttons tell it which was pressed
@@ -659,8 +743,8 @@ public static class LevelBuilder
     }
 
     // The steps of the first mission's tutorial: the intro messages, then a move to the cell ahead of
-    // the hero, then the end of the turn
-    private static Component CreateTutorial(string scene, Transform uiRoot, Component gameUi, Dictionary<long, Component> cells)
+    // the first of the player's units, then the end of the turn
+    private static Component CreateTutorial(string scene, object level, Transform uiRoot, Component gameUi, Dictionary<long, Component> cells)
     {
         object mission = FindMission(scene);
         Type sequenceType = Game.GetType("TutorialManager+TutorialSequence");
@@ -682,12 +766,13 @@ public static class LevelBuilder
         Set(endTurn, "button", Get(gameUi, "endTurnButton") ?? Child(gameUi.transform, "endTurnButton"));
         Set(endTurn, "isEndTurnConfirmation", false);
 
-        // the hero comes on the first cell of the player's spawner, facing up (+j)
-        Component heroCell = FindPlayerSpawnCell(cells);
-        if (heroCell != null)
+        // the first of the player's units to act: a unit of his on the board, else the hero on the first
+        // cell of his spawner; it faces up (+j)
+        Component firstCell = FindFirstPlayerUnitCell(level, cells);
+        if (firstCell != null)
         {
-            int i = (int)Get(heroCell, "i");
-            int j = (int)Get(heroCell, "j");
+            int i = (int)Get(firstCell, "i");
+            int j = (int)Get(firstCell, "j");
             Component target;
             Component direction;
             if (cells.TryGetValue(Key(i, j + 1), out target) && cells.TryGetValue(Key(i, j + 2), out direction))
@@ -711,8 +796,19 @@ public static class LevelBuilder
         return manager;
     }
 
-    private static Component FindPlayerSpawnCell(Dictionary<long, Component> cells)
+    private static Component FindFirstPlayerUnitCell(object level, Dictionary<long, Component> cells)
     {
+        foreach (object unit in level != null ? (IEnumerable)Get(level, "units") : new object[0])
+        {
+            object cell = Call(unit, "GetCell");
+            Component first;
+            if ((int)Get(unit, "team") == 0 && (bool)Call(unit, "IsMovable") && cell != null &&
+                cells.TryGetValue(Key((int)Get(cell, "i"), (int)Get(cell, "j")), out first))
+            {
+                return first;
+            }
+        }
+
         Type playerSpawner = Game.GetType("PlayerSpawner");
         foreach (GameObject go in EngineHost.SceneObjects())
         {

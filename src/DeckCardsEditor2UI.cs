@@ -935,7 +935,7 @@ public class DeckCardsEditor2UI : SwitchableScreen
 
     private void UpdateAllCardsNum()
     {
-        for (int i = 0; i < System.Enum.GetNames(typeof(AccountData.ArmorType)).Length; i++)
+        for (int i = 0; i < AccountData.ARMORS_COUNT; i++)
         {
             string curColor = string.Empty;
             AccountData.AccountDeck deck = _account.decks[i];
@@ -963,7 +963,7 @@ public class DeckCardsEditor2UI : SwitchableScreen
     {
         if (_currentDeck != null)
             return;
-        for (int i = 0; i < System.Enum.GetNames(typeof(AccountData.ArmorType)).Length; i++) 
+        for (int i = 0; i < AccountData.ARMORS_COUNT; i++) 
         {
             var type = (AccountData.ArmorType)decks[i].GetDeck().ArmorType;
             decks[i].EnableButton(currentCardLevelsContainerData == null || CardsDB.Get(currentCardLevelsContainerData.GetInitialCard().id).IsCompatibleArmorType(type));

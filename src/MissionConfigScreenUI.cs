@@ -194,13 +194,15 @@ public class MissionConfigScreenUI : SwitchableScreen
                 continue;
             }
 
+            // the slot's mate is selected before the forced mate (if any) replaces it: the selector
+            // arranges its buttons around the selected one
             selector.Prepare(this, i);
-            selector.SetForsedMate(i == 0 ? forcedMateId : SelectMateUI.NO_FORCED_MATE);
             int mateIndex = _selectedMates[i] == AccountData.PlayerUnits.None ? 0 : (int)_selectedMates[i];
             if (mateIndex < selector.matesButtons.Length)
             {
                 selector.SelectMate(mateIndex);
             }
+            selector.SetForsedMate(i == 0 ? forcedMateId : SelectMateUI.NO_FORCED_MATE);
         }
 
         UpdateArmor();

@@ -1,0 +1,373 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using SelroVan;
+using SelroVan.GameData;
+using Xunit;
+
+// The in-mission jobs, driven as the player does: the HUD's buttons (commands), the handlers the
+// HUD's hand cards and slots call, and frames. The game's decks and its AI draw at random, so a job
+// that needs a card in hand or an enemy in range plays the player's turns until it has them.
+public class MissionTests : GameTest
+{
+    private const int MAX_TURNS = 8;
+
+    // A mission as the program starts it with the level loaded on its own
+    private GameLogic StartMission(string scene)
+    {
+        ServerRequest.isPlayingFromLobby = false;
+        StartGame(scene);
+        GameLogic game = SingletonOneScene<GameLogic>.Instance();
+        Assert.True(WaitForOrders(game));
+        return game;
+    }
+
+    // Frames until a unit of the player's waits for orders: its controls are shown and nothing plays
+    private static bool WaitForOrders(GameLogic game, int maxFrames = 3000)
+    {
+        for (int frame = 0; frame < maxFrames; frame += 5)
+        {
+            if (game.gameUi.IsUnitControlsVisible() && !game.LogicProcessorIsWorking())
+            {
+                return true;
+            }
+            Run("frames 5");
+        }
+        return false;
+    }
+
+    private static void EndTurn(GameLogic game)
+    {
+        Run("send GameUI OnEndTurnClick");
+        if (game.gameUi.endTurnConfirmDialog.activeSelf)
+        {
+            Run("send GameUI OnEndTurnConfirmClick");
+        }
+    }
+
+    // The hand card (its container on the HUD) the player taps
+    private static void TapCard(GameLogic game, int cardIndex)
+    {
+        game.gameUi.OnCardClick(game.gameUi.GetCardsUI()[cardIndex]);
+        Run("frames 1");
+    }
+
+    // The first two cards of the hand are dropped for two of the deck
+    private static void DropTwoCards(GameLogic game)
+    {
+        Run("click dropCardsButton");
+        TapCard(game, 0);
+        TapCard(game, 1);
+        Run("click dropCardsConfirmButton");
+        Run("frames 10");
+    }
+
+    // Plays the player's turns until the hero has a card the test wants: the hero drops two cards for
+    // new ones, each unit ends its turn
+    private static int PlayUntilHeroHas(GameLogic game, Func<Unit, CardData, bool> wanted)
+    {
+        for (int turn = 0; turn < MAX_TURNS; turn++)
+        {
+            Unit unit = game.GetCurrentUnit();
+            int index = unit.IsMainHero() ? unit.GetHand().FindIndex(card => wanted(unit, card)) : -1;
+            if (index >= 0)
+            {
+                return index;
+            }
+            if (unit.IsMainHero() && unit.CanDropCards())
+            {
+                DropTwoCards(game);
+            }
+            EndTurn(game);
+            Assert.True(WaitForOrders(game));
+        }
+        return -1;
+    }
+
+    // Tries the damage cards of the hand on the enemies, as the player does: a card shows the enemies
+    // it can hit as targets; the first tap on a target chooses it (the player sees whom). The card is
+    // kept (its target chosen) when the enemy outlives the hit, otherwise put back.
+    private static Unit ChooseTargetToHit(GameLogic game)
+    {
+        Unit unit = game.GetCurrentUnit();
+        for (int index = 0; index < unit.GetHand().Count; index++)
+        {
+            CardData card = unit.GetHand()[index];
+            if (card.selectionType != CardData.SelectionType.Unit || card.targetType != CardData.TargetType.Enemy || !card.HasDamage())
+            {
+                continue;
+            }
+
+            TapCard(game, index);
+            Run("send GameUI OnUseClick");
+            if (game.gameUi.targetsIcons[0].gameObject.activeSelf)
+            {
+                Run("click Target0");
+                UseCardLogic use = (UseCardLogic)game.GetLogicProcessor().GetLogic();
+                Unit target = game.FindUnit(use.GetSelectLogic().GetTarget());
+                if (target != null && target.GetServerUnit().health > MaxDamage(unit, card))
+                {
+                    return target;
+                }
+            }
+            Run("send GameUI OnCancelLogicClick");
+        }
+        return null;
+    }
+
+    // The card's damage; a rage attack (the unit's rage full) doubles it at most
+    private static int MaxDamage(Unit unit, CardData card)
+    {
+        int damage = card.actionParameters.Length > 0 ? card.actionParameters[0] : 0;
+        return unit.IsRageFull() ? damage * 2 : damage;
+    }
+
+    [Fact]
+    public void TutorialLevelStartsAtThePlayersUnitWithItsHandAndTheIntro()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+
+        Assert.Equal("0_01_jungle\n", Run("scene"));
+        Unit current = game.GetCurrentUnit();
+        Assert.True(game.IsOurTeam(current.team));
+        Assert.Equal(ServerUnit.HAND_SIZE, current.GetHand().Count);
+        Assert.Equal(ServerUnit.HAND_SIZE, game.gameUi.GetCardsUI().Count(card => card.gameObject.activeSelf));
+
+        // the hero came from the player's spawner, the enemies stand on the board
+        Assert.Contains(game.GetUnits(), unit => unit.IsMainHero() && game.IsOurTeam(unit.team));
+        Assert.Equal(3, game.GetUnits().Count(unit => !game.IsOurTeam(unit.team)));
+        Assert.All(game.GetUnits(), unit => Assert.Same(unit, game.FindUnit(unit.cell)));
+
+        string screen = Run("labels");
+        Assert.Contains("actionsLeftLabel: 2 / 2", screen);
+        Assert.Contains("header: tutorial_intro_0_header", screen);
+    }
+
+    [Fact]
+    public void CampaignLevelStartsAndShowsItsObjectives()
+    {
+        GameLogic game = StartMission("1_01_jungle");
+
+        Assert.True(game.IsOurTeam(game.GetCurrentUnit().team));
+        Assert.Contains("mainQuestLabel: The captain must survive", Run("labels"));
+        Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(TutorialManager)));
+
+        Assert.False(game.gameUi.missinObjectives.gameObject.activeSelf);
+        Run("click objectivesButton");
+        Assert.True(game.gameUi.missinObjectives.gameObject.activeSelf);
+        string screen = Run("labels");
+        Assert.Contains("The captain must survive", screen);
+        Assert.Contains("challengesLabel: [ ] Destroy all enemies\n[ ] Reach the clearing", screen);
+    }
+
+    [Fact]
+    public void TutorialStepsGoFromTheIntroToTheMoveOfTheCardTheyShow()
+    {
+        // the deck is shuffled: the mission is started until the card the tutorial shows can move
+        GameLogic game = StartMission("0_01_jungle");
+        for (int start = 0; start < 10 && !game.GetCurrentUnit().GetHand()[0].CanBeUsedAsMove(); start++)
+        {
+            game = StartMission("0_01_jungle");
+        }
+
+        Run("send HintUI OnHide");
+        Assert.Contains("header: tutorial_intro_1_header", Run("labels"));
+        Run("send HintUI OnHide");
+        Assert.Contains("header: tutorial_choose_card_0_header", Run("labels"));
+
+        // only the shown card takes a tap, then the Move button takes any
+        Run("click SmallCardContainer");
+        Assert.True(game.gameUi.bigCardContainer.activeSelf);
+        Assert.Contains("header: tutorial_choose_move_0_header", Run("labels"));
+        Run("click useButton");
+
+        MoveLogic move = game.GetLogicProcessor().GetLogic() as MoveLogic;
+        Assert.NotNull(move);
+        Assert.Equal(MoveLogic.State.SelectCell, move.GetCurrentState());
+        Assert.Contains("header: tutorial_move_0_header", Run("labels"));
+    }
+
+    [Fact]
+    public void EndedTurnGoesToTheEnemiesAndBackToThePlayer()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit first = game.GetCurrentUnit();
+        Dictionary<int, CellData> cells = game.GetUnits().ToDictionary(unit => unit.id, unit => unit.GetServerUnit().GetCell());
+
+        EndTurn(game);
+        Assert.False(game.gameUi.IsUnitControlsVisible());
+        Assert.True(WaitForOrders(game));
+
+        // the first enemy of the round acted: it came closer
+        Unit next = game.GetCurrentUnit();
+        Assert.NotSame(first, next);
+        Assert.True(game.IsOurTeam(next.team));
+        Assert.Contains(game.GetUnits(), unit => !game.IsOurTeam(unit.team) && unit.GetServerUnit().GetCell() != cells[unit.id]);
+        // the unit that passed without a card took the effort of a skipped turn
+        Assert.Equal(4, first.GetServerUnit().GetEffort());
+    }
+
+    [Fact]
+    public void DroppedCardsAreReplacedAndEndTheUnitsActions()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit unit = game.GetCurrentUnit();
+        List<int> kept = unit.GetHand().Skip(2).Select(card => card.id).ToList();
+
+        Run("click dropCardsButton");
+        Assert.True(game.gameUi.dropCardsHintDialog.activeSelf);
+        Assert.False(game.gameUi.endTurn.activeSelf);
+        TapCard(game, 0);
+        TapCard(game, 1);
+        Assert.True(game.gameUi.dropCardsConfirmDialog.activeSelf);
+        Run("click dropCardsConfirmButton");
+        Run("frames 10");
+
+        Assert.Equal(ServerUnit.HAND_SIZE, unit.GetHand().Count);
+        Assert.Equal(kept, unit.GetHand().Take(4).Select(card => card.id).ToList());
+        Assert.Equal(0, unit.GetActionsLeft());
+        Assert.Equal(6, unit.GetServerUnit().GetEffort());
+        Assert.False(unit.CanDropCards());
+    }
+
+    [Fact]
+    public void CardUsedOnAnEnemyTakesItsHealth()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit target = null;
+        for (int turn = 0; turn < MAX_TURNS && target == null; turn++)
+        {
+            target = ChooseTargetToHit(game);
+            if (target == null)
+            {
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+            }
+        }
+        Assert.NotNull(target);
+
+        Unit unit = game.GetCurrentUnit();
+        int health = target.GetServerUnit().health;
+        int handSize = unit.GetHand().Count;
+
+        // the chosen target tapped again: the card is used on it
+        Run("click Target0");
+        Assert.True(WaitForOrders(game));
+
+        Assert.True(target.GetServerUnit().health < health);
+        Assert.Equal(target.GetServerUnit().health, target.GetHealth().health);
+        Assert.Equal(handSize - 1, unit.GetHand().Count);
+        Assert.Equal(1, unit.GetActionsLeft());
+    }
+
+    [Fact]
+    public void WeaponCardIsEquippedToTheFreeSlot()
+    {
+        GameLogic game = StartMission("1_01_jungle");
+
+        // the hero starts with a bolt pistol in his first slot; a one-handed weapon card goes to the other
+        int index = PlayUntilHeroHas(game, (unit, card) => card.IsEquip() &&
+            card.handType == CardData.HandType.OneHanded && !unit.GetEquipment()[1].HasCard());
+        Assert.True(index >= 0, "no weapon card came to the hero");
+        Unit hero = game.GetCurrentUnit();
+        CardData weapon = hero.GetHand()[index];
+        int copies = hero.GetHand().Count(card => card == weapon);
+
+        TapCard(game, index);
+        Run("click equipButton");
+        Assert.True(game.gameUi.equipHintDialog.activeSelf);
+        Run("click EquipSlot1");
+        Assert.True(WaitForOrders(game));
+
+        Assert.Same(weapon, hero.GetEquipment()[1].card);
+        Assert.Equal(weapon.ammoCapacity, hero.GetEquipment()[1].ammoCapacity);
+        Assert.Equal(copies - 1, hero.GetHand().Count(card => card == weapon));
+        Assert.Equal(1, hero.GetActionsLeft());
+        Assert.True(hero.GetWeaponHolder().HasWeapon());
+    }
+
+    [Fact]
+    public void RageQuickTimeEventCountsTheTapsAndSlowsTheGameWhileItRuns()
+    {
+        StartMission("0_01_jungle");
+        QuickTimeEventManager qte = SingletonOneScene<QuickTimeEventManager>.Instance();
+        RageAttack attack = new RageAttack();
+        qte.SetListener(attack);
+
+        qte.StartQte(0f, false);
+        Assert.True(qte.quickTimeEventUI.gameObject.activeSelf);
+        Assert.True(Time.timeScale < 1f);
+        for (int tap = 0; tap < 40; tap++)
+        {
+            Run("click QuickTimeEventUI");
+        }
+        Run("frames 120");
+
+        Assert.True(attack.percent > 0f);
+        qte.Unpause();
+        Assert.Equal(1f, Time.timeScale);
+        Run("frames 90");
+        Assert.False(qte.quickTimeEventUI.gameObject.activeSelf);
+    }
+
+    private class RageAttack : QuickTimeEventManager.IListener
+    {
+        public float percent = -1f;
+
+        public void OnQuickTimeEventEnd(float finalPercent)
+        {
+            percent = finalPercent;
+        }
+    }
+
+    [Fact]
+    public void RestartPlaysTheLevelAgainFromItsStart()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        EndTurn(game);
+        Assert.True(WaitForOrders(game));
+
+        Run("click menuButton");
+        Run("click ButtonRestart");
+        Assert.True(MessageBox.IsShowing());
+        game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
+        Run("frames 10");
+
+        GameLogic restarted = SingletonOneScene<GameLogic>.Instance();
+        Assert.NotSame(game, restarted);
+        Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
+        Assert.True(WaitForOrders(restarted));
+        Assert.All(restarted.GetUnits(), unit => Assert.Equal(0, unit.GetServerUnit().GetEffort()));
+    }
+
+    [Fact]
+    public void AbortFromTheMenuGoesBackToTheLobby()
+    {
+        // the first mission, started from the lobby
+        StartGame("Lobby");
+        Run("frames 3");
+        EngineHost.PressKey(KeyCode.Escape);
+        Run("frames 2");
+        Run("send LobbyUI OnMissionsClick");
+        Program.Find("MissionsMapScreenUI").SendMessage("OnMissionClick", new GameObject("1"));
+        Run("frames 1");
+        Run("send MissionInfoUI OnSelectClick");
+        Run("send MissionConfigScreenUI OnPlayClick");
+        Run("frames 5");
+        GameLogic game = SingletonOneScene<GameLogic>.Instance();
+        Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
+        Assert.True(WaitForOrders(game));
+
+        Run("click menuButton");
+        Assert.True(game.gameUi.menuDialog.activeSelf);
+        Run("click ButtonLobby");
+        Assert.True(MessageBox.IsShowing());
+        game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
+        Run("frames 10");
+
+        Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
+        Assert.False(SingletonOneScene<GameLogic>.IsExists());
+        Assert.False(Utils.LoadAccount().IsChallengeCompleted(1));
+    }
+}
