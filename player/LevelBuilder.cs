@@ -655,7 +655,7 @@ public static class LevelBuilder
         Add(go, "DamageTextSpawner");
         Add(go, "WeaponHolder");
         Add(go, "UnitHUD");
-        go.AddComponent<Animator>();
+        go.AddComponent<Animator>().runtimeAnimatorController = UnitAnimatorController();
         Component animation = Add(go, "UnitMecanimAnimation");
         Set(animation, "mesh", go);
         Add(go, "Unit");
@@ -664,6 +664,22 @@ public static class LevelBuilder
         {
             FillEmpty(component);
         }
+    }
+
+    // A unit's animator controller: the states the game asks for by their tags, each reached by its
+    // parameter and back to idle when done; the dead stay after death until revived
+    private static RuntimeAnimatorController UnitAnimatorController()
+    {
+        RuntimeAnimatorController controller = new RuntimeAnimatorController();
+        controller.AddState("Idle", "Idle", 1f, null, "Revive");
+        controller.AddState("Spawn", "Spawn", 0.5f, "Idle", "Spawn");
+        controller.AddState("Run", "Run", 0.5f, "Idle", "Walk");
+        controller.AddState("Jump", "Jump", 0.5f, "Idle", "Jump");
+        controller.AddState("Attack", "Attack", 0.5f, "Idle", "Attack");
+        controller.AddState("TakeDamage", "TakeDamage", 0.5f, "Idle", "TakeDamage");
+        controller.AddState("Death", "Death", 1f, "AfterDeath", "Death");
+        controller.AddState("AfterDeath", "AfterDeath", 1f, null);
+        return controller;
     }
 
     // The component's lists, arrays and texts the scene left empty

@@ -101,6 +101,15 @@ public static class Program
                 input.value = rest ?? "";
                 return "";
             }
+            case "tap":
+            {
+                // a tap on the board's cell i, j: the mouse pressed and released where the main camera shows it
+                GameObject cell = Find("Cell_" + arg1 + "_" + rest);
+                if (cell == null || Camera.main == null) return "no cell " + arg1 + " " + rest + "\n";
+                EngineHost.Tap(Camera.main.WorldToScreenPoint(cell.transform.position));
+                RunFrames(3);
+                return "";
+            }
             case "key":
                 EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg1));
                 RunFrames(1);
@@ -116,7 +125,7 @@ public static class Program
                 EngineHost.QuitRequested = true;
                 return "";
             default:
-                return "commands: frames [n] | labels | click <component> | send <component> <method> [argument] | type <component> <text> | key <KeyCode> | load <scene> | scene | quit\n";
+                return "commands: frames [n] | labels | click <component> | send <component> <method> [argument] | type <component> <text> | tap <cell i> <cell j> | key <KeyCode> | load <scene> | scene | quit\n";
         }
     }
 

@@ -341,9 +341,9 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		serverUnit.spawnerUnitIndex = e.unitIndex;
 		if (spawnerData.isPlayerSpawn)
 		{
-			if (!isForcedMate)
+			if (!isForcedMate && ServerRequest.account != null)
 			{
-				ApplyPlayerUpgrades(serverUnit, ServerRequest.account, (AccountData.PlayerUnits)e.unitIndex);
+				ServerGameLogic.ApplyUpgrades(serverUnit, ServerRequest.account, (AccountData.PlayerUnits)e.unitIndex);
 			}
 		}
 		else
@@ -397,45 +397,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 			return mission.forcedMateId;
 		}
 		return ServerRequest.account != null ? ServerRequest.account.GetPlayerUnitDataId(playerUnit) : 0;
-	}
-
-	// The upgrades the player chose, as the server gives them to the hero and the mates
-	private static void ApplyPlayerUpgrades(ServerUnit unit, AccountData account, AccountData.PlayerUnits playerUnit)
-	{
-		if (account == null)
-		{
-			return;
-		}
-
-		List<UpgradeData.TargetType> targets = new List<UpgradeData.TargetType>();
-		if (AccountData.IsMateType(playerUnit))
-		{
-			targets.Add(AccountData.MateToTarget(AccountData.PlayerUnitToMate(playerUnit)));
-		}
-		if (playerUnit == AccountData.PlayerUnits.Hero || AccountData.IsMateType(playerUnit))
-		{
-			if (account.selectedArmor != AccountData.ArmorType.None)
-			{
-				targets.Add((UpgradeData.TargetType)(int)account.selectedArmor);
-			}
-			targets.Add(UpgradeData.TargetType.HeroGenetic);
-		}
-
-		foreach (UpgradeData upgrade in UpgradesDB.Iterator())
-		{
-			if (!account.IsUpgradeSelected(upgrade.id))
-			{
-				continue;
-			}
-			foreach (UpgradeData.TargetType target in targets)
-			{
-				if (upgrade.IsValidFor(unit, target))
-				{
-					upgrade.Apply(unit);
-					break;
-				}
-			}
-		}
 	}
 
 	// A unit a card made (a grenade, a mine, a companion) on its user's side

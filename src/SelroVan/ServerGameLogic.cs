@@ -360,7 +360,7 @@ namespace SelroVan
         // The dead main hero of the player comes back on his cell with full health and rage
         public void ReviveHero()
         {
-            if (_level == null || _gameOver || !_heroCanRevive)
+            if (_level == null || (_gameOver && _missionWon) || !_heroCanRevive)
             {
                 return;
             }
@@ -372,6 +372,16 @@ namespace SelroVan
             hero.Revive();
             _diedUnits.Remove(hero);
             _oozeCheckedCells[hero.id] = hero.GetCell();
+            // the loss his death made is taken back: the mission goes on from the turn it stopped in
+            if (_gameOver)
+            {
+                _gameOver = false;
+                if (_currentUnit != hero)
+                {
+                    FinishTurn();
+                    RunTurns(false);
+                }
+            }
         }
 
         #endregion
@@ -1148,7 +1158,7 @@ namespace SelroVan
         }
 
         // The upgrades the player selected: the hero's (armour and genes) and the mate's own
-        private static void ApplyUpgrades(ServerUnit unit, AccountData account, AccountData.PlayerUnits playerUnit)
+        public static void ApplyUpgrades(ServerUnit unit, AccountData account, AccountData.PlayerUnits playerUnit)
         {
             List<UpgradeData.TargetType> targets = new List<UpgradeData.TargetType>();
             if (AccountData.IsMateType(playerUnit))

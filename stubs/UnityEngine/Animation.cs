@@ -1,4 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Animator and the legacy Animation (state only, nothing moves).
+// An Animator with a controller goes through its states as time passes: a state is entered when its
+// parameter conditions come to hold (or by Play), reports normalizedTime 1 after its length, then goes
+// on to the state after it, if it has one.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -22,8 +25,105 @@ namespace UnityEngine
         public float normalizedTime { get { return stateTime; } }
     }
 
+    // The states of an animator controller asset; the first is the default state.
+    public class RuntimeAnimatorController : Object
+    {
+        internal class State
+        {
+            internal int nameHash, tagHash;
+            internal float length;
+            internal string next;
+            internal Dictionary<int, int> conditions = new Dictionary<int, int>();
+        }
+
+        internal List<State> states = new List<State>();
+
+        // A state with its tag, its length in seconds, the state it goes on to when done (null: it stays)
+        // and the parameters that lead to it, "Name" for a bool set true, "Name=3" for an int.
+        public void AddState(string name, string tag, float length, string next, params string[] conditions)
+        {
+            State state = new State { nameHash = Animator.StringToHash(name), tagHash = Animator.StringToHash(tag), length = length, next = next };
+            foreach (string condition in conditions)
+            {
+                string[] parts = condition.Split('=');
+                state.conditions[Animator.StringToHash(parts[0])] = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+            }
+            states.Add(state);
+        }
+
+        internal State Find(int nameHash)
+        {
+            return states.Find(state => state.nameHash == nameHash);
+        }
+    }
+
     public class Animator : Behaviour
     {
+        RuntimeAnimatorController controller;
+        RuntimeAnimatorController.State state;
+        HashSet<RuntimeAnimatorController.State> held = new HashSet<RuntimeAnimatorController.State>();
+        float stateStart, evaluated;
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return controller; }
+            set
+            {
+                controller = value;
+                Enter(value != null && value.states.Count > 0 ? value.states[0] : null, 0f);
+            }
+        }
+
+        void Enter(RuntimeAnimatorController.State next, float normalizedTime)
+        {
+            state = next;
+            if (next == null)
+            {
+                return;
+            }
+            current.stateNameHash = next.nameHash;
+            current.stateTagHash = next.tagHash;
+            stateStart = Time.time - normalizedTime * next.length;
+        }
+
+        // Brings the state up to the present time: a state whose conditions came to hold is entered, a
+        // finished one goes on to its next
+        void Evaluate()
+        {
+            if (controller == null || evaluated == Time.time && state != null)
+            {
+                return;
+            }
+            evaluated = Time.time;
+            if (state == null && controller.states.Count > 0)
+            {
+                Enter(controller.states[0], 0f);
+            }
+            foreach (RuntimeAnimatorController.State candidate in controller.states)
+            {
+                bool holds = candidate.conditions.Count > 0;
+                foreach (KeyValuePair<int, int> condition in candidate.conditions)
+                {
+                    holds &= (bools.ContainsKey(condition.Key) ? (GetBool(condition.Key) ? 1 : 0) : GetInteger(condition.Key)) == condition.Value;
+                }
+                if (holds && !held.Contains(candidate) && candidate != state)
+                {
+                    Enter(candidate, 0f);
+                }
+                if (holds) held.Add(candidate); else held.Remove(candidate);
+            }
+            if (state == null)
+            {
+                return;
+            }
+            current.stateTime = state.length > 0f ? (Time.time - stateStart) / state.length : 1f;
+            if (current.stateTime >= 1f && state.next != null)
+            {
+                Enter(controller.Find(StringToHash(state.next)), 0f);
+                current.stateTime = 0f;
+            }
+        }
+
         Dictionary<int, bool> bools = new Dictionary<int, bool>();
         Dictionary<int, int> integers = new Dictionary<int, int>();
         Dictionary<int, float> floats = new Dictionary<int, float>();
@@ -69,10 +169,15 @@ namespace UnityEngine
         {
             current.stateNameHash = stateNameHash;
             current.stateTime = normalizedTime;
+            if (controller != null && controller.Find(stateNameHash) != null)
+            {
+                Enter(controller.Find(stateNameHash), normalizedTime);
+            }
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
+            Evaluate();
             return current;
         }
 

@@ -42,6 +42,12 @@ namespace UnityEngine
             Input.Press(key);
         }
 
+        // A tap of the mouse at that screen point: pressed during the next frame, released the one after.
+        public static void Tap(Vector3 screenPosition)
+        {
+            Input.Tap(screenPosition);
+        }
+
         // Runs one frame of the game.
         public static void RunFrame(float deltaTime)
         {

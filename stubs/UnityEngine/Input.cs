@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Input with no device; the host may press a key for one frame.
+// Stand-in for the Unity engine (UnityEngine): Input with no device; the host may press a key for one frame
+// and tap the screen with the mouse (pressed for a frame, released the next).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -46,30 +47,46 @@ namespace UnityEngine
             pressed.Add(key);
         }
 
+        static Vector3 pointer;
+        static int tapFrames;
+        static bool mouseDown, mouseUp;
+
+        internal static void Tap(Vector3 position)
+        {
+            pointer = position;
+            tapFrames = 2;
+        }
+
         internal static void BeginFrame()
         {
             down.Clear();
             down.UnionWith(pressed);
             pressed.Clear();
+            mouseDown = tapFrames == 2;
+            mouseUp = tapFrames == 1;
+            if (tapFrames > 0) tapFrames--;
         }
 
         internal static void EndFrame()
         {
             down.Clear();
+            mouseDown = mouseUp = false;
         }
 
         internal static void Forget()
         {
             pressed.Clear();
             down.Clear();
+            tapFrames = 0;
+            mouseDown = mouseUp = false;
         }
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKey(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetMouseButton(int button) { return button == 0 && mouseDown; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
         public static float GetAxis(string axisName) { return 0f; }
         public static bool GetButtonDown(string buttonName) { return false; }
 
@@ -79,7 +96,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition
         {
-            get { return Vector3.zero; }
+            get { return pointer; }
         }
 
         public static int touchCount

@@ -141,7 +141,7 @@ public class MissionTests : GameTest
 
         string screen = Run("labels");
         Assert.Contains("actionsLeftLabel: 2 / 2", screen);
-        Assert.Contains("header: tutorial_intro_0_header", screen);
+        Assert.Contains("header: Welcome, Captain", screen);
     }
 
     [Fact]
@@ -172,20 +172,20 @@ public class MissionTests : GameTest
         }
 
         Run("send HintUI OnHide");
-        Assert.Contains("header: tutorial_intro_1_header", Run("labels"));
+        Assert.Contains("header: Cards", Run("labels"));
         Run("send HintUI OnHide");
-        Assert.Contains("header: tutorial_choose_card_0_header", Run("labels"));
+        Assert.Contains("header: Choose a card", Run("labels"));
 
         // only the shown card takes a tap, then the Move button takes any
         Run("click SmallCardContainer");
         Assert.True(game.gameUi.bigCardContainer.activeSelf);
-        Assert.Contains("header: tutorial_choose_move_0_header", Run("labels"));
+        Assert.Contains("header: Move", Run("labels"));
         Run("click useButton");
 
         MoveLogic move = game.GetLogicProcessor().GetLogic() as MoveLogic;
         Assert.NotNull(move);
         Assert.Equal(MoveLogic.State.SelectCell, move.GetCurrentState());
-        Assert.Contains("header: tutorial_move_0_header", Run("labels"));
+        Assert.Contains("header: Choose a cell", Run("labels"));
     }
 
     [Fact]

@@ -60,9 +60,9 @@ namespace SelroVan.GameData
         public enum HandType
         {
             OneHanded,      // fits either hand
+            TwoHanded,
             LeftHanded,
-            RightHanded,
-            TwoHanded
+            RightHanded
         }
 
         public enum Rarity
