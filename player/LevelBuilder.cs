@@ -66,6 +66,7 @@ public static class LevelBuilder
         { "menuDialog", "ButtonObjectives", "OnObjectivesClick" },
         { "menuDialog", "ButtonSettings", "OnSettingsClick" },
         { "defeatDialog", "reviveButton", "OnReviveClick" },
+        { "useReviveRuneDialog", "reviveConfirmButton", "OnReviveButtonClick" },
         { "defeatDialog", "restartButton", "OnRestartClick" },
         { "defeatDialog", "abandonButton", "OnExitClick" },
         { "victoryDialog", "OkButton", "OnExitClick" },
@@ -406,6 +407,8 @@ public static class LevelBuilder
 
         Set(gameUi, "messageBox", CreateMessageBox(go.transform));
         CreateHudButtons(gameUi);
+        // the revive's dialog tells the runes it costs
+        Add((GameObject)Get(gameUi, "useReviveRuneDialog"), "ReviveDialogUI");
 
         // the victory screen is closed, with one skull its experience row is made of
         GameObject victory = Child(go.transform, "victoryChallengeScreen");

@@ -1110,6 +1110,9 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		hero.GetServerUnit().Revive();
+		// the revive is paid from the account (GameUI checked the player has its cost)
+		ServerRequest.account.ChargeCash(OperationsCalculator.GetReviveCost());
+		Utils.SaveAccount();
 		_gameEnded = false;
 		_needShowControls = true;
 	}

@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using SelroVan;
+using SelroVan.GameData;
+using Xunit;
+
+// The ends of the fights and of the mission, driven as the player does: the HUD's buttons (commands),
+// the hand cards the player taps, and frames. The decks and the AI draw at random, so a test plays the
+// player's turns until the state it needs is reached, within a bound.
+public class MissionEndTests : GameTest
+{
+    private const int MAX_TURNS = 40;
+
+    private GameLogic StartMission(string scene)
+    {
+        ServerRequest.isPlayingFromLobby = false;
+        StartGame(scene);
+        GameLogic game = SingletonOneScene<GameLogic>.Instance();
+        Assert.True(WaitForOrders(game));
+        return game;
+    }
+
+    // Frames until a unit of the player's waits for orders, or the mission has ended
+    private static bool WaitForOrders(GameLogic game, int maxFrames = 3000)
+    {
+        for (int frame = 0; frame < maxFrames; frame += 5)
+        {
+            if (Ended(game) || (game.gameUi.IsUnitControlsVisible() && !game.LogicProcessorIsWorking()))
+            {
+                return true;
+            }
+            Run("frames 5");
+        }
+        return false;
+    }
+
+    private static bool Ended(GameLogic game)
+    {
+        return game.gameUi.victoryDialog.activeSelf || game.gameUi.defeatDialog.activeSelf;
+    }
+
+    private static void EndTurn(GameLogic game)
+    {
+        Run("send GameUI OnEndTurnClick");
+        if (game.gameUi.endTurnConfirmDialog.activeSelf)
+        {
+            Run("send GameUI OnEndTurnConfirmClick");
+        }
+    }
+
+    private static void TapCard(GameLogic game, int cardIndex)
+    {
+        game.gameUi.OnCardClick(game.gameUi.GetCardsUI()[cardIndex]);
+        Run("frames 1");
+    }
+
+    private static int Damage(CardData card)
+    {
+        return card.actionParameters.Length > 0 ? card.actionParameters[0] : 0;
+    }
+
+    // The current unit uses a damage card of its hand on an enemy the card can reach; with kill set only
+    // on an enemy the hit surely kills. The target the card shows first is tapped to choose it, the
+    // chosen one tapped again to use the card. Returns the enemy hit, or null.
+    private static Unit HitAnEnemy(GameLogic game, bool kill)
+    {
+        Unit unit = game.GetCurrentUnit();
+        for (int index = 0; index < unit.GetHand().Count && unit.GetActionsLeft() > 0; index++)
+        {
+            CardData card = unit.GetHand()[index];
+            if (card.selectionType != CardData.SelectionType.Unit || card.targetType != CardData.TargetType.Enemy || !card.HasDamage())
+            {
+                continue;
+            }
+
+            TapCard(game, index);
+            Run("send GameUI OnUseClick");
+            for (int k = 0; k < game.gameUi.targetsIcons.Length && game.gameUi.targetsIcons[k].gameObject.activeSelf; k++)
+            {
+                Run("click Target" + k);
+                UseCardLogic use = (UseCardLogic)game.GetLogicProcessor().GetLogic();
+                Unit target = game.FindUnit(use.GetSelectLogic().GetTarget());
+                if (target != null && (!kill || target.GetServerUnit().health <= Damage(card)))
+                {
+                    Run("click Target" + k);
+                    Assert.True(WaitForOrders(game));
+                    return target;
+                }
+            }
+            Run("send GameUI OnCancelLogicClick");
+        }
+        return null;
+    }
+
+    [Fact]
+    public void EnemyKilledByACardIsGoneFromTheBoardAndTheServer()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit killed = null;
+        // (a destroyed unit compares equal to null, as Unity's objects do: the reference is kept apart)
+        for (int turn = 0; turn < MAX_TURNS && ReferenceEquals(killed, null); turn++)
+        {
+            killed = HitAnEnemy(game, true);
+            if (ReferenceEquals(killed, null))
+            {
+                HitAnEnemy(game, false);
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+                Assert.False(Ended(game));
+            }
+        }
+        Assert.False(ReferenceEquals(killed, null), "no enemy came within a killing hit");
+        Run("frames 60");
+
+        Assert.True(killed.GetServerUnit().IsDead());
+        Assert.Null(killed.GetServerUnit().GetCell());
+        Assert.True(killed == null);
+        Assert.DoesNotContain(game.GetUnits(), unit => ReferenceEquals(unit, killed));
+        Assert.Null(game.FindUnit(killed.cell));
+    }
+
+    [Fact]
+    public void HeroKilledOffersTheReviveAndTheRevivedHeroPlaysOn()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        for (int turn = 0; turn < MAX_TURNS && !Ended(game); turn++)
+        {
+            EndTurn(game);
+            Assert.True(WaitForOrders(game));
+        }
+        Assert.True(game.gameUi.defeatDialog.activeSelf, "the hero outlived the enemies' turns");
+        Assert.True(game.gameUi.reviveButton.activeSelf);
+
+        // the revive costs a rune, which a new account has
+        Run("click reviveButton");
+        Assert.True(game.gameUi.useReviveRuneDialog.activeSelf);
+        Run("click reviveConfirmButton");
+        Assert.True(WaitForOrders(game));
+
+        Assert.False(Ended(game));
+        Unit hero = game.GetUnits().Single(unit => unit.IsMainHero());
+        Assert.False(hero.GetServerUnit().IsDead());
+        Assert.True(hero.GetServerUnit().health > 0);
+        Assert.Equal(0, Utils.LoadAccount().cash[2]);
+        // the turns go on
+        EndTurn(game);
+        Assert.True(WaitForOrders(game));
+    }
+}
