@@ -121,8 +121,13 @@ public class CardsCollectionData2
         if (container == null)
         {
             container = new CardLevelsContainerData2();
-            container.Setup(GetInitialCard(card));
-            container.AddCard(card, count);
+            CardData initial = GetInitialCard(card);
+            container.Setup(initial);
+            // every level of the card is shown, the ones not held with no copies: a card evolves into the next
+            for (CardData level = initial; level != null; level = level.greaterCardId != 0 && level.greaterCardId != initial.id ? CardsDB.Get(level.greaterCardId) : null)
+            {
+                container.AddCard(level, level.id == cardId ? count : 0);
+            }
             if (_isDeckEditorMode)
             {
                 container.PrepareForUseInDeckEditor();

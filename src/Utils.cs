@@ -45,7 +45,7 @@ public static class Utils
     /// <summary>
     /// Creates a copy of the prefab under parent; the copy is left active or not as asked.
     /// </summary>
-    public static T InstatiateAndParent<T>(T prefab, Transform parent, bool active = true) where T : Component
+    public static T InstatiateAndParent<T>(T prefab, Transform parent, bool active = false) where T : Component
     {
         if (prefab == null)
         {

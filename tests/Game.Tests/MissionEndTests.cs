@@ -30,6 +30,11 @@ public class MissionEndTests : GameTest
             {
                 return true;
             }
+            // a hero's message waits for the player's tap
+            if (game.gameUi.IsShowsGameMessage())
+            {
+                Run("send GameUI OnNextGameMessageClick");
+            }
             Run("frames 5");
         }
         return false;
@@ -146,5 +151,60 @@ public class MissionEndTests : GameTest
         // the turns go on
         EndTurn(game);
         Assert.True(WaitForOrders(game));
+    }
+
+    // The tutorial mission as a new player starts it: the lobby's missions map, the mission's info, the
+    // squad screen and Play
+    private GameLogic StartFirstMissionFromTheLobby()
+    {
+        StartGame("Lobby");
+        Run("frames 3");
+        EngineHost.PressKey(KeyCode.Escape);   // the day's reward
+        Run("frames 2");
+        Run("send LobbyUI OnMissionsClick");
+        Program.Find("MissionsMapScreenUI").SendMessage("OnMissionClick", new GameObject("1"));
+        Run("frames 1");
+        Run("send MissionInfoUI OnSelectClick");
+        Run("send MissionConfigScreenUI OnPlayClick");
+        for (int frame = 0; frame < 300 && !SingletonOneScene<GameLogic>.IsExists(); frame += 5)
+        {
+            Run("frames 5");
+        }
+        Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
+        GameLogic game = SingletonOneScene<GameLogic>.Instance();
+        Assert.True(WaitForOrders(game));
+        return game;
+    }
+
+    [Fact]
+    public void EveryEnemyKilledWinsTheMissionWithItsRewardAndOpensTheNext()
+    {
+        GameLogic game = StartFirstMissionFromTheLobby();
+        AccountData before = Utils.LoadAccount();
+        Assert.False(before.IsMissionAvailable(MissionsDB.Get(2)));
+
+        for (int turn = 0; turn < MAX_TURNS && !Ended(game); turn++)
+        {
+            while (!Ended(game) && HitAnEnemy(game, false) != null)
+            {
+            }
+            if (!Ended(game))
+            {
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+            }
+        }
+        Assert.True(game.gameUi.victoryDialog.activeSelf, "the enemies outlived the hero's turns");
+        Assert.DoesNotContain(game.GetUnits(), unit => unit != null && !game.IsOurTeam(unit.team));
+
+        // the victory screen follows the victory popup, with the mission's challenges
+        Run("frames 200");
+        Assert.True(game.gameUi.victoryChallengeScreen.gameObject.activeSelf);
+
+        // the reward (credits and a Power Sword) is in the saved account, and the next mission is open
+        AccountData saved = Utils.LoadAccount();
+        Assert.Equal(before.cash[0] + 100, saved.cash[0]);
+        Assert.Equal(before.GetCardsCount(5040) + 1, saved.GetCardsCount(5040));
+        Assert.True(saved.IsMissionAvailable(MissionsDB.Get(2)));
     }
 }

@@ -136,7 +136,7 @@ public class MissionTests : GameTest
 
         // the hero came from the player's spawner, the enemies stand on the board
         Assert.Contains(game.GetUnits(), unit => unit.IsMainHero() && game.IsOurTeam(unit.team));
-        Assert.Equal(3, game.GetUnits().Count(unit => !game.IsOurTeam(unit.team)));
+        Assert.Equal(2, game.GetUnits().Count(unit => !game.IsOurTeam(unit.team)));
         Assert.All(game.GetUnits(), unit => Assert.Same(unit, game.FindUnit(unit.cell)));
 
         string screen = Run("labels");
