@@ -78,9 +78,18 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
             UIUtils.SetActive(_loadingScreen.gameObject, false);
         }
 
-        // only the screen on top of the stack is shown
+        // every screen is made ready while the scene still shows it (screens set each other up before
+        // they are shown); then only the screen on top of the stack is shown
         SwitchableScreen current = SwitchableScreen.GetCurrentScreen();
-        foreach (SwitchableScreen screen in (SwitchableScreen[])FindObjectsOfType(typeof(SwitchableScreen)))
+        SwitchableScreen[] screens = (SwitchableScreen[])FindObjectsOfType(typeof(SwitchableScreen));
+        foreach (SwitchableScreen screen in screens)
+        {
+            if (screen != _loadingScreen)
+            {
+                screen.PrepareScreen();
+            }
+        }
+        foreach (SwitchableScreen screen in screens)
         {
             if (screen != current)
             {

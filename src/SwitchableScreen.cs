@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// A lobby screen. Screens are shown one at a time: opening a screen hides the current one and
 /// puts the new one on top, closing it shows the one below again. Each screen gets its own copy
-/// of the window frame (back, shop and cash buttons) the first time it is shown, then Prepare()
-/// runs once; OnActivated()/OnDeactivated() run every time it is shown or hidden.
+/// of the window frame (back, shop and cash buttons) when it is prepared (as the lobby starts, or
+/// the first time it is shown), then Prepare() runs once; OnActivated()/OnDeactivated() run every time it is shown or hidden.
 /// </summary>
 public class SwitchableScreen : MonoBehaviour
 {
@@ -105,6 +105,25 @@ public class SwitchableScreen : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Makes the screen's frame and runs Prepare(), once: before the first Setup of a screen that
+    /// is set up before it is shown, or when it is first shown.
+    /// </summary>
+    public void PrepareScreen()
+    {
+        if (_isPrepared)
+        {
+            return;
+        }
+        _isPrepared = true;
+        CreateFrame();
+        if (windowFrame != null && !_isActive)
+        {
+            UIUtils.SetActive(windowFrame.gameObject, false);
+        }
+        Prepare();
+    }
+
     public Frame GetFrameInstance()
     {
         return windowFrame;
@@ -156,13 +175,7 @@ public class SwitchableScreen : MonoBehaviour
     private void Activate()
     {
         UIUtils.SetActive(gameObject, true);
-
-        if (!_isPrepared)
-        {
-            _isPrepared = true;
-            CreateFrame();
-            Prepare();
-        }
+        PrepareScreen();
 
         if (windowFrame != null)
         {

@@ -5,10 +5,12 @@ using UnityEngine;
 using SelroVan.GameData;
 using Xunit;
 
-// The lobby jobs, driven as the player does: commands, the screens' handlers (what a wired button
-// sends, with the button's object as NGUI passes it) and the Escape key.
+// The lobby jobs, driven as the player does: its typed commands (the screens' handlers a wired button
+// sends, taps, the Escape key) on the scene the player's builder makes, then the saved account.
 public class LobbyTests : GameTest
 {
+    private const string CONFIRM = "send MessageBox OnButtonClick MessageBoxLeftButton";
+
     private LobbyUI StartLobby()
     {
         StartGame("Lobby");
@@ -16,24 +18,21 @@ public class LobbyTests : GameTest
         return SingletonOneScene<LobbyUI>.Instance();
     }
 
-    // A button of the scene: an object named as the handler reads it.
-    private static GameObject Button(string name)
+    // the day's reward opens first; Escape closes it
+    private LobbyUI StartOnMainScreen()
     {
-        return new GameObject(name);
+        LobbyUI lobby = StartLobby();
+        Run("key Escape");
+        Run("frames 2");
+        return lobby;
     }
 
-    private static void Send(string component, string method, object argument)
+    private static void RunAll(params string[] commands)
     {
-        Program.Find(component).SendMessage(method, argument);
-        Run("frames 1");
-    }
-
-    // the message box's left button: the price / OK of a confirmation
-    private static void ConfirmMessage(LobbyUI lobby)
-    {
-        Assert.True(MessageBox.IsShowing());
-        lobby.messageBox.OnButtonClick(lobby.messageBox.leftButton.gameObject);
-        Run("frames 1");
+        foreach (string command in commands)
+        {
+            Assert.Equal("", Run(command));
+        }
     }
 
     private static AccountData SavedAccount()
@@ -41,25 +40,20 @@ public class LobbyTests : GameTest
         return Utils.LoadAccount();
     }
 
-    private static void CloseDailyReward()
-    {
-        EngineHost.PressKey(KeyCode.Escape);
-        Run("frames 2");
-    }
-
     [Fact]
     public void LobbyOpensOfflineOnTheDayReward()
     {
         LobbyUI lobby = StartLobby();
 
-        Assert.NotNull(lobby);
         Assert.Equal("Lobby\n", Run("scene"));
-        Assert.Contains("statusLabel: Offline", Run("labels"));
         Assert.Equal(lobby.screenDailyReward.name, lobby.GetCurrentScreenName());
+        Assert.Contains("loginNumText: Today", Run("labels"));
 
-        CloseDailyReward();
+        Run("key Escape");
+        Run("frames 2");
         Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, lobby.GetCurrentScreenName());
-        Assert.True(lobby.mainScreen.activeSelf);
+        Assert.Contains("statusLabel: Offline", Run("labels"));
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
@@ -68,186 +62,271 @@ public class LobbyTests : GameTest
         StartLobby();
         int credits = ServerRequest.account.cash[0];
 
-        Run("send DailyRewardScreen OnGetRewardClick");
-        Run("frames 5");
+        RunAll("send DailyRewardScreen OnGetRewardClick", "frames 5");
 
         AccountData saved = SavedAccount();
         Assert.True(saved.cash[0] > credits);
-        Assert.Equal(1, saved.dailyRewardDay);
         Assert.Equal(-1, AccountUtils.GetCurrentDailyReward(saved));
-        Assert.Contains("rewardText: " + (saved.cash[0] - credits), Run("labels"));
+        Assert.Contains("rewardText: " + (saved.cash[0] - credits) + "\nCreditsIcon: ¾", Run("labels"));
 
         // the rewards screen goes back to the day's screen, which has nothing more to give today
-        Run("send RewardScreenContainerUI OnBackClick");
-        Run("send DailyRewardScreen OnGetRewardClick");
-        Run("frames 5");
+        RunAll("send RewardScreenContainerUI OnBackClick", "send DailyRewardScreen OnGetRewardClick", "frames 5");
         Assert.Equal(saved.cash[0], SavedAccount().cash[0]);
     }
 
     [Fact]
-    public void MissionInfoThenSquadThenPlayLoadsTheLevel()
+    public void MissionsMapShowsTheChaptersThenAMissionsInfoSquadAndPlayLoadsTheLevel()
     {
-        LobbyUI lobby = StartLobby();
-        CloseDailyReward();
+        LobbyUI lobby = StartOnMainScreen();
 
-        Run("send LobbyUI OnMissionsClick");
-        Assert.Equal(lobby.screenMissions.name, lobby.GetCurrentScreenName());
+        RunAll("send LobbyUI OnMissionsClick", "click Chapter1");
+        string map = Run("labels");
+        Assert.Contains("Label: Chapter IV: The Necrons", map);
+        // the second mission opens once the first is won
+        Assert.Contains("Label: The Landing", map);
+        Assert.DoesNotContain("The Jungle Path", map);
 
-        Send("MissionsMapScreenUI", "OnMissionClick", Button("1"));
-        MissionInfoUI info = lobby.screenMissions.missionInfoScreen;
-        Assert.Equal(info.name, lobby.GetCurrentScreenName());
-        Assert.Equal(1, info.missionId);
-
+        Run("send MissionsMapScreenUI OnMissionClick 1");
+        Assert.Contains("nameLabel: The Landing", Run("labels"));
         Run("send MissionInfoUI OnSelectClick");
         Assert.Equal(lobby.screenMissions.missionConfigScreen.name, lobby.GetCurrentScreenName());
+        Assert.Contains("armorLabel: Power Armour", Run("labels"));
 
-        Run("send MissionConfigScreenUI OnPlayClick");
-        Run("frames 5");
+        RunAll("send MissionConfigScreenUI OnPlayClick", "frames 5");
         Assert.Equal(1, ServerRequest.missionData.id);
         Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
         Assert.Equal(1, SavedAccount().savedMissionId);
     }
 
     [Fact]
+    public void DeckEditorAddsAndRemovesACardAndSavesTheDeck()
+    {
+        StartOnMainScreen();
+        AccountData.AccountDeck scoutDeck = ServerRequest.account.GetDeck(AccountData.ArmorType.Scout);
+        Assert.Equal(0, scoutDeck.GetSize());
+
+        // the first deck of the row is the scout's; the first cell of the collection is Advance
+        RunAll("send LobbyUI OnDecksClick", "send Deck(Clone) OnDeckClick", "frames 30", "send CollectionCell(Clone) OnClick", "frames 30");
+        // a tap on the open card puts it in the deck
+        RunAll("send CollectionCard(Clone) OnPress False", "send CollectionCard(Clone) OnPress False", "frames 2");
+        Assert.Contains("cardsNum: [FF0000]2[-]/30", Run("labels"));
+        Assert.Equal(2, SavedAccount().GetDeck(AccountData.ArmorType.Scout).ToCardsDictionary()[5000]);
+
+        // a tap on a card of the deck takes one back
+        RunAll("send DeckCard(Clone) OnCardClick", "frames 2");
+        Assert.Equal(1, SavedAccount().GetDeck(AccountData.ArmorType.Scout).ToCardsDictionary()[5000]);
+    }
+
+    [Fact]
+    public void TwoCardsAreEvolvedIntoTheNextLevel()
+    {
+        StartOnMainScreen();
+        Assert.Equal(3, ServerRequest.account.GetCardsCount(5000));
+
+        // the card's levels open in a row; the next level is the one to evolve into
+        RunAll("send LobbyUI OnDecksClick", "send CollectionCell(Clone) OnClick", "frames 30", "send UICardScroll SetTarget 2", "frames 30");
+        RunAll("send DeckCardsEditor2UI UpgradeCard", "send DeckCardsEditor2UI OnUpgradeClick");
+        // Advance is in the power armour's deck: the deck is left short
+        Assert.Contains("textLabel: The deck will not be complete after this. Go on?", Run("labels"));
+        RunAll(CONFIRM, "frames 3");
+
+        AccountData saved = SavedAccount();
+        Assert.Equal(1, saved.GetCardsCount(5000));
+        Assert.Equal(1, saved.GetCardsCount(5001));
+    }
+
+    [Fact]
+    public void ASpareCardIsDisassembledForParts()
+    {
+        StartOnMainScreen();
+        int parts = ServerRequest.account.cash[1];
+        int reward = OperationsCalculator.GetDisassembleReward(5010, 1)[1];
+
+        // the uncommon filter puts the jump pack first
+        RunAll("send LobbyUI OnDecksClick", "send DeckCardsEditor2UI OnFilterDialogClick", "click UnCommon", "send DeckCardsEditor2UI OnFilterDialogClick",
+            "send CollectionCell(Clone) OnClick", "frames 30");
+        RunAll("send DeckCardsEditor2UI DisassembleCard", "send DeckCardsEditor2UI OnDisassembleClick", "frames 2");
+        Assert.Contains("partsReward: " + reward, Run("labels"));
+        // leaving the panel disassembles
+        RunAll("key Escape", "frames 2");
+
+        AccountData saved = SavedAccount();
+        Assert.Equal(0, saved.GetCardsCount(5010));
+        Assert.Equal(parts + reward, saved.cash[1]);
+    }
+
+    [Fact]
+    public void AMateRestingFromALeftMissionIsReadiedAtOnceForCredits()
+    {
+        StartOnMainScreen();
+        RunAll("send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 2", "send MissionInfoUI OnSelectClick", "send MateSlot1 SelectMate 1",
+            "send MissionConfigScreenUI OnPlayClick", "frames 30");
+        Assert.Equal("1_01_jungle", ApplicationWrapper.loadedLevelName);
+        // leaving the mission sends the squad to rest
+        RunAll("send GameUI OnExitClick", "send MessageBox OnButtonClick leftButton", "frames 30", "key Escape", "frames 2");
+        Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
+
+        RunAll("send LobbyUI OnSquadClick");
+        Assert.Contains("restTimeLabel: 01:30", Run("labels"));
+        int credits = ServerRequest.account.cash[0];
+        Run("send Mate1 OnFinishClick");
+        int[] price = OperationsCalculator.GetInstantRestPrice(1, SavedAccount().matesData[0].timeWhenRested);
+        Assert.Contains("ready at once for " + Utils.CashToString(price), Run("labels"));
+        RunAll(CONFIRM, "frames 1");
+
+        AccountData saved = SavedAccount();
+        Assert.Equal(0, saved.matesData[0].timeWhenRested);
+        Assert.Equal(credits - price[0], saved.cash[0]);
+        Assert.DoesNotContain("restTimeLabel", Run("labels"));
+    }
+
+    [Fact]
+    public void AMatesArmorIsUnlockedForCreditsAndHisUpgradesOpen()
+    {
+        LobbyUI lobby = StartOnMainScreen();
+        ServerRequest.account.cash[0] = 600;
+
+        RunAll("send LobbyUI OnSquadClick", "send Mate5 OnUnlockClick");
+        Assert.Contains("textLabel: Unlock the Terminator Armour for 500 ¾?", Run("labels"));
+        RunAll(CONFIRM);
+        Assert.True(SavedAccount().IsArmorUnlocked(AccountData.ArmorType.Terminator));
+        Assert.Equal(100, SavedAccount().cash[0]);
+
+        // once the lock has opened, the battle brother's upgrades show
+        Run("frames 40");
+        Assert.Equal(lobby.screenSquad.upgradeScreen.name, lobby.GetCurrentScreenName());
+        Assert.Contains("mateNameLabel: Brother Gaius", Run("labels"));
+    }
+
+    [Fact]
+    public void AMateIsLevelledUpForCredits()
+    {
+        StartOnMainScreen();
+        int credits = ServerRequest.account.cash[0];
+
+        RunAll("send LobbyUI OnSquadClick", "send Mate1 OnInfoClick", "send SquadUpgradeScreenUI OnLevelUpClick");
+        Assert.Contains("textLabel: Raise the level of Brother Castor for 100 ¾?", Run("labels"));
+        RunAll(CONFIRM);
+
+        AccountData saved = SavedAccount();
+        Assert.Equal(2, saved.matesData[0].level);
+        Assert.Equal(credits - 100, saved.cash[0]);
+        Assert.Contains("unitLevelLabel: Level 2", Run("labels"));
+    }
+
+    [Fact]
+    public void AnArmorUpgradeSlotIsUnlockedForCredits()
+    {
+        StartOnMainScreen();
+        int credits = ServerRequest.account.cash[0];
+
+        RunAll("send LobbyUI OnUpgradesClick", "send UpgradesAndBonusesScreenUI OnOpenArmorUpgrade", "send UpgradeSlot1 OnUnlockClick");
+        Assert.Contains("textLabel: Unlock this slot for 100 ¾?", Run("labels"));
+        RunAll(CONFIRM);
+
+        AccountData saved = SavedAccount();
+        Assert.True(saved.IsUpgradeSlotUnlocked(1));
+        Assert.Equal(credits - 100, saved.cash[0]);
+        // the next slot shows the level it needs
+        Assert.Contains("labelLevelRequirement: 3", Run("labels"));
+    }
+
+    [Fact]
     public void CraftWithAnIronRuneGivesACardForParts()
     {
-        StartLobby();
+        StartOnMainScreen();
         int parts = ServerRequest.account.cash[1];
         int runes = ServerRequest.account.cash[3];
         int cards = ServerRequest.account.GetCardsCount(5030);
 
-        Run("send LobbyUI OnCraftClick");
-        Run("send CraftScreen OnEnhancedCraftClick");
-        Run("send CraftScreen OnCraftClick");
-        Run("frames 5");
+        RunAll("send LobbyUI OnCraftClick", "send CraftScreen OnEnhancedCraftClick");
+        Assert.Contains("failChanceLabel: 0%", Run("labels"));
+        RunAll("send CraftScreen OnCraftClick", "frames 5");
 
         // before the craft tutorials the forge gives the bolt pistol
         AccountData saved = SavedAccount();
         Assert.Equal(cards + 1, saved.GetCardsCount(5030));
         Assert.Equal(parts - GameParameters.craft1Cost, saved.cash[1]);
         Assert.Equal(runes - 1, saved.cash[3]);
-        Assert.Equal("screenRewards", SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
+        Assert.Contains("titleLabel: You receive 1 cards\nnameLabel: Bolt Pistol", Run("labels"));
     }
 
     [Fact]
     public void BoosterOpensIntoCardsAndAnEmptyStockOffersToBuyOne()
     {
-        LobbyUI lobby = StartLobby();
+        StartOnMainScreen();
         int cardsBefore = ServerRequest.account.cardsOwned.Values.Sum(c => c.count);
         Assert.Equal(1, ServerRequest.account.cash[4]);
 
-        Run("send LobbyUI OnCraftClick");
-        Run("send CraftScreen OnOpenBoosterClick");
-        Run("frames 5");
+        RunAll("send LobbyUI OnCraftClick", "send CraftScreen OnOpenBoosterClick", "frames 5");
 
         AccountData saved = SavedAccount();
         Assert.Equal(0, saved.cash[4]);
         Assert.Equal(cardsBefore + GameParameters.boosterCardsCount, saved.cardsOwned.Values.Sum(c => c.count));
+        Assert.Contains("titleLabel: You receive " + GameParameters.boosterCardsCount + " cards", Run("labels"));
 
-        Run("send RewardScreenContainerUI OnBackClick");
-        Run("send CraftScreen OnOpenBoosterClick");
-        Assert.True(MessageBox.IsShowing());
-        Assert.Equal(0, ServerRequest.account.cash[4]);
+        RunAll("key Escape", "frames 2", "send CraftScreen OnOpenBoosterClick");
+        Assert.Contains("textLabel: Buy a booster for", Run("labels"));
     }
 
     [Fact]
     public void PromoCodeIsRefusedWhenShortAndRedeemedOtherwise()
     {
-        LobbyUI lobby = StartLobby();
-        CloseDailyReward();
+        StartOnMainScreen();
         int credits = ServerRequest.account.cash[0];
 
-        Run("send PromoCodeManager OnPromoCodeClick");
-        UIInput input = Program.Find("promoCodeInput").GetComponent<UIInput>();
-        // the scene's input shows its hint through a UILocalize
-        input.gameObject.AddComponent<UILocalize>().key = "label_promo_code_hint";
-
-        Run("type promoCodeInput ABC");
-        Run("send PromoCodeManager OnPromoCodeSubmitClick");
-        Assert.True(MessageBox.IsShowing());
-        Assert.Equal(Localization.Get("dialog_text_invalid_promo_code"), lobby.messageBox.textLabel.text);
+        RunAll("send PromoCodeManager OnPromoCodeClick", "type promoCodeInput ABC", "send PromoCodeManager OnPromoCodeSubmitClick");
+        Assert.Contains("textLabel: This promo code is not valid.", Run("labels"));
         Assert.Equal(credits, ServerRequest.account.cash[0]);
 
-        Run("type promoCodeInput SELROVAN1");
-        Run("send PromoCodeManager OnPromoCodeSubmitClick");
-        Run("frames 5");
+        RunAll("send MessageBox OnButtonClick MessageBoxMiddleButton", "send PromoCodeManager OnPromoCodeClick", "type promoCodeInput selrovan1",
+            "send PromoCodeManager OnPromoCodeSubmitClick", "frames 5");
 
         AccountData saved = SavedAccount();
         Assert.Equal(credits + 500, saved.cash[0]);
         Assert.Equal(1, saved.GetCardsCount(5600));
-        Assert.True(SingletonOneScene<RewardsScreenUI>.Instance().gameObject.activeSelf);
+        Assert.Contains("rewardText: 500\nCreditsIcon: ¾", Run("labels"));
     }
 
     [Fact]
     public void SpecialOfferOpensFromTheLobbyAndAnUnpaidPurchaseChangesNothing()
     {
-        LobbyUI lobby = StartLobby();
-        CloseDailyReward();
+        LobbyUI lobby = StartOnMainScreen();
         int[] cash = (int[])ServerRequest.account.cash.Clone();
 
         Run("send LobbyUI OnSuggestionClick");
         Assert.Equal(lobby.screenSpecialOffer.name, lobby.GetCurrentScreenName());
+        Assert.Contains("nameLabel: Power Sword", Run("labels"));
 
-        Run("send SpecialOfferScreenUI OnBuyClick");
-        Run("frames 2");
-        Assert.True(MessageBox.IsShowing());
+        RunAll("send SpecialOfferScreenUI OnBuyClick", "frames 2");
+        Assert.Contains("textLabel: The purchase failed", Run("labels"));
         Assert.Equal(cash, SavedAccount().cash);
     }
 
     [Fact]
     public void ShopOpensItsFoldersSellsBoostersForCreditsAndLeavesUnpaidPurchases()
     {
-        LobbyUI lobby = StartLobby();
-        CloseDailyReward();
-
-        Run("send LobbyUI OnShopClick");
-        Assert.Equal(lobby.screenShop.name, lobby.GetCurrentScreenName());
-        Send("ShopScreenUI", "OnFolderClick", Button("Boosters"));
-
+        LobbyUI lobby = StartOnMainScreen();
         int credits = ServerRequest.account.cash[0];
-        Send("ShopScreenUI", "OnConversionPackClick", Button("BoosterPack1"));
-        ConfirmMessage(lobby);
+
+        RunAll("send LobbyUI OnShopClick", "click Boosters", "click BoosterPack1", CONFIRM);
         AccountData saved = SavedAccount();
         Assert.Equal(credits - GameParameters.boostersPack1Price, saved.cash[0]);
         Assert.Equal(1 + GameParameters.boostersPack1Count, saved.cash[4]);
 
-        GameObject item = Button("CashPack1");
-        item.AddComponent<ShopScreenItem>().product = InappData.Product.CashPack1;
-        Send("ShopScreenUI", "OnItemClick", item);
-        Run("frames 2");
-        Assert.True(MessageBox.IsShowing());
+        RunAll("click Credits", "click CashPack1", "frames 2");
+        Assert.Contains("textLabel: The purchase failed", Run("labels"));
         Assert.Equal(saved.cash, SavedAccount().cash);
-    }
-
-    [Fact]
-    public void ArmorIsUnlockedForCreditsFromTheSquadScreen()
-    {
-        LobbyUI lobby = StartLobby();
-        CloseDailyReward();
-        ServerRequest.account.cash[0] = 600;
-
-        Run("send LobbyUI OnPvpClick");
-        GameObject terminator = Button("Terminator");
-        terminator.AddComponent<ArmorClassButtonUI>().armorType = AccountData.ArmorType.Terminator;
-        Send("MissionConfigScreenUI", "OnArmorClick", terminator);
-        ConfirmMessage(lobby);
-
-        AccountData saved = SavedAccount();
-        Assert.True(saved.IsArmorUnlocked(AccountData.ArmorType.Terminator));
-        Assert.Equal(100, saved.cash[0]);
     }
 
     [Fact]
     public void SettingsAndLanguageSurviveARestart()
     {
-        StartLobby();
-        CloseDailyReward();
+        StartOnMainScreen();
 
-        Run("send LobbyUI OnSettingsClick");
-        Run("send SettingsUI OnSoundClick");
-        Run("send SettingsUI OnGridClick");
-        Run("send SettingsUI OnLanguagesClick");
-        Run("send LanguagesUI SelectLanguage English");
+        RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnSoundClick", "send SettingsUI OnGridClick", "send SettingsUI OnLanguagesClick");
+        Assert.Contains("Label: English", Run("labels"));
+        RunAll("click English");
 
         StartLobby();
         Assert.True(SettingsUI.IsSoundMuted());
@@ -258,22 +337,52 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void CreditsScrollUpAndGiveBackTheSettings()
+    {
+        StartOnMainScreen();
+
+        RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnCreditsClick", "frames 2");
+        Transform text = Program.Find("CreditsUI").GetComponent<CreditsUI>().text.transform;
+        Assert.Contains("text: SelRoVan", Run("labels"));
+        float start = text.localPosition.y;
+        Run("frames 30");
+        Assert.True(text.localPosition.y > start);
+
+        // at the end of the text the credits close
+        Run("frames 600");
+        Assert.DoesNotContain("text: SelRoVan", Run("labels"));
+        Assert.True(Program.Find("SettingsUI").activeSelf);
+    }
+
+    [Fact]
     public void EscapeClosesTheTopScreen()
     {
-        LobbyUI lobby = StartLobby();
-        CloseDailyReward();
+        LobbyUI lobby = StartOnMainScreen();
 
-        Run("send LobbyUI OnMissionsClick");
-        Send("MissionsMapScreenUI", "OnMissionClick", Button("1"));
+        RunAll("send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 1");
         Assert.Equal(lobby.screenMissions.missionInfoScreen.name, lobby.GetCurrentScreenName());
 
-        EngineHost.PressKey(KeyCode.Escape);
-        Run("frames 1");
+        Run("key Escape");
         Assert.Equal(lobby.screenMissions.name, lobby.GetCurrentScreenName());
-
-        EngineHost.PressKey(KeyCode.Escape);
-        Run("frames 1");
+        Run("key Escape");
         Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, lobby.GetCurrentScreenName());
+    }
+
+    [Fact]
+    public void TenAlternatingSoundAndMusicTapsOpenTheWeaponViewer()
+    {
+        LobbyUI lobby = StartOnMainScreen();
+
+        Run("send LobbyUI OnSettingsClick");
+        for (int i = 0; i < 6; i++)
+        {
+            RunAll("send SettingsUI OnMusicClick", "send SettingsUI OnSoundClick");
+        }
+        Assert.True(lobby.settings.weaponsScreenButton.activeSelf);
+
+        RunAll("send SettingsUI OnWeaponsScreenButtonClick", "type cardIdInput 5020", "send WeaponsScreen OnCardIdSubmit");
+        Assert.Equal(lobby.screenWeapons.name, lobby.GetCurrentScreenName());
+        Assert.NotNull(Program.Find("Weapon1(Clone)"));
     }
 
     private class CollectionListener : CardsCollectionData2.IListener
