@@ -8,25 +8,16 @@ using Xunit;
 // The ends of the fights and of the mission, driven as the player does: the HUD's buttons (commands),
 // the hand cards the player taps, and frames. The decks and the AI draw at random, so a test plays the
 // player's turns until the state it needs is reached, within a bound.
-public class MissionEndTests : GameTest
+public class MissionEndTests : MissionTest
 {
     private const int MAX_TURNS = 40;
 
-    private GameLogic StartMission(string scene)
-    {
-        ServerRequest.isPlayingFromLobby = false;
-        StartGame(scene);
-        GameLogic game = SingletonOneScene<GameLogic>.Instance();
-        Assert.True(WaitForOrders(game));
-        return game;
-    }
-
     // Frames until a unit of the player's waits for orders, or the mission has ended
-    private static bool WaitForOrders(GameLogic game, int maxFrames = 3000)
+    protected override bool WaitForOrders(GameLogic game, int maxFrames = 3000)
     {
         for (int frame = 0; frame < maxFrames; frame += 5)
         {
-            if (Ended(game) || (game.gameUi.IsUnitControlsVisible() && !game.LogicProcessorIsWorking()))
+            if (Ended(game) || WaitsForOrders(game))
             {
                 return true;
             }
@@ -40,27 +31,12 @@ public class MissionEndTests : GameTest
         return false;
     }
 
-    private static bool Ended(GameLogic game)
+    private bool Ended(GameLogic game)
     {
         return game.gameUi.victoryDialog.activeSelf || game.gameUi.defeatDialog.activeSelf;
     }
 
-    private static void EndTurn(GameLogic game)
-    {
-        Run("send GameUI OnEndTurnClick");
-        if (game.gameUi.endTurnConfirmDialog.activeSelf)
-        {
-            Run("send GameUI OnEndTurnConfirmClick");
-        }
-    }
-
-    private static void TapCard(GameLogic game, int cardIndex)
-    {
-        game.gameUi.OnCardClick(game.gameUi.GetCardsUI()[cardIndex]);
-        Run("frames 1");
-    }
-
-    private static int Damage(CardData card)
+    private int Damage(CardData card)
     {
         return card.actionParameters.Length > 0 ? card.actionParameters[0] : 0;
     }
@@ -68,7 +44,7 @@ public class MissionEndTests : GameTest
     // The current unit uses a damage card of its hand on an enemy the card can reach; with kill set only
     // on an enemy the hit surely kills. The target the card shows first is tapped to choose it, the
     // chosen one tapped again to use the card. Returns the enemy hit, or null.
-    private static Unit HitAnEnemy(GameLogic game, bool kill)
+    private Unit HitAnEnemy(GameLogic game, bool kill)
     {
         Unit unit = game.GetCurrentUnit();
         for (int index = 0; index < unit.GetHand().Count && unit.GetActionsLeft() > 0; index++)

@@ -5,25 +5,18 @@ using SelroVan.GameData;
 using Xunit;
 
 // The board's taps: the player's tap command goes through the engine's mouse to the game's InputManager
-public class MissionTapTests : GameTest
+public class MissionTapTests : MissionTest
 {
     [Fact]
     public void UnitMovesToTheTappedCellAndFacesTheNextTappedOne()
     {
-        ServerRequest.isPlayingFromLobby = false;
-        StartGame("1_01_jungle");
-        GameLogic game = SingletonOneScene<GameLogic>.Instance();
-        for (int frame = 0; frame < 600 && !(game.gameUi.IsUnitControlsVisible() && !game.LogicProcessorIsWorking()); frame++)
-        {
-            Run("frames 1");
-        }
+        GameLogic game = StartMission("1_01_jungle");
         Unit unit = game.GetCurrentUnit();
         int index = unit.GetHand().FindIndex(card => card.CanBeUsedAsMove() && !card.IsJump());
         Assert.True(index >= 0);
         CellData start = unit.GetServerUnit().GetCell();
 
-        game.gameUi.OnCardClick(game.gameUi.GetCardsUI()[index]);
-        Run("frames 1");
+        TapCard(game, index);
         Run("send GameUI OnMoveClick");
         Assert.IsType<MoveLogic>(game.GetLogicProcessor().GetLogic());
 

@@ -9,52 +9,12 @@ using Xunit;
 // The in-mission jobs, driven as the player does: the HUD's buttons (commands), the handlers the
 // HUD's hand cards and slots call, and frames. The game's decks and its AI draw at random, so a job
 // that needs a card in hand or an enemy in range plays the player's turns until it has them.
-public class MissionTests : GameTest
+public class MissionTests : MissionTest
 {
     private const int MAX_TURNS = 8;
 
-    // A mission as the program starts it with the level loaded on its own
-    private GameLogic StartMission(string scene)
-    {
-        ServerRequest.isPlayingFromLobby = false;
-        StartGame(scene);
-        GameLogic game = SingletonOneScene<GameLogic>.Instance();
-        Assert.True(WaitForOrders(game));
-        return game;
-    }
-
-    // Frames until a unit of the player's waits for orders: its controls are shown and nothing plays
-    private static bool WaitForOrders(GameLogic game, int maxFrames = 3000)
-    {
-        for (int frame = 0; frame < maxFrames; frame += 5)
-        {
-            if (game.gameUi.IsUnitControlsVisible() && !game.LogicProcessorIsWorking())
-            {
-                return true;
-            }
-            Run("frames 5");
-        }
-        return false;
-    }
-
-    private static void EndTurn(GameLogic game)
-    {
-        Run("send GameUI OnEndTurnClick");
-        if (game.gameUi.endTurnConfirmDialog.activeSelf)
-        {
-            Run("send GameUI OnEndTurnConfirmClick");
-        }
-    }
-
-    // The hand card (its container on the HUD) the player taps
-    private static void TapCard(GameLogic game, int cardIndex)
-    {
-        game.gameUi.OnCardClick(game.gameUi.GetCardsUI()[cardIndex]);
-        Run("frames 1");
-    }
-
     // The first two cards of the hand are dropped for two of the deck
-    private static void DropTwoCards(GameLogic game)
+    private void DropTwoCards(GameLogic game)
     {
         Run("click dropCardsButton");
         TapCard(game, 0);
@@ -65,7 +25,7 @@ public class MissionTests : GameTest
 
     // Plays the player's turns until the hero has a card the test wants: the hero drops two cards for
     // new ones, each unit ends its turn
-    private static int PlayUntilHeroHas(GameLogic game, Func<Unit, CardData, bool> wanted)
+    private int PlayUntilHeroHas(GameLogic game, Func<Unit, CardData, bool> wanted)
     {
         for (int turn = 0; turn < MAX_TURNS; turn++)
         {
@@ -88,7 +48,7 @@ public class MissionTests : GameTest
     // Tries the damage cards of the hand on the enemies, as the player does: a card shows the enemies
     // it can hit as targets; the first tap on a target chooses it (the player sees whom). The card is
     // kept (its target chosen) when the enemy outlives the hit, otherwise put back.
-    private static Unit ChooseTargetToHit(GameLogic game)
+    private Unit ChooseTargetToHit(GameLogic game)
     {
         Unit unit = game.GetCurrentUnit();
         for (int index = 0; index < unit.GetHand().Count; index++)
@@ -117,7 +77,7 @@ public class MissionTests : GameTest
     }
 
     // The card's damage; a rage attack (the unit's rage full) doubles it at most
-    private static int MaxDamage(Unit unit, CardData card)
+    private int MaxDamage(Unit unit, CardData card)
     {
         int damage = card.actionParameters.Length > 0 ? card.actionParameters[0] : 0;
         return unit.IsRageFull() ? damage * 2 : damage;

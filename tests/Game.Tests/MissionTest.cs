@@ -1,0 +1,52 @@
+using UnityEngine;
+using Xunit;
+
+// A mission driven as the player does: the level loaded on its own, the HUD's buttons (commands), the
+// hand cards the player taps, and frames.
+public abstract class MissionTest : GameTest
+{
+    // A mission as the program starts it with the level loaded on its own
+    protected GameLogic StartMission(string scene)
+    {
+        ServerRequest.isPlayingFromLobby = false;
+        StartGame(scene);
+        GameLogic game = SingletonOneScene<GameLogic>.Instance();
+        Assert.True(WaitForOrders(game));
+        return game;
+    }
+
+    // Frames until a unit of the player's waits for orders: its controls are shown and nothing plays
+    protected virtual bool WaitForOrders(GameLogic game, int maxFrames = 3000)
+    {
+        for (int frame = 0; frame < maxFrames; frame += 5)
+        {
+            if (WaitsForOrders(game))
+            {
+                return true;
+            }
+            Run("frames 5");
+        }
+        return false;
+    }
+
+    protected static bool WaitsForOrders(GameLogic game)
+    {
+        return game.gameUi.IsUnitControlsVisible() && !game.LogicProcessorIsWorking();
+    }
+
+    protected static void EndTurn(GameLogic game)
+    {
+        Run("send GameUI OnEndTurnClick");
+        if (game.gameUi.endTurnConfirmDialog.activeSelf)
+        {
+            Run("send GameUI OnEndTurnConfirmClick");
+        }
+    }
+
+    // The hand card (its container on the HUD) the player taps
+    protected static void TapCard(GameLogic game, int cardIndex)
+    {
+        game.gameUi.OnCardClick(game.gameUi.GetCardsUI()[cardIndex]);
+        Run("frames 1");
+    }
+}
