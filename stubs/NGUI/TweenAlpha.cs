@@ -49,21 +49,6 @@ public class TweenAlpha : UITweener
         value = Mathf.Lerp(from, to, factor);
     }
 
-    /// <summary>Tweens the object's alpha from what it is to alpha.</summary>
-    public static TweenAlpha Begin(GameObject go, float duration, float alpha)
-    {
-        TweenAlpha comp = UITweener.Begin<TweenAlpha>(go, duration);
-        comp.from = comp.value;
-        comp.to = alpha;
-
-        if (duration <= 0f)
-        {
-            comp.Sample(1f, true);
-            comp.enabled = false;
-        }
-        return comp;
-    }
-
     public override void SetStartToCurrentValue()
     {
         from = value;

@@ -59,21 +59,6 @@ public class TweenColor : UITweener
             Mathf.Lerp(from.a, to.a, factor));
     }
 
-    /// <summary>Tweens the object's colour from what it is to color.</summary>
-    public static TweenColor Begin(GameObject go, float duration, Color color)
-    {
-        TweenColor comp = UITweener.Begin<TweenColor>(go, duration);
-        comp.from = comp.value;
-        comp.to = color;
-
-        if (duration <= 0f)
-        {
-            comp.Sample(1f, true);
-            comp.enabled = false;
-        }
-        return comp;
-    }
-
     public override void SetStartToCurrentValue()
     {
         from = value;
