@@ -971,6 +971,12 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 
 		// what came before the turn (the spawns of the start, a grenade going off...)
 		_logicProcessor.Add(e);
+		// the spawns it carries come to the board before the turn of a spawned unit
+		while (_serverEvents.Count > 0 && _serverEvents[0].id == EventId.Spawn)
+		{
+			SpawnUnit((SpawnEvent)_serverEvents[0]);
+			_serverEvents.RemoveAt(0);
+		}
 
 		Unit unit = FindUnit(e.unitId);
 		if (unit == null)

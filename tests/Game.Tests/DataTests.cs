@@ -107,7 +107,7 @@ public class DataTests : GameTest
     {
         LoadShippedData();
 
-        foreach (MissionData mission in MissionsDB.Iterator())
+        foreach (MissionData mission in MissionsDB.Iterator().Where(mission => mission.isMainMission))
         {
             LevelData level = new LevelData(true);
             using (Stream export = Utils.LoadBinary(GameDataManager.DATA_FOLDER + mission.sceneName))

@@ -1,40 +1,61 @@
+using System;
 using System.Threading;
 using ExitGames.Client.Photon;
+using UnityEngine;
 using Xunit;
 
-public class OnlineTests : GameTest
+public class OnlineTests : MissionTest
 {
-    [Fact]
-    public void OnlineStartConnectsLogsInAuthorizesAndOpensTheLobby()
+    // the Photon peer delivers on the client's own service thread: frames wait for it in real time
+    private static void RunUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 2000 && !condition(); i++)
+        {
+            Thread.Sleep(10);
+            Run("frames 1");
+        }
+    }
+
+    private void Online(Action play)
     {
         try
         {
             Program.Start(saveFolder, Program.FIRST_SCENE, true);
             Assert.False(ServerRequest.isOfflinePlay);
-
-            // the Photon peer delivers on the client's own service thread: frames wait for it in real time
-            for (int i = 0; i < 500 && !(ServerRequest.IsAuthorized() && ApplicationWrapper.loadedLevelName == LobbyLogic.SCENE_NAME); i++)
-            {
-                Thread.Sleep(10);
-                Run("frames 1");
-            }
+            RunUntil(() => ServerRequest.IsAuthorized() && ApplicationWrapper.loadedLevelName == LobbyLogic.SCENE_NAME);
             Run("frames 5");
-
-            Assert.Equal(LobbyLogic.SCENE_NAME, ApplicationWrapper.loadedLevelName);
-            Assert.True(ServerRequest.IsAuthorized());
-            // the account is the one the server made for this device, not the saved one (id 0)
-            Assert.Equal(1, ServerRequest.account.id);
+            play();
         }
         finally
         {
+            // frames take the loss in; a new connection finds no server
             ServerRequest.Disconnect();
-            for (int i = 0; i < 200 && ServerRequest.IsConnected(); i++)
-            {
-                Thread.Sleep(10);
-                Run("frames 1");
-            }
-            ServerRequest.isOfflinePlay = true;
             PhotonPeer.Server = null;
+            RunUntil(() => !ServerRequest.IsConnected());
+            ServerRequest.isOfflinePlay = true;
+            ServerRequest.isPvp = false;
         }
+    }
+
+    [Fact]
+    public void OnlineStartOpensTheLobbyAndThePvpSearchFindsAnOpponentAndStartsThePvpLevel()
+    {
+        Online(() =>
+        {
+            Assert.Equal(LobbyLogic.SCENE_NAME, ApplicationWrapper.loadedLevelName);
+            // the account is the one the server made for this device, not the saved one (id 0)
+            Assert.Equal(1, ServerRequest.account.id);
+
+            Run("key Escape");
+            Run("send LobbyUI OnPvpClick");
+            Run("send MissionConfigScreenUI OnPlayClick");
+            RunUntil(() => SingletonOneScene<GameLogic>.IsExists() && SingletonOneScene<GameLogic>.Instance().GetCurrentUnit() != null &&
+                           WaitsForOrders(SingletonOneScene<GameLogic>.Instance()));
+
+            Assert.Equal("Level_pvp_02", ApplicationWrapper.loadedLevelName);
+            Assert.True(ServerRequest.isPvp);
+            Assert.Equal("Bot", ServerRequest.opponentData.name);
+            Assert.True(SingletonOneScene<GameLogic>.Instance().GetCurrentUnit().IsMainHero());
+        });
     }
 }
