@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using SelroVan;
+using SelroVan.AI;
 using SelroVan.GameData;
 using Xunit;
 
@@ -245,6 +246,104 @@ public class MissionTests : MissionTest
         Assert.Equal(copies - 1, hero.GetHand().Count(card => card == weapon));
         Assert.Equal(1, hero.GetActionsLeft());
         Assert.True(hero.GetWeaponHolder().HasWeapon());
+    }
+
+    // The unit steps with a move card of its hand to the free cell at most two steps away nearest the
+    // nearest enemy: the cell tapped twice, then its neighbour toward the enemy for the facing
+    private void StepTowardTheEnemies(GameLogic game)
+    {
+        Unit unit = game.GetCurrentUnit();
+        int index = unit.GetHand().FindIndex(card => card.CanBeUsedAsMove() && !card.IsJump());
+        if (index < 0)
+        {
+            return;
+        }
+        CellData from = unit.GetServerUnit().GetCell();
+        CellData enemy = game.GetUnits().Where(other => !game.IsOurTeam(other.team))
+            .Select(other => other.GetServerUnit().GetCell()).OrderBy(cell => AIUtils.Distance(from, cell)).First();
+        CellMapData map = game.GetLevel().map;
+        List<CellData> reached = new List<CellData> { from };
+        for (int step = 0; step < 2; step++)
+        {
+            reached = reached.Concat(reached.SelectMany(cell => new[] { map.GetCellData(cell.i - 1, cell.j), map.GetCellData(cell.i + 1, cell.j),
+                map.GetCellData(cell.i, cell.j - 1), map.GetCellData(cell.i, cell.j + 1) }).Where(cell => cell != null && !cell.isBusy)).Distinct().ToList();
+        }
+        CellData to = reached.Where(cell => cell != from).OrderBy(cell => AIUtils.Distance(cell, enemy)).First();
+
+        TapCard(game, index);
+        Run("send GameUI OnMoveClick");
+        Run("tap " + to.i + " " + to.j);
+        Run("tap " + to.i + " " + to.j);
+        Run("frames 60");
+        int di = Math.Abs(enemy.i - to.i) >= Math.Abs(enemy.j - to.j) ? Math.Sign(enemy.i - to.i) : 0;
+        string facing = "tap " + (to.i + di) + " " + (to.j + (di == 0 ? Math.Sign(enemy.j - to.j) : 0));
+        Run(facing);
+        Run(facing);
+        Assert.True(WaitForOrders(game));
+    }
+
+    // The unit's first slot is fired at an enemy in range, then reloaded with a hand card of its ammo:
+    // the unit steps toward the enemies until one is in range, and the turns go on until it has the card
+    [Fact]
+    public void FiredWeaponIsReloadedWithACardOfItsAmmo()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit unit = null;
+        for (int turn = 0; turn < MAX_TURNS && unit == null; turn++)
+        {
+            Unit current = game.GetCurrentUnit();
+            if (current.GetEquipment()[0].HasCard())
+            {
+                Run("click EquipSlot0");
+                Run("send GameUI OnUseClick");
+                if (game.gameUi.targetsIcons[0].gameObject.activeSelf)
+                {
+                    Run("click Target0");
+                    Run("click Target0");
+                    Assert.True(WaitForOrders(game));
+                    unit = current;
+                    continue;
+                }
+                Run("send GameUI OnCancelLogicClick");
+                StepTowardTheEnemies(game);
+            }
+            EndTurn(game);
+            Assert.True(WaitForOrders(game));
+        }
+        Assert.NotNull(unit);
+        CardData weapon = unit.GetEquipment()[0].card;
+        Assert.True(unit.GetEquipment()[0].ammoCapacity < weapon.ammoCapacity);
+
+        int index = -1;
+        for (int turn = 0; turn < MAX_TURNS && index < 0; turn++)
+        {
+            while (game.GetCurrentUnit() != unit)
+            {
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+            }
+            index = unit.GetHand().FindIndex(card => unit.CanReload(card, 0));
+            if (index < 0)
+            {
+                DropTwoCards(game);
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+            }
+        }
+        Assert.True(index >= 0, "no card of the weapon's ammo came");
+        CardData ammo = unit.GetHand()[index];
+        int copies = unit.GetHand().Count(card => card == ammo);
+
+        TapCard(game, index);
+        Run("click reloadButton");
+        Assert.True(game.gameUi.reloadHintDialog.activeSelf);
+        Run("click EquipSlot0");
+        Assert.True(WaitForOrders(game));
+
+        // the same weapon, its ammo full again
+        Assert.Same(weapon, unit.GetEquipment()[0].card);
+        Assert.Equal(weapon.ammoCapacity, unit.GetEquipment()[0].ammoCapacity);
+        Assert.Equal(copies - 1, unit.GetHand().Count(card => card == ammo));
     }
 
     [Fact]
