@@ -11,6 +11,7 @@ using Xunit;
 public class MissionEndTests : MissionTest
 {
     private const int MAX_TURNS = 40;
+    private int qteTaps;
 
     // Frames until a unit of the player's waits for orders, or the mission has ended
     protected override bool WaitForOrders(GameLogic game, int maxFrames = 3000)
@@ -21,10 +22,15 @@ public class MissionEndTests : MissionTest
             {
                 return true;
             }
-            // a hero's message waits for the player's tap
+            // a hero's message waits for the player's tap; a rage attack's window counts the taps
             if (game.gameUi.IsShowsGameMessage())
             {
                 Run("send GameUI OnNextGameMessageClick");
+            }
+            if (SingletonOneScene<QuickTimeEventManager>.Instance().quickTimeEventUI.gameObject.activeSelf)
+            {
+                Run("click QuickTimeEventUI");
+                qteTaps++;
             }
             Run("frames 5");
         }
@@ -127,6 +133,44 @@ public class MissionEndTests : MissionTest
         // the turns go on
         EndTurn(game);
         Assert.True(WaitForOrders(game));
+    }
+
+    // The hero's rage fills as he is hurt; his next hit runs the quick-time window, which takes the
+    // player's taps, and spends the rage
+    [Fact]
+    public void EnragedHerosHitRunsTheQuickTimeEventAndSpendsTheRage()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit hero = game.GetUnits().Single(unit => unit.IsMainHero());
+        Unit target = null;
+        for (int turn = 0; turn < MAX_TURNS && target == null; turn++)
+        {
+            if (game.GetCurrentUnit() == hero && hero.GetServerUnit().CanUseRage())
+            {
+                target = HitAnEnemy(game, false);
+                if (target == null && hero.CanDropCards())
+                {
+                    DropTwoCards(game);
+                }
+            }
+            if (target == null)
+            {
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+                // a fallen hero is revived, his rage full
+                if (game.gameUi.defeatDialog.activeSelf)
+                {
+                    Run("click reviveButton");
+                    Run("click reviveConfirmButton");
+                    Assert.True(WaitForOrders(game));
+                }
+            }
+        }
+        Assert.NotNull(target);
+
+        Assert.True(qteTaps > 0);
+        Assert.False(hero.GetServerUnit().IsRageFull());
+        Assert.Equal(1f, Time.timeScale);
     }
 
     // The tutorial mission as a new player starts it: the lobby's missions map, the mission's info, the

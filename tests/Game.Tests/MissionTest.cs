@@ -43,6 +43,16 @@ public abstract class MissionTest : GameTest
         }
     }
 
+    // The first two cards of the hand are dropped for two of the deck
+    protected static void DropTwoCards(GameLogic game)
+    {
+        Run("click dropCardsButton");
+        TapCard(game, 0);
+        TapCard(game, 1);
+        Run("click dropCardsConfirmButton");
+        Run("frames 10");
+    }
+
     // The hand card (its container on the HUD) the player taps
     protected static void TapCard(GameLogic game, int cardIndex)
     {

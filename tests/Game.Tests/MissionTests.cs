@@ -14,16 +14,6 @@ public class MissionTests : MissionTest
 {
     private const int MAX_TURNS = 8;
 
-    // The first two cards of the hand are dropped for two of the deck
-    private void DropTwoCards(GameLogic game)
-    {
-        Run("click dropCardsButton");
-        TapCard(game, 0);
-        TapCard(game, 1);
-        Run("click dropCardsConfirmButton");
-        Run("frames 10");
-    }
-
     // Plays the player's turns until the hero has a card the test wants: the hero drops two cards for
     // new ones, each unit ends its turn
     private int PlayUntilHeroHas(GameLogic game, Func<Unit, CardData, bool> wanted)
@@ -344,40 +334,6 @@ public class MissionTests : MissionTest
         Assert.Same(weapon, unit.GetEquipment()[0].card);
         Assert.Equal(weapon.ammoCapacity, unit.GetEquipment()[0].ammoCapacity);
         Assert.Equal(copies - 1, unit.GetHand().Count(card => card == ammo));
-    }
-
-    [Fact]
-    public void RageQuickTimeEventCountsTheTapsAndSlowsTheGameWhileItRuns()
-    {
-        StartMission("0_01_jungle");
-        QuickTimeEventManager qte = SingletonOneScene<QuickTimeEventManager>.Instance();
-        RageAttack attack = new RageAttack();
-        qte.SetListener(attack);
-
-        qte.StartQte(0f, false);
-        Assert.True(qte.quickTimeEventUI.gameObject.activeSelf);
-        Assert.True(Time.timeScale < 1f);
-        for (int tap = 0; tap < 40; tap++)
-        {
-            Run("click QuickTimeEventUI");
-        }
-        Run("frames 120");
-
-        Assert.True(attack.percent > 0f);
-        qte.Unpause();
-        Assert.Equal(1f, Time.timeScale);
-        Run("frames 90");
-        Assert.False(qte.quickTimeEventUI.gameObject.activeSelf);
-    }
-
-    private class RageAttack : QuickTimeEventManager.IListener
-    {
-        public float percent = -1f;
-
-        public void OnQuickTimeEventEnd(float finalPercent)
-        {
-            percent = finalPercent;
-        }
     }
 
     [Fact]
