@@ -212,6 +212,7 @@ public class LobbyTests : GameTest
         Assert.Equal(2, saved.matesData[0].level);
         Assert.Equal(credits - 100, saved.cash[0]);
         Assert.Contains("unitLevelLabel: Level 2", Run("labels"));
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
