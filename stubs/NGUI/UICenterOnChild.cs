@@ -1,5 +1,5 @@
 // Stand-in for NGUI 3 (Tasharen): UICenterOnChild, which centres the scroll view above it on the
-// nearest child of its object after a scroll, then calls onFinished.
+// nearest child of its object after a scroll, then calls onFinished on the next frame.
 using UnityEngine;
 
 public class UICenterOnChild : MonoBehaviour
@@ -18,6 +18,8 @@ public class UICenterOnChild : MonoBehaviour
     private UIScrollView mScrollView;
     [System.NonSerialized]
     private GameObject mCenteredObject;
+    [System.NonSerialized]
+    private bool mFinishPending;
 
     public GameObject centeredObject
     {
@@ -128,9 +130,19 @@ public class UICenterOnChild : MonoBehaviour
         {
             onCenter(mCenteredObject);
         }
-        if (onFinished != null)
+        // the view springs there over the next frames: the callback comes once it is there
+        mFinishPending = true;
+    }
+
+    private void Update()
+    {
+        if (mFinishPending)
         {
-            onFinished();
+            mFinishPending = false;
+            if (onFinished != null)
+            {
+                onFinished();
+            }
         }
     }
 }

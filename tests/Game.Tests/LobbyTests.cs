@@ -79,7 +79,7 @@ public class LobbyTests : GameTest
     {
         LobbyUI lobby = StartOnMainScreen();
 
-        RunAll("send LobbyUI OnMissionsClick", "click Chapter1");
+        RunAll("send LobbyUI OnMissionsClick", "frames 2");
         string map = Run("labels");
         Assert.Contains("Label: Chapter IV: The Necrons", map);
         // the second mission opens once the first is won
