@@ -355,8 +355,12 @@ public class LobbyTests : GameTest
         RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnSoundClick", "send SettingsUI OnGridClick", "send SettingsUI OnLanguagesClick");
         Assert.Contains("Label: English", Run("labels"));
         RunAll("click English");
+        // the quality asks for a restart, which goes back to the lobby's scene of that quality
+        RunAll("send SettingsUI OnQualityClick", CONFIRM, "frames 10");
+        Assert.Equal("Lobby_hd\n", Run("scene"));
 
         StartLobby();
+        Assert.True(SettingsUI.IsHDEnabled());
         Assert.True(SettingsUI.IsSoundMuted());
         Assert.False(SettingsUI.IsMusicMuted());
         Assert.True(SettingsUI.IsVisibleGrid());
