@@ -56,6 +56,8 @@ public class OnlineTests : MissionTest
             Assert.True(ServerRequest.isPvp);
             Assert.Equal("Bot", ServerRequest.opponentData.name);
             Assert.True(SingletonOneScene<GameLogic>.Instance().GetCurrentUnit().IsMainHero());
+            // the turn's time runs
+            Assert.NotEqual("00:00", SingletonOneScene<GameLogic>.Instance().gameUi.timerLabel.text);
         });
     }
 }
