@@ -80,7 +80,10 @@ public static class Program
             case "send":
             case "click":
             {
-                GameObject target = Find(arg1);
+                // a click may name which of several (a hand's cards): the n-th active one, in the order the scene made them
+                GameObject target = words[0] == "click" && rest != null
+                    ? EngineHost.SceneObjects().Where(go => go != null && go.activeInHierarchy && Holds(go, arg1)).ElementAtOrDefault(int.Parse(rest))
+                    : Find(arg1);
                 if (target == null) return "no active object holds " + arg1 + "\n";
                 if (words[0] == "click") UICamera.Notify(target, "OnClick", null);
                 else if (rest == null) return "usage: send <component> <method> [argument]\n";
@@ -125,7 +128,7 @@ public static class Program
                 EngineHost.QuitRequested = true;
                 return "";
             default:
-                return "commands: frames [n] | labels | click <component> | send <component> <method> [argument] | type <component> <text> | tap <cell i> <cell j> | key <KeyCode> | load <scene> | scene | quit\n";
+                return "commands: frames [n] | labels | click <component> [n] | send <component> <method> [argument] | type <component> <text> | tap <cell i> <cell j> | key <KeyCode> | load <scene> | scene | quit\n";
         }
     }
 
@@ -156,6 +159,11 @@ public static class Program
             if (go.GetComponents<Component>().Any(c => c != null && c.GetType().Name == name)) return go;
         }
         return objects.FirstOrDefault(go => go.name == name);
+    }
+
+    private static bool Holds(GameObject go, string name)
+    {
+        return go.name == name || go.GetComponents<Component>().Any(c => c != null && c.GetType().Name == name);
     }
 
     public static string Labels()

@@ -56,7 +56,6 @@ public abstract class MissionTest : GameTest
     // The hand card (its container on the HUD) the player taps
     protected static void TapCard(GameLogic game, int cardIndex)
     {
-        game.gameUi.OnCardClick(game.gameUi.GetCardsUI()[cardIndex]);
-        Run("frames 1");
+        Assert.Equal("", Run("click SmallCardContainer " + cardIndex));
     }
 }
