@@ -173,29 +173,6 @@ public class MissionEndTests : MissionTest
         Assert.Equal(1f, Time.timeScale);
     }
 
-    // The tutorial mission as a new player starts it: the lobby's missions map, the mission's info, the
-    // squad screen and Play
-    private GameLogic StartFirstMissionFromTheLobby()
-    {
-        StartGame("Lobby");
-        Run("frames 3");
-        EngineHost.PressKey(KeyCode.Escape);   // the day's reward
-        Run("frames 2");
-        Run("send LobbyUI OnMissionsClick");
-        Program.Find("MissionsMapScreenUI").SendMessage("OnMissionClick", new GameObject("1"));
-        Run("frames 1");
-        Run("send MissionInfoUI OnSelectClick");
-        Run("send MissionConfigScreenUI OnPlayClick");
-        for (int frame = 0; frame < 300 && !SingletonOneScene<GameLogic>.IsExists(); frame += 5)
-        {
-            Run("frames 5");
-        }
-        Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
-        GameLogic game = SingletonOneScene<GameLogic>.Instance();
-        Assert.True(WaitForOrders(game));
-        return game;
-    }
-
     [Fact]
     public void EveryEnemyKilledWinsTheMissionWithItsRewardAndOpensTheNext()
     {

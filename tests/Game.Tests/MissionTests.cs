@@ -304,22 +304,9 @@ public class MissionTests : MissionTest
         CardData weapon = unit.GetEquipment()[0].card;
         Assert.True(unit.GetEquipment()[0].ammoCapacity < weapon.ammoCapacity);
 
-        int index = -1;
-        for (int turn = 0; turn < MAX_TURNS && index < 0; turn++)
-        {
-            while (game.GetCurrentUnit() != unit)
-            {
-                EndTurn(game);
-                Assert.True(WaitForOrders(game));
-            }
-            index = unit.GetHand().FindIndex(card => unit.CanReload(card, 0));
-            if (index < 0)
-            {
-                DropTwoCards(game);
-                EndTurn(game);
-                Assert.True(WaitForOrders(game));
-            }
-        }
+        // the weapon is the hero's: the other unit of the squad has none
+        Assert.True(unit.IsMainHero());
+        int index = PlayUntilHeroHas(game, (hero, card) => hero.CanReload(card, 0));
         Assert.True(index >= 0, "no card of the weapon's ammo came");
         CardData ammo = unit.GetHand()[index];
         int copies = unit.GetHand().Count(card => card == ammo);
@@ -359,20 +346,7 @@ public class MissionTests : MissionTest
     [Fact]
     public void AbortFromTheMenuGoesBackToTheLobby()
     {
-        // the first mission, started from the lobby
-        StartGame("Lobby");
-        Run("frames 3");
-        EngineHost.PressKey(KeyCode.Escape);
-        Run("frames 2");
-        Run("send LobbyUI OnMissionsClick");
-        Program.Find("MissionsMapScreenUI").SendMessage("OnMissionClick", new GameObject("1"));
-        Run("frames 1");
-        Run("send MissionInfoUI OnSelectClick");
-        Run("send MissionConfigScreenUI OnPlayClick");
-        Run("frames 5");
-        GameLogic game = SingletonOneScene<GameLogic>.Instance();
-        Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
-        Assert.True(WaitForOrders(game));
+        GameLogic game = StartFirstMissionFromTheLobby();
 
         Run("click menuButton");
         Assert.True(game.gameUi.menuDialog.activeSelf);
