@@ -4,12 +4,6 @@ using UnityEngine;
 using SelroVan;
 using SelroVan.GameData;
 
-/// <summary>
-/// One step of a tutorial sequence. The step waits until NeedStartTutorial() allows it, then
-/// prepares itself (OnPrepare), runs every frame (OnProcess) until NeedEndTutorial(), and ends
-/// (OnEnd). Its hint messages are shown in the tutorial manager's hint window; input is usually
-/// locked to one button through UICamera.fixedInputHandler.
-/// </summary>
 public abstract class AbstractTutorial : MonoBehaviour
 {
     [Serializable]
@@ -237,10 +231,6 @@ public abstract class AbstractTutorial : MonoBehaviour
 
     #region game helpers
 
-    /// <summary>
-    /// The object that really takes the clicks of a button: the instance made by a
-    /// ButtonReference, or the collider of a GameButtonUI.
-    /// </summary>
     protected GameObject GetButtonGameObject(GameObject button)
     {
         if (button == null)
@@ -283,10 +273,6 @@ public abstract class AbstractTutorial : MonoBehaviour
         return SingletonOneScene<GameLogic>.IsExists() ? SingletonOneScene<GameLogic>.Instance().GetCurrentUnit() : null;
     }
 
-    /// <summary>
-    /// Finds the first of the cards with which the current unit, as it stands, can hit an enemy.
-    /// With onlyAggredUnits only enemies that already fight the player count.
-    /// </summary>
     protected bool CanAttackSomeone(List<CardData> cards, bool onlyAggredUnits, out CardData card, out ServerUnit target)
     {
         card = null;

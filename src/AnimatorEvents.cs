@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Sends animation events for a Mecanim model: when the animator plays a listed state past the
-/// given point of it, the function is called on the target (once each time the state plays).
-/// </summary>
 public class AnimatorEvents : MonoBehaviour
 {
     [Serializable]
@@ -37,9 +33,6 @@ public class AnimatorEvents : MonoBehaviour
         _target = target;
     }
 
-    /// <summary>
-    /// Forgets which events were sent, so a state playing now sends them again.
-    /// </summary>
     public void ResetEvents()
     {
         foreach (AnimatorEvent animatorEvent in events)

@@ -1,6 +1,3 @@
-/// <summary>
-/// The settings this build was made with; the server is told the build type when the player signs in.
-/// </summary>
 public class BuildSettings
 {
     private static BuildSettings _instance;

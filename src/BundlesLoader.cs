@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Base of the loaders of downloadable content bundles.
-/// </summary>
 public class BundlesLoader : MonoBehaviour
 {
 }

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// One cell of the collection grid: a card and its levels shown as one stack with the number of
-/// copies held. A click opens the levels (LinkCards fills the selected-cards row with them).
-/// Pooled by LobbyUI.GetCardLevelsContainersPool2.
-/// </summary>
 public class CardLevelsContainer2 : MonoBehaviour, CardLevelsContainerData2.IListener
 {
     public CardContainer cardContainer;

@@ -1,11 +1,6 @@
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// The card widget: the card's art on the back of its rarity, its name, texts and numbers, and the
-/// overlays for the state it is in (dimmed, depleted, no actions, no ammo). It turns over when
-/// dragged (UIFixedRotate) and tells its listener when it is clicked.
-/// </summary>
 public class CardUI : MonoBehaviour
 {
     public interface IListener

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using SelroVan.GameData;
 
-/// <summary>
-/// The cards of a collection grid: one CardLevelsContainerData2 per card and its levels (keyed by the
-/// lowest level, the initial card), filtered, sorted and cut into pages for CardsCollection2UI.
-/// </summary>
 public class CardsCollectionData2
 {
     public interface IListener

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// The 3D models of the hero and the battle brothers shown in the lobby screens (squad, upgrades,
-/// mission squad), made from the unit's prefab on first use and kept for the next screens. Each
-/// screen shows them to its own character camera (layer).
-/// </summary>
 public class CharactersModelsManager : SingletonOneScene<CharactersModelsManager>
 {
     [Serializable]
@@ -22,10 +17,6 @@ public class CharactersModelsManager : SingletonOneScene<CharactersModelsManager
 
     private readonly Dictionary<string, GameObject> _models = new Dictionary<string, GameObject>();
 
-    /// <summary>
-    /// The model of the unit (UnitsDB id) at that level (-1: any); isHero: the hero's model, which
-    /// shows the armour upgrades. It is made inactive the first time; the caller shows it.
-    /// </summary>
     public GameObject GetModel(int playerUnitDataId, int layer, int level = -1, bool isHero = false)
     {
         string key = GetKey(playerUnitDataId, level, isHero);

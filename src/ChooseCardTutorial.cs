@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Asks the player to pick the hand card at cardIndex; only that card takes input.
-/// </summary>
 public class ChooseCardTutorial : AbstractTutorial
 {
     public int cardIndex;

@@ -4,11 +4,6 @@ using UnityEngine;
 using SelroVan.Events;
 using SelroVan.Operations;
 
-/// <summary>
-/// Owner of the ConnectionScene. Online it connects to the login server of the setting, logs in, connects
-/// to the game server the login server names, authorizes there and opens the Lobby (or the game the server
-/// resumes). Offline it opens the Lobby at once.
-/// </summary>
 public class ConnectionLogic : MonoBehaviour, IPhotonListener
 {
     // PlayerPrefs key of the login server address. In the offline build no address means offline play.

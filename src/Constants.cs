@@ -1,6 +1,3 @@
-/// <summary>
-/// Build-wide switches.
-/// </summary>
 public static class Constants
 {
     // this build plays offline: it follows ServerRequest.isOfflinePlay

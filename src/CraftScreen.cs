@@ -3,11 +3,6 @@ using UnityEngine;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
-/// <summary>
-/// The forge. A card is crafted for parts at one of four craft levels (the higher the level, the
-/// rarer the card and the dearer the craft); a craft may fail unless an iron rune is spent on it.
-/// Boosters are opened here too. The new cards are shown on the rewards screen.
-/// </summary>
 public class CraftScreen : SwitchableScreen
 {
     public GameObject controlsBlocker;

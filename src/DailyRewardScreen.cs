@@ -3,11 +3,6 @@ using UnityEngine;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
-/// <summary>
-/// The daily rewards: a run of days, each with its reward. Coming back on the next day moves one day
-/// on, a missed day starts the run again. The day's reward is taken with the frame's right button
-/// and shown on the rewards screen.
-/// </summary>
 public class DailyRewardScreen : SwitchableScreen
 {
     public DailyRewardContainerUI[] days;

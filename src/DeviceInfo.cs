@@ -3,9 +3,6 @@ using System.Collections;
 using System.Net.NetworkInformation;
 using UnityEngine;
 
-/// <summary>
-/// What the game needs to know about the device: screen density and the network.
-/// </summary>
 public static class DeviceInfo
 {
     public enum InternetStatus
@@ -28,9 +25,6 @@ public static class DeviceInfo
         return Screen.dpi >= HIGH_DPI;
     }
 
-    /// <summary>
-    /// A dense small screen: in-mission labels are drawn larger to stay readable.
-    /// </summary>
     public static bool NeedIncreaseUiSize()
     {
         return IsHighDPI() && ApplicationWrapper.IsSmallScreen;
@@ -42,9 +36,6 @@ public static class DeviceInfo
         return currentInternetStatus == InternetStatus.InternetByWiFi || currentInternetStatus == InternetStatus.InternetByCellular;
     }
 
-    /// <summary>
-    /// Checks the network and reports its state (and the error met, if any) to the callback.
-    /// </summary>
     public static IEnumerator CheckInternetConnection(Action<InternetStatus, string> callback)
     {
         string error = null;

@@ -83,7 +83,7 @@ public class EquipSlotUI :MonoBehaviour {
             _currentSlot.ammoPanel.SetActive(true);
             _currentSlot.ammoLabel.spriteName = equip.ammoCapacity.ToString();
 
-            if (card.weapon != null && card.weapon.ammoType != SelroVan.GameData.WeaponData.AmmoType.None)
+            if (card.weapon != null && (Weapon.AmmoType)card.weapon.ammoType != Weapon.AmmoType.None)
             {
                 _currentSlot.ammoType.gameObject.SetActive(true);
                 _currentSlot.ammoType.spriteName = ammoTypePrefix + card.weapon.ammoType.ToString();

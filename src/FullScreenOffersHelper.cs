@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Keeps track of the full-screen offers shown to the player in this run.
-/// </summary>
 public class FullScreenOffersHelper : SingletonCrossScene<FullScreenOffersHelper>
 {
     private int _shownCount;

@@ -10,13 +10,6 @@ using SelroVan.Operations;
 using SelroVan.QuestEvents;
 using SelroVan.Statuses;
 
-/// <summary>
-/// The owner of a mission scene. It makes the local game (offline), keeps the client's copy of the
-/// level (LevelData with its quests) and the units on the board, and plays what the server tells:
-/// the events wait in turn and each is played when the LogicProcessor has finished the previous
-/// ones. The player's commands (from GameUI) become logics of the current unit, and the mission's
-/// end is shown through GameUI.ShowLevelEnd.
-/// </summary>
 public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 {
 	public enum Events

@@ -4,9 +4,6 @@ using UnityEngine;
 using OnePF;
 using SelroVan.GameData;
 
-/// <summary>
-/// The game's in-app purchases, through the app store's billing service (OpenIAB).
-/// </summary>
 public static class InAppsManager
 {
     private static bool _isInitialized;
@@ -14,10 +11,6 @@ public static class InAppsManager
     private static Action<bool> _onInitialized;
     private static Action<bool, Purchase, string> _purchaseCallback;
 
-    /// <summary>
-    /// Connects to the store for every product of the game. Purchases paid earlier and not yet
-    /// delivered are handed to the game again.
-    /// </summary>
     public static void Init(Action<bool> onInitialized)
     {
         Subscribe();
@@ -32,17 +25,11 @@ public static class InAppsManager
         OpenIAB.init(skus.ToArray());
     }
 
-    /// <summary>
-    /// The store's listing of the product (price and currency); null when the store has none.
-    /// </summary>
     public static SkuDetails GetProductDetails(InappData.Product product)
     {
         return OpenIAB.getSkuDetails(GetSku(product));
     }
 
-    /// <summary>
-    /// Buys the product; the callback gets whether it was paid, the purchase and the store's error.
-    /// </summary>
     public static void PurchaseProduct(InappData.Product product, Action<bool, Purchase, string> callback)
     {
         Subscribe();
@@ -60,9 +47,6 @@ public static class InAppsManager
         OpenIAB.purchaseProduct(GetSku(product));
     }
 
-    /// <summary>
-    /// The game has delivered what the purchase bought: the store may forget it.
-    /// </summary>
     public static void PurchaseProcessed(Purchase purchase)
     {
         if (purchase != null)

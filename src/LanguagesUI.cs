@@ -2,11 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// The language picker opened from the settings: one button per language of LanguagesDB (the
-/// button's name is the language's name). The choice is kept in the player's preferences and is
-/// used from the next start on too.
-/// </summary>
 public class LanguagesUI : MonoBehaviour
 {
     public GameButtonUI languageButtonPrefab;

@@ -3,12 +3,6 @@ using System.Collections;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// The lobby's user interface: the main screen with its buttons, the screens it opens (one at a
-/// time, on the SwitchableScreen stack), the shared popups (message box, progress, rewards, armour
-/// unlock) and the pools of card widgets the card screens share. LobbyLogic calls Init once the
-/// lobby's 3D scene is loaded, then enables it.
-/// </summary>
 public class LobbyUI : SingletonOneScene<LobbyUI>
 {
     public const string MAIN_SCREEN_NAME = "_MainLobbyScreen";
@@ -53,10 +47,6 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
     private SwitchableScreen _loadingScreen;
     private bool _isInited;
 
-    /// <summary>
-    /// The lobby is ready: the loading screen goes, the main screen shows and the day's reward and
-    /// offers are looked at.
-    /// </summary>
     public void Init(SwitchableScreen loadingScreen)
     {
         _loadingScreen = loadingScreen;
@@ -135,9 +125,6 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         }
     }
 
-    /// <summary>
-    /// Opens the screen once the current frame is over (it may be called from the closing of another).
-    /// </summary>
     public IEnumerator ActivateScreenCoroutine(SwitchableScreen screen)
     {
         yield return null;
@@ -271,10 +258,6 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         MessageBox.SetAlertIconVisible(isAlert);
     }
 
-    /// <summary>
-    /// Asks whether to unlock the armour for its price; onConfirm runs on yes. False when there is
-    /// nothing to unlock here.
-    /// </summary>
     public static bool ShowArmorUnlockDialog(AccountData.ArmorType armorType, Action onConfirm)
     {
         AccountData account = ServerRequest.account;

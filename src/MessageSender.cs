@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Passes the animation events of an effect on to the object that spawned it.
-/// </summary>
 public class MessageSender : MonoBehaviour
 {
     public GameObject target;

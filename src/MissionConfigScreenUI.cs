@@ -2,12 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// The squad for a mission: the hero's armour and the battle brothers that go with him (one
-/// SelectMateUI per slot). Play (the frame's right button) starts the mission: offline the level is
-/// loaded through the loading screen at once, online the server answers with GameReady; for PvP the
-/// search screen takes over.
-/// </summary>
 public class MissionConfigScreenUI : SwitchableScreen
 {
     public const int PVP_MISSION_ID = -1;

@@ -3,10 +3,6 @@ using System.Text;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// The briefing of a mission picked on the map: its name and story, its challenges (done ones
-/// ticked). The frame's right button goes on to the squad selection (MissionConfigScreenUI).
-/// </summary>
 public class MissionInfoUI : SwitchableScreen
 {
     private const string MISSION_NAME_KEY = "mission_name_";

@@ -1,10 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// The drift left after a drag: the moves of the drag are averaged, and once it is released
-/// the last move keeps going, slowing down by damping (the share kept per 1/60 s).
-/// </summary>
 public class Momentum
 {
     private const float STOP_THRESHOLD = 0.0001f;
@@ -24,9 +20,6 @@ public class Momentum
         val = Vector3.Lerp(val, move, 0.5f);
     }
 
-    /// <summary>
-    /// Slows the drift down for the time passed (0 means this frame's time).
-    /// </summary>
     public void Update(float deltaTime)
     {
         if (deltaTime <= 0f)

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Creates an instance of a prefab under itself at run time (the object is shared by many
-/// screens as one prefab, like ButtonReference does for buttons).
-/// </summary>
 public class ObjectReference : MonoBehaviour
 {
     public GameObject prefab;

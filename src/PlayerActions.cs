@@ -1,7 +1,3 @@
-/// <summary>
-/// What a player does with a card; the values are the action codes of UseCardRequest and CardUsedEvent.
-/// Reload puts a card into an equipment slot, UseFov reloads the weapon in it.
-/// </summary>
 public enum PlayerActions
 {
     Move = 1,

@@ -1,10 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// An animated banner ("Your turn", "Victory", a wave number...). It plays whenever it is shown
-/// and hides itself when its time is over; the callback given to Show runs then.
-/// </summary>
 public class PopupFxUI : MonoBehaviour
 {
     public UILabel textLabel;
@@ -44,9 +40,6 @@ public class PopupFxUI : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Shows the banner; text is a translation key unless translate is false.
-    /// </summary>
     public void Show(Action onEnd = null, string text = null, bool translate = true)
     {
         _onEnd = onEnd;
@@ -66,9 +59,6 @@ public class PopupFxUI : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Ends the banner at once (also called by the end of its animation).
-    /// </summary>
     public void OnEndAnimation()
     {
         _timeLeft = 0f;

@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// The in-mission popup "challenge complete" with the rewards won. It hides itself after a while
-/// unless asked to stay; then a tap or the back button closes it.
-/// </summary>
 public class PopupRewardMessageUI : MonoBehaviour
 {
     public UILabel textLabel;
@@ -45,9 +41,6 @@ public class PopupRewardMessageUI : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Shows the popup; text is a translation key when translate is true.
-    /// </summary>
     public void ShowDialog(bool translate, string text, bool autohide = true)
     {
         if (textLabel != null)

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The modal "please wait" dialog (connecting, processing a purchase...). The scene's UI gives
-/// its instance with SetInstance; the static calls show and hide it.
-/// </summary>
 public class ProgressDialogUI : MonoBehaviour
 {
     // a dialog asked to show with delay keeps its content hidden this long, so quick answers don't flash it
@@ -21,9 +17,6 @@ public class ProgressDialogUI : MonoBehaviour
         _instance = instance;
     }
 
-    /// <summary>
-    /// Shows the dialog with the translated text; withDelay lets a moment pass before its content appears.
-    /// </summary>
     public static void ShowProgress(string textKey, bool withDelay = false)
     {
         if (_instance == null)

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The renderers of a model that are switched on and off together.
-/// </summary>
 public class RenderersList : MonoBehaviour
 {
     public Renderer[] renderers;

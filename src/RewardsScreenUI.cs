@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SelroVan.GameData;
 
-/// <summary>
-/// Shows what the player just got (cash and cards) over the lobby, one RewardContainerUI per item.
-/// Screens that wait for it to close subscribe; they hear when it is shown and when it is closed.
-/// </summary>
 public class RewardsScreenUI : SingletonOneScene<RewardsScreenUI>
 {
     public interface IListener

@@ -4,11 +4,6 @@ using OnePF;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
-/// <summary>
-/// The shop: folders of goods behind tabs. Credits, the mates and the Necrons campaign are bought
-/// for real money through the store (ShopScreenItem carries the product); boosters and runes are
-/// bought for credits (the button is named after its CashConversionPack).
-/// </summary>
 public class ShopScreenUI : SwitchableScreen
 {
     public enum Folders

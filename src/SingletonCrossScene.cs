@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A component that lives once for the whole run. Instance() takes the one already present
-/// or creates it on a new game object; it is kept when another scene is loaded.
-/// </summary>
 public class SingletonCrossScene<T> : MonoBehaviour where T : MonoBehaviour
 {
     private static T _instance;
@@ -20,10 +16,5 @@ public class SingletonCrossScene<T> : MonoBehaviour where T : MonoBehaviour
             DontDestroyOnLoad(_instance.gameObject);
         }
         return _instance;
-    }
-
-    public static bool IsExists()
-    {
-        return _instance != null || FindObjectOfType(typeof(T)) != null;
     }
 }

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A component that lives once in a scene. Instance() looks the object up in the loaded scene
-/// and returns null when the scene has none; nothing is ever created here.
-/// </summary>
 public class SingletonOneScene<T> : MonoBehaviour where T : MonoBehaviour
 {
     private static T _instance;

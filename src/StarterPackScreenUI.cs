@@ -2,10 +2,6 @@ using UnityEngine;
 using OnePF;
 using SelroVan.GameData;
 
-/// <summary>
-/// Base of the timed special offer screens. The offer comes from the server as a suggestion;
-/// the screen shows its rewards and time left and sells it through the store.
-/// </summary>
 public class StarterPackScreenUI : SwitchableScreen
 {
     public UITimer[] timers;
@@ -17,10 +13,6 @@ public class StarterPackScreenUI : SwitchableScreen
     protected SuggestionUI.SuggestionInfo _suggestionInfo;
     protected SuggestionState _suggestion;
 
-    /// <summary>
-    /// Takes the offer sent by the server; shows the screen at once when allowed.
-    /// Returns true when the screen was shown.
-    /// </summary>
     public virtual bool OnDataResponse(SuggestionState suggestion, bool canShowNow)
     {
         _suggestion = suggestion;

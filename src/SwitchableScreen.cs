@@ -1,12 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A lobby screen. Screens are shown one at a time: opening a screen hides the current one and
-/// puts the new one on top, closing it shows the one below again. Each screen gets its own copy
-/// of the window frame (back, shop and cash buttons) when it is prepared (as the lobby starts, or
-/// the first time it is shown), then Prepare() runs once; OnActivated()/OnDeactivated() run every time it is shown or hidden.
-/// </summary>
 public class SwitchableScreen : MonoBehaviour
 {
     protected const string BACK_FUNCTION_NAME = "OnBackClick";
@@ -21,19 +15,12 @@ public class SwitchableScreen : MonoBehaviour
 
     private static readonly List<SwitchableScreen> _screens = new List<SwitchableScreen>();
 
-    /// <summary>
-    /// The screen on top of the stack, or null when none is shown.
-    /// </summary>
     public static SwitchableScreen GetCurrentScreen()
     {
         RemoveDestroyedScreens();
         return _screens.Count > 0 ? _screens[_screens.Count - 1] : null;
     }
 
-    /// <summary>
-    /// Shows the screen on top of the current one. A screen that is already open lower in the
-    /// stack is returned to, closing the screens above it.
-    /// </summary>
     public static void ActivateScreen(SwitchableScreen screen)
     {
         if (screen == null)
@@ -74,9 +61,6 @@ public class SwitchableScreen : MonoBehaviour
         screen.Activate();
     }
 
-    /// <summary>
-    /// Hides this screen (and any opened from it) and shows the previous one again.
-    /// </summary>
     public void CloseScreen()
     {
         RemoveDestroyedScreens();
@@ -105,10 +89,6 @@ public class SwitchableScreen : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Makes the screen's frame and runs Prepare(), once: before the first Setup of a screen that
-    /// is set up before it is shown, or when it is first shown.
-    /// </summary>
     public void PrepareScreen()
     {
         if (_isPrepared)
@@ -134,9 +114,6 @@ public class SwitchableScreen : MonoBehaviour
         return _isActive;
     }
 
-    /// <summary>
-    /// Asked before another screen replaces this one; false keeps this screen.
-    /// </summary>
     public virtual bool PreActivateScreen()
     {
         return true;

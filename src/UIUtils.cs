@@ -2,18 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Helpers for the NGUI user interface: showing objects, tweens, widget depths and sizes,
-/// scroll views and the cash and time labels.
-/// </summary>
 public static class UIUtils
 {
     #region activation
 
-    /// <summary>
-    /// Shows or hides the object (null is ignored). With updateChildren the widgets and grids
-    /// below it are told to lay themselves out again.
-    /// </summary>
     public static void SetActive(GameObject obj, bool active = true, bool updateChildren = true)
     {
         if (obj == null)
@@ -40,10 +32,6 @@ public static class UIUtils
 
     #region tweens
 
-    /// <summary>
-    /// Plays the object's tweens (and those of its children) forward or back; with reset they
-    /// start again from the beginning of that direction.
-    /// </summary>
     public static void PlayTweens(GameObject obj, bool forward = true, bool reset = true, bool includeChildren = true)
     {
         foreach (UITweener tweener in GetTweeners(obj, includeChildren, false))
@@ -67,17 +55,11 @@ public static class UIUtils
         return true;
     }
 
-    /// <summary>
-    /// Plays the first tween of the object; false when it has none.
-    /// </summary>
     public static bool PlayTweener(GameObject obj, bool forward, bool reset)
     {
         return obj != null && PlayTweener(obj.GetComponent<UITweener>(), forward, reset);
     }
 
-    /// <summary>
-    /// Stops the object's tweens (and those of its children) at their start or at their end.
-    /// </summary>
     public static void ResetTweens(GameObject obj, bool toBeginning = true, bool includeChildren = true)
     {
         foreach (UITweener tweener in GetTweeners(obj, includeChildren, true))
@@ -86,9 +68,6 @@ public static class UIUtils
         }
     }
 
-    /// <summary>
-    /// Stops the object's first tween at its start or at its end.
-    /// </summary>
     public static void ResetTween(GameObject obj, bool toBeginning)
     {
         if (obj != null)
@@ -135,9 +114,6 @@ public static class UIUtils
 
     #region widgets and layout
 
-    /// <summary>
-    /// Moves every widget of the object and its children up (or down) by delta depth steps.
-    /// </summary>
     public static void IncreaseWidgetDepth(GameObject obj, int delta)
     {
         if (obj == null || delta == 0)
@@ -151,9 +127,6 @@ public static class UIUtils
         }
     }
 
-    /// <summary>
-    /// How many depth steps the widgets of the object and its children take up.
-    /// </summary>
     public static int GetDepthSize(GameObject obj)
     {
         if (obj == null)
@@ -177,10 +150,6 @@ public static class UIUtils
         return max - min + 1;
     }
 
-    /// <summary>
-    /// The size of the object as its parent sees it: its widget's size, or the bounds of the
-    /// widgets below it, times its own scale.
-    /// </summary>
     public static Vector2 GetWidgetWidthHeight(GameObject obj)
     {
         if (obj == null)
@@ -204,9 +173,6 @@ public static class UIUtils
         return new Vector2(size.x * scale.x, size.y * scale.y);
     }
 
-    /// <summary>
-    /// The screen size in the units of the user interface (the UI root's virtual pixels).
-    /// </summary>
     public static Vector2 GetScreenSize()
     {
         float adjustment = 1f;
@@ -218,10 +184,6 @@ public static class UIUtils
         return new Vector2(Screen.width * adjustment, Screen.height * adjustment);
     }
 
-    /// <summary>
-    /// Sets the scale of every label of the object and its children, so their text keeps one size
-    /// whatever widget they are placed in.
-    /// </summary>
     public static void SetFixedFontScaleRecursively(GameObject obj, float scale)
     {
         if (obj == null)
@@ -235,9 +197,6 @@ public static class UIUtils
         }
     }
 
-    /// <summary>
-    /// Lets the cards below the object give back their card pictures.
-    /// </summary>
     public static void ClearCardsTextures(GameObject obj)
     {
         if (obj == null)
@@ -288,9 +247,6 @@ public static class UIUtils
         }
     }
 
-    /// <summary>
-    /// The active child of container nearest to the middle of the scroll view.
-    /// </summary>
     public static Transform GetScrollViewCenterObject(UIScrollView scrollView, Transform container)
     {
         if (scrollView == null || container == null || scrollView.panel == null)
@@ -324,9 +280,6 @@ public static class UIUtils
         return closest;
     }
 
-    /// <summary>
-    /// Scrolls as little as needed for the object to be seen whole, padding pixels from the edge.
-    /// </summary>
     public static void MakeObjectVisibleInScrollView(UIScrollView scrollView, GameObject obj, int padding)
     {
         if (obj == null)
@@ -336,10 +289,6 @@ public static class UIUtils
         MakeObjectsVisibleInScrollView(scrollView, new List<GameObject> { obj }, padding);
     }
 
-    /// <summary>
-    /// Scrolls as little as needed for the objects to be seen, padding pixels from the edge;
-    /// when they do not fit, the first part of them is shown.
-    /// </summary>
     public static void MakeObjectsVisibleInScrollView(UIScrollView scrollView, List<GameObject> objects, int padding)
     {
         if (scrollView == null || objects == null || scrollView.panel == null)
@@ -424,10 +373,6 @@ public static class UIUtils
 
     #region labels
 
-    /// <summary>
-    /// Shows the amount on the label; with cashIndex the currency sign is added. With the effect
-    /// the number runs from the shown value to the new one.
-    /// </summary>
     public static void UpdateCashLabel(UILabel label, int cash, bool withEffect = false, int cashIndex = -1)
     {
         if (label == null)
@@ -460,9 +405,6 @@ public static class UIUtils
         smoothValue.SetTargetValue(cash);
     }
 
-    /// <summary>
-    /// Shows the time left (in milliseconds) on the label, with its clock icon.
-    /// </summary>
     public static void UpdateTimeLabel(UILabel label, UISprite icon, long timeLeft)
     {
         if (label != null)
@@ -475,9 +417,6 @@ public static class UIUtils
         }
     }
 
-    /// <summary>
-    /// Time in milliseconds as "h:mm:ss", or "mm:ss" under an hour; a started second counts whole.
-    /// </summary>
     public static string CreateTimeLabel(long time)
     {
         long seconds = Math.Max(0L, (time + 999L) / 1000L);

@@ -8,10 +8,6 @@ using SelroVan;
 using SelroVan.GameData;
 using SelroVan.QuestEvents;
 
-/// <summary>
-/// Shared client helpers: objects and transforms, angles, files kept on the device,
-/// tutorial marks, texts and a few run-time services.
-/// </summary>
 public static class Utils
 {
     private const string ACCOUNT_FILE_NAME = "account.bytes";
@@ -26,9 +22,6 @@ public static class Utils
 
     #region scene, transforms and objects
 
-    /// <summary>
-    /// Puts the object under parent, keeping its own scale, at the parent's origin.
-    /// </summary>
     public static void ParentTo(this GameObject obj, Transform parent)
     {
         if (obj == null)
@@ -42,9 +35,6 @@ public static class Utils
         t.localRotation = Quaternion.identity;
     }
 
-    /// <summary>
-    /// Creates a copy of the prefab under parent; the copy is left active or not as asked.
-    /// </summary>
     public static T InstatiateAndParent<T>(T prefab, Transform parent, bool active = false) where T : Component
     {
         if (prefab == null)
@@ -71,9 +61,6 @@ public static class Utils
         return instance;
     }
 
-    /// <summary>
-    /// The first T on root or below it, inactive objects included.
-    /// </summary>
     public static T GetComponentInChildren<T>(Transform root) where T : Component
     {
         if (root == null)
@@ -98,9 +85,6 @@ public static class Utils
         return null;
     }
 
-    /// <summary>
-    /// Every T on root and below it, inactive objects included.
-    /// </summary>
     public static List<T> GetComponentsInChildren<T>(Transform root) where T : Component
     {
         List<T> result = new List<T>();
@@ -162,9 +146,6 @@ public static class Utils
         }
     }
 
-    /// <summary>
-    /// Wakes the object's components once, so that showing it later does not stall a frame.
-    /// </summary>
     public static void PrewarmObject(GameObject obj)
     {
         if (obj == null)
@@ -186,9 +167,6 @@ public static class Utils
         UIUtils.CenterScrollViewOnObject(scrollView, child.gameObject);
     }
 
-    /// <summary>
-    /// The point of the ground plane (y = 0) seen at the screen point.
-    /// </summary>
     public static Vector3 ScreenPointToWorld(Vector2 screenPoint, Camera camera)
     {
         if (camera == null)
@@ -210,9 +188,6 @@ public static class Utils
 
     #region angles and directions
 
-    /// <summary>
-    /// The angle brought into 0..360.
-    /// </summary>
     public static float ClampAngle(float angle)
     {
         angle %= 360f;
@@ -223,33 +198,21 @@ public static class Utils
         return angle;
     }
 
-    /// <summary>
-    /// Damage side as a turn around the hit object: front 0, right 90, back 180, left 270.
-    /// </summary>
     public static float ConvertDamageSideToAngle(int damageSide)
     {
         return ClampAngle(damageSide * 90f);
     }
 
-    /// <summary>
-    /// The attack angle (-180..180, 0 straight ahead) as the turn of the attack camera track (0..360).
-    /// </summary>
     public static float ConverAttackAngleForCamera(float attackAngle)
     {
         return ClampAngle(attackAngle);
     }
 
-    /// <summary>
-    /// The attack angle (-180..180) as the aim value of the attack animations (-1 left .. 1 right).
-    /// </summary>
     public static float NormalizeAttackAngleForAnimation(float attackAngle)
     {
         return Mathf.Clamp(attackAngle / 90f, -1f, 1f);
     }
 
-    /// <summary>
-    /// The transform's rotation turned about the vertical axis to look at position; its tilt is kept.
-    /// </summary>
     public static Quaternion GetRotation(Transform transform, Vector3 position)
     {
         if (transform == null)
@@ -268,10 +231,6 @@ public static class Utils
         return Quaternion.Euler(euler);
     }
 
-    /// <summary>
-    /// Turns the rotation about the vertical axis to face the map direction; its tilt is kept.
-    /// Up faces +z, Right +x, Down -z, Left -x.
-    /// </summary>
     public static void SetDirection(ref Quaternion rotation, ServerUnit.Direction direction)
     {
         Vector3 euler = rotation.eulerAngles;
@@ -307,9 +266,6 @@ public static class Utils
         return angle > 180f ? angle - 360f : angle;
     }
 
-    /// <summary>
-    /// Where the target stands seen from the attacker's facing: -180..180, 0 straight ahead, positive to the right.
-    /// </summary>
     public static float GetAttackAngle(Unit attacker, Unit target)
     {
         if (attacker == null || target == null)
@@ -321,9 +277,6 @@ public static class Utils
         return SignedYawBetween(attackerTransform.forward, target.GetTransform().position - attackerTransform.position);
     }
 
-    /// <summary>
-    /// The side of the target the damage comes from: 0 front, 1 right, 2 back, 3 left.
-    /// </summary>
     public static int GetDamageSide(Unit damager, Unit target)
     {
         if (damager == null || target == null)
@@ -344,9 +297,6 @@ public static class Utils
         return angle > 0f ? 1 : 3;
     }
 
-    /// <summary>
-    /// From the unit's chest to the point of the target it hits.
-    /// </summary>
     public static Vector3 GetTargetDirection(Unit unit, Unit target)
     {
         if (unit == null || target == null)
@@ -410,9 +360,6 @@ public static class Utils
         }
     }
 
-    /// <summary>
-    /// A data file shipped with the game (Resources), e.g. "/Export/Cards"; null when there is none.
-    /// </summary>
     public static Stream LoadBinary(string path)
     {
         if (string.IsNullOrEmpty(path))
@@ -428,9 +375,6 @@ public static class Utils
         return new MemoryStream(asset.bytes, false);
     }
 
-    /// <summary>
-    /// Copies everything left in from into to, then closes to.
-    /// </summary>
     public static void CopyStream(Stream from, Stream to)
     {
         byte[] buffer = new byte[4096];
@@ -443,9 +387,6 @@ public static class Utils
         to.Close();
     }
 
-    /// <summary>
-    /// The player's account as last saved on this device, or a new one on the first start.
-    /// </summary>
     public static AccountData LoadAccount()
     {
         AccountData account = new AccountData();
@@ -475,9 +416,6 @@ public static class Utils
         return account;
     }
 
-    /// <summary>
-    /// Writes the player's current account to this device.
-    /// </summary>
     public static void SaveAccount()
     {
         AccountData account = ServerRequest.account;
@@ -571,9 +509,6 @@ public static class Utils
         PlayerPrefs.Save();
     }
 
-    /// <summary>
-    /// Whether the tutorial step ends the first-run tutorial (reported once to analytics).
-    /// </summary>
     public static bool IsTheLastTutorial(string tutorialId)
     {
         return tutorialId == LAST_TUTORIAL_ID;
@@ -588,9 +523,6 @@ public static class Utils
 
     #region game and text helpers
 
-    /// <summary>
-    /// Every non-zero amount with its currency sign, e.g. "100 ¾ 5 §"; "0 ¾" when all are zero.
-    /// </summary>
     public static string CashToString(int[] cash)
     {
         StringBuilder text = new StringBuilder();
@@ -683,9 +615,6 @@ public static class Utils
         return values.ToArray();
     }
 
-    /// <summary>
-    /// The furthest mission of the campaign the account may play; 0 when none.
-    /// </summary>
     public static int FindLastMission(AccountData account)
     {
         if (account == null)
@@ -704,9 +633,6 @@ public static class Utils
         return lastMission;
     }
 
-    /// <summary>
-    /// The upgrades of the target by slot index, each slot's upgrades in id order.
-    /// </summary>
     public static Dictionary<int, List<int>> FindAllUpgrades(UpgradeData.TargetType targetType)
     {
         Dictionary<int, List<int>> upgrades = new Dictionary<int, List<int>>();
@@ -733,10 +659,6 @@ public static class Utils
         return upgrades;
     }
 
-    /// <summary>
-    /// The objectives of the mission, one a line. Challenges are left out unless asked for;
-    /// onlyActive leaves out those not started yet or already done.
-    /// </summary>
     public static string CreateObjectivesText(QuestEventManager questManager, bool withChallenges, bool onlyActive)
     {
         if (questManager == null)
@@ -797,10 +719,6 @@ public static class Utils
         return conditions.ToString();
     }
 
-    /// <summary>
-    /// The mission's challenges for the victory screen: the mission's own victory first,
-    /// then the others in their order, each challenge once.
-    /// </summary>
     public static List<QuestEvent> GrabQuestEventsWithChallenges(QuestEventManager questManager, AccountData account)
     {
         List<QuestEvent> challenges = new List<QuestEvent>();
@@ -830,10 +748,6 @@ public static class Utils
         return challenges;
     }
 
-    /// <summary>
-    /// Puts on the model the accessories of the upgrades the account chose for the target,
-    /// and takes off those of the upgrades it did not choose.
-    /// </summary>
     public static void UpdateUnitsVisualUpgrades(AccountData account, GameObject model, UpgradeData.TargetType targetType)
     {
         if (account == null || model == null)
@@ -885,9 +799,6 @@ public static class Utils
         Application.targetFrameRate = ApplicationWrapper.HDAssets ? 60 : 30;
     }
 
-    /// <summary>
-    /// Runs the action once the current frame has been drawn, so a loading screen shows before a long step.
-    /// </summary>
     public static void RunWhenNoGlitches(MonoBehaviour owner, Action action)
     {
         if (action == null)
@@ -910,10 +821,6 @@ public static class Utils
         action();
     }
 
-    /// <summary>
-    /// Plays the intro: the lobby UI is hidden while the movie player shows and its sound plays;
-    /// a tap ends it early when canSkip.
-    /// </summary>
     public static IEnumerator PlayIntroMovie(bool canSkip, UITexture movieTexture, AudioSource movieAudio, GameObject moviePlayer, GameObject uiToHide, Action onEnd)
     {
         UIUtils.SetActive(uiToHide, false);

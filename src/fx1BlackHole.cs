@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The black hole effect: when started it draws the named scene object into itself, shrinking
-/// it away, then dies down.
-/// </summary>
 public class fx1BlackHole : MonoBehaviour
 {
 	[SerializeField]

@@ -12,10 +12,6 @@ public class ByteReader
         mBuffer = bytes;
     }
 
-    /// <summary>
-    /// UTF-8 lines "key = value", split at the first '=', both sides trimmed; blank lines, lines
-    /// starting with "//" and lines without '=' are skipped; a literal \n in a value becomes a newline.
-    /// </summary>
     public Dictionary<string, string> ReadDictionary()
     {
         Dictionary<string, string> dict = new Dictionary<string, string>();

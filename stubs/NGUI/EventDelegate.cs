@@ -9,7 +9,6 @@ public class EventDelegate
 {
     public delegate void Callback();
 
-    /// <summary>Removed from its list after it has been executed once.</summary>
     public bool oneShot = false;
 
     private MonoBehaviour mTarget;
@@ -56,7 +55,6 @@ public class EventDelegate
         }
     }
 
-    /// <summary>Whether there is something to call.</summary>
     public bool isValid
     {
         get
@@ -83,7 +81,6 @@ public class EventDelegate
         mMethodName = methodName;
     }
 
-    /// <summary>Calls the method. Returns false when there was nothing (alive) to call.</summary>
     public bool Execute()
     {
         if (mCallback != null)
@@ -142,7 +139,6 @@ public class EventDelegate
         return mMethodName ?? "[delegate]";
     }
 
-    /// <summary>Executes every delegate in the list; one-shot ones are removed.</summary>
     public static void Execute(List<EventDelegate> list)
     {
         if (list == null)

@@ -6,7 +6,6 @@ public static class Localization
     private static Dictionary<string, string> mDictionary = new Dictionary<string, string>();
     private static string mLanguage = "";
 
-    /// <summary>Name of the language whose table is loaded.</summary>
     public static string language
     {
         get
@@ -15,7 +14,6 @@ public static class Localization
         }
     }
 
-    /// <summary>Replaces the table and the language, then refreshes every live UILocalize.</summary>
     public static void Set(string languageName, Dictionary<string, string> dictionary)
     {
         mLanguage = languageName ?? "";
@@ -23,7 +21,6 @@ public static class Localization
         UILocalize.RefreshAll();
     }
 
-    /// <summary>The text for the key, or the key itself when the table has none.</summary>
     public static string Get(string key)
     {
         if (key == null)

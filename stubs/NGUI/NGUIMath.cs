@@ -17,7 +17,6 @@ public static class NGUIMath
         return Mathf.RoundToInt(deltaTime * 1000f);
     }
 
-    /// <summary>Lerp factor of a spring of the given strength over deltaTime (at most 1 s).</summary>
     public static float SpringLerp(float strength, float deltaTime)
     {
         int ms = Milliseconds(deltaTime);
@@ -40,7 +39,6 @@ public static class NGUIMath
         return Vector3.Lerp(from, to, SpringLerp(strength, deltaTime));
     }
 
-    /// <summary>Dampens the velocity over deltaTime (at most 1 s) and returns the distance covered.</summary>
     public static Vector3 SpringDampen(ref Vector3 velocity, float strength, float deltaTime)
     {
         int ms = Milliseconds(deltaTime);
@@ -51,7 +49,6 @@ public static class NGUIMath
         return total * 0.06f;
     }
 
-    /// <summary>Offset that moves the rectangle (minRect, maxRect) inside the area (minArea, maxArea).</summary>
     public static Vector2 ConstrainRect(Vector2 minRect, Vector2 maxRect, Vector2 minArea, Vector2 maxArea)
     {
         Vector2 offset = Vector2.zero;
@@ -93,7 +90,6 @@ public static class NGUIMath
         return offset;
     }
 
-    /// <summary>Bounds of the active widgets under content, in the space of relativeTo.</summary>
     public static Bounds CalculateRelativeWidgetBounds(Transform relativeTo, Transform content)
     {
         if (relativeTo == null || content == null)

@@ -3,19 +3,16 @@ using UnityEngine;
 
 public static class NGUITools
 {
-    /// <summary>True when the object exists and is active in the hierarchy.</summary>
     public static bool GetActive(GameObject go)
     {
         return go != null && go.activeInHierarchy;
     }
 
-    /// <summary>True when the behaviour exists, is enabled and its object is active in the hierarchy.</summary>
     public static bool GetActive(Behaviour mb)
     {
         return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
     }
 
-    /// <summary>The component on the object or on its nearest parent that has one.</summary>
     public static T FindInParents<T>(GameObject go) where T : Component
     {
         if (go == null)
@@ -25,7 +22,6 @@ public static class NGUITools
         return FindInParents<T>(go.transform);
     }
 
-    /// <summary>The component on the transform's object or on its nearest parent that has one.</summary>
     public static T FindInParents<T>(Transform trans) where T : Component
     {
         for (Transform t = trans; t != null; t = t.parent)
@@ -39,7 +35,6 @@ public static class NGUITools
         return null;
     }
 
-    /// <summary>The camera that draws the given layer: a UI camera first, then any camera on that layer.</summary>
     public static Camera FindCameraForLayer(int layer)
     {
         UICamera[] uiCameras = Object.FindObjectsOfType(typeof(UICamera)) as UICamera[];
@@ -81,7 +76,6 @@ public static class NGUITools
         return null;
     }
 
-    /// <summary>Names from the root down to the object, joined with '/': "A/B/C".</summary>
     public static string GetHierarchy(GameObject obj)
     {
         if (obj == null)
@@ -98,7 +92,6 @@ public static class NGUITools
         return path;
     }
 
-    /// <summary>Tells the widgets above that a child changed; nothing is drawn, so nothing to do.</summary>
     public static void MarkParentAsChanged(GameObject go)
     {
     }

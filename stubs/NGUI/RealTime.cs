@@ -3,7 +3,6 @@ using UnityEngine;
 
 public class RealTime : MonoBehaviour
 {
-    /// <summary>Length of the last frame in seconds, clamped to 0..1.</summary>
     public static float deltaTime
     {
         get

@@ -6,7 +6,6 @@ public class SpringPosition : MonoBehaviour
 {
     public delegate void OnFinished();
 
-    /// <summary>The spring that is calling its onFinished.</summary>
     public static SpringPosition current;
 
     public Vector3 target = Vector3.zero;
@@ -74,7 +73,6 @@ public class SpringPosition : MonoBehaviour
         }
     }
 
-    /// <summary>Gets or adds the spring on the object and sends it towards pos.</summary>
     public static SpringPosition Begin(GameObject go, Vector3 pos, float strength)
     {
         SpringPosition sp = go.GetComponent<SpringPosition>();

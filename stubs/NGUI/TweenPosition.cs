@@ -31,7 +31,6 @@ public class TweenPosition : UITweener
         value = from * (1f - factor) + to * factor;
     }
 
-    /// <summary>Tweens the object's local position from where it is to pos.</summary>
     public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
     {
         TweenPosition comp = UITweener.Begin<TweenPosition>(go, duration);

@@ -23,7 +23,6 @@ public class TweenScale : UITweener
         value = from * (1f - factor) + to * factor;
     }
 
-    /// <summary>Tweens the object's local scale from what it is to scale.</summary>
     public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
     {
         TweenScale comp = UITweener.Begin<TweenScale>(go, duration);

@@ -14,7 +14,6 @@ public class UICamera : MonoBehaviour
         BasedOnDelta,
     }
 
-    /// <summary>State of one touch (or the mouse).</summary>
     public class MouseOrTouch
     {
         public Vector2 pos;
@@ -35,30 +34,22 @@ public class UICamera : MonoBehaviour
 
     public delegate void OnScreenResize();
 
-    /// <summary>Raised when the screen size changes.</summary>
     public static OnScreenResize onScreenResize;
 
-    /// <summary>Camera of the event being processed.</summary>
     public static Camera currentCamera;
 
-    /// <summary>Touch of the event being processed (null outside events).</summary>
     public static MouseOrTouch currentTouch;
 
-    /// <summary>Id of the touch being processed (-1 = left mouse button).</summary>
     public static int currentTouchID = -100;
 
-    /// <summary>Last raycast hit of the UI.</summary>
     public static RaycastHit lastHit;
 
     public static bool isDragging = false;
 
-    /// <summary>Also receives a copy of every event.</summary>
     public static GameObject genericEventHandler;
 
-    /// <summary>Local addition: while set, events are delivered to this object only.</summary>
     public static GameObject fixedInputHandler;
 
-    /// <summary>The UICamera processing events.</summary>
     public static UICamera current;
 
     private static GameObject mLastObjectThatReceivedMessage;
@@ -67,7 +58,6 @@ public class UICamera : MonoBehaviour
     private static int mScreenWidth = -1;
     private static int mScreenHeight = -1;
 
-    /// <summary>Local addition: the object the last event was meant for (before fixedInputHandler).</summary>
     public static GameObject lastObjectThatReceivedMessage
     {
         get
@@ -125,12 +115,6 @@ public class UICamera : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Sends funcName (with obj as its argument) to go, or only to fixedInputHandler while that is set,
-    /// provided the receiver is active; genericEventHandler gets a copy. lastObjectThatReceivedMessage
-    /// becomes go. Touch messages (OnPress(bool), OnDrag(Vector2), OnClick, OnDragOver, OnDragOut) also
-    /// update currentTouch, which is set only while the message is delivered.
-    /// </summary>
     public static void Notify(GameObject go, string funcName, object obj)
     {
         if (mNotifying)

@@ -8,10 +8,8 @@ public class UICenterOnChild : MonoBehaviour
 
     public delegate void OnCenterCallback(GameObject centeredObject);
 
-    /// <summary>Called once the view has been centred.</summary>
     public OnFinished onFinished;
 
-    /// <summary>Called with the object the view was centred on.</summary>
     public OnCenterCallback onCenter;
 
     [System.NonSerialized]
@@ -57,7 +55,6 @@ public class UICenterOnChild : MonoBehaviour
         return true;
     }
 
-    /// <summary>Centres the view on the active child nearest to the panel's centre.</summary>
     public void Recenter()
     {
         if (!FindScrollView())
@@ -99,7 +96,6 @@ public class UICenterOnChild : MonoBehaviour
         }
     }
 
-    /// <summary>Centres the view on the given child.</summary>
     public void CenterOn(Transform target)
     {
         if (target == null || !FindScrollView())

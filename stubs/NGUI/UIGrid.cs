@@ -34,7 +34,6 @@ public class UIGrid : UIWidgetContainer
     [System.NonSerialized]
     private bool mReposition = false;
 
-    /// <summary>Set to true to reposition in the next Update.</summary>
     public bool repositionNow
     {
         set
@@ -80,7 +79,6 @@ public class UIGrid : UIWidgetContainer
         return b.localPosition.y.CompareTo(a.localPosition.y);
     }
 
-    /// <summary>The children taking part in the layout, in layout order.</summary>
     public List<Transform> GetChildList()
     {
         Transform myTrans = transform;
@@ -114,7 +112,6 @@ public class UIGrid : UIWidgetContainer
         return list;
     }
 
-    /// <summary>Places the children cellWidth apart in a row (cellHeight between rows of maxPerLine).</summary>
     public void Reposition()
     {
         mReposition = false;

@@ -4,10 +4,8 @@ using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
-    /// <summary>The field that has the keyboard focus.</summary>
     public static UIInput selection;
 
-    /// <summary>Label the value is shown on.</summary>
     public UILabel label;
 
     [SerializeField]
@@ -29,7 +27,6 @@ public class UIInput : MonoBehaviour
         }
     }
 
-    /// <summary>Text shown while the field is empty.</summary>
     public string defaultText
     {
         get
@@ -45,7 +42,6 @@ public class UIInput : MonoBehaviour
         }
     }
 
-    /// <summary>The text typed into the field.</summary>
     public string value
     {
         get
@@ -90,7 +86,6 @@ public class UIInput : MonoBehaviour
         }
     }
 
-    /// <summary>Shows the value on the label (the default text when empty and not selected).</summary>
     public void UpdateLabel()
     {
         if (label == null)

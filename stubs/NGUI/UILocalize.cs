@@ -8,10 +8,8 @@ public class UILocalize : MonoBehaviour
 {
     private static readonly List<UILocalize> mLive = new List<UILocalize>();
 
-    /// <summary>Localization key.</summary>
     public string key;
 
-    /// <summary>Sets the text on the object's label (or input field).</summary>
     public string value
     {
         set
@@ -66,7 +64,6 @@ public class UILocalize : MonoBehaviour
         OnLocalize();
     }
 
-    /// <summary>Applies Localization.Get(key); with no key, the label's current text is the key.</summary>
     public void OnLocalize()
     {
         if (string.IsNullOrEmpty(key))
@@ -83,7 +80,6 @@ public class UILocalize : MonoBehaviour
         }
     }
 
-    /// <summary>Refreshes every enabled UILocalize (after the language changed).</summary>
     public static void RefreshAll()
     {
         UILocalize[] live = mLive.ToArray();

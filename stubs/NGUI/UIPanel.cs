@@ -43,7 +43,6 @@ public class UIPanel : UIRect
         }
     }
 
-    /// <summary>Clip rectangle before the offset: centre x, y and size z (width), w (height).</summary>
     public Vector4 baseClipRegion
     {
         get
@@ -80,7 +79,6 @@ public class UIPanel : UIRect
         }
     }
 
-    /// <summary>The clip region shifted by the clip offset.</summary>
     public Vector4 finalClipRegion
     {
         get
@@ -89,7 +87,6 @@ public class UIPanel : UIRect
         }
     }
 
-    /// <summary>Visible width: the clip width when clipping, otherwise the screen width.</summary>
     public float width
     {
         get
@@ -98,7 +95,6 @@ public class UIPanel : UIRect
         }
     }
 
-    /// <summary>Visible height: the clip height when clipping, otherwise the screen height.</summary>
     public float height
     {
         get
@@ -107,7 +103,6 @@ public class UIPanel : UIRect
         }
     }
 
-    /// <summary>Offset that would bring a rectangle (in panel space) inside the clip area.</summary>
     public virtual Vector3 CalculateConstrainOffset(Vector2 min, Vector2 max)
     {
         Vector4 cr = finalClipRegion;
@@ -126,7 +121,6 @@ public class UIPanel : UIRect
         return NGUIMath.ConstrainRect(min, max, minArea, maxArea);
     }
 
-    /// <summary>Moves the target so its widgets lie inside the clip area. Returns whether it moved.</summary>
     public bool ConstrainTargetToBounds(Transform target, bool immediate)
     {
         if (target == null || mClipping == UIDrawCall.Clipping.None)

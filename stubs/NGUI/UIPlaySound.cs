@@ -13,7 +13,6 @@ public class UIPlaySound : MonoBehaviour
     [Range(0f, 2f)]
     public float pitch = 1f;
 
-    /// <summary>Local addition to NGUI; kept as set.</summary>
     public bool switchSounds;
 
     [System.NonSerialized]
@@ -21,7 +20,6 @@ public class UIPlaySound : MonoBehaviour
     [System.NonSerialized]
     private int mPlayCount;
 
-    /// <summary>The clip the last Play() played (null when there was none).</summary>
     public AudioClip lastPlayedClip
     {
         get
@@ -30,7 +28,6 @@ public class UIPlaySound : MonoBehaviour
         }
     }
 
-    /// <summary>How many times a clip has been played.</summary>
     public int playCount
     {
         get

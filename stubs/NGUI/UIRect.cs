@@ -3,6 +3,5 @@ using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
-    /// <summary>Transparency of this rectangle.</summary>
     public abstract float alpha { get; set; }
 }

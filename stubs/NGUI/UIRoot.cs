@@ -3,7 +3,6 @@ using UnityEngine;
 
 public class UIRoot : MonoBehaviour
 {
-    /// <summary>Virtual screen height the UI is laid out for.</summary>
     public int manualHeight = 720;
 
     public int activeHeight
@@ -14,7 +13,6 @@ public class UIRoot : MonoBehaviour
         }
     }
 
-    /// <summary>Virtual pixels per screen pixel: activeHeight / Screen.height (1 when they match).</summary>
     public float pixelSizeAdjustment
     {
         get

@@ -18,16 +18,12 @@ public class UIScrollView : MonoBehaviour
 
     public Movement movement = Movement.Horizontal;
 
-    /// <summary>Called when a drag (or a scripted scroll) starts.</summary>
     public OnDragNotification onDragStarted;
 
-    /// <summary>Called when a drag (or a scripted scroll) ends.</summary>
     public OnDragNotification onDragFinished;
 
-    /// <summary>Called after a scroll has finished and the view has settled.</summary>
     public OnDragNotification onScrollFinished;
 
-    /// <summary>Set by a UICenterOnChild below this view; it recenters after each scroll.</summary>
     [HideInInspector]
     public UICenterOnChild centerOnChild;
 
@@ -84,7 +80,6 @@ public class UIScrollView : MonoBehaviour
         CheckInited();
     }
 
-    /// <summary>Caches the transform and panel and remembers the starting position.</summary>
     public void CheckInited()
     {
         if (mInited)
@@ -102,7 +97,6 @@ public class UIScrollView : MonoBehaviour
         mStartClipOffset = mPanel.clipOffset;
     }
 
-    /// <summary>Puts the view back where it started.</summary>
     public void ResetPosition()
     {
         CheckInited();
@@ -112,14 +106,12 @@ public class UIScrollView : MonoBehaviour
         mPanel.clipOffset = mStartClipOffset;
     }
 
-    /// <summary>Scrolls by the given offset at once, then raises the scroll notifications.</summary>
     public void MoveRelative(Vector3 relative)
     {
         Move(relative);
         NotifyScrollFinished(true);
     }
 
-    /// <summary>Scrolls by the given offset over the given time in seconds, then raises the scroll notifications.</summary>
     public void MoveRelative(Vector3 relative, float time)
     {
         if (time <= 0f)
@@ -140,7 +132,6 @@ public class UIScrollView : MonoBehaviour
         mMoving = true;
     }
 
-    /// <summary>Moves the view and shifts the clip offset back so the content scrolls; no notifications.</summary>
     public void Move(Vector3 relative)
     {
         CheckInited();
@@ -151,7 +142,6 @@ public class UIScrollView : MonoBehaviour
         mPanel.clipOffset = co;
     }
 
-    /// <summary>A touch went down (true) or up (false) on something dragging this view.</summary>
     public void Press(bool pressed)
     {
         CheckInited();
@@ -174,7 +164,6 @@ public class UIScrollView : MonoBehaviour
         }
     }
 
-    /// <summary>A touch dragged something on this view by delta (screen pixels).</summary>
     public void Drag(Vector2 delta)
     {
         CheckInited();

@@ -36,7 +36,6 @@ public class UISprite : UIWidget
         }
     }
 
-    /// <summary>Filled part of the sprite, 0 to 1.</summary>
     public float fillAmount
     {
         get

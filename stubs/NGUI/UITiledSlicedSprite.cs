@@ -7,7 +7,6 @@ public class UITiledSlicedSprite : UIWidget
     [SerializeField]
     private int mClippedWidth = -1;
 
-    /// <summary>Visible width; the full width until something else is set.</summary>
     public int clippedWidth
     {
         get

@@ -29,7 +29,6 @@ public abstract class UITweener : MonoBehaviour
         Forward = 1,
     }
 
-    /// <summary>The tween whose callbacks are running.</summary>
     public static UITweener current;
 
     public Method method = Method.Linear;
@@ -40,13 +39,10 @@ public abstract class UITweener : MonoBehaviour
     public bool steeperCurves = false;
     public int tweenGroup = 0;
 
-    /// <summary>Called whenever the tween ends.</summary>
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
-    /// <summary>Called when the tween ends after playing forward.</summary>
     public List<EventDelegate> onFinishedForward = new List<EventDelegate>();
 
-    /// <summary>Called when the tween ends after playing in reverse.</summary>
     public List<EventDelegate> onFinishedReverse = new List<EventDelegate>();
 
     public GameObject eventReceiver;
@@ -63,7 +59,6 @@ public abstract class UITweener : MonoBehaviour
     [System.NonSerialized]
     private float mFactor = 0f;
 
-    /// <summary>Factor change per second, negative when playing in reverse.</summary>
     public float amountPerDelta
     {
         get
@@ -77,7 +72,6 @@ public abstract class UITweener : MonoBehaviour
         }
     }
 
-    /// <summary>Current position of the tween, 0 to 1.</summary>
     public float tweenFactor
     {
         get
@@ -194,7 +188,6 @@ public abstract class UITweener : MonoBehaviour
         EventDelegate.Add(onFinished, del);
     }
 
-    /// <summary>Applies the eased factor to the tweened value.</summary>
     public void Sample(float factor, bool isFinished)
     {
         float val = Mathf.Clamp01(factor);
@@ -262,13 +255,11 @@ public abstract class UITweener : MonoBehaviour
         return val;
     }
 
-    /// <summary>Plays from the current factor towards 1.</summary>
     public void PlayForward()
     {
         Play(true);
     }
 
-    /// <summary>Plays from the current factor towards 0.</summary>
     public void PlayReverse()
     {
         Play(false);
@@ -285,7 +276,6 @@ public abstract class UITweener : MonoBehaviour
         Update();
     }
 
-    /// <summary>Back to the start of the current direction (factor 0 forward, 1 in reverse), sampled.</summary>
     public void ResetToBeginning()
     {
         mStarted = false;
@@ -293,10 +283,8 @@ public abstract class UITweener : MonoBehaviour
         Sample(mFactor, false);
     }
 
-    /// <summary>Applies the tween at the given (eased) factor.</summary>
     protected abstract void OnUpdate(float factor, bool isFinished);
 
-    /// <summary>Gets the tween of type T on the object (adding it when missing), restarted and enabled.</summary>
     public static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
         T comp = go.GetComponent<T>();
@@ -336,12 +324,10 @@ public abstract class UITweener : MonoBehaviour
         return comp;
     }
 
-    /// <summary>Sets the starting value to the current one.</summary>
     public virtual void SetStartToCurrentValue()
     {
     }
 
-    /// <summary>Sets the end value to the current one.</summary>
     public virtual void SetEndToCurrentValue()
     {
     }

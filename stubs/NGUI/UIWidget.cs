@@ -16,7 +16,6 @@ public class UIWidget : UIRect
     [SerializeField]
     protected int mDepth = 0;
 
-    /// <summary>Colour tint of the widget; its a component is the alpha.</summary>
     public Color color
     {
         get
@@ -79,7 +78,6 @@ public class UIWidget : UIRect
         }
     }
 
-    /// <summary>Size of the widget in its own space: (width, height).</summary>
     public Vector2 localSize
     {
         get
@@ -88,7 +86,6 @@ public class UIWidget : UIRect
         }
     }
 
-    /// <summary>Corners in local space (centre pivot): bottom-left, top-left, top-right, bottom-right.</summary>
     public Vector3[] localCorners
     {
         get
@@ -105,7 +102,6 @@ public class UIWidget : UIRect
         }
     }
 
-    /// <summary>Corners in world space.</summary>
     public Vector3[] worldCorners
     {
         get
@@ -128,7 +124,6 @@ public class UIWidget : UIRect
         return point;
     }
 
-    /// <summary>Nothing is drawn, so there is nothing to rebuild.</summary>
     public virtual void MarkAsChanged()
     {
     }

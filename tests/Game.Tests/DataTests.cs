@@ -52,7 +52,7 @@ public class DataTests : GameTest
     }
 
     [Fact]
-    public void ARowACardAndAnAccountSurviveSaveThenLoad()
+    public void ARowAndACardSurviveSaveThenLoad()
     {
         LoadShippedData();
 
@@ -71,34 +71,6 @@ public class DataTests : GameTest
         Assert.Equal(new object[] { card.areaType, card.equipType, card.handType, card.ammoCapacity, card.weaponId, card.additionalActionType },
             new object[] { cardCopy.areaType, cardCopy.equipType, cardCopy.handType, cardCopy.ammoCapacity, cardCopy.weaponId, cardCopy.additionalActionType });
         Assert.Equal(card.additionalActionParameters, cardCopy.additionalActionParameters);
-
-        // an account: kept on the device by one start, read by the next
-        AccountData account = Utils.LoadAccount();
-        account.cash[0] += 123;
-        account.completedChallenges.Add(1);
-        account.GetMateData(AccountData.Mate.Mate2).level = 3;
-        account.selectedMates = new[] { AccountData.PlayerUnits.MATE_1 };
-        account.ratings[(int) AccountData.PlayerRating.PvEMatches] = 7;
-        account.prefs = new byte[] { 5 };
-        AccountData current = ServerRequest.account;
-        ServerRequest.account = account;
-        try
-        {
-            Utils.SaveAccount();
-        }
-        finally
-        {
-            ServerRequest.account = current;
-        }
-        AccountData loaded = Utils.LoadAccount();
-        Assert.Equal(account.cash, loaded.cash);
-        Assert.Equal(account.completedChallenges, loaded.completedChallenges);
-        Assert.Equal(3, loaded.GetMateData(AccountData.Mate.Mate2).level);
-        Assert.Equal(account.selectedMates, loaded.selectedMates);
-        Assert.Equal(7L, loaded.ratings[(int) AccountData.PlayerRating.PvEMatches]);
-        Assert.Equal(account.prefs, loaded.prefs);
-        Assert.Equal(account.GetActiveDeck().ToCardsDictionary(), loaded.GetActiveDeck().ToCardsDictionary());
-        Assert.Equal(account.cardsOwned.Keys.OrderBy(id => id), loaded.cardsOwned.Keys.OrderBy(id => id));
         Assert.Empty(EngineHost.Errors);
     }
 

@@ -332,7 +332,7 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
-    public void ShopOpensItsFoldersSellsBoostersForCreditsAndLeavesUnpaidPurchases()
+    public void ShopOpensItsFoldersSellsBoostersForCreditsAndCreditsForAPaidPurchase()
     {
         LobbyUI lobby = StartOnMainScreen();
         int credits = ServerRequest.account.cash[0];
@@ -342,9 +342,18 @@ public class LobbyTests : GameTest
         Assert.Equal(credits - GameParameters.boostersPack1Price, saved.cash[0]);
         Assert.Equal(1 + GameParameters.boostersPack1Count, saved.cash[4]);
 
-        RunAll("click Credits", "click CashPack1", "frames 2");
-        Assert.Contains("textLabel: The purchase failed", Run("labels"));
-        Assert.Equal(saved.cash, SavedAccount().cash);
+        OnePF.OpenIAB.AnswerPaidForTest(true, "0.99", "USD");
+        try
+        {
+            RunAll("click Credits", "click CashPack1", "frames 2");
+        }
+        finally
+        {
+            OnePF.OpenIAB.AnswerPaidForTest(false);
+        }
+        Assert.Equal(saved.cash[0] + 500, SavedAccount().cash[0]);
+        Assert.Equal(1, ServerRequest.account.paymentsCount);
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]

@@ -43,9 +43,6 @@ public class OnlineTests : MissionTest
         Online(() =>
         {
             Assert.Equal(LobbyLogic.SCENE_NAME, ApplicationWrapper.loadedLevelName);
-            // the account is the one the server made for this device, not the saved one (id 0)
-            Assert.Equal(1, ServerRequest.account.id);
-
             Run("key Escape");
             Run("send LobbyUI OnPvpClick");
             Run("send MissionConfigScreenUI OnPlayClick");

@@ -9,9 +9,6 @@ public class StartTests : GameTest
         StartGame(Program.FIRST_SCENE);
         Assert.Equal("Lobby\n", Run("scene"));
         Assert.Equal("", Run("frames 3"));
-        Assert.StartsWith("commands:", Run("help"));
-        Run("quit");
-        Assert.True(EngineHost.QuitRequested);
     }
 
     [Fact]

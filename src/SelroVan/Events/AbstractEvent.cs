@@ -1,8 +1,4 @@
 namespace SelroVan.Events {
-	/// <summary>
-	/// Base of the events the server sends. The id is sent with the event's data, so the receiving side
-	/// knows which event class to make of it. An event with id None carries nothing else.
-	/// </summary>
 	[SendableClass]
 	public class AbstractEvent {
 		public const byte KEY_EVENT_ID = 255;

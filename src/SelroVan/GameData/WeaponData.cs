@@ -3,7 +3,7 @@ using System;
 namespace SelroVan.GameData {
     public class WeaponData : AbstractData {
         [DataAttribute(code = 1, name = "ammo")]
-        public readonly AmmoType ammoType;
+        public readonly int ammoType;
         [DataAttribute(code = 2, name = "attacks")]
         public readonly int attacks;       
         [DataAttribute(code = 3, name = "attack_range")]
@@ -31,25 +31,6 @@ namespace SelroVan.GameData {
         public enum DamageType {
             Normal = 0,
             Fire = 1
-        }
-
-        public enum AmmoType {
-            None,
-            Bolts,
-            HeavyBolts,
-            Flame,
-            Fuel,
-            GravGun,
-            PowerSword_Spear_Axe_Fist,
-            LightningClaws_FrostBlade_Hammer,
-            SniperBullet,
-            Missiles,
-            Laser,
-            Plasma,
-            Melta,
-            AutoCannon,
-            AssaultCannon,
-            BuffCast
         }
 
         public enum AttackRange {

@@ -1,7 +1,4 @@
 namespace SelroVan.GameEvents {
-    /// <summary>
-    /// Kinds of in-game events passed between the game logic, quests and the scene
-    /// </summary>
     public enum GameEventType {
         Empty,
 

@@ -1,8 +1,5 @@
 namespace SelroVan.Operations
 {
-    /// <summary>
-    /// Values of CardUsedEvent.action, the same codes UseCardRequest sends
-    /// </summary>
     public static class ActionType
     {
         public const int Move = 1;

@@ -282,7 +282,7 @@ namespace SelroVan.Triggers {
 				break;
 			case Condition.Type.WeaponAmmoType:
 				result = userCard.IsWeapon() && userCard.weapon != null 
-					&& (int)userCard.weapon.ammoType == condition.param1;
+					&& userCard.weapon.ammoType == condition.param1;
 				break;
 			case Condition.Type.ForEachDefencePoint:
 				result = _cardOwner.defencePoints > 0;

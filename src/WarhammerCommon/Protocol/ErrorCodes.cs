@@ -1,8 +1,5 @@
 namespace WarhammerCommon.Protocol
 {
-    /// <summary>
-    /// Return codes of operation responses
-    /// </summary>
     public enum ErrorCodes
     {
         OK = 0,

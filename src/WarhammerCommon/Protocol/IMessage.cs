@@ -1,8 +1,5 @@
 namespace WarhammerCommon.Protocol
 {
-    /// <summary>
-    /// A message of the binary protocol; MessageSerializer turns it into bytes and back
-    /// </summary>
     public interface IMessage
     {
     }

@@ -8,10 +8,6 @@ using WarhammerCommon.Protocol.Responses;
 
 namespace WarhammerCommon.Protocol
 {
-    /// <summary>
-    /// Binary form of the protocol messages: a byte naming the message type, then the message's
-    /// public fields in declaration order (bool, int, long, string, byte[] and enums).
-    /// </summary>
     public class MessageSerializer
     {
         private static readonly Dictionary<byte, Type> _typesByTag = new Dictionary<byte, Type>();

@@ -60,9 +60,6 @@ namespace OnePF
         private static string _testCurrencyCode;
         private static int _orderNumber;
 
-        /// <summary>
-        /// Connects to the store for these products; answers billingSupportedEvent.
-        /// </summary>
         public static void init(string[] skus)
         {
             _skus.Clear();
@@ -79,9 +76,6 @@ namespace OnePF
             return _isInitialized;
         }
 
-        /// <summary>
-        /// The store's listing of the product, or null: the store lists no product (unless a test gave a price).
-        /// </summary>
         public static SkuDetails getSkuDetails(string sku)
         {
             if (!_answerPaid || _testPrice == null || !_skus.Contains(sku))
@@ -98,17 +92,11 @@ namespace OnePF
             };
         }
 
-        /// <summary>
-        /// Purchases bought and not yet consumed.
-        /// </summary>
         public static Purchase[] getPurchases()
         {
             return _ownedPurchases.ToArray();
         }
 
-        /// <summary>
-        /// Asks the store to buy the product; the answer comes as purchaseSucceededEvent or purchaseFailedEvent.
-        /// </summary>
         public static void purchaseProduct(string sku, string developerPayload = "")
         {
             if (!_isInitialized)
@@ -135,9 +123,6 @@ namespace OnePF
             OpenIABEventManager.RaisePurchaseSucceeded(purchase);
         }
 
-        /// <summary>
-        /// Tells the store the purchase was delivered, so it is not reported again.
-        /// </summary>
         public static void consumeProduct(Purchase purchase)
         {
             if (purchase == null || !_ownedPurchases.Remove(purchase))
@@ -148,10 +133,6 @@ namespace OnePF
             OpenIABEventManager.RaiseConsumePurchaseSucceeded(purchase);
         }
 
-        /// <summary>
-        /// For tests only: the game never calls this. paid makes the store answer purchases paid;
-        /// with a price the store also lists every product at that price.
-        /// </summary>
         public static void AnswerPaidForTest(bool paid, string price = null, string currencyCode = null)
         {
             _answerPaid = paid;
