@@ -410,16 +410,24 @@ public static class LevelBuilder
         // the revive's dialog tells the runes it costs
         Add((GameObject)Get(gameUi, "useReviveRuneDialog"), "ReviveDialogUI");
 
-        // the victory screen is closed, with one skull its experience row is made of
+        // the victory screen is closed, with one skull its experience row is made of (its image shows when earned)
         GameObject victory = Child(go.transform, "victoryChallengeScreen");
         victory.SetActive(false);
         Component victoryScreen = Add(victory, "VictoryChallengesScreenUI");
-        Set(victoryScreen, "xpSkulls", new[] { Child(victory.transform, "xpSkull") });
+        GameObject skull = Child(victory.transform, "xpSkull");
+        Child(skull.transform, "Skull").SetActive(false);
+        Set(victoryScreen, "xpSkulls", new[] { skull });
         Set(victoryScreen, "frame", CreateFrame(victory.transform));
-        // each challenge slides in after the one before
+        // each challenge slides in after the one before; the row is its plate, whose completion shows the
+        // completion icon midway and tells the screen its end
         GameObject challenge = Child(victory.transform, "challengePrefab");
         challenge.AddComponent<TweenPosition>();
         Component challengeUi = Add(challenge, "VictoryChallengeUI");
+        Set(challengeUi, "background", challenge.AddComponent<UISprite>());
+        AnimationClip complete = new AnimationClip();
+        complete.AddEvent(new AnimationEvent { functionName = "OnEnableCompleteIcon", time = 0.5f });
+        complete.AddEvent(new AnimationEvent { functionName = "OnEndCompleteAnimation", time = 1f });
+        challenge.AddComponent<Animation>().AddClip(complete, "ChallengeComplete");
         SceneBuilder.Wire(challengeUi, 2);
         FillObjects(challengeUi, challenge.transform);
         Set(victoryScreen, "challengePrefab", challengeUi);

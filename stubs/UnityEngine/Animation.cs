@@ -1,9 +1,11 @@
-// Stand-in for the Unity engine (UnityEngine): Animator and the legacy Animation (state only, nothing moves).
+// Stand-in for the Unity engine (UnityEngine): Animator and the legacy Animation (nothing moves).
 // An Animator with a controller goes through its states as time passes: a state is entered when its
 // parameter conditions come to hold (or by Play), reports normalizedTime 1 after its length, then goes
-// on to the state after it, if it has one.
+// on to the state after it, if it has one. An Animation plays the clips added to it over their length
+// (scaled time, while its object is active) and sends their events to its object.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -202,8 +204,26 @@ namespace UnityEngine
         Additive = 1
     }
 
+    public class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
+    }
+
+    // A clip has no curves here: it lasts until its last event.
     public class AnimationClip : Object
     {
+        internal List<AnimationEvent> events = new List<AnimationEvent>();
+
+        public float length
+        {
+            get { return events.Count == 0 ? 0f : events.Max(e => e.time); }
+        }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            events.Add(evt);
+        }
     }
 
     public class AnimationState
@@ -218,11 +238,12 @@ namespace UnityEngine
         internal AnimationClip clip;
     }
 
-    // Holds no clips of its own (no asset data exists), so nothing ever plays.
+    // Holds only the clips added to it (no asset data exists).
     public class Animation : Behaviour, IEnumerable
     {
         List<AnimationState> states = new List<AnimationState>();
         string playing;
+        float playingTime;
 
         public bool isPlaying
         {
@@ -241,7 +262,48 @@ namespace UnityEngine
                 return false;
             }
             playing = animationName;
+            playingTime = 0f;
+            EngineHost.Animate(this);
             return true;
+        }
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            AnimationState state = new AnimationState();
+            state.stateName = newName;
+            state.clip = clip;
+            state.length = clip.length;
+            states.Add(state);
+        }
+
+        // A frame of the clip playing: the events it passes are sent; false once it is over
+        internal bool Advance()
+        {
+            if (destroyed || playing == null)
+            {
+                return false;
+            }
+            if (!isActiveAndEnabled)
+            {
+                return true;
+            }
+            AnimationState state = Find(playing);
+            float from = playingTime;
+            playingTime += Time.deltaTime;
+            bool over = playingTime >= state.length;
+            state.normalizedTime = state.length > 0f ? Mathf.Min(playingTime / state.length, 1f) : 1f;
+            if (over)
+            {
+                playing = null;
+            }
+            foreach (AnimationEvent evt in state.clip == null ? new List<AnimationEvent>() : state.clip.events.ToList())
+            {
+                if (evt.time >= from && (evt.time < playingTime || over))
+                {
+                    gameObject.SendMessage(evt.functionName);
+                }
+            }
+            return !over;
         }
 
         public void Stop()
@@ -296,6 +358,30 @@ namespace UnityEngine
         public IEnumerator GetEnumerator()
         {
             return states.ToArray().GetEnumerator();
+        }
+    }
+
+    public static partial class EngineHost
+    {
+        static readonly List<Animation> animations = new List<Animation>();
+
+        internal static void Animate(Animation animation)
+        {
+            if (!animations.Contains(animation))
+            {
+                animations.Add(animation);
+            }
+        }
+
+        static void RunAnimations()
+        {
+            foreach (Animation animation in animations.ToArray())
+            {
+                if (!animation.Advance())
+                {
+                    animations.Remove(animation);
+                }
+            }
         }
     }
 }

@@ -71,6 +71,7 @@ namespace UnityEngine
             }
             RunCoroutines(false);
             RunInvokes();
+            RunAnimations();
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
                 if (IsRunning(mb))
@@ -122,6 +123,7 @@ namespace UnityEngine
             pendingLoads.Clear();
             coroutines.Clear();
             invokes.Clear();
+            animations.Clear();
             Resources.Forget();
             PlayerPrefs.Forget();
             Input.Forget();

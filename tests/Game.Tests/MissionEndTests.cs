@@ -194,9 +194,23 @@ public class MissionEndTests : MissionTest
         Assert.True(game.gameUi.victoryDialog.activeSelf, "the enemies outlived the hero's turns");
         Assert.DoesNotContain(game.GetUnits(), unit => unit != null && !game.IsOurTeam(unit.team));
 
-        // the victory screen follows the victory popup, with the mission's challenges
+        // the victory screen follows the victory popup, with the mission's challenges: the victory's completes and earns
+        // its skull of experience
         Run("frames 200");
-        Assert.True(game.gameUi.victoryChallengeScreen.gameObject.activeSelf);
+        VictoryChallengesScreenUI screen = game.gameUi.victoryChallengeScreen;
+        Assert.True(screen.gameObject.activeSelf);
+        Assert.Equal(1, screen.xpSkulls.Count(skull => skull.activeSelf && skull.transform.FindChild("Skull").gameObject.activeSelf));
+
+        // Continue (the frame's right button) shows the reward cards, then fades back to the lobby
+        Run("click rightButton 1");
+        Assert.Contains("nameLabel: Power Sword", Run("labels"));
+        Run("click rightButton 1");
+        for (int frame = 0; frame < 300 && ApplicationWrapper.loadedLevelName != "Lobby"; frame += 5)
+        {
+            Run("frames 5");
+        }
+        Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
+        Assert.Empty(EngineHost.Errors);
 
         // the reward (credits and a Power Sword) is in the saved account, and the next mission is open
         AccountData saved = Utils.LoadAccount();
