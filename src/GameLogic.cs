@@ -1080,6 +1080,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		{
 			gameUi.ResetUnitUI();
 			gameUi.CardsAdded(response.cardsDrawed.Length);
+			gameUi.EnableEndTurn();
 		}
 	}
 

@@ -180,6 +180,8 @@ public class MissionTests : MissionTest
         Assert.Equal(0, unit.GetActionsLeft());
         Assert.Equal(6, unit.GetServerUnit().GetEffort());
         Assert.False(unit.CanDropCards());
+        // the turn ends by its button
+        Assert.True(game.gameUi.endTurn.activeSelf);
     }
 
     [Fact]
