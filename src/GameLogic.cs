@@ -966,6 +966,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 	private void OnUnitTurn(UnitTurnEvent e)
 	{
 		ServerRequest.unitTurnIndex = e.unitTurnIndex;
+		_level.currentTurn = e.currentTurn;
 		_isMissionStarting = false;
 		_isTurnPassed = false;
 

@@ -510,6 +510,7 @@ namespace SelroVan
             e.effortChange = effortChange;
             e.isAFK = afk;
             e.unitTurnIndex = UnitTurnIndex;
+            e.currentTurn = _level.currentTurn;
             return e;
         }
 

@@ -38,7 +38,8 @@ public abstract class MissionTest : GameTest
         return game;
     }
 
-    // Frames until a unit of the player's waits for orders: its controls are shown and nothing plays
+    // Frames until a unit of the player's waits for orders: its controls are shown and nothing plays; a
+    // hero's message waits for the player's tap
     protected virtual bool WaitForOrders(GameLogic game, int maxFrames = 3000)
     {
         for (int frame = 0; frame < maxFrames; frame += 5)
@@ -46,6 +47,10 @@ public abstract class MissionTest : GameTest
             if (WaitsForOrders(game))
             {
                 return true;
+            }
+            if (game.gameUi.IsShowsGameMessage())
+            {
+                Run("send GameUI OnNextGameMessageClick");
             }
             Run("frames 5");
         }

@@ -93,6 +93,9 @@ public class MissionTests : MissionTest
         string screen = Run("labels");
         Assert.Contains("actionsLeftLabel: 2 / 2", screen);
         Assert.Contains("header: Welcome, Captain", screen);
+        // the intro message came on the first turn, which the client counted as the server did
+        Assert.Equal(1, game.GetLevel().currentTurn);
+        Assert.Equal("Brothers, the heretics hold this clearing. Purge them!", game.gameUi.gameMessage.heroDialog.textLabel.text);
     }
 
     [Fact]

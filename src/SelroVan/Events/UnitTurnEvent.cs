@@ -17,6 +17,9 @@ namespace SelroVan.Events{
 		[DataAttribute(code = 4)]
 		public int unitTurnIndex;
 		
+		[DataAttribute(code = 5)]
+		public int currentTurn;
+		
 		public UnitTurnEvent() : base(EventId.UnitTurn) {}
 	}
 }
