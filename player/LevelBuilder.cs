@@ -607,15 +607,18 @@ public static class LevelBuilder
         }
     }
 
-    // The units on the board when the level starts stand on their cells; each kind has its prefab
-    // too, for a resumed game and for the units cards make
+    // The units on the board when the level starts stand on their cells; each kind of unit has its
+    // prefab too, for a resumed game (the player's hero and mates among them) and for the units cards make
     private static void CreateLevelUnits(object level)
     {
+        foreach (object kind in Enum.GetValues(Game.GetType("UnitsTypes+DataType")))
+        {
+            PrepareUnitPrefab(UnitPath(Convert.ToInt32(kind)), Convert.ToInt32(kind));
+        }
         foreach (object unit in (IEnumerable)Get(level, "units"))
         {
             object cell = Call(unit, "GetCell");
             int dataId = (int)Get(unit, "dataId");
-            PrepareUnitPrefab(UnitPath(dataId), dataId);
             if (cell == null)
             {
                 continue;

@@ -150,6 +150,19 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		ServerRequest.SetPhotonListener(null);
 	}
 
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			SaveGame();
+		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		SaveGame();
+	}
+
 	#endregion
 
 	#region Level and units
@@ -563,6 +576,15 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		return _isMissionStarting;
 	}
 
+	// The local game is kept while it runs, so that the mission left midway resumes where it was
+	private void SaveGame()
+	{
+		if (ServerRequest.isOfflinePlay && !_gameEnded && !_isMissionStarting)
+		{
+			ServerRequest.SaveGame();
+		}
+	}
+
 	public bool IsGameFromSave()
 	{
 		return _isGameFromSave;
@@ -873,7 +895,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 				break;
 			case OperationCodes.AbortGame:
 			case OperationCodes.RestartGame:
-				DeleteSavedGame();
+				ServerRequest.DeleteSavedGame();
 				break;
 			default:
 				PlayTriggeredEvents(response.triggeredEvents);
@@ -1022,6 +1044,10 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		_needShowControls = isPlayersTurn;
+		if (isPlayersTurn)
+		{
+			SaveGame();
+		}
 	}
 
 	private void OnUnitPassedTurn(UnitPassedTurnEvent e)
@@ -1138,7 +1164,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		Utils.SaveAccount();
-		DeleteSavedGame();
+		ServerRequest.DeleteSavedGame();
 
 		// a lost mission comes with no reward at all
 		bool victory = quests.IsWonMission() || (!quests.IsLoseMission() && e.reward != null && e.reward.cash != null);
@@ -1153,11 +1179,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 			}
 			gameUi.ShowLevelEnd(victory);
 		}
-	}
-
-	private static void DeleteSavedGame()
-	{
-		Utils.DeletePersistentFile(ApplicationWrapper.loadedLevelName + SAVED_GAME_SUFFIX);
 	}
 
 	// The current unit's controls come back when all is played: at the start of the player's turn,

@@ -118,11 +118,12 @@ public class MissionTests : MissionTest
     [Fact]
     public void TutorialStepsGoFromTheIntroToTheMoveOfTheCardTheyShow()
     {
-        // the deck is shuffled: the mission is started until the card the tutorial shows can move
+        // the deck is shuffled: the mission is restarted until the card the tutorial shows can move
         GameLogic game = StartMission("0_01_jungle");
         for (int start = 0; start < 10 && !game.GetCurrentUnit().GetHand()[0].CanBeUsedAsMove(); start++)
         {
-            game = StartMission("0_01_jungle");
+            game = Restart(game);
+            Assert.True(WaitForOrders(game));
         }
 
         Run("send HintUI OnHide");
@@ -328,6 +329,17 @@ public class MissionTests : MissionTest
         Assert.Equal(copies - 1, unit.GetHand().Count(card => card == ammo));
     }
 
+    // The menu's Restart, confirmed: the level is loaded again
+    private static GameLogic Restart(GameLogic game)
+    {
+        Run("click menuButton");
+        Run("click ButtonRestart");
+        Assert.True(MessageBox.IsShowing());
+        game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
+        Run("frames 10");
+        return SingletonOneScene<GameLogic>.Instance();
+    }
+
     [Fact]
     public void RestartPlaysTheLevelAgainFromItsStart()
     {
@@ -335,17 +347,46 @@ public class MissionTests : MissionTest
         EndTurn(game);
         Assert.True(WaitForOrders(game));
 
-        Run("click menuButton");
-        Run("click ButtonRestart");
-        Assert.True(MessageBox.IsShowing());
-        game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
-        Run("frames 10");
-
-        GameLogic restarted = SingletonOneScene<GameLogic>.Instance();
+        GameLogic restarted = Restart(game);
         Assert.NotSame(game, restarted);
         Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
         Assert.True(WaitForOrders(restarted));
         Assert.All(restarted.GetUnits(), unit => Assert.Equal(0, unit.GetServerUnit().GetEffort()));
+    }
+
+    // Each unit on the board: its id, cell and health
+    private static List<string> Board(GameLogic game)
+    {
+        return game.GetUnits().OrderBy(unit => unit.id).Select(unit => unit.id + " " + unit.GetServerUnit().GetCell().i + "," +
+            unit.GetServerUnit().GetCell().j + " " + unit.GetServerUnit().health).ToList();
+    }
+
+    // The game quit midway (cards dropped in the player's second turn) and the mission started again
+    // from the same save folder: the board, the turn and the hand are where they were
+    [Fact]
+    public void MissionQuitMidwayResumesWhereItWas()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        EndTurn(game);
+        Assert.True(WaitForOrders(game));
+        DropTwoCards(game);
+        Unit unit = game.GetCurrentUnit();
+        List<int> hand = unit.GetHand().Select(card => card.id).ToList();
+        int turn = game.GetLevel().currentTurn;
+        List<string> board = Board(game);
+        Run("quit");
+
+        GameLogic resumed = StartMission("0_01_jungle");
+        Assert.True(resumed.IsGameFromSave());
+        Assert.Equal(turn, resumed.GetLevel().currentTurn);
+        Assert.Equal(board, Board(resumed));
+        Unit current = resumed.GetCurrentUnit();
+        Assert.Equal(unit.id, current.id);
+        Assert.Equal(hand, current.GetHand().Select(card => card.id).ToList());
+        Assert.Equal(0, current.GetActionsLeft());
+        // the turns go on
+        EndTurn(resumed);
+        Assert.True(WaitForOrders(resumed));
     }
 
     [Fact]
