@@ -143,6 +143,19 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		ServerRequest.SetPhotonListener(null);
 	}
 
+	private void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			SaveGame();
+		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		SaveGame();
+	}
+
 	#endregion
 
 	#region Level and units
@@ -556,6 +569,15 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		return _isMissionStarting;
 	}
 
+	// The local game is kept while it runs, so that the mission left midway resumes where it was
+	private void SaveGame()
+	{
+		if (ServerRequest.isOfflinePlay && !_gameEnded && !_isMissionStarting)
+		{
+			ServerRequest.SaveGame();
+		}
+	}
+
 	public bool IsGameFromSave()
 	{
 		return _isGameFromSave;
@@ -866,7 +888,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 				break;
 			case OperationCodes.AbortGame:
 			case OperationCodes.RestartGame:
-				DeleteSavedGame();
+				ServerRequest.DeleteSavedGame();
 				break;
 			default:
 				PlayTriggeredEvents(response.triggeredEvents);
@@ -959,6 +981,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 	private void OnUnitTurn(UnitTurnEvent e)
 	{
 		ServerRequest.unitTurnIndex = e.unitTurnIndex;
+		_level.currentTurn = e.currentTurn;
 		_isMissionStarting = false;
 		_isTurnPassed = false;
 
@@ -1014,6 +1037,10 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		_needShowControls = isPlayersTurn;
+		if (isPlayersTurn)
+		{
+			SaveGame();
+		}
 	}
 
 	private void OnUnitPassedTurn(UnitPassedTurnEvent e)
@@ -1073,6 +1100,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		{
 			gameUi.ResetUnitUI();
 			gameUi.CardsAdded(response.cardsDrawed.Length);
+			gameUi.EnableEndTurn();
 		}
 	}
 
@@ -1129,7 +1157,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		Utils.SaveAccount();
-		DeleteSavedGame();
+		ServerRequest.DeleteSavedGame();
 
 		// a lost mission comes with no reward at all
 		bool victory = quests.IsWonMission() || (!quests.IsLoseMission() && e.reward != null && e.reward.cash != null);
@@ -1144,11 +1172,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 			}
 			gameUi.ShowLevelEnd(victory);
 		}
-	}
-
-	private static void DeleteSavedGame()
-	{
-		Utils.DeletePersistentFile(ApplicationWrapper.loadedLevelName + SAVED_GAME_SUFFIX);
 	}
 
 	// The current unit's controls come back when all is played: at the start of the player's turn,
