@@ -98,7 +98,6 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         }
 
         _isInited = true;
-        UpdateMainScreen();
 
         if (SingletonOneScene<NecronsShop>.IsExists())
         {
@@ -109,6 +108,8 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         {
             ShowDailyReward();
         }
+        // the main screen shows only when no screen is over it
+        UpdateMainScreen();
 
         ServerRequest.RequestSuggestions(OnSuggestionsResponse);
     }

@@ -186,7 +186,7 @@ public class TutorialManager : MonoBehaviour
 		if (_isInit)
 			return;
 		
-		if (SingletonOneScene<LobbyUI>.IsExists() && ServerRequest.account == null)
+		if (SingletonOneScene<LobbyUI>.IsExists() && (ServerRequest.account == null || !SingletonOneScene<LobbyUI>.Instance().enabled))
 			return;
 
 		foreach (TutorialSequence sequence in tutorialSequences)

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using SelroVan.GameData;
 using Xunit;
+using TutorialIndex = TutorialManager.TutorialSequence.TutorialIndex;
 
 // The lobby's tutorials, each shown once the first mission is won, followed tap by tap as they ask,
 // then marked done in the saved account.
@@ -14,19 +17,23 @@ public class LobbyTutorialTests : GameTest
         }
     }
 
-    // the first mission's victory is in the saved account, as winning it leaves it; the lobby starts anew and its
-    // day's reward is closed
-    private void StartAfterTheFirstMission()
+    // the first mission's victory is in the saved account, as winning it leaves it, and the tutorials done before;
+    // the lobby starts anew and its day's reward is closed
+    private void StartAfterTheFirstMission(params TutorialIndex[] done)
     {
         StartGame("Lobby");
         Run("frames 3");
         ServerRequest.account.completedChallenges.Add(1);
+        foreach (TutorialIndex index in done)
+        {
+            Utils.SetTutorialCompleted((int)index);
+        }
         Utils.SaveAccount();
         StartGame("Lobby");
         RunAll("frames 3", "key Escape", "frames 2");
     }
 
-    private static bool IsDone(TutorialManager.TutorialSequence.TutorialIndex index)
+    private static bool IsDone(TutorialIndex index)
     {
         return GameUtils.IsTutorialCompleted(Utils.LoadAccount(), (int)index);
     }
@@ -48,7 +55,44 @@ public class LobbyTutorialTests : GameTest
         Assert.Contains("text: Tap Play to start the mission.", Run("labels"));
         RunAll("click rightButton 1", "frames 10");
         Assert.Equal("1_01_jungle", ApplicationWrapper.loadedLevelName);
-        Assert.True(IsDone(TutorialManager.TutorialSequence.TutorialIndex.StartMission));
+        Assert.True(IsDone(TutorialIndex.StartMission));
         Assert.Null(UICamera.fixedInputHandler);
+    }
+
+    [Fact]
+    public void ForgeTutorialCraftsACard()
+    {
+        StartAfterTheFirstMission(TutorialIndex.StartMission);
+        Assert.Contains("header: The forge", Run("labels"));
+
+        RunAll("click CraftButton", "frames 1");
+        Assert.Contains("text: Tap Craft to forge a card", Run("labels"));
+        RunAll("click craftButton", "frames 5");
+        Assert.Contains("header: A new card", Run("labels"));
+        RunAll("click closeCollider", "frames 1");
+        Assert.True(IsDone(TutorialIndex.ForgePart1));
+    }
+
+    [Fact]
+    public void SecondForgeTutorialCraftsAtTheHighestLevelWithARuneThenCraftsFollowTheLevelsChances()
+    {
+        StartAfterTheFirstMission(TutorialIndex.StartMission, TutorialIndex.ForgePart1);
+
+        RunAll("click CraftButton", "frames 1");
+        Assert.Contains("text: The higher the craft level", Run("labels"));
+        RunAll("click Craft4", "frames 1");
+        Assert.Contains("header: Chances", Run("labels"));
+        RunAll("click closeCollider", "frames 1", "click enhancedCraftButton", "frames 1");
+        Assert.Contains("failChanceLabel: 0%", Run("labels"));
+        RunAll("click craftButton", "frames 5", "click closeCollider", "frames 1");
+        Assert.Equal(1, Utils.LoadAccount().GetCardsCount(191200));
+        Assert.True(IsDone(TutorialIndex.ForgePart2));
+
+        // the highest level's chances give no common card
+        ServerRequest.account.cash[1] += GameParameters.craft4Cost;
+        Dictionary<int, int> owned = ServerRequest.account.cardsOwned.ToDictionary(card => card.Key, card => card.Value.count);
+        RunAll("key Escape", "frames 2", "click craftButton", "frames 5");
+        int crafted = Utils.LoadAccount().cardsOwned.Single(card => card.Value.count > owned.GetValueOrDefault(card.Key)).Key;
+        Assert.NotEqual(CardData.Rarity.Common, CardsDB.Get(crafted).rarity);
     }
 }
