@@ -17,14 +17,18 @@ public class LobbyTutorialTests : GameTest
         }
     }
 
-    // the first mission's victory is in the saved account, as winning it leaves it, and the tutorials done before;
-    // the lobby starts anew and its day's reward is closed
-    private void StartAfterTheFirstMission(params TutorialIndex[] done)
+    // the lobby's tutorials in the order they come, one after the other, after the first mission
+    private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
+        TutorialIndex.ArmorUpgrade };
+
+    // the first mission's victory is in the saved account, as winning it leaves it, and the tutorials before this one are
+    // done; the lobby starts anew and its day's reward is closed
+    private void StartAfterTheFirstMission(TutorialIndex tutorial)
     {
         StartGame("Lobby");
         Run("frames 3");
         ServerRequest.account.completedChallenges.Add(1);
-        foreach (TutorialIndex index in done)
+        foreach (TutorialIndex index in Order.TakeWhile(index => index != tutorial))
         {
             Utils.SetTutorialCompleted((int)index);
         }
@@ -41,7 +45,7 @@ public class LobbyTutorialTests : GameTest
     [Fact]
     public void GotoMissionLeadsFromPlayToTheNextMission()
     {
-        StartAfterTheFirstMission();
+        StartAfterTheFirstMission(TutorialIndex.StartMission);
         Assert.Contains("header: To battle", Run("labels"));
 
         RunAll("click PlayButton", "frames 1");
@@ -62,7 +66,7 @@ public class LobbyTutorialTests : GameTest
     [Fact]
     public void ForgeTutorialCraftsACard()
     {
-        StartAfterTheFirstMission(TutorialIndex.StartMission);
+        StartAfterTheFirstMission(TutorialIndex.ForgePart1);
         Assert.Contains("header: The forge", Run("labels"));
 
         RunAll("click CraftButton", "frames 1");
@@ -76,7 +80,7 @@ public class LobbyTutorialTests : GameTest
     [Fact]
     public void SecondForgeTutorialCraftsAtTheHighestLevelWithARuneThenCraftsFollowTheLevelsChances()
     {
-        StartAfterTheFirstMission(TutorialIndex.StartMission, TutorialIndex.ForgePart1);
+        StartAfterTheFirstMission(TutorialIndex.ForgePart2);
 
         RunAll("click CraftButton", "frames 1");
         Assert.Contains("text: The higher the craft level", Run("labels"));
@@ -94,5 +98,22 @@ public class LobbyTutorialTests : GameTest
         RunAll("key Escape", "frames 2", "click craftButton", "frames 5");
         int crafted = Utils.LoadAccount().cardsOwned.Single(card => card.Value.count > owned.GetValueOrDefault(card.Key)).Key;
         Assert.NotEqual(CardData.Rarity.Common, CardsDB.Get(crafted).rarity);
+    }
+
+    [Fact]
+    public void ArmorUpgradeTutorialUnlocksTheFirstSlot()
+    {
+        StartAfterTheFirstMission(TutorialIndex.ArmorUpgrade);
+        RunAll("click UpgradesButton", "send UpgradesAndBonusesScreenUI OnOpenArmorUpgrade", "frames 1");
+        Assert.Contains("header: Armour upgrades", Run("labels"));
+
+        RunAll("click closeCollider", "frames 1", "click lockButton", "frames 1");
+        Assert.Contains("text: Tap OK to unlock it.", Run("labels"));
+        RunAll("click MessageBoxLeftButton 1", "frames 1");
+        Assert.True(Utils.LoadAccount().IsUpgradeSlotUnlocked(1));
+        Assert.Contains("header: Choose", Run("labels"));
+        RunAll("click closeCollider", "frames 1", "click closeCollider", "frames 1");
+        Assert.True(IsDone(TutorialIndex.ArmorUpgrade));
+        Assert.Null(UICamera.fixedInputHandler);
     }
 }
