@@ -88,7 +88,6 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         }
 
         _isInited = true;
-        UpdateMainScreen();
 
         if (SingletonOneScene<NecronsShop>.IsExists())
         {
@@ -99,6 +98,8 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         {
             ShowDailyReward();
         }
+        // the main screen shows only when no screen is over it
+        UpdateMainScreen();
 
         ServerRequest.RequestSuggestions(OnSuggestionsResponse);
     }
