@@ -204,6 +204,11 @@ public class MissionConfigScreenUI : SwitchableScreen
             }
             selector.SetForsedMate(i == 0 ? forcedMateId : SelectMateUI.NO_FORCED_MATE);
         }
+        // the forced mate's setting offers every mate again: each slot's mate leaves the other slots
+        for (int i = 0; i < _selectedMates.Length; i++)
+        {
+            MateSelected(i, (int)_selectedMates[i]);
+        }
 
         UpdateArmor();
     }

@@ -178,6 +178,12 @@ public class LobbyTests : GameTest
         Assert.Equal(0, saved.matesData[0].timeWhenRested);
         Assert.Equal(credits - price[0], saved.cash[0]);
         Assert.DoesNotContain("restTimeLabel", Run("labels"));
+
+        // the squad opens again with him in the first slot: the second slot offers him no more, and takes another
+        RunAll("key Escape", "send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 2", "send MissionInfoUI OnSelectClick");
+        Assert.False(Program.Find("MateSlot2").GetComponent<SelectMateUI>().matesButtons[1].gameObject.activeSelf);
+        RunAll("send MateSlot2 SelectMate 2", "send MissionConfigScreenUI OnPlayClick", "frames 30");
+        Assert.Equal(new[] { AccountData.PlayerUnits.MATE_1, AccountData.PlayerUnits.MATE_2 }, SavedAccount().selectedMates);
     }
 
     [Fact]
