@@ -202,6 +202,11 @@ public class LobbyTests : GameTest
         Run("frames 40");
         Assert.Equal(lobby.screenSquad.upgradeScreen.name, lobby.GetCurrentScreenName());
         Assert.Contains("mateNameLabel: Brother Gaius", Run("labels"));
+
+        // the captain's upgrades in that armour have their two slots too
+        RunAll("key Escape", "key Escape", "send LobbyUI OnUpgradesClick", "send UpgradesAndBonusesScreenUI OnOpenArmorUpgrade", "click Terminator");
+        Assert.Contains("heroNameLabel: Terminator Armour", Run("labels"));
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
@@ -236,6 +241,24 @@ public class LobbyTests : GameTest
         Assert.Equal(credits - 100, saved.cash[0]);
         // the next slot shows the level it needs
         Assert.Contains("labelLevelRequirement: 3", Run("labels"));
+    }
+
+    [Fact]
+    public void AGeneUpgradeSlotIsUnlockedAndItsSecondUpgradeChosen()
+    {
+        StartOnMainScreen();
+        ServerRequest.account.level = 2;
+
+        RunAll("send LobbyUI OnUpgradesClick", "send UpgradesAndBonusesScreenUI OnOpenGeneUpgrade", "send GeneSlot1 OnUnlockClick");
+        Assert.Contains("textLabel: Unlock this slot for 200 ¾?", Run("labels"));
+        RunAll(CONFIRM, "click slot2 1");
+        Assert.Contains("infoHeader: Sentinel Genes", Run("labels"));
+        // leaving the screen saves the choice
+        RunAll("key Escape");
+        AccountData saved = SavedAccount();
+        Assert.True(saved.IsUpgradeSelected(10));
+        Assert.False(saved.IsUpgradeSelected(9));
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
