@@ -1357,6 +1357,18 @@ public class DeckCardsEditor2UI : SwitchableScreen
         buttonFilter.SetMarkerVisible(currentFilterType != 0 || currentFilterRare != CardsCollectionData2.FilterRare.All);
     }
 
+    public void OnSortClick(GameObject obj)
+    {
+        _currentSortType = (CardsCollectionData2.SortType)System.Enum.Parse(typeof(CardsCollectionData2.SortType), obj.name);
+        if (_currentSortTypeButton != null)
+        {
+            _currentSortTypeButton.SetHighlight(false);
+        }
+        _currentSortTypeButton = obj.GetComponent<GameButtonUI>();
+        _currentSortTypeButton.SetHighlight(true);
+        cardsTable.GetCollection().SetSortType(_currentSortType);
+    }
+
     public void UpdateFilterButton(CardsCollectionData2.FilterRare rare, CardsCollectionData2.FilterType type)
     {
         ButtonRareCommon.SetHighlight((rare & CardsCollectionData2.FilterRare.Common) == CardsCollectionData2.FilterRare.Common);

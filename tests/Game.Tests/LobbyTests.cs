@@ -135,6 +135,27 @@ public class LobbyTests : GameTest
         Assert.Equal(1, saved.GetCardsCount(5001));
     }
 
+    // the collection's first card
+    private static string FirstCardName()
+    {
+        string labels = Run("labels");
+        int start = labels.IndexOf("nameLabel: ") + "nameLabel: ".Length;
+        return labels.Substring(start, labels.IndexOf('\n', start) - start);
+    }
+
+    [Fact]
+    public void CollectionSortsByEffortAndByRarity()
+    {
+        StartOnMainScreen();
+        RunAll("send LobbyUI OnDecksClick");
+        Assert.Equal("Advance", FirstCardName());
+
+        RunAll("send DeckCardsEditor2UI OnFilterDialogClick", "click Effort");
+        Assert.Equal("Stimulants", FirstCardName());
+        RunAll("click Rarity");
+        Assert.Equal("Iron Halo", FirstCardName());
+    }
+
     [Fact]
     public void ASpareCardIsDisassembledForParts()
     {
