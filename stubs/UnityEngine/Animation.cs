@@ -204,6 +204,7 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
+        public float length { get; set; }
     }
 
     public class AnimationState
@@ -218,15 +219,29 @@ namespace UnityEngine
         internal AnimationClip clip;
     }
 
-    // Holds no clips of its own (no asset data exists), so nothing ever plays.
+    // Holds only the clip its scene gives it (no asset data exists), which plays for its length.
     public class Animation : Behaviour, IEnumerable
     {
-        List<AnimationState> states = new List<AnimationState>();
+        public AnimationClip clip;
+        List<AnimationState> clipStates = new List<AnimationState>();
         string playing;
+        float playEnd;
+
+        List<AnimationState> states
+        {
+            get
+            {
+                if (clip != null && clipStates.Count == 0)
+                {
+                    clipStates.Add(new AnimationState { stateName = clip.name, clip = clip, length = clip.length });
+                }
+                return clipStates;
+            }
+        }
 
         public bool isPlaying
         {
-            get { return playing != null; }
+            get { return playing != null && Time.time < playEnd; }
         }
 
         public bool Play()
@@ -241,6 +256,7 @@ namespace UnityEngine
                 return false;
             }
             playing = animationName;
+            playEnd = Time.time + Find(animationName).length;
             return true;
         }
 
@@ -267,7 +283,7 @@ namespace UnityEngine
 
         public bool IsPlaying(string animationName)
         {
-            return playing == animationName;
+            return isPlaying && playing == animationName;
         }
 
         public int GetClipCount()

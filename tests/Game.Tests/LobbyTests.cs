@@ -118,7 +118,7 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
-    public void TwoCardsAreEvolvedIntoTheNextLevel()
+    public void TwoCardsAreEvolvedIntoTheNextLevelTwiceInARow()
     {
         StartOnMainScreen();
         Assert.Equal(3, ServerRequest.account.GetCardsCount(5000));
@@ -128,11 +128,16 @@ public class LobbyTests : GameTest
         RunAll("send DeckCardsEditor2UI UpgradeCard", "send DeckCardsEditor2UI OnUpgradeClick");
         // Advance is in the power armour's deck: the deck is left short
         Assert.Contains("textLabel: The deck will not be complete after this. Go on?", Run("labels"));
-        RunAll(CONFIRM, "frames 3");
+        RunAll(CONFIRM, "frames 40");
+        // a second evolve in a row, of the bolters (the third cell), lands too
+        RunAll("key Escape", "click CollectionCell(Clone) 2", "frames 30", "send UICardScroll SetTarget 2", "frames 30",
+            "send DeckCardsEditor2UI UpgradeCard", "send DeckCardsEditor2UI OnUpgradeClick", CONFIRM, "frames 40");
 
         AccountData saved = SavedAccount();
         Assert.Equal(1, saved.GetCardsCount(5000));
         Assert.Equal(1, saved.GetCardsCount(5001));
+        Assert.Equal(0, saved.GetCardsCount(5020));
+        Assert.Equal(1, saved.GetCardsCount(5021));
     }
 
     // the collection's first card
