@@ -403,6 +403,19 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void ChapterFourOpensTheNecronsStoreWhoseKeyGoesToTheStore()
+    {
+        LobbyUI lobby = StartOnMainScreen();
+        int[] cash = (int[])ServerRequest.account.cash.Clone();
+
+        RunAll("send LobbyUI OnMissionsClick", "click Chapter4");
+        Assert.Equal(lobby.screenShop.name, lobby.GetCurrentScreenName());
+        RunAll("click NecronsKey", "frames 2");
+        Assert.Contains("textLabel: The purchase failed: Purchase failed: the store received no payment for com.selrovan.necronskey", Run("labels"));
+        Assert.Equal(cash, SavedAccount().cash);
+    }
+
+    [Fact]
     public void SettingsAndLanguageSurviveARestart()
     {
         StartOnMainScreen();
