@@ -210,19 +210,17 @@ namespace UnityEngine
         public float time { get; set; }
     }
 
-    // A clip has no curves here: it lasts until its last event.
+    // A clip has no curves here: it lasts for its length, at least until its last event.
     public class AnimationClip : Object
     {
         internal List<AnimationEvent> events = new List<AnimationEvent>();
 
-        public float length
-        {
-            get { return events.Count == 0 ? 0f : events.Max(e => e.time); }
-        }
+        public float length { get; set; }
 
         public void AddEvent(AnimationEvent evt)
         {
             events.Add(evt);
+            length = Mathf.Max(length, evt.time);
         }
     }
 
@@ -238,12 +236,25 @@ namespace UnityEngine
         internal AnimationClip clip;
     }
 
-    // Holds only the clips added to it (no asset data exists).
+    // Holds only the clips its scene gives it or that are added to it (no asset data exists).
     public class Animation : Behaviour, IEnumerable
     {
-        List<AnimationState> states = new List<AnimationState>();
+        public AnimationClip clip;
+        List<AnimationState> clipStates = new List<AnimationState>();
         string playing;
         float playingTime;
+
+        List<AnimationState> states
+        {
+            get
+            {
+                if (clip != null && clipStates.Count == 0)
+                {
+                    clipStates.Add(new AnimationState { stateName = clip.name, clip = clip, length = clip.length });
+                }
+                return clipStates;
+            }
+        }
 
         public bool isPlaying
         {

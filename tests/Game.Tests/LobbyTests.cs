@@ -118,7 +118,7 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
-    public void TwoCardsAreEvolvedIntoTheNextLevel()
+    public void TwoCardsAreEvolvedIntoTheNextLevelTwiceInARow()
     {
         StartOnMainScreen();
         Assert.Equal(3, ServerRequest.account.GetCardsCount(5000));
@@ -128,11 +128,37 @@ public class LobbyTests : GameTest
         RunAll("send DeckCardsEditor2UI UpgradeCard", "send DeckCardsEditor2UI OnUpgradeClick");
         // Advance is in the power armour's deck: the deck is left short
         Assert.Contains("textLabel: The deck will not be complete after this. Go on?", Run("labels"));
-        RunAll(CONFIRM, "frames 3");
+        RunAll(CONFIRM, "frames 40");
+        // a second evolve in a row, of the bolters (the third cell), lands too
+        RunAll("key Escape", "click CollectionCell(Clone) 2", "frames 30", "send UICardScroll SetTarget 2", "frames 30",
+            "send DeckCardsEditor2UI UpgradeCard", "send DeckCardsEditor2UI OnUpgradeClick", CONFIRM, "frames 40");
 
         AccountData saved = SavedAccount();
         Assert.Equal(1, saved.GetCardsCount(5000));
         Assert.Equal(1, saved.GetCardsCount(5001));
+        Assert.Equal(0, saved.GetCardsCount(5020));
+        Assert.Equal(1, saved.GetCardsCount(5021));
+    }
+
+    // the collection's first card
+    private static string FirstCardName()
+    {
+        string labels = Run("labels");
+        int start = labels.IndexOf("nameLabel: ") + "nameLabel: ".Length;
+        return labels.Substring(start, labels.IndexOf('\n', start) - start);
+    }
+
+    [Fact]
+    public void CollectionSortsByEffortAndByRarity()
+    {
+        StartOnMainScreen();
+        RunAll("send LobbyUI OnDecksClick");
+        Assert.Equal("Advance", FirstCardName());
+
+        RunAll("send DeckCardsEditor2UI OnFilterDialogClick", "click Effort");
+        Assert.Equal("Stimulants", FirstCardName());
+        RunAll("click Rarity");
+        Assert.Equal("Iron Halo", FirstCardName());
     }
 
     [Fact]
@@ -178,6 +204,12 @@ public class LobbyTests : GameTest
         Assert.Equal(0, saved.matesData[0].timeWhenRested);
         Assert.Equal(credits - price[0], saved.cash[0]);
         Assert.DoesNotContain("restTimeLabel", Run("labels"));
+
+        // the squad opens again with him in the first slot: the second slot offers him no more, and takes another
+        RunAll("key Escape", "send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 2", "send MissionInfoUI OnSelectClick");
+        Assert.False(Program.Find("MateSlot2").GetComponent<SelectMateUI>().matesButtons[1].gameObject.activeSelf);
+        RunAll("send MateSlot2 SelectMate 2", "send MissionConfigScreenUI OnPlayClick", "frames 30");
+        Assert.Equal(new[] { AccountData.PlayerUnits.MATE_1, AccountData.PlayerUnits.MATE_2 }, SavedAccount().selectedMates);
     }
 
     [Fact]
@@ -196,6 +228,11 @@ public class LobbyTests : GameTest
         Run("frames 40");
         Assert.Equal(lobby.screenSquad.upgradeScreen.name, lobby.GetCurrentScreenName());
         Assert.Contains("mateNameLabel: Brother Gaius", Run("labels"));
+
+        // the captain's upgrades in that armour have their two slots too
+        RunAll("key Escape", "key Escape", "send LobbyUI OnUpgradesClick", "send UpgradesAndBonusesScreenUI OnOpenArmorUpgrade", "click Terminator");
+        Assert.Contains("heroNameLabel: Terminator Armour", Run("labels"));
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
@@ -230,6 +267,24 @@ public class LobbyTests : GameTest
         Assert.Equal(credits - 100, saved.cash[0]);
         // the next slot shows the level it needs
         Assert.Contains("labelLevelRequirement: 3", Run("labels"));
+    }
+
+    [Fact]
+    public void AGeneUpgradeSlotIsUnlockedAndItsSecondUpgradeChosen()
+    {
+        StartOnMainScreen();
+        ServerRequest.account.level = 2;
+
+        RunAll("send LobbyUI OnUpgradesClick", "send UpgradesAndBonusesScreenUI OnOpenGeneUpgrade", "send GeneSlot1 OnUnlockClick");
+        Assert.Contains("textLabel: Unlock this slot for 200 ¾?", Run("labels"));
+        RunAll(CONFIRM, "click slot2 1");
+        Assert.Contains("infoHeader: Sentinel Genes", Run("labels"));
+        // leaving the screen saves the choice
+        RunAll("key Escape");
+        AccountData saved = SavedAccount();
+        Assert.True(saved.IsUpgradeSelected(10));
+        Assert.False(saved.IsUpgradeSelected(9));
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
@@ -354,6 +409,19 @@ public class LobbyTests : GameTest
         Assert.Equal(saved.cash[0] + 500, SavedAccount().cash[0]);
         Assert.Equal(1, ServerRequest.account.paymentsCount);
         Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void ChapterFourOpensTheNecronsStoreWhoseKeyGoesToTheStore()
+    {
+        LobbyUI lobby = StartOnMainScreen();
+        int[] cash = (int[])ServerRequest.account.cash.Clone();
+
+        RunAll("send LobbyUI OnMissionsClick", "click Chapter4");
+        Assert.Equal(lobby.screenShop.name, lobby.GetCurrentScreenName());
+        RunAll("click NecronsKey", "frames 2");
+        Assert.Contains("textLabel: The purchase failed: Purchase failed: the store received no payment for com.selrovan.necronskey", Run("labels"));
+        Assert.Equal(cash, SavedAccount().cash);
     }
 
     [Fact]
