@@ -30,6 +30,8 @@ public static class Program
             Console.Out.Write(Execute(line));
             Console.Out.Flush();
         }
+        // the application's end ends the threads the game started (the connection's service loop), as the Unity player's does
+        Environment.Exit(0);
         return 0;
     }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +14,25 @@ public class StartTests : GameTest
         Assert.StartsWith("commands:", Run("help"));
         Run("quit");
         Assert.True(EngineHost.QuitRequested);
+    }
+
+    [Fact]
+    public void QuitEndsAnOnlineRun()
+    {
+        var start = new ProcessStartInfo("dotnet", "Player.dll --online --save " + saveFolder)
+        {
+            WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+        };
+        using (Process player = Process.Start(start))
+        {
+            player.BeginOutputReadLine();
+            player.BeginErrorReadLine();
+            player.StandardInput.WriteLine("frames 30");
+            player.StandardInput.WriteLine("quit");
+            bool ended = player.WaitForExit(20000);
+            if (!ended) player.Kill();
+            Assert.True(ended);
+        }
     }
 
     [Fact]
