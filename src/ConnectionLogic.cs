@@ -20,7 +20,11 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
     // Set when the cached account must not be used any more; authorization brings it anew
     public static bool shouldClearAccount = false;
 
-    private static bool _isUpdatingServerRequest = false;
+    // the ServerRequest that handles the server; a new start of the program makes a new one
+    private static ServerRequest _updatedServerRequest;
+
+    // shows a connection's error, whose OK tries again
+    public MessageBox messageBox;
 
     private string _loginServerAdress;
     private string _gameServerAdress;
@@ -29,6 +33,8 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
 
     public void Start()
     {
+        MessageBox.SetInstance(messageBox);
+        UIUtils.SetActive(messageBox != null ? messageBox.gameObject : null, false);
         if (shouldClearAccount)
         {
             ServerRequest.account = null;
@@ -47,11 +53,11 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
         ServerRequest.isOfflinePlay = false;
         _deviceId = GetDeviceId();
 
-        if (!_isUpdatingServerRequest)
+        if (_updatedServerRequest == null)
         {
             // ServerRequest lives across scenes, so it goes on handling the server after this scene is gone
-            _isUpdatingServerRequest = true;
-            ServerRequest.Instance().StartCoroutine(UpdateServerRequest());
+            _updatedServerRequest = ServerRequest.Instance();
+            _updatedServerRequest.StartCoroutine(UpdateServerRequest());
         }
 
         PhotonClientState state = ServerRequest.GetConnectionState();

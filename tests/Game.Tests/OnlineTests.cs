@@ -16,12 +16,13 @@ public class OnlineTests : MissionTest
         }
     }
 
-    private void Online(Action play)
+    private void Online(Action play, Action connecting = null)
     {
         try
         {
             Program.Start(saveFolder, Program.FIRST_SCENE, true);
             Assert.False(ServerRequest.isOfflinePlay);
+            if (connecting != null) connecting();
             RunUntil(() => ServerRequest.IsAuthorized() && ApplicationWrapper.loadedLevelName == LobbyLogic.SCENE_NAME);
             Run("frames 5");
             play();
@@ -35,6 +36,24 @@ public class OnlineTests : MissionTest
             ServerRequest.isOfflinePlay = true;
             ServerRequest.isPvp = false;
         }
+    }
+
+    [Fact]
+    public void WithTheServerGoneTheConnectionsErrorShowsAndItsOkTriesAgainUntilTheServerIsBack()
+    {
+        Online(() => Assert.Equal(LobbyLogic.SCENE_NAME, ApplicationWrapper.loadedLevelName), () =>
+        {
+            PhotonPeer.Server = null;
+            RunUntil(MessageBox.IsShowing);
+            Assert.Contains("textLabel: Can't connect to localhost:", Run("labels"));
+
+            Run("send MessageBox OnButtonClick MessageBoxMiddleButton");
+            RunUntil(MessageBox.IsShowing);
+            Assert.Equal("ConnectionScene", ApplicationWrapper.loadedLevelName);
+
+            PhotonPeer.Server = new GameServer();
+            Run("send MessageBox OnButtonClick MessageBoxMiddleButton");
+        });
     }
 
     [Fact]
