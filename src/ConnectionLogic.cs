@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using GooglePlayGames;
 using UnityEngine;
 using SelroVan.Events;
 using SelroVan.Operations;
@@ -16,6 +17,7 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
     public const string DEFAULT_SERVER_ADDRESS = "localhost:5055";
     private const string DEVICE_ID_KEY = "device_id";
 
+    // signed in to Google Play, as the settings' sign-in asked at the start
     public static bool isUserAuthorized = false;
     // Set when the cached account must not be used any more; authorization brings it anew
     public static bool shouldClearAccount = false;
@@ -41,6 +43,10 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
             shouldClearAccount = false;
         }
         isUserAuthorized = false;
+        if (PlayerPrefs.GetInt("should_login_to_gps", 0) == 1)
+        {
+            PlayGamesPlatform.Instance.Authenticate(success => isUserAuthorized = success);
+        }
 
         _loginServerAdress = PlayerPrefs.GetString(SERVER_ADDRESS_KEY, Constants.IS_OFFLINE_BUILD ? "" : DEFAULT_SERVER_ADDRESS);
         if (string.IsNullOrEmpty(_loginServerAdress))
@@ -180,7 +186,6 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
             return;
         }
 
-        isUserAuthorized = true;
         GameDataManager.SaveData(response.dataBytes);
         if (response.account != null)
         {

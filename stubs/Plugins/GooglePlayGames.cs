@@ -1,5 +1,5 @@
-// Stand-in for the Google Play Games plug-in (GooglePlayGames): the player is never signed in, so
-// achievement reports fail at once and the game skips its achievement path.
+// Stand-in for the Google Play Games plug-in (GooglePlayGames): the player is never signed in, so a
+// sign-in answers "not signed in", achievement reports fail at once and the game skips its achievement path.
 using System;
 using GooglePlayGames.BasicApi;
 
@@ -21,6 +21,12 @@ namespace GooglePlayGames
         public bool IsAuthenticated()
         {
             return false;
+        }
+
+        // The sign-in answers at once: not signed in.
+        public void Authenticate(Action<bool> callback)
+        {
+            callback(false);
         }
 
         public void ReportProgress(string achievementId, double progress, Action<bool> callback)

@@ -57,6 +57,25 @@ public class OnlineTests : MissionTest
     }
 
     [Fact]
+    public void TheGooglePlaySignInOfTheSettingsIsAskedAtTheNextStartWhichAnswersNotSignedIn()
+    {
+        Online(() =>
+        {
+            Run("key Escape");
+            Run("send LobbyUI OnSettingsClick");
+            Run("send SettingsUI OnLoginGPSClick");
+            Run("send MessageBox OnButtonClick MessageBoxLeftButton");
+            RunUntil(() => ServerRequest.IsAuthorized() && ApplicationWrapper.loadedLevelName == LobbyLogic.SCENE_NAME);
+            Run("frames 5");
+
+            Assert.Equal(1, PlayerPrefs.GetInt("should_login_to_gps"));
+            SettingsUI settings = SingletonOneScene<LobbyUI>.Instance().settings;
+            Assert.True(settings.androidLoginButton.gameObject.activeSelf);
+            Assert.False(settings.androidLogoutButton.gameObject.activeSelf);
+        });
+    }
+
+    [Fact]
     public void OnlineStartOpensTheLobbyAndThePvpSearchFindsAnOpponentAndStartsThePvpLevel()
     {
         Online(() =>
