@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using GooglePlayGames;
 using UnityEngine;
 using SelroVan.Events;
 using SelroVan.Operations;
@@ -11,11 +12,16 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
     public const string DEFAULT_SERVER_ADDRESS = "localhost:5055";
     private const string DEVICE_ID_KEY = "device_id";
 
+    // signed in to Google Play, as the settings' sign-in asked at the start
     public static bool isUserAuthorized = false;
     // Set when the cached account must not be used any more; authorization brings it anew
     public static bool shouldClearAccount = false;
 
-    private static bool _isUpdatingServerRequest = false;
+    // the ServerRequest that handles the server; a new start of the program makes a new one
+    private static ServerRequest _updatedServerRequest;
+
+    // shows a connection's error, whose OK tries again
+    public MessageBox messageBox;
 
     private string _loginServerAdress;
     private string _gameServerAdress;
@@ -24,12 +30,18 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
 
     public void Start()
     {
+        MessageBox.SetInstance(messageBox);
+        UIUtils.SetActive(messageBox != null ? messageBox.gameObject : null, false);
         if (shouldClearAccount)
         {
             ServerRequest.account = null;
             shouldClearAccount = false;
         }
         isUserAuthorized = false;
+        if (PlayerPrefs.GetInt("should_login_to_gps", 0) == 1)
+        {
+            PlayGamesPlatform.Instance.Authenticate(success => isUserAuthorized = success);
+        }
 
         _loginServerAdress = PlayerPrefs.GetString(SERVER_ADDRESS_KEY, Constants.IS_OFFLINE_BUILD ? "" : DEFAULT_SERVER_ADDRESS);
         if (string.IsNullOrEmpty(_loginServerAdress))
@@ -42,11 +54,11 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
         ServerRequest.isOfflinePlay = false;
         _deviceId = GetDeviceId();
 
-        if (!_isUpdatingServerRequest)
+        if (_updatedServerRequest == null)
         {
             // ServerRequest lives across scenes, so it goes on handling the server after this scene is gone
-            _isUpdatingServerRequest = true;
-            ServerRequest.Instance().StartCoroutine(UpdateServerRequest());
+            _updatedServerRequest = ServerRequest.Instance();
+            _updatedServerRequest.StartCoroutine(UpdateServerRequest());
         }
 
         PhotonClientState state = ServerRequest.GetConnectionState();
@@ -169,7 +181,6 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
             return;
         }
 
-        isUserAuthorized = true;
         GameDataManager.SaveData(response.dataBytes);
         if (response.account != null)
         {

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +11,25 @@ public class StartTests : GameTest
         StartGame(Program.FIRST_SCENE);
         Assert.Equal("Lobby\n", Run("scene"));
         Assert.Equal("", Run("frames 3"));
+    }
+
+    [Fact]
+    public void QuitEndsAnOnlineRun()
+    {
+        var start = new ProcessStartInfo("dotnet", "Player.dll --online --save " + saveFolder)
+        {
+            WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+        };
+        using (Process player = Process.Start(start))
+        {
+            player.BeginOutputReadLine();
+            player.BeginErrorReadLine();
+            player.StandardInput.WriteLine("frames 30");
+            player.StandardInput.WriteLine("quit");
+            bool ended = player.WaitForExit(20000);
+            if (!ended) player.Kill();
+            Assert.True(ended);
+        }
     }
 
     [Fact]
