@@ -56,6 +56,7 @@ public static class LevelBuilder
         { null, "objectivesButton", "OnObjectivesClick" },
         { "endTurnConfirmDialog", "endTurnConfirmButton", "OnEndTurnConfirmClick" },
         { "endTurnConfirmDialog", "endTurnCancelButton", "OnEndTurnCancelClick" },
+        { "endTurnConfirmDialog", "dontShowAgainButton", "OnDontShowEndTurnDialogClick" },
         { "equipConfirmDialog", "equipConfirmButton", "OnEquipConfirmClick" },
         { "equipConfirmDialog", "equipCancelButton", "OnEquipCancelClick" },
         { "dropCardsConfirmDialog", "dropCardsConfirmButton", "OnDropCardsClick" },
@@ -407,8 +408,15 @@ public static class LevelBuilder
 
         Set(gameUi, "messageBox", CreateMessageBox(go.transform));
         CreateHudButtons(gameUi);
-        // the revive's dialog tells the runes it costs
-        Add((GameObject)Get(gameUi, "useReviveRuneDialog"), "ReviveDialogUI");
+        // the revive's dialog tells the runes the player has and, on its confirm button, the runes it costs
+        GameObject revive = (GameObject)Get(gameUi, "useReviveRuneDialog");
+        Component reviveDialog = Add(revive, "ReviveDialogUI");
+        GameObject reviveConfirm = revive.transform.FindChild("reviveConfirmButton").gameObject;
+        Component reviveButton = Add(reviveConfirm, "GameButtonUI");
+        Set(reviveButton, "buttonMessage", reviveConfirm.GetComponent<UIButtonMessage>());
+        Child(reviveConfirm.transform, "Label").AddComponent<UILabel>();
+        Set(reviveDialog, "leftButton", reviveButton);
+        SceneBuilder.Wire(reviveDialog, 1);
 
         // the victory screen is closed, with one skull its experience row is made of (its image shows when earned)
         GameObject victory = Child(go.transform, "victoryChallengeScreen");

@@ -122,6 +122,7 @@ public class MissionEndTests : MissionTest
         // the revive costs a rune, which a new account has
         Run("click reviveButton");
         Assert.True(game.gameUi.useReviveRuneDialog.activeSelf);
+        Assert.Contains("runesCountLabel: 1", Run("labels"));
         Run("click reviveConfirmButton");
         Assert.True(WaitForOrders(game));
 

@@ -93,6 +93,8 @@ public class MissionTests : MissionTest
         string screen = Run("labels");
         Assert.Contains("actionsLeftLabel: 2 / 2", screen);
         Assert.Contains("header: Welcome, Captain", screen);
+        // no hero's message yet
+        Assert.False(game.gameUi.IsShowsGameMessage());
     }
 
     [Fact]
@@ -146,7 +148,12 @@ public class MissionTests : MissionTest
         Unit first = game.GetCurrentUnit();
         Dictionary<int, CellData> cells = game.GetUnits().ToDictionary(unit => unit.id, unit => unit.GetServerUnit().GetCell());
 
-        EndTurn(game);
+        // the unit has actions left: the end is confirmed, and the confirmation asked for no more
+        Run("click endTurnButton");
+        Assert.True(game.gameUi.endTurnConfirmDialog.activeSelf);
+        Run("click dontShowAgainButton");
+        Run("click endTurnConfirmButton");
+        Assert.False(SettingsUI.IsShowEndTurnConfirmation());
         Assert.False(game.gameUi.IsUnitControlsVisible());
         Assert.True(WaitForOrders(game));
 
@@ -350,6 +357,12 @@ public class MissionTests : MissionTest
 
         Run("click menuButton");
         Assert.True(game.gameUi.menuDialog.activeSelf);
+        // the menu's settings are the settings window
+        Run("click ButtonSettings");
+        Assert.True(Program.Find("SettingsUI").activeInHierarchy);
+        Run("send SettingsUI OnGridClick");
+        Assert.True(SettingsUI.IsVisibleGrid());
+        Run("send SettingsUI OnCloseSettingsClick");
         Run("click ButtonLobby");
         Assert.True(MessageBox.IsShowing());
         game.gameUi.messageBox.OnButtonClick(game.gameUi.messageBox.leftButton.gameObject);
