@@ -380,10 +380,18 @@ public class LobbyTests : GameTest
         Run("send LobbyUI OnSuggestionClick");
         Assert.Equal(lobby.screenSpecialOffer.name, lobby.GetCurrentScreenName());
         Assert.Contains("nameLabel: Power Sword", Run("labels"));
+        // the offer lasts a minute
+        Assert.Matches("timeLeftLabel: 00:0(1:00|0:59)", Run("labels"));
 
         RunAll("send SpecialOfferScreenUI OnBuyClick", "frames 2");
         Assert.Contains("textLabel: The purchase failed", Run("labels"));
         Assert.Equal(cash, SavedAccount().cash);
+
+        // a minute on, the offer has ended: its screen goes as it opens
+        RunAll("send MessageBox OnButtonClick MessageBoxMiddleButton", "key Escape");
+        lobby.suggestion.startTime -= 60;
+        RunAll("send LobbyUI OnSuggestionClick", "frames 1");
+        Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, lobby.GetCurrentScreenName());
     }
 
     [Fact]
