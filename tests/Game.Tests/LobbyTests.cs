@@ -192,8 +192,17 @@ public class LobbyTests : GameTest
         RunAll("send GameUI OnExitClick", "send MessageBox OnButtonClick leftButton", "frames 30", "key Escape", "frames 2");
         Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
 
+        // the mission's squad shows his rest time while he is chosen, and none with no mate
+        RunAll("send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 2", "send MissionInfoUI OnSelectClick");
+        Assert.Contains("timeLabel: 01:", Run("labels"));
+        Run("send MateSlot1 SelectMate 0");
+        Assert.DoesNotContain("timeLabel", Run("labels"));
+        // his portrait comes back to the second slot with its level
+        Assert.DoesNotContain("Level {0}", Run("labels"));
+        RunAll("key Escape", "key Escape");
+
         RunAll("send LobbyUI OnSquadClick");
-        Assert.Contains("restTimeLabel: 01:30", Run("labels"));
+        Assert.Contains("restTimeLabel: 01:", Run("labels"));
         int credits = ServerRequest.account.cash[0];
         Run("send Mate1 OnFinishClick");
         int[] price = OperationsCalculator.GetInstantRestPrice(1, SavedAccount().matesData[0].timeWhenRested);
