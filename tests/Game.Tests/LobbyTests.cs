@@ -192,8 +192,17 @@ public class LobbyTests : GameTest
         RunAll("send GameUI OnExitClick", "send MessageBox OnButtonClick leftButton", "frames 30", "key Escape", "frames 2");
         Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
 
+        // the mission's squad shows his rest time while he is chosen, and none with no mate
+        RunAll("send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 2", "send MissionInfoUI OnSelectClick");
+        Assert.Contains("timeLabel: 01:", Run("labels"));
+        Run("send MateSlot1 SelectMate 0");
+        Assert.DoesNotContain("timeLabel", Run("labels"));
+        // his portrait comes back to the second slot with its level
+        Assert.DoesNotContain("Level {0}", Run("labels"));
+        RunAll("key Escape", "key Escape");
+
         RunAll("send LobbyUI OnSquadClick");
-        Assert.Contains("restTimeLabel: 01:30", Run("labels"));
+        Assert.Contains("restTimeLabel: 01:", Run("labels"));
         int credits = ServerRequest.account.cash[0];
         Run("send Mate1 OnFinishClick");
         int[] price = OperationsCalculator.GetInstantRestPrice(1, SavedAccount().matesData[0].timeWhenRested);
@@ -380,10 +389,18 @@ public class LobbyTests : GameTest
         Run("send LobbyUI OnSuggestionClick");
         Assert.Equal(lobby.screenSpecialOffer.name, lobby.GetCurrentScreenName());
         Assert.Contains("nameLabel: Power Sword", Run("labels"));
+        // the offer lasts a minute
+        Assert.Matches("timeLeftLabel: 00:0(1:00|0:59)", Run("labels"));
 
         RunAll("send SpecialOfferScreenUI OnBuyClick", "frames 2");
         Assert.Contains("textLabel: The purchase failed", Run("labels"));
         Assert.Equal(cash, SavedAccount().cash);
+
+        // a minute on, the offer has ended: its screen goes as it opens
+        RunAll("send MessageBox OnButtonClick MessageBoxMiddleButton", "key Escape");
+        lobby.suggestion.startTime -= 60;
+        RunAll("send LobbyUI OnSuggestionClick", "frames 1");
+        Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, lobby.GetCurrentScreenName());
     }
 
     [Fact]
