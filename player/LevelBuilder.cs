@@ -673,7 +673,8 @@ public static class LevelBuilder
     }
 
     // A unit's animator controller: the states the game asks for by their tags, each reached by its
-    // parameter and back to idle when done; the dead stay after death until revived
+    // parameter and back to idle when done; the dead stay after death until revived. An attack, slowed
+    // down by the rage attack's slow motion, outlasts the quick-time window (which runs in real time).
     private static RuntimeAnimatorController UnitAnimatorController()
     {
         RuntimeAnimatorController controller = new RuntimeAnimatorController();
@@ -681,7 +682,7 @@ public static class LevelBuilder
         controller.AddState("Spawn", "Spawn", 0.5f, "Idle", "Spawn");
         controller.AddState("Run", "Run", 0.5f, "Idle", "Walk");
         controller.AddState("Jump", "Jump", 0.5f, "Idle", "Jump");
-        controller.AddState("Attack", "Attack", 0.5f, "Idle", "Attack");
+        controller.AddState("Attack", "Attack", 1f, "Idle", "Attack");
         controller.AddState("TakeDamage", "TakeDamage", 0.5f, "Idle", "TakeDamage");
         controller.AddState("Death", "Death", 1f, "AfterDeath", "Death");
         controller.AddState("AfterDeath", "AfterDeath", 1f, null);

@@ -76,10 +76,10 @@ public class QuickTimeEventManager : SingletonOneScene<QuickTimeEventManager>
 		StopSlowMotion();
 	}
 
-	// After the attack's camera track; an x-ray shot has ended its own effect by then
+	// After the attack's camera track; an x-ray shot has ended its own effect by then. The slow motion
+	// lasts until the attack goes on (Unpause), as the camera may come back while the window is open.
 	public void RestoreScreenEffects(bool needXRay)
 	{
-		StopSlowMotion();
 		SetScreenEffectsVisible(false);
 	}
 

@@ -135,25 +135,23 @@ public class MissionEndTests : MissionTest
         Assert.True(WaitForOrders(game));
     }
 
-    // The hero's rage fills as he is hurt; his next hit runs the quick-time window, which takes the
-    // player's taps, and spends the rage
-    [Fact]
-    public void EnragedHerosHitRunsTheQuickTimeEventAndSpendsTheRage()
+    // Plays the turns until the enraged hero has hit an enemy by the given action (which answers the
+    // enemy hit, or null; a killed one compares equal to null): the hero drops cards for others; a fallen
+    // hero is revived, his rage full
+    private Unit PlayUntilEnragedHeroHits(GameLogic game, Unit hero, Func<Unit> hit)
     {
-        GameLogic game = StartMission("0_01_jungle");
-        Unit hero = game.GetUnits().Single(unit => unit.IsMainHero());
         Unit target = null;
-        for (int turn = 0; turn < MAX_TURNS && target == null; turn++)
+        for (int turn = 0; turn < MAX_TURNS && ReferenceEquals(target, null); turn++)
         {
             if (game.GetCurrentUnit() == hero && hero.GetServerUnit().CanUseRage())
             {
-                target = HitAnEnemy(game, false);
-                if (target == null && hero.CanDropCards())
+                target = hit();
+                if (ReferenceEquals(target, null) && hero.CanDropCards())
                 {
                     DropTwoCards(game);
                 }
             }
-            if (target == null)
+            if (ReferenceEquals(target, null))
             {
                 EndTurn(game);
                 Assert.True(WaitForOrders(game));
@@ -166,10 +164,63 @@ public class MissionEndTests : MissionTest
                 }
             }
         }
-        Assert.NotNull(target);
+        return target;
+    }
+
+    // The hero's rage fills as he is hurt; his next hit runs the quick-time window, which takes the
+    // player's taps, and spends the rage
+    [Fact]
+    public void EnragedHerosHitRunsTheQuickTimeEventAndSpendsTheRage()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit hero = game.GetUnits().Single(unit => unit.IsMainHero());
+        Assert.NotNull(PlayUntilEnragedHeroHits(game, hero, () => HitAnEnemy(game, false)));
 
         Assert.True(qteTaps > 0);
         Assert.False(hero.GetServerUnit().IsRageFull());
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    // The enraged hero throws a grenade (a card used on a cell) on an enemy's cell: the quick-time
+    // window takes the taps while the throw goes on, then the grenade spends the rage and the card and hits
+    [Fact]
+    public void EnragedHerosGrenadeOnACellSpendsTheRageAndTheCardAndHits()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit hero = game.GetUnits().Single(unit => unit.IsMainHero());
+        int handSize = 0, health = 0;
+        Unit target = PlayUntilEnragedHeroHits(game, hero, () =>
+        {
+            int index = hero.GetHand().FindIndex(card => card.selectionType == CardData.SelectionType.Cell && card.HasDamage());
+            if (index < 0)
+            {
+                return null;
+            }
+            handSize = hero.GetHand().Count;
+            TapCard(game, index);
+            Run("send GameUI OnUseClick");
+            foreach (Unit enemy in game.GetUnits().Where(unit => !game.IsOurTeam(unit.team)).ToList())
+            {
+                health = enemy.GetServerUnit().health;
+                CellData cell = enemy.GetServerUnit().GetCell();
+                Run("tap " + cell.i + " " + cell.j);
+                Run("tap " + cell.i + " " + cell.j);
+                UseCardLogic use = game.GetLogicProcessor().GetLogic() as UseCardLogic;
+                if (use == null || use.GetCurrentState() != UseCardLogic.State.SelectTarget)
+                {
+                    Assert.True(WaitForOrders(game));
+                    return enemy;
+                }
+            }
+            Run("send GameUI OnCancelLogicClick");
+            return null;
+        });
+        Assert.False(ReferenceEquals(target, null), "the enraged hero had no grenade with an enemy in its range");
+
+        Assert.True(qteTaps > 0);
+        Assert.False(hero.GetServerUnit().IsRageFull());
+        Assert.Equal(handSize - 1, hero.GetHand().Count);
+        Assert.True(target.GetServerUnit().health < health);
         Assert.Equal(1f, Time.timeScale);
     }
 
