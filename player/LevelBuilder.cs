@@ -776,6 +776,17 @@ public static class LevelBuilder
         go.transform.parent = uiRoot;
         Component manager = Add(go, "TutorialManager");
 
+        // the hint window closes by a tap on its collider
+        GameObject hint = Child(go.transform, "hintWindowPrefab");
+        Component hintUi = Add(hint, "HintUI");
+        GameObject closeCollider = Child(hint.transform, "closeCollider");
+        Set(hintUi, "closeCollider", closeCollider.AddComponent<BoxCollider>());
+        UIButtonMessage close = closeCollider.AddComponent<UIButtonMessage>();
+        close.target = hint;
+        close.functionName = "OnHide";
+        SceneBuilder.Wire(hintUi, 1);
+        Set(manager, "hintWindowPrefab", hintUi);
+
         Component intro = Step(go, "TapToContinueTutorial", "tutorial_intro", 2);
         Component chooseCard = Step(go, "ChooseCardTutorial", "tutorial_choose_card", 1);
         Set(chooseCard, "cardIndex", 0);
