@@ -167,6 +167,13 @@ public class TutorialManager : MonoBehaviour
 		}
 	}
 	
+	// a sequence left unfinished with its scene gives the back button back
+	private void OnDestroy()
+	{
+		if (_currentSequence != null && SingletonCrossScene<HardwareButtonController>.IsExists())
+			SingletonCrossScene<HardwareButtonController>.Instance().isTutorial = false;
+	}
+	
 	public HintUI GetHintWindow()
 	{
 		return _hintWindowInstance;

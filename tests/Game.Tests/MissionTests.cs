@@ -115,16 +115,11 @@ public class MissionTests : MissionTest
     [Fact]
     public void TutorialStepsGoFromTheIntroToTheMoveOfTheCardTheyShow()
     {
-        // the deck is shuffled: the mission is started until the card the tutorial shows can move
         GameLogic game = StartMission("0_01_jungle");
-        for (int start = 0; start < 10 && !game.GetCurrentUnit().GetHand()[0].CanBeUsedAsMove(); start++)
-        {
-            game = StartMission("0_01_jungle");
-        }
 
-        Run("send HintUI OnHide");
+        Run("click closeCollider");
         Assert.Contains("header: Cards", Run("labels"));
-        Run("send HintUI OnHide");
+        Run("click closeCollider");
         Assert.Contains("header: Choose a card", Run("labels"));
 
         // only the shown card takes a tap, then the Move button takes any
@@ -358,5 +353,11 @@ public class MissionTests : MissionTest
         Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
         Assert.False(SingletonOneScene<GameLogic>.IsExists());
         Assert.False(Utils.LoadAccount().IsChallengeCompleted(1));
+
+        // the tutorial left unfinished, the back button works again: it closes the day's reward
+        Assert.Equal("screenDailyReward", SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
+        Run("key Escape");
+        Run("frames 2");
+        Assert.Equal("_MainLobbyScreen", SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
     }
 }
