@@ -17,4 +17,9 @@ public class SingletonCrossScene<T> : MonoBehaviour where T : MonoBehaviour
         }
         return _instance;
     }
+
+    public static bool IsExists()
+    {
+        return _instance != null || FindObjectOfType(typeof(T)) != null;
+    }
 }
