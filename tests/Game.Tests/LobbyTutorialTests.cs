@@ -19,7 +19,7 @@ public class LobbyTutorialTests : GameTest
 
     // the lobby's tutorials in the order they come, one after the other, after the first mission
     private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
-        TutorialIndex.ArmorUpgrade };
+        TutorialIndex.DeckEditor, TutorialIndex.ArmorUpgrade };
 
     // the first mission's victory is in the saved account, as winning it leaves it, and the tutorials before this one are
     // done; the lobby starts anew and its day's reward is closed
@@ -114,6 +114,23 @@ public class LobbyTutorialTests : GameTest
         Assert.Contains("header: Choose", Run("labels"));
         RunAll("click closeCollider", "frames 1", "click closeCollider", "frames 1");
         Assert.True(IsDone(TutorialIndex.ArmorUpgrade));
+        Assert.Null(UICamera.fixedInputHandler);
+    }
+
+    [Fact]
+    public void DeckEditorTutorialTakesACardOutOfTheDeckAndOpensTheCollection()
+    {
+        StartAfterTheFirstMission(TutorialIndex.DeckEditor);
+        // the power armour's deck, the second of the row
+        RunAll("click DecksButton", "click Deck(Clone) 1", "frames 30");
+        Assert.Contains("header: Your deck", Run("labels"));
+        int cards = ServerRequest.account.GetDeck(AccountData.ArmorType.PowerArmor).GetSize();
+
+        RunAll("click DeckCard(Clone)", "frames 2");
+        Assert.Equal(cards - 1, Utils.LoadAccount().GetDeck(AccountData.ArmorType.PowerArmor).GetSize());
+        Assert.Contains("header: Your collection", Run("labels"));
+        RunAll("click CollectionCell(Clone)", "frames 2");
+        Assert.True(IsDone(TutorialIndex.DeckEditor));
         Assert.Null(UICamera.fixedInputHandler);
     }
 }
