@@ -387,6 +387,23 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void RatingOpensThePlayersPageOfTheRatingSite()
+    {
+        StartOnMainScreen();
+        var log = new System.IO.StringWriter();
+        EngineHost.Log = log;
+        try
+        {
+            RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnRatingClick");
+        }
+        finally
+        {
+            EngineHost.Log = Console.Error;
+        }
+        Assert.Contains("OpenURL https://example.com/selrovan/rating/0\n", log.ToString());
+    }
+
+    [Fact]
     public void EscapeClosesTheTopScreen()
     {
         LobbyUI lobby = StartOnMainScreen();
