@@ -72,6 +72,12 @@ public class LanguagesUI : MonoBehaviour
         UIUtils.SetActive(settings, true);
     }
 
+    // the back button hides the dialog without Close: the settings it covers come back all the same
+    public void OnDisable()
+    {
+        UIUtils.SetActive(settings, true);
+    }
+
     private GameButtonUI GetButton(int index)
     {
         while (_buttons.Count <= index)

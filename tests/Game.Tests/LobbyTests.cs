@@ -354,7 +354,11 @@ public class LobbyTests : GameTest
 
         RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnSoundClick", "send SettingsUI OnGridClick", "send SettingsUI OnLanguagesClick");
         Assert.Contains("Label: English", Run("labels"));
-        RunAll("click English");
+        // the back button gives back the settings
+        RunAll("key Escape");
+        Assert.True(Program.Find("SettingsUI").activeSelf);
+        Assert.DoesNotContain("Label: English", Run("labels"));
+        RunAll("send SettingsUI OnLanguagesClick", "click English");
         // the quality asks for a restart, which goes back to the lobby's scene of that quality
         RunAll("send SettingsUI OnQualityClick", CONFIRM, "frames 10");
         Assert.Equal("Lobby_hd\n", Run("scene"));
