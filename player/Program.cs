@@ -125,12 +125,23 @@ public static class Program
                 return "";
             case "scene":
                 return Application.loadedLevelName + "\n";
+            case "answer":
+            {
+                // a button of the native dialog that shows, by its text
+                MobileNativePopup dialog = MobileNativePopup.LastOpened;
+                string button = rest == null ? arg1 : arg1 + " " + rest;
+                int index = dialog == null ? -1 : Array.IndexOf(dialog.Buttons, button);
+                if (index < 0) return "no native dialog shows " + button + "\n";
+                dialog.Answer(dialog.Results[index]);
+                RunFrames(1);
+                return "";
+            }
             case "quit":
                 Application.Quit();
                 EngineHost.QuitRequested = true;
                 return "";
             default:
-                return "commands: frames [n] | labels | click <component> [n] | send <component> <method> [argument] | type <component> <text> | tap <cell i> <cell j> | key <KeyCode> | load <scene> | scene | quit\n";
+                return "commands: frames [n] | labels | click <component> [n] | send <component> <method> [argument] | type <component> <text> | tap <cell i> <cell j> | key <KeyCode> | load <scene> | scene | answer <button> | quit\n";
         }
     }
 
@@ -178,6 +189,13 @@ public static class Program
             {
                 if (label.enabled && !string.IsNullOrEmpty(label.text)) text.Append(go.name).Append(": ").Append(label.text).Append('\n');
             }
+        }
+        // a native dialog shows over the game
+        MobileNativePopup dialog = MobileNativePopup.LastOpened;
+        if (dialog != null)
+        {
+            text.Append(dialog.GetType().Name).Append(": ").Append(string.Join(" ", new[] { dialog.Title, dialog.Message }.Where(t => t != null)
+                .Concat(dialog.Buttons.Select(b => "[" + b + "]")))).Append('\n');
         }
         return text.ToString();
     }

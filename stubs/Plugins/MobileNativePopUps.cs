@@ -1,6 +1,6 @@
 // Stand-in for the "Mobile Native Pop Ups" plug-in (native dialog, rate-us dialog, event dispatch).
-// No dialog is ever shown: a dialog dispatches "complete" only when Answer is called for it; the
-// dialog last opened is kept in MobileNativePopup.LastOpened so that it can be answered.
+// No dialog is drawn: the dialog last opened is kept in MobileNativePopup.LastOpened, which the player
+// prints with the screen, and it dispatches "complete" only when Answer is called for it.
 using System;
 using System.Collections.Generic;
 
@@ -51,6 +51,9 @@ public abstract class MobileNativePopup
 
     public string[] Buttons { get; protected set; }
 
+    // The answer each button gives.
+    public MNDialogResult[] Results { get; protected set; }
+
     public void addEventListener(string eventName, Action<CEvent> handler)
     {
         List<Action<CEvent>> list;
@@ -87,6 +90,7 @@ public class MobileNativeDialog : MobileNativePopup
     public MobileNativeDialog(string title, string message, string yes, string no) : base(title, message)
     {
         Buttons = new string[] { yes, no };
+        Results = new[] { MNDialogResult.YES, MNDialogResult.NO };
         LastOpened = this;
     }
 }
@@ -96,6 +100,7 @@ public class MobileNativeRateUs : MobileNativePopup
     public MobileNativeRateUs(string title, string message, string rate, string remind, string declined) : base(title, message)
     {
         Buttons = new string[] { rate, remind, declined };
+        Results = new[] { MNDialogResult.RATED, MNDialogResult.REMIND, MNDialogResult.DECLINED };
     }
 
     public string AppleId { get; private set; }

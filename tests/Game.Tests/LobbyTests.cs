@@ -422,6 +422,22 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void EscapeOnTheMainScreenAsksToQuitWhereCancelStaysAndOkQuits()
+    {
+        LobbyUI lobby = StartOnMainScreen();
+
+        Run("key Escape");
+        Assert.Contains("MobileNativeDialog: Quit the game? [OK] [Cancel]\n", Run("labels"));
+        RunAll("answer Cancel");
+        Assert.DoesNotContain("Quit the game?", Run("labels"));
+        Assert.False(EngineHost.QuitRequested);
+        Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, lobby.GetCurrentScreenName());
+
+        RunAll("key Escape", "answer OK");
+        Assert.True(EngineHost.QuitRequested);
+    }
+
+    [Fact]
     public void TenAlternatingSoundAndMusicTapsOpenTheWeaponViewer()
     {
         LobbyUI lobby = StartOnMainScreen();
