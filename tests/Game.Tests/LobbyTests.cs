@@ -448,7 +448,11 @@ public class LobbyTests : GameTest
 
         RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnSoundClick", "send SettingsUI OnGridClick", "send SettingsUI OnLanguagesClick");
         Assert.Contains("Label: English", Run("labels"));
-        RunAll("click English");
+        // the back button gives back the settings
+        RunAll("key Escape");
+        Assert.True(Program.Find("SettingsUI").activeSelf);
+        Assert.DoesNotContain("Label: English", Run("labels"));
+        RunAll("send SettingsUI OnLanguagesClick", "click English");
         // the quality asks for a restart, which goes back to the lobby's scene of that quality
         RunAll("send SettingsUI OnQualityClick", CONFIRM, "frames 10");
         Assert.Equal("Lobby_hd\n", Run("scene"));
@@ -481,6 +485,23 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void RatingOpensThePlayersPageOfTheRatingSite()
+    {
+        StartOnMainScreen();
+        var log = new System.IO.StringWriter();
+        EngineHost.Log = log;
+        try
+        {
+            RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnRatingClick");
+        }
+        finally
+        {
+            EngineHost.Log = Console.Error;
+        }
+        Assert.Contains("OpenURL https://example.com/selrovan/rating/0\n", log.ToString());
+    }
+
+    [Fact]
     public void EscapeClosesTheTopScreen()
     {
         LobbyUI lobby = StartOnMainScreen();
@@ -492,6 +513,22 @@ public class LobbyTests : GameTest
         Assert.Equal(lobby.screenMissions.name, lobby.GetCurrentScreenName());
         Run("key Escape");
         Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, lobby.GetCurrentScreenName());
+    }
+
+    [Fact]
+    public void EscapeOnTheMainScreenAsksToQuitWhereCancelStaysAndOkQuits()
+    {
+        LobbyUI lobby = StartOnMainScreen();
+
+        Run("key Escape");
+        Assert.Contains("MobileNativeDialog: Quit the game? [OK] [Cancel]\n", Run("labels"));
+        RunAll("answer Cancel");
+        Assert.DoesNotContain("Quit the game?", Run("labels"));
+        Assert.False(EngineHost.QuitRequested);
+        Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, lobby.GetCurrentScreenName());
+
+        RunAll("key Escape", "answer OK");
+        Assert.True(EngineHost.QuitRequested);
     }
 
     [Fact]
