@@ -225,6 +225,8 @@ public static class Program
     //   "spawners": {quest_object, team, player, on_start, units_quest_object, count, ai,
     //          cells [[i, j, direction]...], units [{data, level, weight}...]}, their ids are their places;
     //   "trigger_zones": {quest_object, last_step, cells [[i, j]...]};
+    //   "global_parameters": {name: starting value...}, their indexes are their places (an arena counts its
+    //          waves in "ArenaWave");
     //   "events": quest events {name, text, objective, challenge, active, infinite, reusable,
     //          conditions [{type, <parameter>...}], effects [{type, delay, <parameter>...}]}, where a
     //          parameter is named after the class's KEY_ constant (KEY_QUEST_OBJECT_ID: quest_object_id)
@@ -242,6 +244,7 @@ public static class Program
             ReadTriggerZones(level, root);
 
             QuestEventManager quests = new QuestEventManager(null, level);
+            ReadGlobalParameters(quests, root);
             ReadEvents(quests, root);
 
             using (FileStream stream = File.Create(ExportPath(scene)))
@@ -381,6 +384,20 @@ public static class Program
                 zone.cells.Add(Cell(level, c));
             }
             level.triggerZones.Add(zone);
+        }
+    }
+
+    private static void ReadGlobalParameters(QuestEventManager quests, JsonElement root)
+    {
+        JsonElement parameters;
+        if (!root.TryGetProperty("global_parameters", out parameters))
+        {
+            return;
+        }
+        foreach (JsonProperty p in parameters.EnumerateObject())
+        {
+            quests.GetGlobalParameterNames().Add(p.Name);
+            quests.GetGlobalParameters().Add(p.Value.GetInt32());
         }
     }
 

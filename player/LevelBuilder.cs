@@ -54,6 +54,7 @@ public static class LevelBuilder
         { null, "menuButton", "OnMenuClick" },
         { null, "rotateButton", "OnRotateClick" },
         { null, "objectivesButton", "OnObjectivesClick" },
+        { null, "rewardButton", "OnArenaStopClick" },
         { "endTurnConfirmDialog", "endTurnConfirmButton", "OnEndTurnConfirmClick" },
         { "endTurnConfirmDialog", "endTurnCancelButton", "OnEndTurnCancelClick" },
         { "equipConfirmDialog", "equipConfirmButton", "OnEquipConfirmClick" },

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using SelroVan;
 using SelroVan.GameData;
+using SelroVan.QuestEvents;
 using Xunit;
 
 // The ends of the fights and of the mission, driven as the player does: the HUD's buttons (commands),
@@ -12,6 +13,7 @@ public class MissionEndTests : MissionTest
 {
     private const int MAX_TURNS = 40;
     private int qteTaps;
+    private string popups = "";
 
     // Frames until a unit of the player's waits for orders, or the mission has ended
     protected override bool WaitForOrders(GameLogic game, int maxFrames = 3000)
@@ -26,6 +28,16 @@ public class MissionEndTests : MissionTest
             if (game.gameUi.IsShowsGameMessage())
             {
                 Run("send GameUI OnNextGameMessageClick");
+            }
+            // the popups an arena's waves show: the one of a beaten wave stays until tapped
+            GameMessagesManager messages = game.gameUi.gameMessage;
+            if (messages.popupMessage.gameObject.activeSelf || messages.popupRewardMessage.gameObject.activeSelf)
+            {
+                popups += Run("labels");
+            }
+            if (messages.popupRewardMessage.gameObject.activeSelf)
+            {
+                Run("click PopupRewardMessageUI");
             }
             if (SingletonOneScene<QuickTimeEventManager>.Instance().quickTimeEventUI.gameObject.activeSelf)
             {
@@ -203,5 +215,42 @@ public class MissionEndTests : MissionTest
         Assert.Equal(before.cash[0] + 100, saved.cash[0]);
         Assert.Equal(before.GetCardsCount(5040) + 1, saved.GetCardsCount(5040));
         Assert.True(saved.IsMissionAvailable(MissionsDB.Get(2)));
+    }
+
+    // The arena's waves come one after the other and are counted; its stop button ends it with the
+    // rewards of the waves beaten
+    [Fact]
+    public void ArenaStoppedAfterAWaveKeepsThatWavesReward()
+    {
+        GameLogic game = StartMissionFromTheLobby(3, "p_arena_5");
+        QuestEventManager quests = game.GetLevel().questEventManager;
+        int credits = Utils.LoadAccount().cash[0];
+        Assert.True(game.gameUi.rewardButton.activeSelf);
+        Assert.Equal(1, quests.GetGlobalParameterValueByName("ArenaWave"));
+
+        for (int turn = 0; turn < MAX_TURNS && quests.GetGlobalParameterValueByName("ArenaWave") < 2; turn++)
+        {
+            while (HitAnEnemy(game, false) != null && quests.GetGlobalParameterValueByName("ArenaWave") < 2)
+            {
+            }
+            if (quests.GetGlobalParameterValueByName("ArenaWave") < 2)
+            {
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+                Assert.False(Ended(game));
+            }
+        }
+        Assert.Equal(2, quests.GetGlobalParameterValueByName("ArenaWave"));
+        Assert.Contains("textLabel: Wave I\n", popups);
+        Assert.Contains("textLabel: Wave I complete\n", popups);
+        Assert.Contains("textLabel: Wave II\n", popups);
+
+        Run("click rewardButton");
+        Run("frames 30");
+        Assert.True(game.gameUi.victoryDialog.activeSelf);
+        AccountData saved = Utils.LoadAccount();
+        Assert.Contains(4, saved.completedChallenges);
+        Assert.DoesNotContain(5, saved.completedChallenges);
+        Assert.Equal(credits + 50, saved.cash[0]);
     }
 }

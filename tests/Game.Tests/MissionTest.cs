@@ -19,12 +19,17 @@ public abstract class MissionTest : GameTest
     // squad screen and Play
     protected GameLogic StartFirstMissionFromTheLobby()
     {
+        return StartMissionFromTheLobby(1, "0_01_jungle");
+    }
+
+    protected GameLogic StartMissionFromTheLobby(int missionId, string scene)
+    {
         StartGame("Lobby");
         Run("frames 3");
         EngineHost.PressKey(KeyCode.Escape);   // the day's reward
         Run("frames 2");
         Run("send LobbyUI OnMissionsClick");
-        Program.Find("MissionsMapScreenUI").SendMessage("OnMissionClick", new GameObject("1"));
+        Program.Find("MissionsMapScreenUI").SendMessage("OnMissionClick", new GameObject(missionId.ToString()));
         Run("frames 1");
         Run("send MissionInfoUI OnSelectClick");
         Run("send MissionConfigScreenUI OnPlayClick");
@@ -32,7 +37,7 @@ public abstract class MissionTest : GameTest
         {
             Run("frames 5");
         }
-        Assert.Equal("0_01_jungle", ApplicationWrapper.loadedLevelName);
+        Assert.Equal(scene, ApplicationWrapper.loadedLevelName);
         GameLogic game = SingletonOneScene<GameLogic>.Instance();
         Assert.True(WaitForOrders(game));
         return game;
