@@ -132,6 +132,7 @@ public static class LevelBuilder
         Component gameUi = CreateGameUi(uiRoot);
         Set(gameLogic, "gameUi", gameUi);
         roots.Add(gameUi);
+        CreateWavesCounter(gameUi);
 
         if (level != null)
         {
@@ -197,6 +198,21 @@ public static class LevelBuilder
         SceneBuilder.Wire(ui, 1);
         go.SetActive(false);
         Set(manager, "quickTimeEventUI", ui);
+    }
+
+    // The arena's waves counter on the HUD, with the popup (its copy, under the counter) it shows as a wave comes
+    private static void CreateWavesCounter(Component gameUi)
+    {
+        Component counter = gameUi != null ? Add(Child(gameUi.transform, "WavesCounterUI"), "WavesCounterUI") : null;
+        if (counter == null)
+        {
+            return;
+        }
+        GameObject popup = Child(counter.transform, "popupFx");
+        Child(popup.transform, "Text").AddComponent<UILabel>();
+        Set(counter, "popupFx", Add(popup, "PopupFxUI"));
+        Set(counter, "popupsRoot", counter.transform);
+        popup.SetActive(false);
     }
 
     // The level's ambient music and the sound configuration

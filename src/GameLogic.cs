@@ -42,6 +42,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 	private LevelData _level;
 	private CellMap _map;
 	private CameraMovement _cameraMovement;
+	private WavesCounterUI _wavesCounter;
 	private LogicProcessor _logicProcessor;
 	private readonly List<Unit> _units = new List<Unit>();
 	private readonly List<Spawner> _spawners = new List<Spawner>();
@@ -74,6 +75,10 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 			if (_owner._logicProcessor != null)
 			{
 				_owner._logicProcessor.OnGameEvent(e);
+			}
+			if (e.id == GameEventType.ChangeQuestGlobalParam && _owner._wavesCounter != null)
+			{
+				_owner._wavesCounter.QuestChanged();
 			}
 		}
 	}
@@ -116,6 +121,12 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		if (_map != null)
 		{
 			_map.UpdateGrid();
+		}
+		// an arena's waves counter counts the waves of the level's quests
+		_wavesCounter = (WavesCounterUI)FindObjectOfType(typeof(WavesCounterUI));
+		if (_wavesCounter != null)
+		{
+			_wavesCounter.Init(_level.questEventManager);
 		}
 		SetUnitControlsVisible(false);
 
