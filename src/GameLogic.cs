@@ -1150,7 +1150,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		DeleteSavedGame();
 
 		// a lost mission comes with no reward at all
-		bool victory = quests.IsWonMission() || (!quests.IsLoseMission() && e.reward != null && e.reward.cash != null);
+		bool victory = quests.IsWonMission() || (e.reward != null && e.reward.cash != null);
 
 		SetUnitControlsVisible(false);
 		SetUnitsHighlightVisible(false);

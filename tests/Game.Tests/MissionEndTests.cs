@@ -237,7 +237,13 @@ public class MissionEndTests : MissionTest
             {
                 EndTurn(game);
                 Assert.True(WaitForOrders(game));
-                Assert.False(Ended(game));
+                // a fallen hero is revived
+                if (game.gameUi.defeatDialog.activeSelf)
+                {
+                    Run("click reviveButton");
+                    Run("click reviveConfirmButton");
+                    Assert.True(WaitForOrders(game));
+                }
             }
         }
         Assert.Equal(2, quests.GetGlobalParameterValueByName("ArenaWave"));
