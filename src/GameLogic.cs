@@ -35,6 +35,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 	private LevelData _level;
 	private CellMap _map;
 	private CameraMovement _cameraMovement;
+	private WavesCounterUI _wavesCounter;
 	private LogicProcessor _logicProcessor;
 	private readonly List<Unit> _units = new List<Unit>();
 	private readonly List<Spawner> _spawners = new List<Spawner>();
@@ -67,6 +68,10 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 			if (_owner._logicProcessor != null)
 			{
 				_owner._logicProcessor.OnGameEvent(e);
+			}
+			if (e.id == GameEventType.ChangeQuestGlobalParam && _owner._wavesCounter != null)
+			{
+				_owner._wavesCounter.QuestChanged();
 			}
 		}
 	}
@@ -109,6 +114,12 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		if (_map != null)
 		{
 			_map.UpdateGrid();
+		}
+		// an arena's waves counter counts the waves of the level's quests
+		_wavesCounter = (WavesCounterUI)FindObjectOfType(typeof(WavesCounterUI));
+		if (_wavesCounter != null)
+		{
+			_wavesCounter.Init(_level.questEventManager);
 		}
 		SetUnitControlsVisible(false);
 
@@ -1160,7 +1171,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		ServerRequest.DeleteSavedGame();
 
 		// a lost mission comes with no reward at all
-		bool victory = quests.IsWonMission() || (!quests.IsLoseMission() && e.reward != null && e.reward.cash != null);
+		bool victory = quests.IsWonMission() || (e.reward != null && e.reward.cash != null);
 
 		SetUnitControlsVisible(false);
 		SetUnitsHighlightVisible(false);
