@@ -1,8 +1,5 @@
-// Stand-in for NGUI 3 (Tasharen), locally extended: UICamera, the UI event system. There is no
-// pointer: whatever stands for a touch calls Notify(go, "OnClick" | "OnPress" | "OnDrag" | ...),
-// which delivers the message the way NGUI would and keeps currentTouch up to date meanwhile.
-// Local additions kept: fixedInputHandler (while set, it alone receives the messages) and
-// lastObjectThatReceivedMessage (the object the message was meant for).
+// Stand-in for NGUI 3 (Tasharen), locally extended: UICamera, the UI event system. No pointer: a touch calls
+// Notify(go, "OnClick" | ...); local additions: fixedInputHandler, lastObjectThatReceivedMessage.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour

@@ -1,6 +1,5 @@
-// Stand-in for NGUI 3 (Tasharen): UILocalize, which puts the localized text of `key` on the UILabel
-// of its object (or, on an input field, its default text) when started, enabled and when the
-// language changes.
+// Stand-in for NGUI 3 (Tasharen): UILocalize, which puts the localized text of `key` on its object's UILabel
+// (or an input field's default text) when started, enabled and when the language changes.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
-// Stand-in for NGUI 3 (Tasharen), locally extended: UIPlaySound, plays a clip when its object is clicked
-// or when Play() is called. Nothing is heard; the last clip played and the count are kept.
-// Local addition kept: switchSounds (stored only).
+// Stand-in for NGUI 3 (Tasharen), locally extended (switchSounds): UIPlaySound, plays a clip when its object
+// is clicked or Play() is called. Nothing is heard.
 using UnityEngine;
 
 public class UIPlaySound : MonoBehaviour

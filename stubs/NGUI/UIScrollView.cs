@@ -1,6 +1,5 @@
-// Stand-in for NGUI 3 (Tasharen), locally extended: UIScrollView, a clipped panel whose contents are
-// scrolled by moving the panel and shifting its clip offset the opposite way.
-// Local additions kept: MoveRelative(Vector3, float), CheckInited(), onScrollFinished.
+// Stand-in for NGUI 3 (Tasharen), locally extended (MoveRelative, CheckInited, onScrollFinished): UIScrollView,
+// a clipped panel scrolled by moving the panel and shifting its clip offset the opposite way.
 using UnityEngine;
 
 [RequireComponent(typeof(UIPanel))]

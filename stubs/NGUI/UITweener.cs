@@ -1,6 +1,5 @@
-// Stand-in for NGUI 3 (Tasharen), locally extended: UITweener, the base of the tweens. An enabled tween
-// advances each frame over `duration` seconds (after `delay`), samples OnUpdate, and at the end disables
-// itself and fires onFinished plus, by direction, the local additions onFinishedForward/onFinishedReverse.
+// Stand-in for NGUI 3 (Tasharen), locally extended (onFinishedForward/onFinishedReverse): UITweener, the base
+// of the tweens; an enabled tween advances each frame over `duration` seconds after `delay`.
 using System.Collections.Generic;
 using UnityEngine;
 

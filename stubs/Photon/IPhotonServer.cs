@@ -1,7 +1,5 @@
-// Stand-in for the Photon .NET client (ExitGames.Client.Photon): the attach point for an in-process
-// game server. No network exists: a peer hands its connects, requests and disconnects to the server
-// attached through PhotonPeer.Server, which answers through PhotonPeer.SendOperationResponse and
-// PhotonPeer.SendEvent.
+// Stand-in for the Photon .NET client (ExitGames.Client.Photon): the attach point (PhotonPeer.Server) for an
+// in-process game server, which gets the peers' connects, requests and disconnects. No network exists.
 namespace ExitGames.Client.Photon
 {
     public interface IPhotonServer

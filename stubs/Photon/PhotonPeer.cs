@@ -1,7 +1,5 @@
-// Stand-in for the Photon .NET client (ExitGames.Client.Photon): the client peer. Nothing is ever
-// dialled. Connect, requests and Disconnect go to the game server attached through the static
-// Server property, in process; status changes, responses and events are queued and delivered to
-// the listener by Service(), on the thread that calls it, in the order they were queued.
+// Stand-in for the Photon .NET client (ExitGames.Client.Photon): the client peer. Nothing is dialled: it talks to
+// the in-process PhotonPeer.Server; replies are queued and delivered by Service(), in order.
 using System;
 using System.Collections.Generic;
 
@@ -34,7 +32,6 @@ namespace ExitGames.Client.Photon
             TimePingInterval = 1000;
         }
 
-        // The in-process game server that every peer connects to; null means no server is reachable.
         public static IPhotonServer Server
         {
             get { return server; }
@@ -52,7 +49,6 @@ namespace ExitGames.Client.Photon
             get { return protocol; }
         }
 
-        // The address and application name given to the last Connect.
         public string ServerAddress { get; private set; }
 
         public string ApplicationName { get; private set; }
@@ -68,8 +64,6 @@ namespace ExitGames.Client.Photon
             }
         }
 
-        // Starts a connection. With a server attached the listener gets StatusCode.Connect; with none it
-        // gets StatusCode.Disconnect, as when a host can't be reached. Returns false if already connected.
         public bool Connect(string serverAddress, string applicationName)
         {
             IPhotonServer target = server;
@@ -128,8 +122,6 @@ namespace ExitGames.Client.Photon
             }
         }
 
-        // Hands the request to the attached server. False when not connected, or when asked to encrypt
-        // before EstablishEncryption.
         public bool OpCustom(OperationRequest operationRequest, bool sendReliable, byte channelId, bool encrypt)
         {
             IPhotonServer target;
@@ -150,19 +142,16 @@ namespace ExitGames.Client.Photon
             return true;
         }
 
-        // Used by the server: queues a response for the listener.
         public void SendOperationResponse(OperationResponse operationResponse)
         {
             Enqueue(() => listener.OnOperationResponse(operationResponse));
         }
 
-        // Used by the server: queues an event for the listener.
         public void SendEvent(EventData eventData)
         {
             Enqueue(() => listener.OnEvent(eventData));
         }
 
-        // Delivers everything queued so far, including what the callbacks queue meanwhile.
         public void Service()
         {
             while (true)

@@ -136,7 +136,6 @@ namespace UnityEngine
             }
         }
 
-        // Runs the coroutine to its next yield and notes what it waits for.
         static void Step(Coroutine co)
         {
             while (!co.done)

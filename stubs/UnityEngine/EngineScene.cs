@@ -51,7 +51,6 @@ namespace UnityEngine
             }
         }
 
-        // Brings a script's Awake/OnEnable/OnDisable state in line with its object's activity and its enabled flag.
         internal static void Refresh(MonoBehaviour mb)
         {
             GameObject go = mb.owner;
@@ -137,7 +136,6 @@ namespace UnityEngine
             }
         }
 
-        // The object and everything under it, parents before children.
         static List<GameObject> Subtree(GameObject root)
         {
             List<GameObject> result = new List<GameObject>();
@@ -306,7 +304,6 @@ namespace UnityEngine
             }
         }
 
-        // The lifecycle methods a script type declares (at any access level, the most derived one).
         internal sealed class ScriptMethods
         {
             public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy;
@@ -338,7 +335,6 @@ namespace UnityEngine
             return m;
         }
 
-        // A method with no parameter, or with one of the given type.
         static MethodInfo FindCallback(Type type, string name, Type parameterType)
         {
             foreach (MethodInfo m in MethodsNamed(type, name))
@@ -352,7 +348,6 @@ namespace UnityEngine
             return null;
         }
 
-        // Instance methods of that name with at most one parameter, most derived first, below MonoBehaviour.
         static MethodInfo[] MethodsNamed(Type type, string name)
         {
             string key = type.AssemblyQualifiedName + ":" + name;

@@ -110,7 +110,6 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        // Components the type requires ([RequireComponent]) are added first, as Unity does.
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
@@ -211,7 +210,6 @@ namespace UnityEngine
             Collect(this, typeof(T), false, results, false);
         }
 
-        // Depth first, this object first; inactive objects (and what is under them) only when asked.
         static void Collect<T>(GameObject go, Type type, bool includeInactive, List<T> found, bool firstOnly)
         {
             if (!includeInactive && !go.activeInHierarchy)

@@ -58,7 +58,6 @@ namespace UnityEngine
             return a + (b - a) * Clamp01(t);
         }
 
-        // Smooth gradient noise in [0, 1] (a classic 2D Perlin noise).
         public static float PerlinNoise(float x, float y)
         {
             int xi = FloorToInt(x);

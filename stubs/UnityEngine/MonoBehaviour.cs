@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        // Lifecycle state kept by the engine.
         internal bool awoken;
         internal bool enabledState;
         internal bool started;

@@ -148,7 +148,6 @@ namespace UnityEngine
             return result;
         }
 
-        // A copy of this object's members for a non-scene object (a material, a clip...).
         internal virtual Object CloneAsset()
         {
             Object copy = (Object)MemberwiseClone();

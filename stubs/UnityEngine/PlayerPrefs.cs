@@ -11,7 +11,6 @@ namespace UnityEngine
         static readonly string FileName = Path.Combine("Prefs", "PlayerPrefs.txt");
         static Dictionary<string, string> values;
 
-        // Drops the in-memory copy; the file is read again on next use.
         internal static void Forget()
         {
             values = null;

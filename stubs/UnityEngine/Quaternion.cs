@@ -84,7 +84,6 @@ namespace UnityEngine
             return FromBasis(r, u, f);
         }
 
-        // The rotation whose matrix has the columns r, u, f.
         internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
             float m00 = r.x, m01 = u.x, m02 = f.x;

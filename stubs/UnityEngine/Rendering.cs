@@ -9,7 +9,6 @@ namespace UnityEngine
         float fov = 60f;
         Rect viewport = new Rect(0f, 0f, 1f, 1f);
 
-        // The first enabled camera tagged "MainCamera".
         public static Camera main
         {
             get
@@ -120,7 +119,6 @@ namespace UnityEngine
             set { isEnabled = value; }
         }
 
-        // The renderer's own copy of its materials (made on first use, as Unity does).
         public Material material
         {
             get
@@ -408,7 +406,6 @@ namespace UnityEngine
         public static float flareStrength { get; set; }
     }
 
-    // Drawn only in the editor: state is kept, nothing is drawn.
     public static class Gizmos
     {
         public static Color color { get; set; }

@@ -78,7 +78,6 @@ namespace UnityEngine
             get { return rotation * Vector3.up; }
         }
 
-        // Scale in world space, ignoring skew (as Unity's lossyScale).
         internal Vector3 lossyScale
         {
             get { return ReferenceEquals(parentTransform, null) ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl); }
