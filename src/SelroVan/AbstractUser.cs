@@ -3,7 +3,6 @@ using SelroVan.GameData;
 
 namespace SelroVan
 {
-    // A player of a match as the game logic sees it: a team's owner that gets the server events
     public abstract class AbstractUser
     {
         public abstract void SendServerEvent(AbstractEvent e);

@@ -7,11 +7,8 @@ namespace SelroVan
     {
         private const int PRECALCULATED = -2;
 
-        // Turns the random parts of a reward into fixed items:
-        //  - of the items with a probability weight one is picked by weight, the others are dropped;
-        //  - credits and parts with a range (valueMax) get a value in it;
-        //  - a random card becomes a specific card crafted at the item's craft level.
-        // Fixed items come out marked as precalculated; items already resolved stay as they are.
+        // Of the weighted items one is picked by weight; credits and parts with a valueMax get a value in range;
+        // a random card becomes a card crafted at the item's craft level. Resolved items stay as they are.
         public static RewardItemData[] ResolveRandomFactors(RewardItemData[] rewards, AccountData account)
         {
             List<RewardItemData> result = new List<RewardItemData>();

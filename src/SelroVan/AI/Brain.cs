@@ -5,11 +5,8 @@ using SelroVan.GameOperations;
 
 namespace SelroVan.AI
 {
-    // Plays the units the server controls: a unit waits until its creep group is aggred (by a quest,
-    // by a hit, or when it sees an enemy), then its behaviour picks its actions one at a time.
     public class Brain
     {
-        // How a unit behaves before and besides its fight
         public enum BehaviorType : byte
         {
             Default,    // waits until its group is aggred
@@ -17,7 +14,6 @@ namespace SelroVan.AI
             Standing    // never leaves its cell: defends, equips and reloads only
         }
 
-        // How an aggred unit fights
         public enum AgressiveBehaviorType : byte
         {
             Default,
@@ -85,7 +81,6 @@ namespace SelroVan.AI
             }
         }
 
-        // An aggressive unit aggres its group at once; another one when it sees an enemy
         private void CheckAggro(ServerUnit unit)
         {
             if (_level.IsUnitAggred(unit))

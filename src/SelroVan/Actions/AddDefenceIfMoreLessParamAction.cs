@@ -2,7 +2,6 @@ using SelroVan.GameData;
 
 namespace SelroVan.Actions
 {
-    // Adds defence points when the target's cards in hand or health percent is less/more than a value.
     public class AddDefenceIfMoreLessParamAction : Action
     {
         public enum UnitParam

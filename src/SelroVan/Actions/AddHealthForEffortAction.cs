@@ -2,7 +2,6 @@ using SelroVan.GameData;
 
 namespace SelroVan.Actions
 {
-    // Heals the target by the effort its user paid for the card (health per effort point).
     public class AddHealthForEffortAction : Action
     {
         public enum CardActionParam

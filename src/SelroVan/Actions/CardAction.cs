@@ -2,7 +2,6 @@ namespace SelroVan.Actions
 {
     public static class CardAction
     {
-        // How a damaging action treats the target's defence points.
         public enum DefenceInteraction
         {
             Normal,     // defence halves the damage and loses one point

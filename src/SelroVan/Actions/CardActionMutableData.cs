@@ -2,8 +2,6 @@ using SelroVan.GameData;
 
 namespace SelroVan.Actions
 {
-    // A per-use copy of the card's action parameters. Modifier actions (ModifyParam triggers,
-    // statuses) change it before the main action reads its parameters.
     public class CardActionMutableData
     {
         public readonly CardData card;

@@ -4,7 +4,6 @@ using SelroVan.GameEvents;
 
 namespace SelroVan.Actions
 {
-    // Deals its damage with the given chance; the damage may be a percent of the target's max health.
     public class ChanceDamageAction : Action
     {
         public enum CardActionParam

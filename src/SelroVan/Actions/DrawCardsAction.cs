@@ -76,7 +76,6 @@ namespace SelroVan.Actions
                     }
                     catch (ArgumentOutOfRangeException)
                     {
-                        // deck and discard pile are empty
                         break;
                     }
 

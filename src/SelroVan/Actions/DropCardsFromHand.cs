@@ -70,7 +70,6 @@ namespace SelroVan.Actions
                 return;
             }
 
-            // random cards of the target's hand
             ServerUnit unit = _level.FindUnit(_target);
             var handIndexes = new List<int>();
 

@@ -2,7 +2,6 @@ using SelroVan.GameData;
 
 namespace SelroVan.Actions
 {
-    // The target gives up its defence points and loses effort for each of them.
     public class EffortForDefenceAction : Action
     {
         public enum CardActionParam
@@ -42,7 +41,6 @@ namespace SelroVan.Actions
             PlayEffectOn(unit);
         }
 
-        // What the target gets for the defence it gave up
         protected virtual void ForDefence(ServerUnit unit, int amount)
         {
             unit.DecreaseEffort(amount);

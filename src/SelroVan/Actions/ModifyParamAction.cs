@@ -2,8 +2,6 @@ using SelroVan.GameData;
 
 namespace SelroVan.Actions
 {
-    // Changes the mutable data of the action it is attached to (trigger cards, statuses),
-    // before that action calculates its parameters.
     public class ModifyParamAction : Action
     {
         public enum ParamName

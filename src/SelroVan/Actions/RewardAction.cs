@@ -3,8 +3,6 @@ using SelroVan.GameEvents;
 
 namespace SelroVan.Actions
 {
-    // Gives a reward from RewardsDB (e.g. a chest's death card): the game event tells the
-    // server logic to add it and the client to show it.
     public class RewardAction : Action
     {
         public enum CardActionParam

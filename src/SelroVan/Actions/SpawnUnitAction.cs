@@ -4,7 +4,6 @@ using SelroVan.GameEvents;
 
 namespace SelroVan.Actions
 {
-    // Spawns a unit (grenade, mine, companion) of the user's team on the target cell.
     public class SpawnUnitAction : Action
     {
         public enum CardActionParam
@@ -108,7 +107,6 @@ namespace SelroVan.Actions
                 return false;
             }
 
-            // grenades, mines and oozes lie under units; other units need a free cell
             bool blocksCell = data.type != ServerUnit.UnitType.Grenade
                               && data.type != ServerUnit.UnitType.Mine
                               && data.type != ServerUnit.UnitType.Ooze

@@ -3,8 +3,6 @@ using SelroVan.Statuses;
 
 namespace SelroVan.Actions
 {
-    // Puts a status on the target: the status card is used on the unit at the start of its
-    // turn (StatusUnitStartTurn) or after it uses a card (StatusUnitUseCard), for some turns.
     public class StatusAction : Action
     {
         public enum CardActionParam

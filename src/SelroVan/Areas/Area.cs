@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 namespace SelroVan.Areas
 {
-    // A set of grid cells around an origin cell and a facing. Init builds the cells (several
-    // origins may be joined, e.g. the front cells of a big unit), GetNextCell iterates them.
     public abstract class Area
     {
         protected int _i;

@@ -1,6 +1,5 @@
 namespace SelroVan.Areas
 {
-    // The four straight lines from the origin along the grid axes, within the range, whatever the facing
     public class AreaLine : Area
     {
         private static readonly ServerUnit.Direction[] Directions =

@@ -1,7 +1,5 @@
 namespace SelroVan.Areas
 {
-    // Lines parallel to the facing, side by side and centred on the origin. Each line runs forward
-    // from its own minimal range up to the maximal range. One line by default; sectors use more.
     public class AreaRangedLine : Area
     {
         private int _currentLine;
@@ -29,7 +27,6 @@ namespace SelroVan.Areas
         {
             int forwardI, forwardJ;
             GetForward(_direction, out forwardI, out forwardJ);
-            // sideways is across the facing
             int sideI = forwardJ != 0 ? 1 : 0;
             int sideJ = forwardI != 0 ? 1 : 0;
 

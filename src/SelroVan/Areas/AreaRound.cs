@@ -1,6 +1,5 @@
 namespace SelroVan.Areas
 {
-    // Cells whose walking distance (|di| + |dj|) from the origin is within the range, whatever the facing
     public class AreaRound : Area
     {
         public AreaRound()

@@ -1,6 +1,5 @@
 namespace SelroVan.Areas
 {
-    // Square rings around the origin: cells whose larger coordinate offset is within the range
     public class AreaSquare : Area
     {
         public AreaSquare()

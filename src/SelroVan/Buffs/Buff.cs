@@ -6,9 +6,6 @@ using SelroVan.Utils;
 
 namespace SelroVan.Buffs
 {
-    // A passive bonus of a unit (from upgrades), described by a BuffData row: on its event,
-    // when its condition holds, it uses its card on the owner or puts the card into the deck.
-    // Special buffs only carry a value that other code reads (GetSpecialType, GetValue).
     public class Buff
     {
         public enum EventType

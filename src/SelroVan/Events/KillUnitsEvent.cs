@@ -3,7 +3,6 @@ namespace SelroVan.Events {
 		[DataAttribute(code = 0)]
 		public readonly int[] unitIds;
 
-		// Killed by a quest game event rather than by an attack
 		[DataAttribute(code = 1)]
 		public readonly bool forGameEvent;
 

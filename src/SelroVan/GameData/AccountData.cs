@@ -4,14 +4,12 @@ using SelroVan.QuestEvents;
 
 namespace SelroVan.GameData
 {
-    // The player's account. It travels in AuthorizationResponse and is saved locally, both through the Serializer.
     [SendableClass]
     public class AccountData
     {
         public const int ARMORS_COUNT = 3;
         public const int MATES_COUNT = 6;
         public const int CASH_COUNT = 5;
-        // mates up to this one come with the game, the others are bought (extraMates)
         private const int FREE_MATES_COUNT = 5;
 
         public enum ArmorType
@@ -126,7 +124,6 @@ namespace SelroVan.GameData
                 return result;
             }
 
-            // adds (or, with a negative count, removes) copies of a card
             public void Change(int cardId, int count)
             {
                 DeckCard card = cards.Find(c => c.cardId == cardId);
@@ -187,7 +184,6 @@ namespace SelroVan.GameData
         [Data(code = 22, isOptional = true)] public List<int> unlockedUpgrades = new List<int>();
         [Data(code = 23, isOptional = true)] public List<int> selectedUpgrades = new List<int>();
         [Data(code = 24, isOptional = true)] public Dictionary<int, long> ratings = new Dictionary<int, long>();
-        // day of the daily rewards run last taken (1..), and the server day it was taken on
         [Data(code = 25, isOptional = true)] public int dailyRewardDay;
         [Data(code = 26, isOptional = true)] public int dailyRewardServerDay = -1;
         // client preferences kept with the account; bit N of the bytes is the completion of tutorial N
@@ -195,7 +191,6 @@ namespace SelroVan.GameData
 
         private int _sentPrefsHash;
 
-        // A new account: the starting cash and the free Power Armour deck.
         public AccountData()
         {
             for (int i = 0; i < matesData.Length; i++)
@@ -344,7 +339,6 @@ namespace SelroVan.GameData
             return selectedUpgrades.Contains(upgradeId);
         }
 
-        // a slot is unlocked when either of its two upgrades was unlocked
         public bool IsUpgradeSlotUnlocked(int upgradeId)
         {
             if (upgradeId < 0) return false;
@@ -371,7 +365,6 @@ namespace SelroVan.GameData
             return GetMateData(PlayerUnitToMate(unit));
         }
 
-        // The UnitData id of the hero (by the selected armour) or of a mate.
         public int GetPlayerUnitDataId(PlayerUnits unit)
         {
             switch (unit)
@@ -413,7 +406,6 @@ namespace SelroVan.GameData
             return UpgradeData.TargetType.Mate1 + (int)mate;
         }
 
-        // Mate 4 is a scout, mate 5 a terminator, the others wear power armour.
         public static ArmorType GetMateArmorType(Mate mate)
         {
             switch (mate)
@@ -454,7 +446,6 @@ namespace SelroVan.GameData
             return completedChallenges.Contains(challengeId);
         }
 
-        // a challenge quest done before needs no playing again; the victory quest always does
         public bool IsChallengeCompleted(QuestEvent questEvent)
         {
             return questEvent.IsChallenge() && !questEvent.IsVictoryQuest() && IsChallengeCompleted(questEvent.challengeId);
@@ -465,7 +456,6 @@ namespace SelroVan.GameData
             return level >= GameParameters.heroMaxLevel;
         }
 
-        // every main mission of the first three chapters has a completed challenge
         public bool IsMainCampaignCompleted()
         {
             bool any = false;
@@ -503,7 +493,6 @@ namespace SelroVan.GameData
             return GetPvpGroup(pvpRating);
         }
 
-        // the group with the highest required rating the rating reaches (the lowest group at worst)
         public static PvpGroupData GetPvpGroup(int rating)
         {
             PvpGroupData result = null;
@@ -535,7 +524,6 @@ namespace SelroVan.GameData
             return next == null ? -1 : next.requiredRating - group.requiredRating;
         }
 
-        // rating is not lost below the minimum pvp group
         public static bool IsLowPvpGroup(int rating)
         {
             PvpGroupData group = GetPvpGroup(rating);
@@ -544,7 +532,6 @@ namespace SelroVan.GameData
 
         #endregion
 
-        // The client preferences, when they changed since they were last sent.
         public byte[] GetPrefsIfChanged()
         {
             int hash = 17;

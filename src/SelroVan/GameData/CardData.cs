@@ -205,7 +205,6 @@ namespace SelroVan.GameData
             return actionType == ActionType.SpawnUnit ? GetActionParameter(0) : 0;
         }
 
-        // How far the unit goes with this card: the jump range, or the card's move points plus the unit's own.
         public int GetMovePointsOrJumpRange(ServerUnit unit)
         {
             if (IsJump())
@@ -249,19 +248,16 @@ namespace SelroVan.GameData
             return IsJump() && isTeleport;
         }
 
-        // a card played only to move
         public bool IsMove()
         {
             return actionType == ActionType.None && !IsEquip() && !isTrigger;
         }
 
-        // every card with move points can be spent on a move instead of its action; jump cards jump
         public bool CanBeUsedAsMove()
         {
             return movePoints > 0 || IsJump();
         }
 
-        // played from the hand for its action
         public bool IsUse()
         {
             return actionType != ActionType.None && actionType != ActionType.Jump &&
@@ -324,7 +320,6 @@ namespace SelroVan.GameData
             return armorTypes == 0 || (armorTypes & (1 << (int)armorType)) != 0;
         }
 
-        // true when card is this card or one of its lesser or greater levels
         public bool IsOneOfLevelUpgrade(CardData card)
         {
             if (card == null)
@@ -361,7 +356,6 @@ namespace SelroVan.GameData
             return targetsNum == TargetsNum.All || selectionType == SelectionType.AllUnitsInArea;
         }
 
-        // shots need a clear line; grenades fly over
         public bool NeedCheckShootable()
         {
             return HasDamage() && !IsThrowGrenade() && selectionType != SelectionType.Self;
@@ -403,7 +397,6 @@ namespace SelroVan.GameData
             }
         }
 
-        // cells caught by the radius around the target: splash hits everybody, except for cards for allies
         public bool IsValidRadiusTarget(ServerUnit user, CellData cell)
         {
             if (cell == null)

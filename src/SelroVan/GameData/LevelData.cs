@@ -7,9 +7,6 @@ using SelroVan.QuestEvents;
 
 namespace SelroVan.GameData
 {
-    // The board of a mission: the cell map, the units on it, the spawners, the trigger zones and the quests.
-    // The server side belongs to a ServerGameLogic, which decides everything; the client keeps a replica.
-    // Load and Save use one binary form for the level export, and for the board part of a saved game.
     public class LevelData
     {
         public enum SpecialParameters
@@ -60,7 +57,6 @@ namespace SelroVan.GameData
             return units.Find(unit => unit.id == id);
         }
 
-        // The unit standing on the cell: the one that takes it, else a unit lying on it (mine, grenade, ooze)
         public ServerUnit FindUnit(CellData cell)
         {
             if (cell == null)
@@ -91,7 +87,6 @@ namespace SelroVan.GameData
             }
         }
 
-        // Takes a dead unit off the board: its cells get free (the dead main hero keeps them for a revive)
         public void RemoveDeadUnit(ServerUnit unit, bool keepCells)
         {
             oozes.Remove(unit);
@@ -134,7 +129,6 @@ namespace SelroVan.GameData
             return team == 0;
         }
 
-        // Units out of any creep group fight at once; a creep group waits until it is aggred
         public bool IsUnitAggred(ServerUnit unit)
         {
             if (unit == null)
@@ -175,7 +169,6 @@ namespace SelroVan.GameData
         }
 
         // Quests hear an event first, then the other listeners (the game logic on the server, the scene on the client).
-        // Nothing is sent while the level is being loaded.
         public void SendGameEvent(GameEvent e)
         {
             if (e == null || _isLoading)
@@ -196,7 +189,6 @@ namespace SelroVan.GameData
 
         #region Movement
 
-        // Called for every cell of a walk (the last one with isLastStep) before the unit is put there.
         // Returns true when the walk stops on this cell (an enemy mine). onlyCheck answers without
         // making anything happen (the client replica, which gets the results from the server).
         public bool VisitCell(ServerUnit unit, CellData cell, bool isLastStep, bool onlyCheck)
@@ -241,7 +233,6 @@ namespace SelroVan.GameData
             }
         }
 
-        // A chest next to the cell where a walk ends is opened
         private void TouchChests(ServerUnit unit, CellData cell)
         {
             CellData[] occupied = unit.size > 1 ? unit.GetOccupiedCells(cell) : new[] {cell};
@@ -419,7 +410,6 @@ namespace SelroVan.GameData
                 map.AddCellData(cell);
             }
 
-            // neighbours are the (up to) four cells sharing a side
             for (int i = 0; i < map.cellNumI; i++)
             {
                 for (int j = 0; j < map.cellNumJ; j++)

@@ -2,7 +2,6 @@ namespace SelroVan.GameEvents {
     public enum GameEventType {
         Empty,
 
-        // Mission
         MissionWon,
         MissionLose,
         MissionEnded,
@@ -10,7 +9,6 @@ namespace SelroVan.GameEvents {
         RewardCollected,
         ChangeAccountRating,
 
-        // Units
         SpawnUnits,
         SpawnedUnit,
         UnitPreparedForTurn,
@@ -20,7 +18,6 @@ namespace SelroVan.GameEvents {
         UnitActionPointsAdded,
         PlayActionEffectOnUnit,
 
-        // Quest objects and trigger zones
         ActivateQuestObject,
         DeactivateQuestObject,
         EnterTriggerZone,
@@ -35,11 +32,9 @@ namespace SelroVan.GameEvents {
         InsertCardInDeckInTriggerZone,
         InsertCardInDeckWithObjectId,
 
-        // Quest parameters
         ChangeQuestGlobalParam,
         QuestGlobalParamChanged,
 
-        // Messages
         GameMessage,
         GamePopupMessage,
         GameRewardMessage,

@@ -5,8 +5,6 @@ namespace SelroVan.PathFind
 {
     public static class PathFinder
     {
-        // Finds the shortest way of the unit between two cells, or null when there is none.
-        // A walk goes step by step over free neighbour cells (all the cells a big unit covers must be free);
         // a jump goes straight to the target and costs the walking distance. maxCost < 0 means no limit.
         // ignoreOccupants lets the way go through cells taken by units (not through blocked cells).
         public static CellPath FindPath(LevelData level, ServerUnit unit, CellData from, CellData to, bool canJump,
@@ -40,7 +38,6 @@ namespace SelroVan.PathFind
             return FindWalk(level, unit, from, to, maxCost, ignoreOccupants);
         }
 
-        // The cells the unit can walk to from its cell within maxCost steps, with the cost of each
         public static Dictionary<CellData, int> GetReachableCells(LevelData level, ServerUnit unit, CellData from,
             int maxCost, bool ignoreOccupants)
         {
@@ -82,7 +79,6 @@ namespace SelroVan.PathFind
                 return false;
             }
 
-            // a big unit needs all the cells it covers
             CellData[] cells = unit != null && unit.size > 1 ? unit.GetOccupiedCells(cell) : new[] {cell};
             foreach (CellData c in cells)
             {

@@ -560,7 +560,6 @@ namespace SelroVan.QuestEvents
 			return unit != null && IsMatchingQuestObject( unit ) && IsMatchingTeam( unit.team );
 		}
 		
-		// fighting units only: no barrels, chests, mines, grenades, oozes
 		private static bool IsFightingUnit( ServerUnit unit )
 		{
 			return unit != null && unit.CanInteractWithAI();

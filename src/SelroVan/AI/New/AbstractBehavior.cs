@@ -7,9 +7,6 @@ using SelroVan.PathFind;
 
 namespace SelroVan.AI.New
 {
-    // Base of the AI behaviours. A behaviour weighs what its unit can do now (the decisions);
-    // the heaviest decision is played, then the behaviour is asked again for the next action.
-    // The helpers build the usual decisions, each only when the request would be valid.
     public abstract class AbstractBehavior
     {
         protected const float MAIN_HERO_PVP_WEIGHT_INCREASE_COEFF = 1.5f;
@@ -20,7 +17,6 @@ namespace SelroVan.AI.New
         private const float MAIN_HERO_WEIGHT = 20f;
         private const float WOUNDED_TARGET_WEIGHT = 20f;
         private const float RANDOM_WEIGHT = 100f;
-        // moving to attack is worth less than attacking
         private const float MOVE_TO_ATTACK_COEFF = 0.8f;
         private const float DANGEROUS_CELL_PENALTY = 20f;
         private const float DEFENCE_WEIGHT = 30f;
@@ -32,7 +28,6 @@ namespace SelroVan.AI.New
         private const float RUN_TO_ENEMY_WEIGHT = 10f;
         private const float DISCARD_WEIGHT = 5f;
         private const float SPECIAL_CARD_WEIGHT = 100f;
-        // enemies closer than this make a unit defend itself
         private const int DANGER_DISTANCE = 8;
 
         private static readonly ServerUnit.Direction[] Directions =
@@ -46,10 +41,8 @@ namespace SelroVan.AI.New
         protected ServerUnit _unit;
         protected LevelData _level;
 
-        // cells where an enemy's overwatch may shoot
         private readonly HashSet<CellData> _dangerousCells = new HashSet<CellData>();
 
-        // The heaviest decision of the unit now, or null when it has nothing to do
         public Decision Decide(ServerUnit unit, LevelData level)
         {
             _unit = unit;
@@ -75,7 +68,6 @@ namespace SelroVan.AI.New
             return _level.IsHuman(_unit.team);
         }
 
-        // A unit out of the fight (not aggred, or no enemy left) may just pass its turn
         protected bool CanSkipTurn()
         {
             if (_unit.HasUsedCards())
@@ -129,7 +121,6 @@ namespace SelroVan.AI.New
             return result;
         }
 
-        // Moves (and turns) to a cell from where an attack is possible; the coefficients are those of AttackSomeone
         protected List<Decision> RunSomewhereToAttack(float killCoeff, float mainHeroCoeff, float randomCoeff, float woundedCoeff)
         {
             List<Decision> result = new List<Decision>();
@@ -142,7 +133,6 @@ namespace SelroVan.AI.New
             }
             int moveCardIndex = GetBestMoveCardIndex(moveCard, moveCards);
 
-            // the attacks left once the move card is played
             Dictionary<int, CardData> attacks = GetAttackCards();
             attacks.Remove(moveCardIndex);
             if (attacks.Count == 0)
@@ -200,7 +190,6 @@ namespace SelroVan.AI.New
             return result;
         }
 
-        // The longest reach of the unit's attacks and the longest move of its move cards
         protected void GetCurrentAttackRage(ServerUnit unit, out int maxAttackRange, out int maxMoveRange)
         {
             maxAttackRange = 0;
@@ -222,7 +211,6 @@ namespace SelroVan.AI.New
             _unit = saved;
         }
 
-        // Walks towards the nearest enemy as far as a move card goes (not closer than the attack range needs)
         protected List<Decision> RunToEnemy(int maxAttackRange, int maxMoveRange)
         {
             List<Decision> result = new List<Decision>();
@@ -250,7 +238,6 @@ namespace SelroVan.AI.New
                 return result;
             }
 
-            // walking distances to the enemy, through the other units
             CellData enemyCell = nearestEnemy.GetCell();
             Dictionary<CellData, int> toEnemy = PathFinder.GetReachableCells(_level, null, enemyCell, -1, true);
             int currentDistance = nearestPath.TotalCost;
@@ -285,7 +272,6 @@ namespace SelroVan.AI.New
 
         #region Other cards
 
-        // An effort card played on the unit itself instead of an attack
         protected Decision CanSkipTurnByUseEffortCard(float coeff)
         {
             List<CardData> hand = _unit.GetHand();
@@ -300,7 +286,6 @@ namespace SelroVan.AI.New
             return null;
         }
 
-        // A defence card when enemies are near, more wanted the more the unit is wounded
         protected Decision UseDefence(float coeff)
         {
             if (_unit.defencePoints >= ServerUnit.MAX_DEFENCE_POINTS || !IsEnemyNear(DANGER_DISTANCE))
@@ -321,8 +306,6 @@ namespace SelroVan.AI.New
             return null;
         }
 
-        // Cards without damage that act on units (heal, statuses...): the more units of the right side
-        // they reach, the better; weight is the most it may be worth
         protected List<Decision> UseAoeBuffsDebuffs(float weight)
         {
             List<Decision> result = new List<Decision>();
@@ -371,7 +354,6 @@ namespace SelroVan.AI.New
             return result;
         }
 
-        // Walks onto a power-up in reach; checkDanger keeps away from cells under an enemy's overwatch
         protected List<Decision> RunToPowerUp(float coeff, bool checkDanger)
         {
             List<Decision> result = new List<Decision>();
@@ -406,7 +388,6 @@ namespace SelroVan.AI.New
             return result;
         }
 
-        // Puts an equipment card of the hand on a free slot, or a better weapon instead of a worse one
         protected Decision EquipSomething(float coeff)
         {
             Decision best = null;
@@ -450,7 +431,6 @@ namespace SelroVan.AI.New
             return best;
         }
 
-        // Reloads an equipped weapon with an ammo card of the hand, above all an empty one
         protected Decision ReloadSomething(float coeff)
         {
             List<CardData> hand = _unit.GetHand();
@@ -499,7 +479,6 @@ namespace SelroVan.AI.New
             return new Decision(coeff * DISCARD_WEIGHT, request);
         }
 
-        // Plays the card with this id (from the hand or a slot) on the best target it has
         protected Decision UseSpecialCard(int cardId)
         {
             List<CardData> hand = _unit.GetHand();
@@ -540,7 +519,6 @@ namespace SelroVan.AI.New
 
         #region Moves
 
-        // The hand cards the unit can move with, by their index in the hand
         protected Dictionary<int, CardData> GetCardsForMoveDictionary()
         {
             Dictionary<int, CardData> result = new Dictionary<int, CardData>();
@@ -555,7 +533,6 @@ namespace SelroVan.AI.New
             return result;
         }
 
-        // The card that goes farthest, a card good for nothing but moving before a useful one
         protected CardData ChooseBestCardForMove(Dictionary<int, CardData> cards)
         {
             CardData best = null;
@@ -595,7 +572,6 @@ namespace SelroVan.AI.New
             return new Decision(weight, request);
         }
 
-        // Marks the cells on which an enemy's loaded overwatch weapon may fire
         protected void BuildDangerousAreas()
         {
             _dangerousCells.Clear();
@@ -630,7 +606,6 @@ namespace SelroVan.AI.New
             }
         }
 
-        // The cells the move card can take the unit to
         private List<CellData> GetMoveTargets(CardData moveCard)
         {
             int range = moveCard.GetMovePointsOrJumpRange(_unit);
@@ -656,7 +631,6 @@ namespace SelroVan.AI.New
             return result;
         }
 
-        // Whether the move card takes the unit to the cell, checked as UseCardRequest checks it
         private bool CanMoveTo(CardData moveCard, CellData cell)
         {
             CellData start = _unit.GetCell();
@@ -712,7 +686,6 @@ namespace SelroVan.AI.New
             return false;
         }
 
-        // The attack cards of the hand and the loaded weapons of the slots, by card index
         private Dictionary<int, CardData> GetAttackCards()
         {
             Dictionary<int, CardData> result = new Dictionary<int, CardData>();
@@ -763,8 +736,6 @@ namespace SelroVan.AI.New
             return weight;
         }
 
-        // The area of the card for the unit standing on the cell and facing the direction,
-        // joined from all its front cells (as UseCardProcessor finds the targets)
         private Area BuildArea(CardData card, CellData cell, ServerUnit.Direction direction, ServerUnit user = null)
         {
             if (cell == null)
@@ -823,7 +794,6 @@ namespace SelroVan.AI.New
             return cells.Count > 0 ? cells.ToArray() : new[] {cell};
         }
 
-        // The cell of the target the card can hit from the cell (in the area, a valid target, a clear shot)
         private CellData FindTargetCell(Area area, CardData card, CellData from, ServerUnit target)
         {
             CellData[] cells = target.GetOccupiedCells();
@@ -846,7 +816,6 @@ namespace SelroVan.AI.New
             return null;
         }
 
-        // Whether the card, played from where the unit stands, may target the cell
         private bool CanTarget(CardData card, CellData cell)
         {
             Area area = BuildArea(card, _unit.GetCell(), _unit.direction);
@@ -861,7 +830,6 @@ namespace SelroVan.AI.New
             return area.IsInside(cell.i, cell.j);
         }
 
-        // The cell in the card's area with the most units it is meant for (enemies for a hit, allies otherwise)
         private CellData FindBestTarget(CardData card)
         {
             Area area = BuildArea(card, _unit.GetCell(), _unit.direction);
@@ -899,7 +867,6 @@ namespace SelroVan.AI.New
             return best;
         }
 
-        // Hits and debuffs are for enemies, the rest for (wounded, when healing) allies
         private bool IsGoodTarget(CardData card, ServerUnit target)
         {
             if (target.IsDead() || !target.IsTargetable() || !card.IsValidTarget(_unit, target))
@@ -932,7 +899,6 @@ namespace SelroVan.AI.New
             return false;
         }
 
-        // Higher for the cards worth keeping
         private static int GetCardUsefulness(CardData card)
         {
             if (card.HasDamage())
