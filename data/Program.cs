@@ -1,9 +1,5 @@
-// The exporter: writes the game's data files, src/Resources/Export/<file>.bytes, from the tables in data/.
-// Each table, data/<table name>.json, is an array of rows keyed by the table's column names (the
-// [Data(name = ...)] names of the DB's items); every row goes through the DB's own AddItem and the file
-// is written by the DB's own Save. Levels come from data/levels/<scene>.json and are written through
-// LevelData.Save and QuestEventManager.Save. Every written file is read back through the game's own
-// loaders before the exporter reports success.
+// The exporter: writes src/Resources/Export/<file>.bytes from the tables data/<table>.json (arrays of rows
+// keyed by the [Data(name = ...)] column names) and the levels data/levels/<scene>.json.
 //
 //     dotnet run --project data [-- <project root>]
 using System;
@@ -90,7 +86,6 @@ public static class Program
         };
     }
 
-    // the folder holding data/Exporter.csproj: above the working folder or above the program
     private static string FindRoot()
     {
         foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
@@ -461,7 +456,6 @@ public static class Program
         }
     }
 
-    // parameter names: the KEY_ constants of the class, without KEY_, in lower case
     private static Dictionary<string, int> GetKeys(Type type)
     {
         Dictionary<string, int> keys = new Dictionary<string, int>();

@@ -5,7 +5,6 @@ using SelroVan.GameData;
 // Changes of the account, done the same way by the client (at once, for the screens) and by the server.
 public static class AccountUtils
 {
-    // the row of CraftChancesDB used for a craft
     public enum CraftLevel
     {
         Craft1,
@@ -27,12 +26,10 @@ public static class AccountUtils
         LevelUpMate
     }
 
-    // cards that evolve into one greater card
     public const int CARDS_PER_UPGRADE = 2;
 
     #region cards
 
-    // Rolls a rarity with the craft chances and picks a craftable card of it.
     // notCommon: the roll may not give a common card (the last card of an all-common booster).
     public static int CreateCard(CraftLevel craftLevel, AccountData account, bool notCommon)
     {
@@ -77,7 +74,6 @@ public static class AccountUtils
             }
         }
 
-        // the rolled rarity, or the nearest lower one that has craftable cards
         for (int r = rarity; r >= 0; r--)
         {
             List<CardData> cards = GetCraftableCards((CardData.Rarity)r);
@@ -115,7 +111,6 @@ public static class AccountUtils
         card.count += count;
     }
 
-    // Removes owned copies; decks that used more copies than remain lose the extra ones.
     public static void RemoveAccountCards(AccountData account, int cardId, int count)
     {
         AccountData.AccountCard card;
@@ -134,7 +129,6 @@ public static class AccountUtils
         }
     }
 
-    // Whether the decks stay playable (at least the minimal size) when count copies are gone.
     public static bool CanDisassembleCard(AccountData account, int cardId, int count)
     {
         int left = account.GetCardsCount(cardId) - count;
@@ -167,10 +161,8 @@ public static class AccountUtils
         return true;
     }
 
-    // Evolves count x CARDS_PER_UPGRADE copies of the card into count copies of its greater card.
-    // Decks that used more copies than remain get the greater card in their place (as far as there are
-    // copies of it). Returns per armour what changed in that deck: the card with a negative count and
-    // the greater card with the added count (an empty list when the deck did not change).
+    // Returns per armour what changed in that deck: the card with a negative count, the greater card with
+    // the added count (an empty list when the deck did not change).
     public static AccountData.AccountDeck[] UpgradeCard2(AccountData account, int cardId, int count)
     {
         CardData card = CardsDB.Get(cardId);
@@ -221,7 +213,6 @@ public static class AccountUtils
 
     #region progression
 
-    // Selects the upgrades; an upgrade replaces the other one of its slot.
     public static void ApplyUpgrades(AccountData account, int[] upgradeIds)
     {
         foreach (int upgradeId in upgradeIds)
@@ -238,7 +229,6 @@ public static class AccountUtils
         }
     }
 
-    // Pays for the slot and takes its upgrade into use.
     public static void UnlockUpgradeSlot(AccountData account, UpgradeData.TargetType targetType, int slot, int upgradeId)
     {
         if (account.IsUpgradeSlotUnlocked(upgradeId)) return;
@@ -252,7 +242,6 @@ public static class AccountUtils
         ApplyUpgrades(account, new[] { upgradeId });
     }
 
-    // Pays for the next level; the upgrade of that level (if any) is unlocked and selected.
     public static void LevelUpMate(AccountData account, AccountData.Mate mate, int upgradeId)
     {
         account.ChargeCash(OperationsCalculator.GetMateLevelUpPrice(account, mate), CashOperationType.LevelUpMate);
@@ -264,7 +253,6 @@ public static class AccountUtils
         }
     }
 
-    // Pays for the armour and gives its free deck.
     public static void UnlockArmor(AccountData account, AccountData.ArmorType armorType)
     {
         if (account.IsArmorUnlocked(armorType)) return;
@@ -289,7 +277,6 @@ public static class AccountUtils
         }
     }
 
-    // The mates that went on a mission rest after it.
     public static void RetireMates(AccountData account)
     {
         if (account.selectedMates == null) return;
@@ -321,8 +308,7 @@ public static class AccountUtils
         }
     }
 
-    // The day of the daily rewards run that may be taken now, or -1 when today's was taken.
-    // A missed day starts the run again; after the last day it starts again too.
+    // -1 when today's reward was taken; a missed day, or the day after the last, starts the run again.
     public static int GetCurrentDailyReward(AccountData account)
     {
         int today = GameUtils.CurrentServerDay();
@@ -364,7 +350,6 @@ public static class AccountUtils
         return (DateTime.UtcNow - registered).TotalDays >= GameParameters.veteranDaysInGame;
     }
 
-    // veterans hear about their status once they have finished the main campaign
     public static bool ShouldNotifyAboutVeteran()
     {
         return ServerRequest.account != null && ServerRequest.account.IsMainCampaignCompleted();

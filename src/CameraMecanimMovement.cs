@@ -1,8 +1,5 @@
 using UnityEngine;
 
-// The cinematic camera of attacks and of the level's tracks. Its Animator moves the camera point along
-// the chosen track, placed at the first of the given positions and turned to the second; the main
-// camera rides the point until the track's state ends, then goes back under its own parent.
 public class CameraMecanimMovement : MonoBehaviour
 {
 	public Animator animator;
@@ -47,7 +44,6 @@ public class CameraMecanimMovement : MonoBehaviour
 		enabled = false;
 	}
 
-	// An attack: the track starts at the attacker and looks at the target
 	public void Prepare(Unit[] units, bool foeDead, bool qte)
 	{
 		Transform[] positions = new Transform[units != null ? units.Length : 0];
@@ -174,7 +170,6 @@ public class CameraMecanimMovement : MonoBehaviour
 		_cameraParent = null;
 	}
 
-	// The track's root stands at the first position and faces the second one, turned by the attack angle
 	private void Place(Transform[] positions)
 	{
 		if (positions == null || positions.Length == 0 || positions[0] == null)

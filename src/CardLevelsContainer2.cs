@@ -57,7 +57,6 @@ public class CardLevelsContainer2 : MonoBehaviour, CardLevelsContainerData2.ILis
         UIUtils.SetActive(upgradableHighlight, isUpgradable);
     }
 
-    // Cards that the armour can't take are shown as not available.
     public void UpdateArmorTypes(AccountData.ArmorType armorType)
     {
         CardData card = GetInitialCard();
@@ -77,7 +76,6 @@ public class CardLevelsContainer2 : MonoBehaviour, CardLevelsContainerData2.ILis
         }
     }
 
-    // Shows each level of the card in one of the given containers, lowest first.
     public void LinkCards(List<CardContainer> cards, CardLevelsContainerData2 data)
     {
         RemoveLinkedCards();
@@ -152,7 +150,6 @@ public class CardLevelsContainer2 : MonoBehaviour, CardLevelsContainerData2.ILis
         }
     }
 
-    // the stack shows the highest level held, with the copies of all levels
     private void UpdateView()
     {
         if (_data == null || cardContainer == null)
@@ -177,7 +174,6 @@ public class CardLevelsContainer2 : MonoBehaviour, CardLevelsContainerData2.ILis
         }
     }
 
-    // the card ids the data holds, in the order of the levels
     private static List<int> GetLevels(CardLevelsContainerData2 data)
     {
         List<int> levels = new List<int>();

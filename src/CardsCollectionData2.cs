@@ -46,7 +46,6 @@ public class CardsCollectionData2
 
     private readonly List<CardLevelsContainerData2> _containers = new List<CardLevelsContainerData2>();
     private readonly List<CardLevelsContainerData2> _visible = new List<CardLevelsContainerData2>();
-    // when each container came into the collection, for the "new first" order
     private readonly Dictionary<CardLevelsContainerData2, int> _addOrder = new Dictionary<CardLevelsContainerData2, int>();
     private int _addCounter;
 
@@ -94,7 +93,6 @@ public class CardsCollectionData2
         }
     }
 
-    // From now on the containers count the cards taken into the deck being edited.
     public void PrepareForUseInDeckEditor()
     {
         _isDeckEditorMode = true;
@@ -157,7 +155,6 @@ public class CardsCollectionData2
         NotifyCollectionChanged();
     }
 
-    // The container holding the card, whatever level of it cardId is.
     public CardLevelsContainerData2 FindContainerData(int cardId)
     {
         CardData card = CardsDB.Get(cardId);
@@ -223,7 +220,6 @@ public class CardsCollectionData2
         return true;
     }
 
-    // Turns to the page that shows the card.
     public void SetCurrentPageCard(int cardId)
     {
         CardLevelsContainerData2 container = FindContainerData(cardId);
@@ -366,7 +362,6 @@ public class CardsCollectionData2
         return _addOrder.TryGetValue(container, out order) ? order : 0;
     }
 
-    // the highest level of the card held
     private static int GetTopLevel(CardLevelsContainerData2 container)
     {
         int level = 0;
@@ -381,7 +376,6 @@ public class CardsCollectionData2
         return level;
     }
 
-    // whether enough copies of one of the levels are held to evolve it
     private static bool IsUpgradable(CardLevelsContainerData2 container)
     {
         foreach (KeyValuePair<int, int> pair in container.GetCards())

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The floating numbers over a unit (damage, heal, defence, effort, action points, cards) and its short
-// texts. They are queued and shown one after another; in manual mode the damage a given unit dealt
-// waits until that unit's hit lands (ManualSpawn).
 public class DamageTextSpawner : MonoBehaviour
 {
 	public interface IListener
@@ -55,7 +52,6 @@ public class DamageTextSpawner : MonoBehaviour
 			return type == IconType.Damage || type == IconType.Flame;
 		}
 
-		// A damage is shown as a loss, a heal as a gain, the other values with their sign
 		public string GetText()
 		{
 			if (!hasValue)

@@ -5,7 +5,6 @@ using SelroVan;
 using SelroVan.Areas;
 using SelroVan.GameData;
 
-// Helpers shared by the client and the game rules.
 public static class GameUtils
 {
     [SendableClass]
@@ -30,7 +29,6 @@ public static class GameUtils
         return (long)(DateTime.UtcNow - _epoch).TotalMilliseconds;
     }
 
-    // the server's clock when a response told it, otherwise this device's
     public static long CurrentServerTime()
     {
         long serverTime = ServerRequest.GetCurrentServerTimeInMillisUTC();
@@ -59,7 +57,6 @@ public static class GameUtils
 
     #region generic
 
-    // 0 .. max-1
     public static int Random(int max)
     {
         lock (_random)
@@ -68,7 +65,6 @@ public static class GameUtils
         }
     }
 
-    // min .. max-1
     public static int RandomRange(int min, int max)
     {
         lock (_random)
@@ -104,8 +100,7 @@ public static class GameUtils
 
     #region game rules
 
-    // Whether the attacker standing on the cell, facing the direction, reaches the target with the card
-    // and has a clear line to it. targetCell becomes the cell of the target that is hit.
+    // targetCell becomes the cell of the target that is hit.
     public static bool CanAttack(ServerUnit attacker, CellData from, ServerUnit target, CardData card,
         ServerUnit.Direction direction, ref CellData targetCell)
     {
@@ -168,7 +163,6 @@ public static class GameUtils
         return ServerUnit.SPAWNER_GROUP_OFFSET + spawnerId;
     }
 
-    // the lowest rarity a craft level can give
     public static int GetMinimalCardRarity(int craftLevel)
     {
         if (!CraftChancesDB.Contains(craftLevel))
@@ -196,7 +190,6 @@ public static class GameUtils
         return mission.forcedMateId != 0 ? 1 : 2;
     }
 
-    // The reward of a day of the daily rewards run (random parts resolved); marks the day as taken.
     public static CashAndCardsReward GetReward(int rewardDay, AccountData account)
     {
         CashAndCardsReward reward = new CashAndCardsReward

@@ -3,7 +3,6 @@ using SelroVan;
 using SelroVan.GameData;
 using SelroVan.Operations;
 
-// Prices, rewards and other numbers of the game, worked out from GameParameters and the data tables.
 // Cash is an int[5]: credits, parts, revive runes, craft runes, boosters (the order of RewardType).
 public static class OperationsCalculator
 {
@@ -56,7 +55,6 @@ public static class OperationsCalculator
 
     #region prices
 
-    // the first armour comes free, each next one costs more
     public static int[] GetArmorUnlockPrice(AccountData.ArmorType armorType)
     {
         return Single(CREDITS, GameParameters.armorUnlockPrice * Math.Max(0, (int)armorType));
@@ -92,7 +90,6 @@ public static class OperationsCalculator
         return GameParameters.mateRestTimeCoeff1 + GameParameters.mateRestTimeCoeff2 * (mateLevel / levelStep);
     }
 
-    // one revive rune
     public static int[] GetReviveCost()
     {
         return Single(REVIVE_RUNES, 1);
@@ -158,7 +155,6 @@ public static class OperationsCalculator
         return REVIVE_RUNES;
     }
 
-    // The cash an in-app product gives: its credits (ammount) and the cash items of its reward.
     public static int[] GetCashPack(InappData.Product product)
     {
         int[] cash = new int[AccountData.CASH_COUNT];
@@ -182,7 +178,6 @@ public static class OperationsCalculator
 
     #region cards and levels
 
-    // parts for disassembled copies; rarer and higher cards give more
     public static int[] GetDisassembleReward(int cardId, int count)
     {
         CardData card = CardsDB.Get(cardId);
@@ -199,14 +194,12 @@ public static class OperationsCalculator
         return LevelExperienceDB.GetExperienceToLevelUp(level);
     }
 
-    // health grows with the level: coeff1 per level and coeff2 per level squared
     public static int GetUnitHealth(int baseHealth, int level, float coeff1, float coeff2)
     {
         int levels = Math.Max(0, level - 1);
         return baseHealth + (int)Math.Round(coeff1 * levels + coeff2 * levels * levels);
     }
 
-    // losing GameParameters.rageHealthPercent % of the health fills the rage
     public static float GetRage(ServerUnit unit, int damage)
     {
         if (unit == null || unit.maxHealth <= 0 || damage <= 0 || GameParameters.rageHealthPercent <= 0)

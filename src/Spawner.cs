@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 
-// A spawn point of the level. The units of its SpawnerData (matched by the quest object id) come on
-// its cells, made of its unit prefabs: the prefab itself or one loaded from Resources by its path.
 public class Spawner : QuestObjects.QuestObject
 {
 	[Serializable]
@@ -35,7 +33,6 @@ public class Spawner : QuestObjects.QuestObject
 		return UNITS_PATH + (UnitsTypes.DataType)unitDataId;
 	}
 
-	// A deactivated spawner spawns nothing until it is activated again
 	public override void ActivateQuestObject(bool activate)
 	{
 		_canSpawn = activate;
@@ -80,7 +77,6 @@ public class Spawner : QuestObjects.QuestObject
 		return unit;
 	}
 
-	// The spawner's cell of that index, else the map's cell at (cellI, cellJ)
 	protected Cell FindSpawnCell(int cellIndex, int cellI, int cellJ)
 	{
 		if (cellIndex >= 0 && cellIndex < spawnCells.Length && spawnCells[cellIndex] != null && spawnCells[cellIndex].cell != null)

@@ -351,7 +351,6 @@ public static class UIUtils
         }
     }
 
-    // how far to move the contents so that [min, max] lies inside [areaMin, areaMax]
     private static float GetVisibleOffset(float min, float max, float areaMin, float areaMax, bool keepMinWhenTooBig)
     {
         if (max - min > areaMax - areaMin)
