@@ -23,6 +23,14 @@ public class RateUs : MonoBehaviour {
 		IncreaceLaunchCount();
 	}
 	
+	public void Start()
+	{
+		if (isMainInstance && IsTimeToRate())
+		{
+			OpenRateAppDialog();
+		}
+	}
+	
 	public void OpenRateAppDialog() 
 	{
 		MobileNativeRateUs alert = new MobileNativeRateUs(Localization.Get("rate_us_header"), Localization.Get("rate_us_text"),

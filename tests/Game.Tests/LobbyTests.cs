@@ -438,6 +438,27 @@ public class LobbyTests : GameTest
     }
 
     [Fact]
+    public void OnceTheDaysAndLaunchesRateUsWaitsForHavePassedTheLobbyAsksToRateAndSavesTheAnswer()
+    {
+        StartOnMainScreen();
+        Assert.DoesNotContain("Rate the game", Run("labels"));
+        string daysAgo = (GameUtils.CurrentTime() - (GameParameters.DAYS_UNTIL_PROMPT + 1) * 24L * 3600 * 1000).ToString();
+        PlayerPrefs.SetString("RateApp_first_launch", daysAgo);
+        PlayerPrefs.SetString("RateApp_curr_launch", daysAgo);
+        PlayerPrefs.SetInt("RateApp_use_count", GameParameters.USES_UNTIL_PROMPT);
+
+        RunAll("load Lobby", "frames 3");
+        Assert.Contains("MobileNativeRateUs: Rate the game Enjoying the game? Please take a moment to rate it. [Rate] [Later] [No, thanks]\n", Run("labels"));
+        RunAll("answer Later");
+
+        // the reminder waits its days, from the next start on too
+        StartLobby();
+        Assert.True(GameUtils.CurrentTime() - long.Parse(PlayerPrefs.GetString("RateApp_reminder_date")) < 60000);
+        RunAll("load Lobby", "frames 3");
+        Assert.DoesNotContain("Rate the game", Run("labels"));
+    }
+
+    [Fact]
     public void TenAlternatingSoundAndMusicTapsOpenTheWeaponViewer()
     {
         LobbyUI lobby = StartOnMainScreen();
