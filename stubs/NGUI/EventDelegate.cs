@@ -169,22 +169,6 @@ public class EventDelegate
         }
     }
 
-    public static bool IsValid(List<EventDelegate> list)
-    {
-        if (list == null)
-        {
-            return false;
-        }
-        foreach (EventDelegate del in list)
-        {
-            if (del != null && del.isValid)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
-
     public static EventDelegate Set(List<EventDelegate> list, Callback callback)
     {
         if (list == null)
@@ -251,42 +235,6 @@ public class EventDelegate
         }
         ev.oneShot = oneShot;
         list.Add(ev);
-    }
-
-    public static bool Remove(List<EventDelegate> list, Callback callback)
-    {
-        if (list == null)
-        {
-            return false;
-        }
-        for (int i = 0; i < list.Count; ++i)
-        {
-            EventDelegate del = list[i];
-            if (del != null && del.mCallback != null && del.mCallback.Equals(callback))
-            {
-                list.RemoveAt(i);
-                return true;
-            }
-        }
-        return false;
-    }
-
-    public static bool Remove(List<EventDelegate> list, EventDelegate ev)
-    {
-        if (list == null || ev == null)
-        {
-            return false;
-        }
-        for (int i = 0; i < list.Count; ++i)
-        {
-            EventDelegate del = list[i];
-            if (del != null && del.SameAs(ev))
-            {
-                list.RemoveAt(i);
-                return true;
-            }
-        }
-        return false;
     }
 
     private bool SameAs(EventDelegate other)

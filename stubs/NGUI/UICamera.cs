@@ -22,7 +22,6 @@ public class UICamera : MonoBehaviour
         public GameObject current;
         public GameObject pressed;
         public GameObject dragged;
-        public float clickTime;
         public ClickNotification clickNotification = ClickNotification.Always;
         public bool touchBegan = true;
         public bool pressStarted;
@@ -60,14 +59,6 @@ public class UICamera : MonoBehaviour
         get
         {
             return mLastObjectThatReceivedMessage;
-        }
-    }
-
-    public Camera cachedCamera
-    {
-        get
-        {
-            return GetComponent<Camera>();
         }
     }
 

@@ -14,27 +14,6 @@ public class UIPlaySound : MonoBehaviour
 
     public bool switchSounds;
 
-    [System.NonSerialized]
-    private AudioClip mLastPlayed;
-    [System.NonSerialized]
-    private int mPlayCount;
-
-    public AudioClip lastPlayedClip
-    {
-        get
-        {
-            return mLastPlayed;
-        }
-    }
-
-    public int playCount
-    {
-        get
-        {
-            return mPlayCount;
-        }
-    }
-
     private void OnClick()
     {
         if (enabled)
@@ -49,7 +28,5 @@ public class UIPlaySound : MonoBehaviour
         {
             return;
         }
-        mLastPlayed = audioClip;
-        ++mPlayCount;
     }
 }

@@ -123,8 +123,4 @@ public class UIWidget : UIRect
         }
         return point;
     }
-
-    public virtual void MarkAsChanged()
-    {
-    }
 }

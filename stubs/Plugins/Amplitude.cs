@@ -28,10 +28,6 @@ public class Amplitude
     {
     }
 
-    public void setUserProperty(string property, bool value)
-    {
-    }
-
     public void setUserProperty(string property, int value)
     {
     }
@@ -40,15 +36,7 @@ public class Amplitude
     {
     }
 
-    public void setUserProperty(string property, double value)
-    {
-    }
-
     public void setUserProperty(string property, string value)
-    {
-    }
-
-    public void setUserProperty(string property, object value)
     {
     }
 

@@ -57,11 +57,6 @@ namespace Edelweiss.DecalSystem
 
         public DS_SkinnedDecals Decals { get; private set; }
 
-        public IList<SkinnedDecalProjector> Projectors
-        {
-            get { return projectors.AsReadOnly(); }
-        }
-
         // How many source meshes have been projected onto.
         public int AddedMeshCount { get; private set; }
 

@@ -156,7 +156,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public bool GetBool(int id) { bool v; return bools.TryGetValue(id, out v) && v; }
         public void SetInteger(int id, int value) { integers[id] = value; }
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
         public int GetInteger(int id) { int v; return integers.TryGetValue(id, out v) ? v : 0; }
         public void SetFloat(int id, float value) { floats[id] = value; }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }

@@ -21,11 +21,6 @@ namespace OnePF
             if (billingSupportedEvent != null) billingSupportedEvent();
         }
 
-        internal static void RaiseBillingNotSupported(string error)
-        {
-            if (billingNotSupportedEvent != null) billingNotSupportedEvent(error);
-        }
-
         internal static void RaisePurchaseSucceeded(Purchase purchase)
         {
             if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase);
@@ -69,11 +64,6 @@ namespace OnePF
             }
             _isInitialized = true;
             OpenIABEventManager.RaiseBillingSupported();
-        }
-
-        public static bool isInitialized()
-        {
-            return _isInitialized;
         }
 
         public static SkuDetails getSkuDetails(string sku)
