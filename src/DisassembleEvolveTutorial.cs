@@ -211,13 +211,13 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 				ShowMessage(3);
 				break;
 			case TutorialPhase.ClickConfirmButton:
-				UICamera.fixedInputHandler = GetButtonGameObject(screen.GetFrameInstance().leftButton.gameObject);
+				UICamera.fixedInputHandler = GetButtonGameObject(screen.GetFrameInstance().leftButton2.gameObject);
 				ShowMessage(isDisassemble ? 5 : 4);
 				break;
 			case TutorialPhase.ClickBackButton:
 				screen.cardsTable.CloseSelectedCard();
 
-				UICamera.fixedInputHandler = GetButtonGameObject(screen.GetFrameInstance().leftButton.gameObject);
+				UICamera.fixedInputHandler = GetButtonGameObject(screen.GetFrameInstance().leftButton2.gameObject);
 				ShowMessage(isDisassemble ? 6 : 5);
 				break;
 			case TutorialPhase.EndTutorial:
@@ -236,16 +236,16 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 		switch (_currentPhase)
 		{
 			case TutorialPhase.OpenScreen:
-				nextPhase = isDisassemble ? TutorialPhase.SelectDisassembleMode : TutorialPhase.SelectCardContainer;
+				nextPhase = TutorialPhase.SelectCardContainer;
 				break;
 			case TutorialPhase.SelectDisassembleMode:
-				nextPhase = TutorialPhase.SelectCardContainer;
+				nextPhase = TutorialPhase.ClickDisassemble;
 				break;
 			case TutorialPhase.SelectCardContainer:
 				nextPhase = TutorialPhase.SelectCard;
 				break;
 			case TutorialPhase.SelectCard:
-				nextPhase = isDisassemble ? TutorialPhase.ClickDisassemble : TutorialPhase.ClickEvolve;
+				nextPhase = isDisassemble ? TutorialPhase.SelectDisassembleMode : TutorialPhase.ClickEvolve;
 				break;
 			case TutorialPhase.ClickDisassemble:
 				nextPhase = TutorialPhase.ClickConfirmButton;

@@ -18,7 +18,7 @@ public class LobbyTutorialTests : GameTest
     }
 
     // the lobby's tutorials in the order they come, one after the other, after the first mission
-    private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
+    private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.Disassemble, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
         TutorialIndex.DeckEditor, TutorialIndex.ArmorUpgrade };
 
     // the first mission's victory is in the saved account, as winning it leaves it, and the tutorials before this one are
@@ -132,5 +132,27 @@ public class LobbyTutorialTests : GameTest
         RunAll("click CollectionCell(Clone)", "frames 2");
         Assert.True(IsDone(TutorialIndex.DeckEditor));
         Assert.Null(UICamera.fixedInputHandler);
+    }
+
+    [Fact]
+    public void DisassembleTutorialTakesTheSpareJumpPackApartForParts()
+    {
+        StartAfterTheFirstMission(TutorialIndex.Disassemble);
+        int parts = ServerRequest.account.cash[1];
+        Assert.Contains("header: Your cards", Run("labels"));
+
+        RunAll("click DecksButton", "frames 2");
+        Assert.Contains("text: You have a spare Jump Pack", Run("labels"));
+        RunAll("click CollectionCell(Clone)", "frames 30", "click CollectionCard(Clone)", "frames 2");
+        Assert.Contains("text: Tap Disassemble.", Run("labels"));
+        RunAll("click disassembleModeButton", "frames 2", "click disassembleButton", "frames 40");
+        Assert.Contains("text: Tap Back to keep the parts.", Run("labels"));
+        RunAll("click leftButton2 1", "frames 2");
+        AccountData saved = Utils.LoadAccount();
+        Assert.Equal(0, saved.GetCardsCount(5010));
+        Assert.Equal(parts + OperationsCalculator.GetDisassembleReward(5010, 1)[1], saved.cash[1]);
+        RunAll("click leftButton2 1", "frames 2");
+        Assert.True(IsDone(TutorialIndex.Disassemble));
+        Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
     }
 }
