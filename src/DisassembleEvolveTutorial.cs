@@ -157,8 +157,8 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 				ShowMessage(0);
 				break;
 			case TutorialPhase.SelectDisassembleMode:
-				UICamera.fixedInputHandler = GetButtonGameObject(screen.disassembleModeButton.gameObject);
-				ShowMessage(1);
+				UICamera.fixedInputHandler = GetButtonGameObject((isDisassemble ? screen.disassembleModeButton : screen.upgradeModeButton).gameObject);
+				ShowMessage(isDisassemble ? 1 : 6);
 				break;
 			case TutorialPhase.SelectCardContainer:
 				{
@@ -186,12 +186,18 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 				{
 					ShowMessage(isDisassemble ? 3 : 2);
 
+					// to evolve, the row shows the next level: the card two of the first make
+					int index = isDisassemble ? 0 : 1;
 					List<CardContainer> cardContainers = screen.cardsTable.GetSelectedCardContainers();
-					if (cardContainers != null && cardContainers.Count > 0)
+					if (cardContainers != null && cardContainers.Count > index)
 					{
-						UICamera.fixedInputHandler = cardContainers[0].gameObject;
+						UICamera.fixedInputHandler = cardContainers[index].gameObject;
+						if (!isDisassemble)
+						{
+							screen.cardsTable.selectedCardsGrid.SetTarget(index + 1);
+						}
 
-						Transform cardTransform = cardContainers[0].transform;
+						Transform cardTransform = cardContainers[index].transform;
 						SetMessagePositionWithOffsetFromHighlight(cardTransform.position);
 						SetHighlightPosition(cardTransform.position);
 					}
@@ -239,13 +245,13 @@ public class DisassembleEvolveTutorial : AbstractTutorial
 				nextPhase = TutorialPhase.SelectCardContainer;
 				break;
 			case TutorialPhase.SelectDisassembleMode:
-				nextPhase = TutorialPhase.ClickDisassemble;
+				nextPhase = isDisassemble ? TutorialPhase.ClickDisassemble : TutorialPhase.ClickEvolve;
 				break;
 			case TutorialPhase.SelectCardContainer:
 				nextPhase = TutorialPhase.SelectCard;
 				break;
 			case TutorialPhase.SelectCard:
-				nextPhase = isDisassemble ? TutorialPhase.SelectDisassembleMode : TutorialPhase.ClickEvolve;
+				nextPhase = TutorialPhase.SelectDisassembleMode;
 				break;
 			case TutorialPhase.ClickDisassemble:
 				nextPhase = TutorialPhase.ClickConfirmButton;

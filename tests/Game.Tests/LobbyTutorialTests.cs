@@ -19,7 +19,7 @@ public class LobbyTutorialTests : GameTest
 
     // the lobby's tutorials in the order they come, one after the other, after the first mission
     private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.Disassemble, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
-        TutorialIndex.DeckEditor, TutorialIndex.ArmorUpgrade };
+        TutorialIndex.Evolve, TutorialIndex.DeckEditor, TutorialIndex.ArmorUpgrade };
 
     // the first mission's victory is in the saved account, as winning it leaves it, and the tutorials before this one are
     // done; the lobby starts anew and its day's reward is closed
@@ -154,5 +154,23 @@ public class LobbyTutorialTests : GameTest
         RunAll("click leftButton2 1", "frames 2");
         Assert.True(IsDone(TutorialIndex.Disassemble));
         Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
+    }
+
+    [Fact]
+    public void EvolveTutorialEvolvesTheTwoSpareMedikits()
+    {
+        StartAfterTheFirstMission(TutorialIndex.Evolve);
+
+        RunAll("click DecksButton", "frames 2");
+        Assert.Contains("text: You have two spare Medikits", Run("labels"));
+        RunAll("click CollectionCell(Clone)", "frames 30", "click CollectionCard(Clone) 1", "frames 30");
+        Assert.Contains("text: Tap Evolve.", Run("labels"));
+        RunAll("click upgradeModeButton", "frames 2", "click EvolveButton", "frames 10");
+        Assert.Contains("text: Tap Back to keep the new card.", Run("labels"));
+        RunAll("click leftButton2 1", "frames 2");
+        AccountData saved = Utils.LoadAccount();
+        Assert.Equal(new[] { 2, 1 }, new[] { saved.GetCardsCount(5070), saved.GetCardsCount(5071) });
+        RunAll("click leftButton2 1", "frames 2");
+        Assert.True(IsDone(TutorialIndex.Evolve));
     }
 }
