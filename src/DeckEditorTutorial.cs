@@ -94,7 +94,7 @@ public class DeckEditorTutorial : AbstractTutorial
 				{
 					ShowMessage(0);
 
-					Transform firstCardTransform = deckGrid != null ? deckGrid.transform.GetChild(0) : null;
+					Transform firstCardTransform = deckGrid != null && deckGrid.transform.childCount > 0 ? deckGrid.transform.GetChild(0) : null;
 					if (firstCardTransform != null)
 					{
 						UICamera.fixedInputHandler = firstCardTransform.gameObject;
@@ -110,7 +110,7 @@ public class DeckEditorTutorial : AbstractTutorial
 				{
 					ShowMessage(1);
 
-					Transform cardTransform = cardsGrid != null ? cardsGrid.transform.GetChild(0) : null;
+					Transform cardTransform = cardsGrid != null && cardsGrid.transform.childCount > 0 ? cardsGrid.transform.GetChild(0) : null;
 					if (cardTransform != null)
 					{
 						UICamera.fixedInputHandler = cardTransform.gameObject;

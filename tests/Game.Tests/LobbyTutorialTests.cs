@@ -134,6 +134,18 @@ public class LobbyTutorialTests : GameTest
         Assert.Null(UICamera.fixedInputHandler);
     }
 
+    // the scout's deck is empty: the tutorial has no card to point at and ends
+    [Fact]
+    public void DeckEditorTutorialEndsOnAnEmptyDeck()
+    {
+        StartAfterTheFirstMission(TutorialIndex.DeckEditor);
+        RunAll("click DecksButton", "click Deck(Clone) 0", "frames 30");
+
+        Assert.True(IsDone(TutorialIndex.DeckEditor));
+        Assert.Null(UICamera.fixedInputHandler);
+        Assert.Empty(EngineHost.Errors);
+    }
+
     [Fact]
     public void DisassembleTutorialTakesTheSpareJumpPackApartForParts()
     {
