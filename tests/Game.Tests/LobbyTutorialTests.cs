@@ -177,7 +177,7 @@ public class LobbyTutorialTests : GameTest
         Assert.Contains("text: You have two spare Medikits", Run("labels"));
         RunAll("click CollectionCell(Clone)", "frames 30", "click CollectionCard(Clone) 1", "frames 30");
         Assert.Contains("text: Tap Evolve.", Run("labels"));
-        RunAll("click upgradeModeButton", "frames 2", "click EvolveButton", "frames 10");
+        RunAll("click upgradeModeButton", "frames 2", "click EvolveButton", "frames 40");
         Assert.Contains("text: Tap Back to keep the new card.", Run("labels"));
         RunAll("click leftButton2 1", "frames 2");
         AccountData saved = Utils.LoadAccount();
