@@ -18,8 +18,8 @@ public class LobbyTutorialTests : GameTest
     }
 
     // the lobby's tutorials in the order they come, one after the other, after the first mission
-    private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
-        TutorialIndex.DeckEditor, TutorialIndex.ArmorUpgrade };
+    private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.Disassemble, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
+        TutorialIndex.Evolve, TutorialIndex.DeckEditor, TutorialIndex.ArmorUpgrade };
 
     // the first mission's victory is in the saved account, as winning it leaves it, and the tutorials before this one are
     // done; the lobby starts anew and its day's reward is closed
@@ -132,5 +132,57 @@ public class LobbyTutorialTests : GameTest
         RunAll("click CollectionCell(Clone)", "frames 2");
         Assert.True(IsDone(TutorialIndex.DeckEditor));
         Assert.Null(UICamera.fixedInputHandler);
+    }
+
+    // the scout's deck is empty: the tutorial has no card to point at and ends
+    [Fact]
+    public void DeckEditorTutorialEndsOnAnEmptyDeck()
+    {
+        StartAfterTheFirstMission(TutorialIndex.DeckEditor);
+        RunAll("click DecksButton", "click Deck(Clone) 0", "frames 30");
+
+        Assert.True(IsDone(TutorialIndex.DeckEditor));
+        Assert.Null(UICamera.fixedInputHandler);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void DisassembleTutorialTakesTheSpareJumpPackApartForParts()
+    {
+        StartAfterTheFirstMission(TutorialIndex.Disassemble);
+        int parts = ServerRequest.account.cash[1];
+        Assert.Contains("header: Your cards", Run("labels"));
+
+        RunAll("click DecksButton", "frames 2");
+        Assert.Contains("text: You have a spare Jump Pack", Run("labels"));
+        RunAll("click CollectionCell(Clone)", "frames 30", "click CollectionCard(Clone)", "frames 2");
+        Assert.Contains("text: Tap Disassemble.", Run("labels"));
+        RunAll("click disassembleModeButton", "frames 2", "click disassembleButton", "frames 40");
+        Assert.Contains("text: Tap Back to keep the parts.", Run("labels"));
+        RunAll("click leftButton2 1", "frames 2");
+        AccountData saved = Utils.LoadAccount();
+        Assert.Equal(0, saved.GetCardsCount(5010));
+        Assert.Equal(parts + OperationsCalculator.GetDisassembleReward(5010, 1)[1], saved.cash[1]);
+        RunAll("click leftButton2 1", "frames 2");
+        Assert.True(IsDone(TutorialIndex.Disassemble));
+        Assert.Equal(LobbyUI.MAIN_SCREEN_NAME, SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
+    }
+
+    [Fact]
+    public void EvolveTutorialEvolvesTheTwoSpareMedikits()
+    {
+        StartAfterTheFirstMission(TutorialIndex.Evolve);
+
+        RunAll("click DecksButton", "frames 2");
+        Assert.Contains("text: You have two spare Medikits", Run("labels"));
+        RunAll("click CollectionCell(Clone)", "frames 30", "click CollectionCard(Clone) 1", "frames 30");
+        Assert.Contains("text: Tap Evolve.", Run("labels"));
+        RunAll("click upgradeModeButton", "frames 2", "click EvolveButton", "frames 40");
+        Assert.Contains("text: Tap Back to keep the new card.", Run("labels"));
+        RunAll("click leftButton2 1", "frames 2");
+        AccountData saved = Utils.LoadAccount();
+        Assert.Equal(new[] { 2, 1 }, new[] { saved.GetCardsCount(5070), saved.GetCardsCount(5071) });
+        RunAll("click leftButton2 1", "frames 2");
+        Assert.True(IsDone(TutorialIndex.Evolve));
     }
 }
