@@ -2,13 +2,14 @@
 // game server ("SelroVan") the online path talks to. It is attached to the Photon peer stand-in in
 // process (PhotonPeer.Server), so nothing is dialled. It answers each request from the request itself:
 // login with the game server's address, authorization with an account kept in memory per device, the
-// operations by running the game's own operation code, and it plays the matches with the game's
-// ServerGameLogic (a PvP opponent is a bot).
+// offers with the data's, the other operations by running the game's own operation code, and it plays the
+// matches with the game's ServerGameLogic (a PvP opponent is a bot).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using ExitGames.Client.Photon;
 using SelroVan;
 using SelroVan.Events;
@@ -30,6 +31,8 @@ public class GameServer : IPhotonServer
     {
         public AccountData account;
         public ServerGameLogic match;
+        // a PvP search waiting for an opponent
+        public Timer search;
     }
 
     // A player of a match: the connected client, or a bot (no peer) that the match's AI plays
@@ -80,6 +83,10 @@ public class GameServer : IPhotonServer
             if (_sessions.TryGetValue(peer, out session) && session.match != null)
             {
                 session.match.AbortGame();
+            }
+            if (session != null)
+            {
+                StopSearch(session);
             }
             _sessions.Remove(peer);
         }
@@ -180,11 +187,27 @@ public class GameServer : IPhotonServer
                 StartGameRequest start = (StartGameRequest) operation;
                 session.account.selectedMates = start.selectedMates ?? new AccountData.PlayerUnits[0];
                 session.account.selectedArmor = start.selectedArmor;
-                StartMatch(peer, session, operation, start.isPvp ? FindPvpMission() : MissionsDB.Get(start.missionId), start.isPvp);
+                if (start.isPvp)
+                {
+                    // no other players: the search waits until it is aborted, or the bot is asked for or given after the longest search
+                    StopSearch(session);
+                    session.search = new Timer(state => GiveBot(peer, session), null, GameParameters.pvpMaxMatchMakingTime * 1000, Timeout.Infinite);
+                    return new AbstractResponse(code);
+                }
+                StartMatch(peer, session, operation, MissionsDB.Get(start.missionId), false);
                 return null;
             case OperationCodes.AbortMatchMaking:
-                // the match is made at once: once it is made there is no search left to abort
-                return new AbortMatchMakingResponse { isAborted = match == null };
+                // the request's class is internal to the game: its one field read by name
+                bool playWithBot = (bool) operation.GetType().GetField("playWithBot").GetValue(operation);
+                bool searching = session.search != null;
+                StopSearch(session);
+                if (searching && playWithBot)
+                {
+                    StartMatch(peer, session, null, FindPvpMission(), true);
+                }
+                return new AbortMatchMakingResponse { isAborted = searching && !playWithBot };
+            case OperationCodes.ReceiveSuggestion:
+                return new ReceiveSuggestionResponse(Suggestions());
             case OperationCodes.PurchaseCash:
                 // no store to check the receipt with: no purchase is granted
                 return new PaidOperationResponse(code) { alreadyProcessed = true };
@@ -209,6 +232,37 @@ public class GameServer : IPhotonServer
 
         AbstractGameOperation gameOperation = operation as AbstractGameOperation;
         return gameOperation != null ? gameOperation.Execute(match) : operation.ExecuteLocal();
+    }
+
+    private void GiveBot(PhotonPeer peer, Session session)
+    {
+        lock (_lock)
+        {
+            if (session.search != null)
+            {
+                StopSearch(session);
+                StartMatch(peer, session, null, FindPvpMission(), true);
+            }
+        }
+    }
+
+    private static void StopSearch(Session session)
+    {
+        if (session.search != null)
+        {
+            session.search.Dispose();
+            session.search = null;
+        }
+    }
+
+    // The offers of the data that are enabled and in their dates
+    private static List<SuggestionState> Suggestions()
+    {
+        return SuggestionsDB.Iterator().Where(s => s.IsEnabled() && s.IsActiveByDateInterval()).Select(s => new SuggestionState
+        {
+            id = s.id, strId = s.strId, rewardId = s.rewardId, expirationTimeSec = s.lifetimeSec, impressDelaySec = s.impressDelaySec,
+            discount = s.discount, product = s.GetProduct(), image = s.GetImage(), message = s.GetMessage()
+        }).ToList();
     }
 
     private static LoginResponse Login(LoginRequest request)
@@ -243,8 +297,8 @@ public class GameServer : IPhotonServer
         };
     }
 
-    // Makes the match (a bot plays the PvP opponent), answers the request, then tells the client the
-    // game is ready
+    // Makes the match (a bot plays the PvP opponent), answers the request (if one waits), then tells the
+    // client the game is ready
     private static void StartMatch(PhotonPeer peer, Session session, AbstractOperation request, MissionData mission, bool isPvp)
     {
         if (mission == null)
@@ -287,7 +341,10 @@ public class GameServer : IPhotonServer
         }
         session.match = match;
 
-        Answer(peer, request, new AbstractResponse(request.operationCode));
+        if (request != null)
+        {
+            Answer(peer, request, new AbstractResponse(request.operationCode));
+        }
         Send(peer, new GameReadyEvent
         {
             missionId = mission.id,

@@ -289,33 +289,6 @@ public class LobbyTests : GameTest
         Assert.Contains("rewardText: 500\nCreditsIcon: ¾", Run("labels"));
     }
 
-    // The server's offers name a gift box by its id, whose last part is the code it opens with; the
-    // offline server has none, so the test hands one in as the offers' answer does
-    [Fact]
-    public void GiftBoxOpensOnlyWithItsCodeOnTheWheelsAndRedeemsIt()
-    {
-        LobbyUI lobby = StartOnMainScreen();
-        int credits = ServerRequest.account.cash[0];
-        lobby.SpecialOfferScreenActivate(new SuggestionState { strId = "suggestion.gift_box.SELROVAN" }, 0);
-        Run("frames 2");
-        Assert.Equal(lobby.screenGiftBox.name, lobby.GetCurrentScreenName());
-        GiftBoxButton[] wheels = lobby.screenGiftBox.GetComponentsInChildren<GiftBoxButton>();
-
-        while (wheels[0].GetCharCode() == 'S') wheels[0].Next();
-        RunAll("send GiftBoxMinigame OnSubmitClick", "frames 200");
-        Assert.Equal(credits, SavedAccount().cash[0]);
-
-        foreach (GiftBoxButton wheel in wheels)
-        {
-            char code = "SELROVAN"[Array.IndexOf(wheels, wheel)];
-            while (wheel.GetCharCode() != code) wheel.Next();
-        }
-        RunAll("send GiftBoxMinigame OnSubmitClick", "frames 200");
-        AccountData saved = SavedAccount();
-        Assert.Equal(credits + 500, saved.cash[0]);
-        Assert.Equal(1, saved.GetCardsCount(5600));
-    }
-
     [Fact]
     public void SpecialOfferOpensFromTheLobbyAndAnUnpaidPurchaseChangesNothing()
     {

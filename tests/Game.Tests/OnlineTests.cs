@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using ExitGames.Client.Photon;
+using SelroVan.GameData;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +22,8 @@ public class OnlineTests : MissionTest
     {
         try
         {
+            // a new program: the connection scene starts anew the updates of the server's answers, which ended with the last run's scenes
+            typeof(ConnectionLogic).GetField("_isUpdatingServerRequest", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             Program.Start(saveFolder, Program.FIRST_SCENE, true);
             Assert.False(ServerRequest.isOfflinePlay);
             RunUntil(() => ServerRequest.IsAuthorized() && ApplicationWrapper.loadedLevelName == LobbyLogic.SCENE_NAME);
@@ -37,18 +41,36 @@ public class OnlineTests : MissionTest
         }
     }
 
+    // frames in real time, for the answers of what was sent to come in
+    private static void RunFor(int milliseconds)
+    {
+        DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+        RunUntil(() => DateTime.Now > end);
+    }
+
     [Fact]
-    public void OnlineStartOpensTheLobbyAndThePvpSearchFindsAnOpponentAndStartsThePvpLevel()
+    public void OnlineStartOpensTheLobbyAndAPvpSearchIsCancelledByBackAndAnotherPlayedAgainstTheBot()
     {
         Online(() =>
         {
             Assert.Equal(LobbyLogic.SCENE_NAME, ApplicationWrapper.loadedLevelName);
             // the account is the one the server made for this device, not the saved one (id 0)
             Assert.Equal(1, ServerRequest.account.id);
+            LobbyUI lobby = SingletonOneScene<LobbyUI>.Instance();
 
+            // the search begins a second after the screen opens
             Run("key Escape");
             Run("send LobbyUI OnPvpClick");
             Run("send MissionConfigScreenUI OnPlayClick");
+            RunFor(1500);
+            Assert.Equal(lobby.screenPvpSearch.name, lobby.GetCurrentScreenName());
+            Run("key Escape");
+            RunUntil(() => lobby.GetCurrentScreenName() != lobby.screenPvpSearch.name);
+            Assert.Equal(lobby.screenMissions.missionConfigScreen.name, lobby.GetCurrentScreenName());
+
+            Run("send MissionConfigScreenUI OnPlayClick");
+            RunFor(1500);
+            Run("click PlayWithBotButton");
             RunUntil(() => SingletonOneScene<GameLogic>.IsExists() && SingletonOneScene<GameLogic>.Instance().GetCurrentUnit() != null &&
                            WaitsForOrders(SingletonOneScene<GameLogic>.Instance()));
 
@@ -58,6 +80,39 @@ public class OnlineTests : MissionTest
             Assert.True(SingletonOneScene<GameLogic>.Instance().GetCurrentUnit().IsMainHero());
             // the turn's time runs
             Assert.NotEqual("00:00", SingletonOneScene<GameLogic>.Instance().gameUi.timerLabel.text);
+        });
+    }
+
+    // The gift box is one of the server's offers, named by its id, whose last part is the code it opens with
+    [Fact]
+    public void GiftBoxOfTheServersOffersOpensFromItsButtonOnlyWithItsCodeAndRedeemsIt()
+    {
+        Online(() =>
+        {
+            LobbyUI lobby = SingletonOneScene<LobbyUI>.Instance();
+            Run("key Escape");
+            RunUntil(() => lobby.giftBoxButton.activeInHierarchy);
+            int credits = ServerRequest.account.cash[0];
+            Run("click giftBoxButton");
+            Run("frames 2");
+            Assert.Equal(lobby.screenGiftBox.name, lobby.GetCurrentScreenName());
+            GiftBoxButton[] wheels = lobby.screenGiftBox.GetComponentsInChildren<GiftBoxButton>();
+
+            while (wheels[0].GetCharCode() == 'S') wheels[0].Next();
+            Run("send GiftBoxMinigame OnSubmitClick");
+            RunFor(500);
+            Assert.Equal(credits, ServerRequest.account.cash[0]);
+
+            foreach (GiftBoxButton wheel in wheels)
+            {
+                char code = "SELROVAN"[Array.IndexOf(wheels, wheel)];
+                while (wheel.GetCharCode() != code) wheel.Next();
+            }
+            Run("send GiftBoxMinigame OnSubmitClick");
+            RunUntil(() => Utils.LoadAccount().cash[0] != credits);
+            AccountData saved = Utils.LoadAccount();
+            Assert.Equal(credits + 500, saved.cash[0]);
+            Assert.Equal(1, saved.GetCardsCount(5600));
         });
     }
 }
