@@ -1,17 +1,20 @@
 using UnityEngine;
+using ChartboostSDK;
+using FyberPlugin;
+using SelroVan.Operations;
 
-/// <summary>
-/// Advertising. This build has no ad network: no ad is ever shown, so no interstitial is on
-/// screen and the game simply goes on.
-/// </summary>
+// Advertising: the interstitial (Chartboost) at a level's end when the server's answer and its period
+// allow, the networks' ads of the settings, and the rewarded video (Fyber) whose reward the server gives
+// once it is watched.
 public class AdsHelper : SingletonCrossScene<AdsHelper>
 {
-    private bool _isInterstitialActive;
-    private int _levelsPlayed;
+    private const string FYBER = "Fyber";
+    private const string CHARTBOOST = "Chartboost";
 
-    /// <summary>
-    /// Whether a full-screen ad covers the game now (the back button and dialogs wait for it).
-    /// </summary>
+    private bool _isInterstitialActive;
+    private float _lastInterstitialTime = -1f;
+
+    // Whether a full-screen ad covers the game now (the back button and dialogs wait for it)
     public bool IsInterstitialActive()
     {
         return _isInterstitialActive;
@@ -19,37 +22,100 @@ public class AdsHelper : SingletonCrossScene<AdsHelper>
 
     public void ShowRewardedVideo()
     {
-        ReportNotShown("rewarded video");
+        ServerRequest.RequestRewardedVideo(OnRewardedVideoResponse);
     }
 
     public void ShowRewardedAds()
     {
-        ReportNotShown("rewarded ad");
+        ShowRewardedVideo();
     }
 
     public void ShowSPAds()
     {
-        ReportNotShown("offer wall");
+        RequestFyberAd(false);
     }
 
     public void ShowCBAds()
     {
-        ReportNotShown("interstitial");
+        _isInterstitialActive = true;
+        SingletonCrossScene<AnalyticsHelper>.Instance().OnAdsEvent(CHARTBOOST, "Interstitial");
+        Chartboost.didDismissInterstitial += OnInterstitialDismissed;
+        Chartboost.showInterstitial(CBLocation.Default);
     }
 
-    /// <summary>
-    /// Counts the levels played; an interstitial would be offered between levels.
-    /// </summary>
     public void OnPlayerExitsLevel(bool isPvp, bool victory)
     {
-        _levelsPlayed++;
-        Debug.Log("Level " + _levelsPlayed + " left (pvp: " + isPvp + ", victory: " + victory + ")");
-        ReportNotShown("interstitial");
+        ServerRequest.RequestADV(isPvp, victory, OnADVResponse);
     }
 
-    private void ReportNotShown(string adType)
+    private void OnADVResponse(AbstractResponse response)
     {
+        ReceiveADVResponse adv = response as ReceiveADVResponse;
+        if (adv == null || !adv.show ||
+            (_lastInterstitialTime >= 0f && Time.realtimeSinceStartup - _lastInterstitialTime < adv.minADVPeriodSeconds))
+        {
+            return;
+        }
+        _lastInterstitialTime = Time.realtimeSinceStartup;
+        ShowCBAds();
+    }
+
+    private void OnInterstitialDismissed(CBLocation location)
+    {
+        Chartboost.didDismissInterstitial -= OnInterstitialDismissed;
         _isInterstitialActive = false;
-        Debug.Log("Ads: no " + adType + " to show");
+    }
+
+    // No answer (offline) or no video left: none is offered
+    private void OnRewardedVideoResponse(AbstractResponse response)
+    {
+        RewardedVideoResponse videos = response as RewardedVideoResponse;
+        if (videos != null && videos.videosAvailableToWatch > 0)
+        {
+            RequestFyberAd(true);
+        }
+    }
+
+    private void RequestFyberAd(bool rewardedVideo)
+    {
+        SingletonCrossScene<AnalyticsHelper>.Instance().OnAdsEvent(FYBER, rewardedVideo ? "RewardedVideo" : "OfferWall");
+        FyberCallback.AdAvailable += OnFyberAdAvailable;
+        FyberCallback.AdFinished += OnFyberAdFinished;
+        if (rewardedVideo)
+        {
+            RewardedVideoRequester.Create().Request();
+        }
+        else
+        {
+            OfferWallRequester.Create().Request();
+        }
+    }
+
+    private void OnFyberAdAvailable(Ad ad)
+    {
+        FyberCallback.AdAvailable -= OnFyberAdAvailable;
+        ad.Start();
+    }
+
+    private void OnFyberAdFinished(AdResult result)
+    {
+        FyberCallback.AdFinished -= OnFyberAdFinished;
+        if (result.AdFormat == AdFormat.REWARDED_VIDEO && result.Status == AdStatus.OK && result.Message == "CLOSE_FINISHED")
+        {
+            ServerRequest.RequestRewardedVideoWatched(OnRewardedVideoWatched);
+        }
+    }
+
+    private void OnRewardedVideoWatched(AbstractResponse response)
+    {
+        RewardedVideoResponse watched = response as RewardedVideoResponse;
+        if (watched == null || watched.cash == null)
+        {
+            return;
+        }
+        GameUtils.CashAndCardsReward reward = new GameUtils.CashAndCardsReward { cash = watched.cash };
+        AccountUtils.GrantReward(ServerRequest.account, reward);
+        Utils.SaveAccount();
+        SingletonOneScene<RewardsScreenUI>.Instance().Show(reward);
     }
 }

@@ -1,3 +1,4 @@
+using FyberPlugin;
 using GooglePlayGames;
 using UnityEngine;
 using SelroVan.GameData;

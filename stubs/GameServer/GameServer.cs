@@ -2,8 +2,9 @@
 // game server ("SelroVan") the online path talks to. It is attached to the Photon peer stand-in in
 // process (PhotonPeer.Server), so nothing is dialled. It answers each request from the request itself:
 // login with the game server's address, authorization with an account kept in memory per device, the
-// offers with the data's, the other operations by running the game's own operation code, and it plays the
-// matches with the game's ServerGameLogic (a PvP opponent is a bot).
+// offers with the data's, the rewarded videos from the game parameters, the other operations by running
+// the game's own operation code, and it plays the matches with the game's ServerGameLogic (a PvP
+// opponent is a bot).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,6 +70,9 @@ public class GameServer : IPhotonServer
     private readonly object _lock = new object();
     private readonly Dictionary<string, AccountData> _accounts = new Dictionary<string, AccountData>();
     private readonly Dictionary<PhotonPeer, Session> _sessions = new Dictionary<PhotonPeer, Session>();
+    // the rewarded videos an account has watched of its sequence, and when the sequence's cooldown ends (ms)
+    private readonly Dictionary<AccountData, int> _videosWatched = new Dictionary<AccountData, int>();
+    private readonly Dictionary<AccountData, long> _videosCooldownEnd = new Dictionary<AccountData, long>();
     private Dictionary<OperationCodes, Type> _operations;
 
     public void OnConnect(PhotonPeer peer)
@@ -208,6 +212,8 @@ public class GameServer : IPhotonServer
                 return new AbortMatchMakingResponse { isAborted = searching && !playWithBot };
             case OperationCodes.ReceiveSuggestion:
                 return new ReceiveSuggestionResponse(Suggestions());
+            case OperationCodes.RewardedVideo:
+                return RewardedVideo(session.account, ((RewardedVideoRequest) operation).action);
             case OperationCodes.PurchaseCash:
                 // no store to check the receipt with: no purchase is granted
                 return new PaidOperationResponse(code) { alreadyProcessed = true };
@@ -253,6 +259,37 @@ public class GameServer : IPhotonServer
             session.search.Dispose();
             session.search = null;
         }
+    }
+
+    // The videos left of the game parameters' sequence, or the cooldown after it; a watched one gives the
+    // reward row's cash
+    private RewardedVideoResponse RewardedVideo(AccountData account, RewardedVideoRequest.Action action)
+    {
+        int watched;
+        long cooldownEnd;
+        _videosWatched.TryGetValue(account, out watched);
+        _videosCooldownEnd.TryGetValue(account, out cooldownEnd);
+        long now = GameUtils.CurrentTime();
+        int[] cash = null;
+        if (action == RewardedVideoRequest.Action.NotifyOneVideoWatched && now >= cooldownEnd)
+        {
+            cash = new int[AccountData.CASH_COUNT];
+            foreach (RewardItemData item in RewardsDB.TryGetRewards(GameParameters.rewardedVideoRewardId).Where(item => item.IsCash()))
+            {
+                cash[item.GetCashIndex()] += item.value;
+            }
+            account.AddCash(cash);
+            if (++watched >= GameParameters.rewardedVideoSequenceSize)
+            {
+                watched = 0;
+                cooldownEnd = now + GameParameters.rewardVideoCoolDownSeconds * 1000L;
+            }
+            _videosWatched[account] = watched;
+            _videosCooldownEnd[account] = cooldownEnd;
+        }
+        return now < cooldownEnd
+            ? new RewardedVideoResponse(0, (int) ((cooldownEnd - now) / 1000), cash)
+            : new RewardedVideoResponse(GameParameters.rewardedVideoSequenceSize - watched, 0, cash);
     }
 
     // The offers of the data that are enabled and in their dates

@@ -23,8 +23,17 @@ public abstract class GameTest : IDisposable
         return Program.Execute(command);
     }
 
+    // what the game and the stand-ins log from now on: an ad network's ad shows only there
+    protected static StringWriter CaptureLog()
+    {
+        StringWriter log = new StringWriter();
+        EngineHost.Log = log;
+        return log;
+    }
+
     public void Dispose()
     {
+        EngineHost.Log = Console.Error;
         EngineHost.Reset();
         if (Directory.Exists(saveFolder)) Directory.Delete(saveFolder, true);
     }

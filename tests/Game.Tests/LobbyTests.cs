@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using SelroVan.GameData;
@@ -339,6 +340,24 @@ public class LobbyTests : GameTest
         Assert.True(SettingsUI.IsVisibleGrid());
         Assert.Equal("English", PlayerPrefs.GetString("selected_language"));
         Assert.Equal("English", Localization.language);
+    }
+
+    // The settings' ad buttons show the networks' ads, which close at once; offline the server offers no
+    // rewarded video
+    [Fact]
+    public void SettingsAdButtonsShowTheNetworksAdsAndOfflineNoRewardedVideo()
+    {
+        StartOnMainScreen();
+        StringWriter log = CaptureLog();
+        int credits = ServerRequest.account.cash[0];
+
+        RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnFyberClick", "send SettingsUI OnChartboostClick", "send SettingsUI OnRewardedVideoClick",
+            "frames 5");
+        Assert.Contains("Fyber: OFFER_WALL shown and closed", log.ToString());
+        Assert.Contains("Chartboost: interstitial at Default shown and dismissed", log.ToString());
+        Assert.DoesNotContain("REWARDED_VIDEO", log.ToString());
+        Assert.False(SingletonCrossScene<AdsHelper>.Instance().IsInterstitialActive());
+        Assert.Equal(credits, SavedAccount().cash[0]);
     }
 
     [Fact]

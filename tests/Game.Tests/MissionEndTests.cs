@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using SelroVan;
 using SelroVan.GameData;
@@ -133,6 +135,33 @@ public class MissionEndTests : MissionTest
         // the turns go on
         EndTurn(game);
         Assert.True(WaitForOrders(game));
+    }
+
+    // At a level's end the server's answer (offline: show, once in 300 s) shows the network's interstitial,
+    // which closes at once; the hero revived and killed again, the period has not passed
+    [Fact]
+    public void LevelEndShowsTheInterstitialAndNotAgainWithinItsPeriod()
+    {
+        StringWriter log = CaptureLog();
+        GameLogic game = StartMission("0_01_jungle");
+        for (int death = 0; death < 2; death++)
+        {
+            if (death > 0)
+            {
+                Run("click reviveButton");
+                Run("click reviveConfirmButton");
+                Assert.True(WaitForOrders(game));
+            }
+            for (int turn = 0; turn < MAX_TURNS && !Ended(game); turn++)
+            {
+                EndTurn(game);
+                Assert.True(WaitForOrders(game));
+            }
+            Assert.True(game.gameUi.defeatDialog.activeSelf, "the hero outlived the enemies' turns");
+            Run("frames 5");
+            Assert.Single(Regex.Matches(log.ToString(), "Chartboost: interstitial"));
+            Assert.False(SingletonCrossScene<AdsHelper>.Instance().IsInterstitialActive());
+        }
     }
 
     // The hero's rage fills as he is hurt; his next hit runs the quick-time window, which takes the

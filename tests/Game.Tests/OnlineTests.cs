@@ -115,4 +115,22 @@ public class OnlineTests : MissionTest
             Assert.Equal(1, saved.GetCardsCount(5600));
         });
     }
+
+    // A rewarded video the server offers, watched to its end, gives the credits of the reward row the game
+    // parameters name: the rewards screen shows them and they are saved
+    [Fact]
+    public void RewardedVideoFromTheSettingsGivesItsRewardToTheSavedAccount()
+    {
+        Online(() =>
+        {
+            Run("key Escape");
+            int credits = ServerRequest.account.cash[0];
+            Run("send LobbyUI OnSettingsClick");
+            Run("send SettingsUI OnRewardedVideoClick");
+            RunUntil(() => Utils.LoadAccount().cash[0] != credits);
+
+            Assert.Equal(credits + 25, Utils.LoadAccount().cash[0]);
+            Assert.Contains("rewardText: 25\nCreditsIcon: ¾", Run("labels"));
+        });
+    }
 }
