@@ -13,8 +13,7 @@ namespace FyberPlugin
 
     public enum AdStatus
     {
-        OK,
-        Error
+        OK
     }
 
     public class Ad
