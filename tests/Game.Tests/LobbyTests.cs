@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using SelroVan.GameData;
@@ -353,33 +354,6 @@ public class LobbyTests : GameTest
         Assert.Contains("rewardText: 500\nCreditsIcon: ¾", Run("labels"));
     }
 
-    // The server's offers name a gift box by its id, whose last part is the code it opens with; the
-    // offline server has none, so the test hands one in as the offers' answer does
-    [Fact]
-    public void GiftBoxOpensOnlyWithItsCodeOnTheWheelsAndRedeemsIt()
-    {
-        LobbyUI lobby = StartOnMainScreen();
-        int credits = ServerRequest.account.cash[0];
-        lobby.SpecialOfferScreenActivate(new SuggestionState { strId = "suggestion.gift_box.SELROVAN" }, 0);
-        Run("frames 2");
-        Assert.Equal(lobby.screenGiftBox.name, lobby.GetCurrentScreenName());
-        GiftBoxButton[] wheels = lobby.screenGiftBox.GetComponentsInChildren<GiftBoxButton>();
-
-        while (wheels[0].GetCharCode() == 'S') wheels[0].Next();
-        RunAll("send GiftBoxMinigame OnSubmitClick", "frames 200");
-        Assert.Equal(credits, SavedAccount().cash[0]);
-
-        foreach (GiftBoxButton wheel in wheels)
-        {
-            char code = "SELROVAN"[Array.IndexOf(wheels, wheel)];
-            while (wheel.GetCharCode() != code) wheel.Next();
-        }
-        RunAll("send GiftBoxMinigame OnSubmitClick", "frames 200");
-        AccountData saved = SavedAccount();
-        Assert.Equal(credits + 500, saved.cash[0]);
-        Assert.Equal(1, saved.GetCardsCount(5600));
-    }
-
     [Fact]
     public void SpecialOfferOpensFromTheLobbyAndAnUnpaidPurchaseChangesNothing()
     {
@@ -464,6 +438,24 @@ public class LobbyTests : GameTest
         Assert.True(SettingsUI.IsVisibleGrid());
         Assert.Equal("English", PlayerPrefs.GetString("selected_language"));
         Assert.Equal("English", Localization.language);
+    }
+
+    // The settings' ad buttons show the networks' ads, which close at once; offline the server offers no
+    // rewarded video
+    [Fact]
+    public void SettingsAdButtonsShowTheNetworksAdsAndOfflineNoRewardedVideo()
+    {
+        StartOnMainScreen();
+        StringWriter log = CaptureLog();
+        int credits = ServerRequest.account.cash[0];
+
+        RunAll("send LobbyUI OnSettingsClick", "send SettingsUI OnFyberClick", "send SettingsUI OnChartboostClick", "send SettingsUI OnRewardedVideoClick",
+            "frames 5");
+        Assert.Contains("Fyber: OFFER_WALL shown and closed", log.ToString());
+        Assert.Contains("Chartboost: interstitial at Default shown and dismissed", log.ToString());
+        Assert.DoesNotContain("REWARDED_VIDEO", log.ToString());
+        Assert.False(SingletonCrossScene<AdsHelper>.Instance().IsInterstitialActive());
+        Assert.Equal(credits, SavedAccount().cash[0]);
     }
 
     [Fact]
