@@ -16,7 +16,6 @@ namespace ExitGames.Client.Photon
         private static volatile IPhotonServer server;
 
         private readonly IPhotonPeerListener listener;
-        private readonly ConnectionProtocol protocol;
         private readonly object stateLock = new object();
         private readonly Queue<Action> incoming = new Queue<Action>();
         private PeerState state = PeerState.Disconnected;
@@ -26,7 +25,6 @@ namespace ExitGames.Client.Photon
         public PhotonPeer(IPhotonPeerListener listener, ConnectionProtocol protocolType)
         {
             this.listener = listener;
-            protocol = protocolType;
             DisconnectTimeout = 10000;
             ChannelCount = 2;
             TimePingInterval = 1000;
@@ -44,25 +42,9 @@ namespace ExitGames.Client.Photon
 
         public int TimePingInterval { get; set; }
 
-        public ConnectionProtocol UsedProtocol
-        {
-            get { return protocol; }
-        }
-
         public string ServerAddress { get; private set; }
 
         public string ApplicationName { get; private set; }
-
-        public bool IsConnected
-        {
-            get
-            {
-                lock (stateLock)
-                {
-                    return state == PeerState.Connected;
-                }
-            }
-        }
 
         public bool Connect(string serverAddress, string applicationName)
         {
