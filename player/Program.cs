@@ -35,8 +35,6 @@ public static class Program
         return 0;
     }
 
-    // Online, the game-server stand-in is attached to the Photon peer in process and the game starts at the
-    // ConnectionScene, which connects to the server address of the setting; offline that setting is cleared.
     public static void Start(string saveFolder, string scene, bool online = false)
     {
         EngineHost.Reset();
@@ -65,7 +63,6 @@ public static class Program
         }
     }
 
-    // One typed command; returns what it prints.
     public static string Execute(string line)
     {
         string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -108,7 +105,6 @@ public static class Program
             }
             case "tap":
             {
-                // a tap on the board's cell i, j: the mouse pressed and released where the main camera shows it
                 GameObject cell = Find("Cell_" + arg1 + "_" + rest);
                 if (cell == null || Camera.main == null) return "no cell " + arg1 + " " + rest + "\n";
                 EngineHost.Tap(Camera.main.WorldToScreenPoint(cell.transform.position));
@@ -127,7 +123,6 @@ public static class Program
                 return Application.loadedLevelName + "\n";
             case "answer":
             {
-                // a button of the native dialog that shows, by its text
                 MobileNativePopup dialog = MobileNativePopup.LastOpened;
                 string button = rest == null ? arg1 : arg1 + " " + rest;
                 int index = dialog == null ? -1 : Array.IndexOf(dialog.Buttons, button);
@@ -145,7 +140,6 @@ public static class Program
         }
     }
 
-    // The handler's argument, typed as the handler takes it: a button's object is named, an enum value by its name.
     private static object Argument(GameObject target, string method, string text)
     {
         foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>())
@@ -162,7 +156,6 @@ public static class Program
         return text;
     }
 
-    // The object holding a component of that type name (or named so), active ones first.
     public static GameObject Find(string name)
     {
         if (name == null) return null;
@@ -190,7 +183,6 @@ public static class Program
                 if (label.enabled && !string.IsNullOrEmpty(label.text)) text.Append(go.name).Append(": ").Append(label.text).Append('\n');
             }
         }
-        // a native dialog shows over the game
         MobileNativePopup dialog = MobileNativePopup.LastOpened;
         if (dialog != null)
         {

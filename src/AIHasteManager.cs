@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The "haste AI" setting: the units the player does not control move at the hasted speed, and a unit
-// that fast moves and jumps without waiting for its walk and jump animations (MoveLogic).
 public class AIHasteManager : SingletonOneScene<AIHasteManager>
 {
-	// the key SettingsUI keeps the setting under
 	private const string HASTE_AI_KEY = "haste_ai";
 
 	public class HastedAIDefaults
@@ -26,7 +23,6 @@ public class AIHasteManager : SingletonOneScene<AIHasteManager>
 		return _defaults;
 	}
 
-	// The setting was changed: it is read again
 	public void SetDirty()
 	{
 		_isDirty = true;

@@ -29,7 +29,6 @@ public abstract class AbstractTutorial : MonoBehaviour
     protected TutorialManager _owner;
     protected GameUI _gameUI;
 
-    // wait until no game action is running before the step starts
     protected bool checkNoGameActions = true;
 
     private bool _isComplete;
@@ -174,7 +173,6 @@ public abstract class AbstractTutorial : MonoBehaviour
         }
     }
 
-    // lets the player close the message by tapping it
     protected void EnableMessageCollider(int index)
     {
         HintUI hint = GetHintWindow();

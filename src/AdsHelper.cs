@@ -3,9 +3,6 @@ using ChartboostSDK;
 using FyberPlugin;
 using SelroVan.Operations;
 
-// Advertising: the interstitial (Chartboost) at a level's end when the server's answer and its period
-// allow, the networks' ads of the settings, and the rewarded video (Fyber) whose reward the server gives
-// once it is watched.
 public class AdsHelper : SingletonCrossScene<AdsHelper>
 {
     private const string FYBER = "Fyber";
@@ -14,7 +11,6 @@ public class AdsHelper : SingletonCrossScene<AdsHelper>
     private bool _isInterstitialActive;
     private float _lastInterstitialTime = -1f;
 
-    // Whether a full-screen ad covers the game now (the back button and dialogs wait for it)
     public bool IsInterstitialActive()
     {
         return _isInterstitialActive;
@@ -66,7 +62,6 @@ public class AdsHelper : SingletonCrossScene<AdsHelper>
         _isInterstitialActive = false;
     }
 
-    // No answer (offline) or no video left: none is offered
     private void OnRewardedVideoResponse(AbstractResponse response)
     {
         RewardedVideoResponse videos = response as RewardedVideoResponse;

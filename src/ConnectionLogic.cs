@@ -12,15 +12,11 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
     public const string DEFAULT_SERVER_ADDRESS = "localhost:5055";
     private const string DEVICE_ID_KEY = "device_id";
 
-    // signed in to Google Play, as the settings' sign-in asked at the start
     public static bool isUserAuthorized = false;
-    // Set when the cached account must not be used any more; authorization brings it anew
     public static bool shouldClearAccount = false;
 
-    // the ServerRequest that handles the server; a new start of the program makes a new one
     private static ServerRequest _updatedServerRequest;
 
-    // shows a connection's error, whose OK tries again
     public MessageBox messageBox;
 
     private string _loginServerAdress;
@@ -68,7 +64,6 @@ public class ConnectionLogic : MonoBehaviour, IPhotonListener
         }
         else
         {
-            // Still connected from before: start over once disconnected
             ServerRequest.SetPhotonListener(this);
             Reconnect();
         }

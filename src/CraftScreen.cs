@@ -34,7 +34,6 @@ public class CraftScreen : SwitchableScreen
 
     public override void OnBackClick()
     {
-        // a craft on its way can't be left
         if (controlsBlocker != null && controlsBlocker.activeSelf)
         {
             return;
@@ -53,7 +52,6 @@ public class CraftScreen : SwitchableScreen
         UpdateControls();
     }
 
-    // the iron rune makes the craft sure to give a card
     public void OnEnhancedCraftClick()
     {
         if (!_useCraftEnhancer && OperationsCalculator.GetCraftRunes(ServerRequest.account.cash) <= 0)

@@ -67,7 +67,6 @@ public class DailyRewardScreen : SwitchableScreen
         AccountData account = ServerRequest.account;
         int currentDay = AccountUtils.GetCurrentDailyReward(account);
         bool isRewardAvailable = currentDay >= 0;
-        // the day shown as today: the one to take, or the one taken
         int today = isRewardAvailable ? currentDay : account.dailyRewardDay;
 
         List<DailyRewardData> rewards = new List<DailyRewardData>(DailyRewardsDB.Iterator());
@@ -104,7 +103,6 @@ public class DailyRewardScreen : SwitchableScreen
         }
     }
 
-    // counts down to the next day's reward
     public static void SetupNextDayTimer(UITimer timer)
     {
         if (timer == null)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SelroVan;
 
-// After a move: arrows on the four cells around the unit; the tapped arrow is the unit's new facing.
 public class DirectionSelectLogic : SelectLogic
 {
     private readonly List<Cell> _cells = new List<Cell>();
@@ -39,7 +38,6 @@ public class DirectionSelectLogic : SelectLogic
         }
     }
 
-    // True when an arrow was tapped: GetTarget() is then the cell of the chosen direction
     public override bool Update()
     {
         if (!SingletonOneScene<InputManager>.Instance().IsClicked())
@@ -68,7 +66,6 @@ public class DirectionSelectLogic : SelectLogic
         return _cells.ToArray();
     }
 
-    // The logic has to end now: without a chosen arrow the unit keeps the way it faces
     public void EmergencyStop()
     {
         if (_target != null || _cells.Count == 0)

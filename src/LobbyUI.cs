@@ -10,9 +10,7 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
     private const int CARDS_POOL_SIZE = 10;
     private const int CARD_LEVELS_CONTAINERS_POOL_SIZE = 12;
 
-    // shown when no screen is open
     public GameObject mainScreen;
-    // the main screen's Play: the missions map or PvP
     public GameObject playDialog;
     public UILabel statusLabel;
 
@@ -98,7 +96,6 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         {
             ShowDailyReward();
         }
-        // the main screen shows only when no screen is over it
         UpdateMainScreen();
 
         ServerRequest.RequestSuggestions(OnSuggestionsResponse);
@@ -316,7 +313,6 @@ public class LobbyUI : SingletonOneScene<LobbyUI>
         }
     }
 
-    // The gift box gets its own button; the lobby's offer button shows the first other offer.
     private void OnSuggestionsResponse(SelroVan.Operations.AbstractResponse response)
     {
         SelroVan.Operations.ReceiveSuggestionResponse suggestionsResponse = response as SelroVan.Operations.ReceiveSuggestionResponse;

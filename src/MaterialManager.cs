@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The materials of the cells' states and of the units' highlight, and the card art, loaded on demand
-// and kept while some card shows it.
 public class MaterialManager : SingletonOneScene<MaterialManager>
 {
 	public Material cellGrid;
@@ -27,7 +25,6 @@ public class MaterialManager : SingletonOneScene<MaterialManager>
 	public Material highlightAlly;
 	public Material highlightEnemy;
 
-	// Resources folder of the card art
 	public string cardTexturesPath = "Cards/";
 
 	private class CardTexture

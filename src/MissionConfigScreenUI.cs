@@ -58,7 +58,6 @@ public class MissionConfigScreenUI : SwitchableScreen
         AccountData.PlayerUnits previous = _selectedMates[slotIndex];
         _selectedMates[slotIndex] = mate;
 
-        // a battle brother goes in one slot only
         for (int i = 0; i < mateSelectors.Length && i < _selectedMates.Length; i++)
         {
             if (i == slotIndex)
@@ -159,7 +158,6 @@ public class MissionConfigScreenUI : SwitchableScreen
             missionNameLabel.text = mission != null ? LocalizationUtils.LocalizeText("mission_name_" + _missionId) : string.Empty;
         }
 
-        // the squad of the last mission, as far as it still fits
         _selectedMates = new AccountData.PlayerUnits[matesCount];
         for (int i = 0; i < _selectedMates.Length; i++)
         {
@@ -198,7 +196,6 @@ public class MissionConfigScreenUI : SwitchableScreen
             }
             selector.SetForsedMate(i == 0 ? forcedMateId : SelectMateUI.NO_FORCED_MATE);
         }
-        // the forced mate's setting offers every mate again: each slot's mate leaves the other slots
         for (int i = 0; i < _selectedMates.Length; i++)
         {
             MateSelected(i, (int)_selectedMates[i]);

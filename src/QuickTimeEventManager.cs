@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// The rage attack's quick-time event: the game slows down and the player taps as fast as he can
-// (QuickTimeEventUI); the percent he reaches goes to the listener, the logic of the attack.
 // An enemy's rage attack replayed from the server shows the slow motion only.
 public class QuickTimeEventManager : SingletonOneScene<QuickTimeEventManager>
 {
@@ -11,7 +9,6 @@ public class QuickTimeEventManager : SingletonOneScene<QuickTimeEventManager>
 	}
 
 	public QuickTimeEventUI quickTimeEventUI;
-	// the screen effects on while the event runs
 	public GameObject[] screenEffects = new GameObject[0];
 	public float duration = 3f;
 	public float maxPercent = 200f;
@@ -66,7 +63,6 @@ public class QuickTimeEventManager : SingletonOneScene<QuickTimeEventManager>
 		_listener.OnQuickTimeEventEnd(percent);
 	}
 
-	// The attack goes on: the event's window goes away and the time runs as before
 	public void Unpause()
 	{
 		if (quickTimeEventUI != null && !_fromServerEvent)

@@ -62,7 +62,6 @@ public class ShopScreenUI : SwitchableScreen
         }
     }
 
-    // a real money purchase: the store says whether it was paid
     public void OnItemClick(GameObject item)
     {
         ShopScreenItem shopItem = item != null ? NGUITools.FindInParents<ShopScreenItem>(item) : null;
@@ -73,7 +72,6 @@ public class ShopScreenUI : SwitchableScreen
         CreditsUtil.PurchaseCredits(shopItem.product, OnPurchased);
     }
 
-    // boosters and runes for credits
     public void OnConversionPackClick(GameObject button)
     {
         ConvertCashRequest.CashConversionPack pack;

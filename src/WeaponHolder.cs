@@ -1,8 +1,6 @@
 using UnityEngine;
 using SelroVan.GameData;
 
-// The weapons a unit holds: the models of the weapon cards of its two slots, in the hands, and the
-// one it takes for an attack (a weapon it holds, or a card's weapon it holds only while using it).
 public class WeaponHolder : MonoBehaviour
 {
 	public Transform firstSlotBone;
@@ -103,7 +101,6 @@ public class WeaponHolder : MonoBehaviour
 		return _cards[0] != null || _cards[1] != null;
 	}
 
-	// The weapon in use, else the one in the first hand that has one
 	public Weapon GetUsedWeapon()
 	{
 		if (_usedWeapon != null)

@@ -13,7 +13,6 @@ using SelroVan.Utils;
 
 namespace SelroVan
 {
-    // The authoritative match: the board, the turn order, the units' cards and the mission's end.
     // The users (one per team) get the events of the match; the operations of the current unit's
     // human player come through AbstractGameOperation, the other units are played here by the AI.
     public class ServerGameLogic : IGameEventsListener
@@ -22,7 +21,6 @@ namespace SelroVan
 
         // a unit can't use more cards in one turn than this (buffs may add action points)
         private const int MAX_AI_ACTIONS_PER_TURN = 10;
-        // turns of units played here in a row before a player's unit must come
         private const int MAX_SERVER_TURNS_IN_A_ROW = 1000;
 
         public int randomNumber;
@@ -47,7 +45,6 @@ namespace SelroVan
         private List<ServerUnit> _roundOrder = new List<ServerUnit>();
         private int _roundIndex;
         private ServerUnit _currentUnit;
-        // the cell of each unit when oozes were last checked for it
         private readonly Dictionary<int, CellData> _oozeCheckedCells = new Dictionary<int, CellData>();
 
         private bool _started;
@@ -136,7 +133,6 @@ namespace SelroVan
             return 0;
         }
 
-        // The challenges' rewards fixed for the (first) human player of this match
         public Dictionary<int, List<RewardItemData>> GetPrecalculatedChallengeRewards()
         {
             if (_level == null || _level.questEventManager == null)
@@ -304,8 +300,6 @@ namespace SelroVan
 
         #region Lifecycle
 
-        // The clients are ready: the player's units come, the spawners that spawn on start spawn, the turns begin.
-        // A restored game goes on with the turn it was saved in.
         public void Start()
         {
             if (_level == null || _started || _aborted)
@@ -347,7 +341,6 @@ namespace SelroVan
             }
         }
 
-        // The player stops an arena: the mission ends as won with what was completed so far
         public void EndArenaGame()
         {
             if (_level == null || _gameOver || _level.questEventManager == null)
@@ -357,7 +350,6 @@ namespace SelroVan
             _level.questEventManager.WonMission(GetFirstHumanTeam());
         }
 
-        // The dead main hero of the player comes back on his cell with full health and rage
         public void ReviveHero()
         {
             if (_level == null || (_gameOver && _missionWon) || !_heroCanRevive)
@@ -412,7 +404,6 @@ namespace SelroVan
         {
         }
 
-        // Gives the turn to the next units, plays those of the AI, and stops at a unit of a human player
         private void RunTurns(bool afk)
         {
             for (int k = 0; k < MAX_SERVER_TURNS_IN_A_ROW; k++)
@@ -489,7 +480,6 @@ namespace SelroVan
             int effortChange = unit.GetEffort() - effort;
             int[] cardsDrawn = unit.FillHand();
 
-            // grenades thrown by the unit explode when its turn comes
             foreach (ServerUnit grenade in _level.units.ToArray())
             {
                 if (grenade.IsReactsOnSpawnerTurn() && grenade.owner == unit && !grenade.IsDead() && grenade.GetCell() != null)
@@ -595,7 +585,6 @@ namespace SelroVan
             return !IsHumanTeam(unit.team) || unit.IsControllerByAi();
         }
 
-        // A human player left with no unit to play loses (in PvP the other side wins)
         private bool CheckPlayersHaveUnits()
         {
             if (!_started || _gameOver)
@@ -675,7 +664,6 @@ namespace SelroVan
 
         #region Per-action checks
 
-        // Enemies with a loaded overwatch weapon may shoot at the unit that has moved
         public void CheckAndApplyOverwatch(ServerUnit unit)
         {
             if (unit == null || unit.IsDead() || _level == null)
@@ -725,8 +713,6 @@ namespace SelroVan
 
         #region Events
 
-        // Queues an event that happened while processing; it goes with the response of the operation,
-        // or with the next event sent to the users
         public void AddTriggeredEvent(AbstractGameEvent e)
         {
             if (e != null)
@@ -735,9 +721,6 @@ namespace SelroVan
             }
         }
 
-        // Tells the other players what the acting one did: the acting player has the response of the
-        // operation. While the AI plays, every human player gets it. The event carries the triggered
-        // events so far.
         public void BroadcastUserEvent(AbstractGameEvent e)
         {
             if (e == null)
@@ -765,14 +748,12 @@ namespace SelroVan
             SendMissionEndEvents();
         }
 
-        // Resolves what waits to be resolved (deaths: death cards, freed cells) and gives the queued events
         public AbstractGameEvent[] ProcessDelayedEvents()
         {
             ProcessDeaths();
             return _delayedEvents.ToArray();
         }
 
-        // Called when an operation is over: its response has taken the queued events
         public void ClearDelayedEvents(bool clearDiedUnits)
         {
             _delayedEvents.Clear();
@@ -783,7 +764,6 @@ namespace SelroVan
             SendMissionEndEvents();
         }
 
-        // Sends an event of the match to every human player, with the events queued until now
         private void SendToUsers(AbstractGameEvent e)
         {
             ProcessDeaths();
@@ -965,8 +945,6 @@ namespace SelroVan
             _level.AddAggredGroup(unit.creepGroup);
         }
 
-        // The death card (an explosion, a power-up's effect...) is used by the dead unit on its cell.
-        // The client plays it when it sees the unit die.
         private void UseDeathCard(ServerUnit unit)
         {
             CardData card = unit.deathCard;
@@ -1053,7 +1031,6 @@ namespace SelroVan
 
         #region Spawns
 
-        // Each human player's hero and mates come on the cells of the player's spawner
         private void SpawnPlayerUnits()
         {
             foreach (KeyValuePair<int, AbstractUser> user in _users)
@@ -1158,7 +1135,6 @@ namespace SelroVan
             return freeDeck != null ? freeDeck.cards : new CardData[0];
         }
 
-        // The upgrades the player selected: the hero's (armour and genes) and the mate's own
         public static void ApplyUpgrades(ServerUnit unit, AccountData account, AccountData.PlayerUnits playerUnit)
         {
             List<UpgradeData.TargetType> targets = new List<UpgradeData.TargetType>();
@@ -1168,7 +1144,6 @@ namespace SelroVan
             }
             if (playerUnit == AccountData.PlayerUnits.Hero || AccountData.IsMateType(playerUnit))
             {
-                // the hero's upgrades, some of which give a buff to the mates too
                 if (account.selectedArmor != AccountData.ArmorType.None)
                 {
                     targets.Add((UpgradeData.TargetType) (int) account.selectedArmor);
@@ -1193,7 +1168,6 @@ namespace SelroVan
             }
         }
 
-        // Spawns the spawner's count of units, each picked by the weights, on free cells of the spawner
         private void SpawnFromSpawner(SpawnerData spawner)
         {
             if (spawner.isPlayerSpawn)
@@ -1261,7 +1235,6 @@ namespace SelroVan
             return -1;
         }
 
-        // The arena narrows the choice with its CreepsIndexMin/Max parameters
         private int PickSpawnUnitIndex(SpawnerData spawner)
         {
             int first = 0;
@@ -1303,7 +1276,6 @@ namespace SelroVan
             return index < spawner.unitsWeight.Count ? Math.Max(0, spawner.unitsWeight[index]) : 1;
         }
 
-        // A spawner's level, or one in the mission's range when it has none; shifted by the quests' delta
         private int GetCreepLevel(int spawnerLevel)
         {
             int unitLevel = spawnerLevel;
@@ -1363,9 +1335,6 @@ namespace SelroVan
             }
         }
 
-        // The challenges completed in this match (first time, or again when reusable), each with its
-        // fixed rewards, a skull of experience for each new one, the rewards collected on the way,
-        // and the missions the new challenges open
         private MissionCompletedEvent.Reward CreateReward(AccountData account)
         {
             int[] cash = new int[AccountData.CASH_COUNT];
@@ -1475,7 +1444,6 @@ namespace SelroVan
             }
         }
 
-        // The reward goes into the account the match was played with
         private static void ApplyReward(AccountData account, MissionCompletedEvent.Reward reward)
         {
             if (reward.cash != null)

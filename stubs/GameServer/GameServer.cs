@@ -1,10 +1,5 @@
-// Stands in for the game's server: the login server (Photon application "WarhammerLoginServer") and the
-// game server ("SelroVan") the online path talks to. It is attached to the Photon peer stand-in in
-// process (PhotonPeer.Server), so nothing is dialled. It answers each request from the request itself:
-// login with the game server's address, authorization with an account kept in memory per device, the
-// offers with the data's, the rewarded videos from the game parameters, the other operations by running
-// the game's own operation code, and it plays the matches with the game's ServerGameLogic (a PvP
-// opponent is a bot).
+// Stands in for the game's login and game servers: attached in process to the Photon peer stand-in (PhotonPeer.Server),
+// it answers each request from the request itself and plays the matches with the game's ServerGameLogic (a bot for PvP).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +19,6 @@ public class GameServer : IPhotonServer
 {
     public const string LOGIN_APPLICATION = "WarhammerLoginServer";
     public const string GAME_SERVER_ADDRESS = "localhost:5056";
-    // The client version this server serves: the one ServerRequest.Login sends
     public const string CLIENT_VERSION = "1.2.4";
     private const short RETURN_CODE_FAILED = -1;
 
@@ -32,11 +26,9 @@ public class GameServer : IPhotonServer
     {
         public AccountData account;
         public ServerGameLogic match;
-        // a PvP search waiting for an opponent
         public Timer search;
     }
 
-    // A player of a match: the connected client, or a bot (no peer) that the match's AI plays
     private class MatchUser : AbstractUser
     {
         private readonly PhotonPeer _peer;
@@ -130,7 +122,6 @@ public class GameServer : IPhotonServer
         }
     }
 
-    // The request as the client built it: its operation class, filled from the parameters
     private AbstractOperation Decode(OperationRequest request)
     {
         if (_operations == null)
@@ -193,7 +184,6 @@ public class GameServer : IPhotonServer
                 session.account.selectedArmor = start.selectedArmor;
                 if (start.isPvp)
                 {
-                    // no other players: the search waits until it is aborted, or the bot is asked for or given after the longest search
                     StopSearch(session);
                     session.search = new Timer(state => GiveBot(peer, session), null, GameParameters.pvpMaxMatchMakingTime * 1000, Timeout.Infinite);
                     return new AbstractResponse(code);
@@ -224,7 +214,6 @@ public class GameServer : IPhotonServer
                 match.AbortGame();
                 session.match = null;
                 return new AbstractResponse(code);
-            // Offline these act on the client's own match through ServerRequest; here on the player's match
             case OperationCodes.ClientReady:
                 match.Start();
                 return MatchResponse(code, match);
@@ -261,8 +250,6 @@ public class GameServer : IPhotonServer
         }
     }
 
-    // The videos left of the game parameters' sequence, or the cooldown after it; a watched one gives the
-    // reward row's cash
     private RewardedVideoResponse RewardedVideo(AccountData account, RewardedVideoRequest.Action action)
     {
         int watched;
@@ -292,7 +279,6 @@ public class GameServer : IPhotonServer
             : new RewardedVideoResponse(GameParameters.rewardedVideoSequenceSize - watched, 0, cash);
     }
 
-    // The offers of the data that are enabled and in their dates
     private static List<SuggestionState> Suggestions()
     {
         return SuggestionsDB.Iterator().Where(s => s.IsEnabled() && s.IsActiveByDateInterval()).Select(s => new SuggestionState
@@ -314,7 +300,6 @@ public class GameServer : IPhotonServer
         return response;
     }
 
-    // The account of the device (a new one on its first authorization); no data updates are sent
     private AuthorizationResponse Authorize(PhotonPeer peer, AuthorizationRequest request)
     {
         string key = request.deviceId ?? request.login;
@@ -334,8 +319,6 @@ public class GameServer : IPhotonServer
         };
     }
 
-    // Makes the match (a bot plays the PvP opponent), answers the request (if one waits), then tells the
-    // client the game is ready
     private static void StartMatch(PhotonPeer peer, Session session, AbstractOperation request, MissionData mission, bool isPvp)
     {
         if (mission == null)
@@ -401,7 +384,6 @@ public class GameServer : IPhotonServer
         return missions.Count > 0 ? missions[GameUtils.Random(missions.Count)] : null;
     }
 
-    // The answer of an operation on the match, with the events it triggered
     private static AbstractResponse MatchResponse(OperationCodes code, ServerGameLogic match)
     {
         AbstractResponse response = new AbstractResponse(code);

@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The decals object of a decals prefab: the UV rectangles of its atlas and the meshes last shown.
 public class DS_SkinnedDecals : MonoBehaviour
 {
     public Rect[] CurrentUvRectangles = new Rect[] { new Rect(0f, 0f, 1f, 1f) };
@@ -57,7 +56,6 @@ namespace Edelweiss.DecalSystem
 
         public DS_SkinnedDecals Decals { get; private set; }
 
-        // How many source meshes have been projected onto.
         public int AddedMeshCount { get; private set; }
 
         public void AddProjector(SkinnedDecalProjector projector)
@@ -89,7 +87,6 @@ namespace Edelweiss.DecalSystem
 
     public static class ProjectorRotationUtility
     {
-        // A rotation looking along forward with the given up; when the two are parallel another up is used.
         public static Quaternion ProjectorRotation(Vector3 forward, Vector3 upward)
         {
             if (forward.sqrMagnitude < 1e-12f)

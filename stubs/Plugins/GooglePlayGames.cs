@@ -23,7 +23,6 @@ namespace GooglePlayGames
             return false;
         }
 
-        // The sign-in answers at once: not signed in.
         public void Authenticate(Action<bool> callback)
         {
             callback(false);
@@ -45,7 +44,6 @@ namespace GooglePlayGames
             }
         }
 
-        // Nothing is known about any achievement while signed out: a blank one, locked, with no steps.
         public Achievement GetAchievement(string achievementId)
         {
             return new Achievement { Id = achievementId };

@@ -1,6 +1,5 @@
-// Stand-in for the "Mobile Native Pop Ups" plug-in (native dialog, rate-us dialog, event dispatch).
-// No dialog is drawn: the dialog last opened is kept in MobileNativePopup.LastOpened, which the player
-// prints with the screen, and it dispatches "complete" only when Answer is called for it.
+// Stand-in for the "Mobile Native Pop Ups" plug-in: no dialog is drawn; the one last opened is kept in
+// MobileNativePopup.LastOpened, which the player prints, and it dispatches "complete" only when answered.
 using System;
 using System.Collections.Generic;
 
@@ -31,7 +30,6 @@ public class CEvent
     }
 }
 
-// What both dialogs share: their texts, listeners by event name, and the answer.
 public abstract class MobileNativePopup
 {
     private readonly Dictionary<string, List<Action<CEvent>>> listeners = new Dictionary<string, List<Action<CEvent>>>();
@@ -42,7 +40,6 @@ public abstract class MobileNativePopup
         Message = message;
     }
 
-    // The dialog opened last (a native dialog opens when made, the rate-us dialog on Start), or null.
     public static MobileNativePopup LastOpened { get; protected set; }
 
     public string Title { get; private set; }
@@ -51,7 +48,6 @@ public abstract class MobileNativePopup
 
     public string[] Buttons { get; protected set; }
 
-    // The answer each button gives.
     public MNDialogResult[] Results { get; protected set; }
 
     public void addEventListener(string eventName, Action<CEvent> handler)
@@ -65,7 +61,6 @@ public abstract class MobileNativePopup
         list.Add(handler);
     }
 
-    // Answers the dialog as if the player chose result: closes it and dispatches "complete" with it.
     public void Answer(MNDialogResult result)
     {
         if (LastOpened == this)

@@ -6,7 +6,6 @@ using System.Text.Json;
 
 namespace OnePF
 {
-    // A completed purchase as the store reports it.
     public class Purchase
     {
         public string Sku { get; set; }
@@ -21,7 +20,6 @@ namespace OnePF
         }
     }
 
-    // A product as the store lists it: Price is the display text, PriceValue the bare number as text.
     public class SkuDetails
     {
         public string Sku { get; set; }
@@ -38,7 +36,6 @@ namespace OnePF
         }
     }
 
-    // Reads a flat JSON object of numbers and strings. Text that is not such an object reads as empty.
     public class JSON
     {
         private readonly Dictionary<string, object> fields = new Dictionary<string, object>();
@@ -83,7 +80,6 @@ namespace OnePF
             }
         }
 
-        // The value under key as a number; 0 when the key is missing or its value is not a number.
         public float ToFloat(string key)
         {
             object value;

@@ -13,7 +13,6 @@ namespace IF
         private readonly List<Vector3> tangents = new List<Vector3>();
         private float[] lengths;
 
-        // When true, every AddPoint recalculates the tangents; otherwise call RecalcTangents.
         public bool autoCalc = true;
 
         public void Clear()
@@ -33,7 +32,6 @@ namespace IF
             }
         }
 
-        // Catmull-Rom tangents; a spline whose first and last points coincide is treated as closed.
         public void RecalcTangents()
         {
             tangents.Clear();
@@ -78,7 +76,6 @@ namespace IF
             return table.Length > 0 ? table[table.Length - 1] : 0f;
         }
 
-        // The point the given fraction (0 = start, 1 = end) of the total length along the curve.
         public Vector3 InterpolateConstantSpeed(float fraction)
         {
             if (points.Count == 0)
@@ -122,7 +119,6 @@ namespace IF
             return Interpolate(segment, position - segment);
         }
 
-        // Cumulative arc length at each sample along the curve (SamplesPerSegment per segment).
         private float[] GetLengths()
         {
             if (lengths != null)
@@ -148,7 +144,6 @@ namespace IF
             return lengths;
         }
 
-        // The Hermite curve from point segment to the next, at t in [0, 1].
         private Vector3 Interpolate(int segment, float t)
         {
             if (tangents.Count != points.Count)

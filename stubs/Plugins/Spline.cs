@@ -16,8 +16,6 @@ public class Spline : MonoBehaviour
         return nodes;
     }
 
-    // Gives the interpolator the nodes' current world positions and rotations, evenly timed, and the
-    // transform it is to move.
     public void PrepareInterpolator(SplineInterpolator interpolator, Transform moved)
     {
         Transform[] nodes = GetNodes();

@@ -33,7 +33,6 @@ public class SplineInterpolator : MonoBehaviour
         get { return running; }
     }
 
-    // Forgets the nodes and sets the transform to move (this component's own when null).
     public void ClearNodes(Transform moved)
     {
         nodes.Clear();
@@ -41,14 +40,11 @@ public class SplineInterpolator : MonoBehaviour
         running = false;
     }
 
-    // Adds a node reached at time seconds after the start; times must not decrease.
     public void AddPoint(Vector3 position, Quaternion rotation, float time)
     {
         nodes.Add(new Node { Position = position, Rotation = rotation, Time = time });
     }
 
-    // Starts at the first node. ONCE ends on the last node and then calls endCallback once;
-    // LOOP starts over from the first node after the last.
     public void StartInterpolation(OnEndCallback endCallback, bool rotations, eWrapMode mode)
     {
         onEnd = endCallback;
@@ -100,7 +96,6 @@ public class SplineInterpolator : MonoBehaviour
         Apply(segment, u);
     }
 
-    // Places the target u of the way from node segment to the next one.
     private void Apply(int segment, float u)
     {
         Transform moved = target != null ? target : transform;

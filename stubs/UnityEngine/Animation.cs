@@ -1,8 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Animator and the legacy Animation (nothing moves).
-// An Animator with a controller goes through its states as time passes: a state is entered when its
-// parameter conditions come to hold (or by Play), reports normalizedTime 1 after its length, then goes
-// on to the state after it, if it has one. An Animation plays the clips added to it over their length
-// (scaled time, while its object is active) and sends their events to its object.
+// Stand-in for the Unity engine (UnityEngine): Animator and the legacy Animation (nothing moves). An Animator steps through
+// its controller's states by their conditions and lengths; an Animation plays its clips over their length, sending their events.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,8 +85,6 @@ namespace UnityEngine
             stateStart = Time.time - normalizedTime * next.length;
         }
 
-        // Brings the state up to the present time: a state whose conditions came to hold is entered, a
-        // finished one goes on to its next
         void Evaluate()
         {
             if (controller == null || evaluated == Time.time && state != null)
@@ -209,7 +204,6 @@ namespace UnityEngine
         public float time { get; set; }
     }
 
-    // A clip has no curves here: it lasts for its length, at least until its last event.
     public class AnimationClip : Object
     {
         internal List<AnimationEvent> events = new List<AnimationEvent>();
@@ -235,7 +229,6 @@ namespace UnityEngine
         internal AnimationClip clip;
     }
 
-    // Holds only the clips its scene gives it or that are added to it (no asset data exists).
     public class Animation : Behaviour, IEnumerable
     {
         public AnimationClip clip;
@@ -286,7 +279,6 @@ namespace UnityEngine
             states.Add(state);
         }
 
-        // A frame of the clip playing: the events it passes are sent; false once it is over
         internal bool Advance()
         {
             if (destroyed || playing == null)

@@ -10,13 +10,11 @@ namespace UnityEngine
         static string persistentDataPath = Path.Combine(Path.GetTempPath(), "persistent");
         static string resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        // Builds the named scene (scene name, additive) when a level is loaded.
         public static Action<string, bool> SceneBuilder;
 
         public static TextWriter Log = Console.Error;
         public static List<string> Errors = new List<string>();
 
-        // Set by Application.Quit.
         public static bool QuitRequested;
 
         public static string PersistentDataPath
@@ -48,7 +46,6 @@ namespace UnityEngine
             Input.Tap(screenPosition);
         }
 
-        // Runs one frame of the game.
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
@@ -89,7 +86,6 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        // Every live scene object (not prefabs), active or not.
         public static IEnumerable<GameObject> SceneObjects()
         {
             List<GameObject> live = new List<GameObject>(sceneObjects.Count);
@@ -103,7 +99,6 @@ namespace UnityEngine
             return live;
         }
 
-        // Forgets everything (objects, loads, coroutines, invokes, settings cache, errors, time) for a clean start.
         public static void Reset()
         {
             foreach (GameObject go in sceneObjects)
@@ -175,7 +170,6 @@ namespace UnityEngine
             return mb.started && mb.enabledState && !mb.destroyed;
         }
 
-        // Scene loads asked during a frame are carried out at its end.
         sealed class PendingLoad
         {
             public string name;
@@ -195,7 +189,6 @@ namespace UnityEngine
             return load.operation;
         }
 
-        // Loads asked while these run wait for the next frame.
         static void RunSceneLoads()
         {
             PendingLoad[] loads = pendingLoads.ToArray();
@@ -249,7 +242,6 @@ namespace UnityEngine
             }
         }
 
-        // Sends OnApplicationQuit to every live script.
         internal static void SendQuit()
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())

@@ -1,12 +1,10 @@
-// Stand-in for the app store's billing service, reached through the OpenIAB plug-in (OnePF).
-// No store is contacted. The service lists no products and answers every purchase unpaid: the
-// purchase fails. Only a test's own call to AnswerPaidForTest makes it answer paid.
+// Stand-in for the app store's billing service, reached through the OpenIAB plug-in (OnePF): no store is contacted and
+// every purchase is answered unpaid; only a test's own call to AnswerPaidForTest makes it answer paid.
 using System;
 using System.Collections.Generic;
 
 namespace OnePF
 {
-    // The store's answers, as events (OpenIAB style). They are raised at once, on the caller's thread.
     public static class OpenIABEventManager
     {
         public static event Action billingSupportedEvent;
@@ -44,7 +42,6 @@ namespace OnePF
 
     public static class OpenIAB
     {
-        // error code of a purchase the store got no payment for
         public const int ERROR_NOT_PAID = 1001;
 
         private static readonly List<string> _skus = new List<string>();
