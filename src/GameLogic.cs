@@ -115,7 +115,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		{
 			_map.UpdateGrid();
 		}
-		// an arena's waves counter counts the waves of the level's quests
 		_wavesCounter = (WavesCounterUI)FindObjectOfType(typeof(WavesCounterUI));
 		if (_wavesCounter != null)
 		{
@@ -171,7 +170,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 
 	#region Level and units
 
-	// The level as the export has it (the saved game's board and quests when a game is resumed)
 	private void LoadLevel()
 	{
 		string levelName = ApplicationWrapper.loadedLevelName;
@@ -222,7 +220,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		_level.questEventManager.PrecalculateChallengeRewards();
 	}
 
-	// Each cell of the scene gets the cell of the level at its place
 	private void LinkCells()
 	{
 		if (_map == null)
@@ -330,7 +327,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 	}
 
-	// The units of a spawner: those of the level's spawner, or the players' hero and mates
 	private void SpawnUnit(SpawnEvent e)
 	{
 		if (FindUnit(e.unitId) != null)
@@ -377,7 +373,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 			serverUnit.SetDirection(spawnerData.directions[e.cellIndex]);
 		}
 
-		// the unit comes on its cell before the cell is taken
 		Unit unit = spawner.Spawn(e.unitIndex, e.unitId, e.cellIndex, e.cellI, e.cellJ);
 		if (unit == null)
 		{
@@ -416,7 +411,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		return ServerRequest.account != null ? ServerRequest.account.GetPlayerUnitDataId(playerUnit) : 0;
 	}
 
-	// A unit a card made (a grenade, a mine, a companion) on its user's side
 	private void SpawnCardUnit(SpawnedUnitEvent e)
 	{
 		if (FindUnit(e.unitId) != null)
@@ -455,7 +449,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 			return;
 		}
 
-		// the dead hero stays on his cell while he may be revived
 		if (unit.IsMainHero() && IsOurTeam(unit.team) && _mainHeroCanRevive)
 		{
 			return;
@@ -515,7 +508,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		return FindUnit(GetCellUnderCursor());
 	}
 
-	// The cell the player points at: where the ray from the camera through the touch meets the board
 	public Cell GetCellUnderCursor()
 	{
 		if (_map == null || !SingletonOneScene<InputManager>.IsExists())
@@ -574,13 +566,11 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		return !ServerRequest.isPvp || gameUi == null || gameUi.IsUnitAbleToMove();
 	}
 
-	// Before the first turn: the intro waits, spawners that spawn on start are not played yet
 	public bool IsMissionStarting()
 	{
 		return _isMissionStarting;
 	}
 
-	// The local game is kept while it runs, so that the mission left midway resumes where it was
 	private void SaveGame()
 	{
 		if (ServerRequest.isOfflinePlay && !_gameEnded && !_isMissionStarting)
@@ -599,7 +589,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		return _logicProcessor != null && _logicProcessor.IsWorking();
 	}
 
-	// The player may give orders to the current unit
 	private bool CanControlCurrentUnit()
 	{
 		return _currentUnit != null && !_gameEnded && !_isTurnPassed && !_currentUnit.IsDead() &&
@@ -638,7 +627,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 	}
 
-	// Shows the current unit's controls only when the player may use them; answers whether they were shown
 	public bool SetUnitControlsVisible(bool visible, bool hideGameSpeedButton = false)
 	{
 		if (gameUi == null)
@@ -716,7 +704,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		_logicProcessor.Add(_currentUnit, card, cardIndex, -1, asMove ? (int)PlayerActions.Move : (int)PlayerActions.Use);
 	}
 
-	// An equipped weapon is used as the card after the hand's
 	public void UseEquip(int slot)
 	{
 		if (!CanGiveOrder())
@@ -747,7 +734,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		_logicProcessor.Add(_currentUnit, card, cardIndex, slot, isReload ? (int)PlayerActions.UseFov : (int)PlayerActions.Reload);
 	}
 
-	// The chosen cards leave the hand at once; the server's answer brings the cards drawn instead
 	public void DropCards(int[] cardIndices)
 	{
 		if (!CanGiveOrder() || cardIndices == null || !_currentUnit.CanDropCards())
@@ -799,7 +785,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		return true;
 	}
 
-	// The mission is left: nothing more is played and the local game ends
 	public void AbortGame()
 	{
 		_gameEnded = true;
@@ -841,7 +826,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 	}
 
-	// An event of the server: a forced one is played at once, the others when their turn comes
 	public void OnServerEvent(AbstractEvent e, bool force)
 	{
 		if (e == null)
@@ -976,7 +960,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 	}
 
-	// The events an event or a response carries go to the processor as those of a turn's start do
 	private void PlayTriggeredEvents(AbstractGameEvent[] triggeredEvents)
 	{
 		if (triggeredEvents == null || triggeredEvents.Length == 0)
@@ -996,7 +979,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		_isMissionStarting = false;
 		_isTurnPassed = false;
 
-		// what came before the turn (the spawns of the start, a grenade going off...)
 		_logicProcessor.Add(e);
 		// the spawns it carries come to the board before the turn of a spawned unit
 		while (_serverEvents.Count > 0 && _serverEvents[0].id == EventId.Spawn)
@@ -1018,7 +1000,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 		_currentUnit = unit;
 
-		// the client's copy does what the server did: the turn starts, the drawn cards come, statuses work
 		unit.PrepareForTurn();
 		if (e.cardsDrawed != null && e.cardsDrawed.Length > 0)
 		{
@@ -1071,7 +1052,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		_currentUnit = null;
 	}
 
-	// Another player's (or the AI's) card: the client's copy takes it, then the logic of the card plays it
 	private void OnCardUsed(CardUsedEvent e)
 	{
 		Unit unit = FindUnit(e.unitId);
@@ -1098,7 +1078,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		PlayTriggeredEvents(e.triggeredEvents);
 	}
 
-	// The player's unit draws the cards for those it dropped
 	private void OnCardsDrawn(DropCardsResponse response)
 	{
 		if (_currentUnit == null || response.cardsDrawed == null)
@@ -1148,7 +1127,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		hero.GetServerUnit().Revive();
-		// the revive is paid from the account (GameUI checked the player has its cost)
 		ServerRequest.account.ChargeCash(OperationsCalculator.GetReviveCost());
 		Utils.SaveAccount();
 		_gameEnded = false;
@@ -1170,7 +1148,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		Utils.SaveAccount();
 		ServerRequest.DeleteSavedGame();
 
-		// a lost mission comes with no reward at all
 		bool victory = quests.IsWonMission() || (e.reward != null && e.reward.cash != null);
 
 		SetUnitControlsVisible(false);
@@ -1185,8 +1162,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 	}
 
-	// The current unit's controls come back when all is played: at the start of the player's turn,
-	// after each of his actions
 	private void UpdateControls()
 	{
 		bool working = _logicProcessor.IsWorking();
