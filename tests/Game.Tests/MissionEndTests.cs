@@ -177,6 +177,18 @@ public class MissionEndTests : MissionTest
         }
     }
 
+    private void EndTurnRevivingAFallenHero(GameLogic game)
+    {
+        EndTurn(game);
+        Assert.True(WaitForOrders(game));
+        if (game.gameUi.defeatDialog.activeSelf)
+        {
+            Run("click reviveButton");
+            Run("click reviveConfirmButton");
+            Assert.True(WaitForOrders(game));
+        }
+    }
+
     // Plays the turns until the enraged hero has hit an enemy by the given action (which answers the
     // enemy hit, or null; a killed one compares equal to null): the hero drops cards for others; a fallen
     // hero is revived, his rage full
@@ -195,15 +207,8 @@ public class MissionEndTests : MissionTest
             }
             if (ReferenceEquals(target, null))
             {
-                EndTurn(game);
-                Assert.True(WaitForOrders(game));
                 // a fallen hero is revived, his rage full
-                if (game.gameUi.defeatDialog.activeSelf)
-                {
-                    Run("click reviveButton");
-                    Run("click reviveConfirmButton");
-                    Assert.True(WaitForOrders(game));
-                }
+                EndTurnRevivingAFallenHero(game);
             }
         }
         return target;
@@ -330,15 +335,7 @@ public class MissionEndTests : MissionTest
             }
             if (quests.GetGlobalParameterValueByName("ArenaWave") < 2)
             {
-                EndTurn(game);
-                Assert.True(WaitForOrders(game));
-                // a fallen hero is revived
-                if (game.gameUi.defeatDialog.activeSelf)
-                {
-                    Run("click reviveButton");
-                    Run("click reviveConfirmButton");
-                    Assert.True(WaitForOrders(game));
-                }
+                EndTurnRevivingAFallenHero(game);
             }
         }
         Assert.Equal(2, quests.GetGlobalParameterValueByName("ArenaWave"));
