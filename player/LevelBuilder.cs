@@ -439,6 +439,13 @@ public static class LevelBuilder
             Set(slot, "neighborSlot", equipSlots.GetValue(equipSlots.Length - 1 - index));
             SceneBuilder.Wire(slot, 1);
             FillObjects(slot, slot.transform);
+            foreach (string visual in new[] { "normalSlot", "bigSlot" })
+            {
+                // a tap on the slot's visual is the slot's
+                UIButtonMessage tap = ((GameObject)Get(Get(slot, visual), "root")).AddComponent<UIButtonMessage>();
+                tap.target = slot.gameObject;
+                tap.functionName = "OnSlotClick";
+            }
         }
         Set(gameUi, "equipSlots", equipSlots);
         Set(gameUi, "targetsIcons", Buttons(go.transform, gameUi, "TargetSelectionUI", "Target", HAND_SIZE, "OnTargetClick", false));
@@ -792,9 +799,28 @@ public static class LevelBuilder
         Set(chooseCard, "cardIndex", 0);
         Component chooseMove = Step(go, "ChooseCardActionTutorial", "tutorial_choose_move", 1);
         Component move = Step(go, "MoveTutorial", "tutorial_move", 3);
+        // the weapon, the next card of the hand, equipped into both hands through the first slot
+        Component chooseWeapon = Step(go, "ChooseCardTutorial", "tutorial_choose_card", 1);
+        Component chooseEquip = Step(go, "ChooseCardActionTutorial", "tutorial_choose_equip", 1);
+        SetEnum(chooseEquip, "actionType", "Equip");
+        Component equipSlot = Step(go, "ChooseEquipSlotTutorial", "tutorial_equip_slot", 1);
+        Array equipSlots = (Array)Get(gameUi, "equipSlots");
+        Set(equipSlot, "slotToEquip", equipSlots.GetValue(0));
+        Set(equipSlot, "slotToDisable", equipSlots.GetValue(1));
         Component endTurn = Step(go, "PressButtonTutorial", "tutorial_end_turn", 1);
         Set(endTurn, "button", Get(gameUi, "endTurnButton") ?? Child(gameUi.transform, "endTurnButton"));
         Set(endTurn, "isEndTurnConfirmation", false);
+        // on a later turn: before the first attack, the card whose effort is below the enemies' (the
+        // effort step chooses it), the trigger card in hand, the use of an area card
+        Component effort = Step(go, "EffortTutorial", "tutorial_effort", 0);
+        Component effortIcon = Step(go, "TapToContinueEffortIconAnimTutorial", "tutorial_effort", 2);
+        Component chooseAttack = Step(go, "ChooseCardTutorial", "tutorial_choose_card", 1);
+        Component chooseUse = Step(go, "ChooseCardActionTutorial", "tutorial_choose_use", 1);
+        SetEnum(chooseUse, "actionType", "Use");
+        Component trigger = Step(go, "TriggerTutorial", "tutorial_trigger", 0);
+        Component triggerCard = Step(go, "TapToContinueTutorial", "tutorial_trigger", 1);
+        Component useArea = Step(go, "CardUseAreaTutorial", "tutorial_use_area", 1);
+        SetEnum(useArea, "areaType", "AOE");
 
         // the first of the player's units to act: a unit of his on the board, else the hero on the first
         // cell of his spawner; it faces up (+j)
@@ -814,7 +840,8 @@ public static class LevelBuilder
 
         object sequence = Activator.CreateInstance(sequenceType);
         IList steps = (IList)Get(sequence, "tutorials");
-        foreach (Component step in new[] { intro, chooseCard, chooseMove, move, endTurn })
+        foreach (Component step in new[] { intro, chooseCard, chooseMove, move, chooseWeapon, chooseEquip, equipSlot, endTurn,
+            effort, effortIcon, chooseAttack, chooseUse, trigger, triggerCard, useArea })
         {
             if (step != null)
             {
@@ -873,6 +900,15 @@ public static class LevelBuilder
             list.Add(message);
         }
         return step;
+    }
+
+    private static void SetEnum(object target, string name, string value)
+    {
+        FieldInfo field = target != null ? target.GetType().GetField(name) : null;
+        if (field != null)
+        {
+            field.SetValue(target, Enum.Parse(field.FieldType, value));
+        }
     }
 
     private static Vector3 CellPosition(int i, int j)

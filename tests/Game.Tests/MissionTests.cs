@@ -112,26 +112,78 @@ public class MissionTests : MissionTest
         Assert.Contains("challengesLabel: [ ] Destroy all enemies\n[ ] Reach the clearing", screen);
     }
 
-    [Fact]
-    public void TutorialStepsGoFromTheIntroToTheMoveOfTheCardTheyShow()
+    // The header of the tutorial's hint on the screen; null when none shows
+    private static string Hint()
     {
-        GameLogic game = StartMission("0_01_jungle");
+        string line = Run("labels").Split('\n').FirstOrDefault(label => label.StartsWith("header: "));
+        return line != null ? line.Substring("header: ".Length) : null;
+    }
 
-        Run("click closeCollider");
-        Assert.Contains("header: Cards", Run("labels"));
-        Run("click closeCollider");
-        Assert.Contains("header: Choose a card", Run("labels"));
+    // The area card thrown at the cell the range takes nearest to an enemy: a first tap chooses it, a second throws
+    private static void ThrowAtAnEnemy(GameLogic game)
+    {
+        Cell enemy = game.GetUnits().First(unit => !game.IsOurTeam(unit.team)).cell;
+        UseCardLogic use = (UseCardLogic)game.GetLogicProcessor().GetLogic();
+        foreach (Cell cell in UnityEngine.Object.FindObjectsOfType(typeof(Cell)).Cast<Cell>().OrderBy(cell => Math.Abs(cell.i - enemy.i) + Math.Abs(cell.j - enemy.j)))
+        {
+            Run("tap " + cell.i + " " + cell.j);
+            if (use.GetSelectLogic().GetTarget() == cell)
+            {
+                Run("tap " + cell.i + " " + cell.j);
+                return;
+            }
+        }
+    }
 
-        // only the shown card takes a tap, then the Move button takes any
-        Run("click SmallCardContainer");
-        Assert.True(game.gameUi.bigCardContainer.activeSelf);
-        Assert.Contains("header: Move", Run("labels"));
-        Run("click useButton");
+    [Fact]
+    public void TutorialRunsToItsEndAsTheNewPlayerDoesWhatEachHintAsks()
+    {
+        GameLogic game = StartFirstMissionFromTheLobby();
+        TutorialManager tutorial = (TutorialManager)UnityEngine.Object.FindObjectOfType(typeof(TutorialManager));
+        List<string> hints = new List<string>();
+        for (int turn = 0, tap = 0; turn < MAX_TURNS && tap < 1000 && tutorial.tutorialSequences.Count > 0; tap++)
+        {
+            string hint = Hint();
+            if (hint != null && hint != hints.LastOrDefault())
+            {
+                hints.Add(hint);
+            }
+            AbstractTutorial step = tutorial.GetComponents<AbstractTutorial>().First(t => !t.IsComplete());
+            MoveTutorial move = step as MoveTutorial;
+            switch (hint)
+            {
+                case "Choose a card": TapCard(game, ((ChooseCardTutorial)step).cardIndex); break;
+                case "Move": Run("click useButton"); break;   // only the Move button takes a tap
+                case "Choose a cell":
+                case "Confirm the move": Run("tap " + move.fixedCell.i + " " + move.fixedCell.j); break;
+                case "Choose a facing": Run("tap " + move.fixedDirectionCell.i + " " + move.fixedDirectionCell.j); break;
+                case "Equip": Run("click equipButton"); break;
+                case "Choose a slot": Run("click normalSlot"); break;
+                case "End the turn": Run("click endTurnButton"); turn++; break;
+                case "Use": Run("click useButton"); Run("click Target0"); Run("click Target0"); break;
+                case "Area": ThrowAtAnEnemy(game); break;
+                case null:
+                    // no hint: the steps to come wait for their moment; an area card is the player's to throw
+                    if (!WaitsForOrders(game)) break;
+                    int areaCard = game.GetCurrentUnit().GetHand().FindIndex(card => card.targetsNum == CardData.TargetsNum.All);
+                    if (step is CardUseAreaTutorial && areaCard >= 0 && game.GetCurrentUnit().GetServerUnit().GetActionsCount() > 0)
+                    {
+                        TapCard(game, areaCard);
+                        Run("click useButton");
+                        break;
+                    }
+                    EndTurn(game);
+                    turn++;
+                    break;
+                default: Run("click closeCollider"); break;   // a hint to read, closed by a tap on it
+            }
+            Run("frames 5");
+        }
 
-        MoveLogic move = game.GetLogicProcessor().GetLogic() as MoveLogic;
-        Assert.NotNull(move);
-        Assert.Equal(MoveLogic.State.SelectCell, move.GetCurrentState());
-        Assert.Contains("header: Choose a cell", Run("labels"));
+        Assert.Equal(new[] { "Welcome, Captain", "Cards", "Choose a card", "Move", "Choose a cell", "Confirm the move", "Choose a facing",
+            "Choose a card", "Equip", "Choose a slot", "End the turn", "Effort", "Strike first", "Choose a card", "Use", "Trigger cards", "Area" }, hints);
+        Assert.Empty(tutorial.tutorialSequences);
+        Assert.False(SingletonCrossScene<HardwareButtonController>.Instance().isTutorial);
     }
 
     [Fact]
