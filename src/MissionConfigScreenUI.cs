@@ -134,6 +134,8 @@ public class MissionConfigScreenUI : SwitchableScreen
         _account.savedMissionId = _missionId;
         Utils.SaveAccount();
         ServerRequest.isPvp = false;
+        // a new player's first mission is the tutorial
+        ServerRequest.isTutorial = _missionId == GameParameters.tutorialMissionId && Utils.FindLastMission(_account) == _missionId;
 
         if (ServerRequest.isOfflinePlay)
         {

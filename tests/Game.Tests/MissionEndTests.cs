@@ -202,15 +202,23 @@ public class MissionEndTests : MissionTest
         Assert.True(screen.gameObject.activeSelf);
         Assert.Equal(1, screen.xpSkulls.Count(skull => skull.activeSelf && skull.transform.FindChild("Skull").gameObject.activeSelf));
 
-        // Continue (the frame's right button) shows the reward cards, then fades back to the lobby
+        // the new player's first win is the tutorial's: its skulls' step shows first, Continue (the frame's right button)
+        // closes it; the next shows the reward cards, the one after leaves them; each step is then done for good
+        Assert.True(screen.skullsTutorial.activeSelf);
+        Run("click rightButton 1");
+        Assert.False(screen.skullsTutorial.activeSelf);
+        Assert.True(Utils.IsTutorialComplete("Skulls"));
         Run("click rightButton 1");
         Assert.Contains("nameLabel: Power Sword", Run("labels"));
+        Assert.True(Utils.IsTutorialComplete("Challenges"));
         Run("click rightButton 1");
+        Assert.True(Utils.IsTutorialComplete("Cards"));
         for (int frame = 0; frame < 300 && ApplicationWrapper.loadedLevelName != "Lobby"; frame += 5)
         {
             Run("frames 5");
         }
         Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
+        Assert.False(ServerRequest.isTutorial);
         Assert.Empty(EngineHost.Errors);
 
         // the reward (credits and a Power Sword) is in the saved account, and the next mission is open
