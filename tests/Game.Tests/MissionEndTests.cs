@@ -205,6 +205,7 @@ public class MissionEndTests : MissionTest
         // the new player's first win is the tutorial's: its skulls' step shows first, Continue (the frame's right button)
         // closes it; the next shows the reward cards, the one after leaves them; each step is then done for good
         Assert.True(screen.skullsTutorial.activeSelf);
+        Assert.Contains("skullsTutorialText: Every challenge you complete earns a skull", Run("labels"));
         Run("click rightButton 1");
         Assert.False(screen.skullsTutorial.activeSelf);
         Assert.True(Utils.IsTutorialComplete("Skulls"));
