@@ -784,8 +784,8 @@ public static class LevelBuilder
         }
     }
 
-    // The steps of the first mission's tutorial: the intro messages, then a move to the cell ahead of
-    // the first of the player's units, then the end of the turn
+    // The steps of the first mission's tutorial: the intro messages, a move to the cell ahead of the first
+    // of the player's units, a weapon equipped, the end of the turn, then the steps that wait for their moment
     private static Component CreateTutorial(string scene, object level, Transform uiRoot, Component gameUi, Dictionary<long, Component> cells)
     {
         object mission = FindMission(scene);
