@@ -15,6 +15,7 @@ public abstract class GameTest : IDisposable
     {
         ServerRequest.account = null;
         ServerRequest.missionData = null;
+        ServerRequest.isTutorial = false;
         Program.Start(saveFolder, scene);
     }
 
