@@ -13,23 +13,19 @@ using UnityEngine;
 
 public static class LevelBuilder
 {
-    // the side of a cell in world units
     private const float CELL_SIZE = 2f;
     private const int HAND_SIZE = 6;
     private const int EQUIP_SLOTS = 2;
     private const int QTE_SECTORS = 4;
     private const string PLAYER_UNITS_PATH = "Units/Player/";
-    // the mission whose tutorial steps the level holds
     private const int TUTORIAL_MISSION_ID = 1;
 
-    // The scene's managers, each on its own object
     private static readonly string[] Managers =
     {
         "InputManager", "SoundManager", "EffectsManager", "SpawnObjectManager", "WeaponManager", "XRayManager",
         "MaterialManager", "LightProbesEffectsManager", "AIHasteManager", "QuickTimeEventManager"
     };
 
-    // The HUD's windows that are closed when the mission starts
     private static readonly string[] ClosedWindows =
     {
         "menuDialog", "settingsMenu", "victoryDialog", "defeatDialog", "useReviveRuneDialog", "endTurnConfirmDialog",
@@ -84,11 +80,9 @@ public static class LevelBuilder
         "hintWindowPrefab", "highlightPrefab"
     };
 
-    // The sound configuration of the sounds the mission plays by name (the clips are blank)
     private const string SOUNDS = "<sound><ambient path=\"Sounds/ambient\"/><weapons_equip path=\"Sounds/weapons_equip\"/>" +
                                   "<weapons_reload path=\"Sounds/weapons_reload\"/></sound>";
 
-    // The player's units by their place in the player's spawner (AccountData.PlayerUnits)
     private static readonly string[] PlayerUnits = { "Hero", "MATE_1", "MATE_2", "MATE_3", "MATE_4", "MATE_5", "MATE_6" };
 
     private static readonly Assembly Game = Assembly.Load("Game");
@@ -176,7 +170,6 @@ public static class LevelBuilder
         }
     }
 
-    // The rage attack's window: its sectors fill as the player taps; it opens when the event starts
     private static void CreateQuickTimeEventUi(Transform uiRoot, Component manager)
     {
         if (manager == null)
@@ -201,7 +194,6 @@ public static class LevelBuilder
         Set(manager, "quickTimeEventUI", ui);
     }
 
-    // The arena's waves counter on the HUD, with the popup (its copy, under the counter) it shows as a wave comes
     private static void CreateWavesCounter(Component gameUi)
     {
         Component counter = gameUi != null ? Add(Child(gameUi.transform, "WavesCounterUI"), "WavesCounterUI") : null;
@@ -216,7 +208,6 @@ public static class LevelBuilder
         popup.SetActive(false);
     }
 
-    // The level's ambient music and the sound configuration
     private static void SetSounds(Component soundManager)
     {
         Type ambientType = Game.GetType("SoundManager+AmbientMusic");
@@ -241,7 +232,6 @@ public static class LevelBuilder
         Set(soundManager, "m_SoundConfig", config);
     }
 
-    // The level as the game reads it; null when the scene has no export
     private static object LoadLevel(string scene)
     {
         TextAsset export = Resources.Load<TextAsset>("Export/" + scene);
@@ -271,7 +261,6 @@ public static class LevelBuilder
         return ui.transform;
     }
 
-    // The cells of the board, each at its place (the centre of its square), keyed by i and j
     private static Dictionary<long, Component> CreateCells(object level)
     {
         Dictionary<long, Component> cells = new Dictionary<long, Component>();
@@ -416,7 +405,6 @@ public static class LevelBuilder
         useType.AddComponent<UILocalize>().key = "label_card_use_0";
         Set(gameUi, "currentUseCardType", useType.AddComponent<UILabel>());
 
-        // the unit's controls: its hand, its actions, its equipment slots, the end of its turn
         GameObject controls = Child(go.transform, "unitControls");
         Set(gameUi, "unitControls", controls);
         Set(gameUi, "cardsPanel", Child(controls.transform, "cardsPanel").transform);
@@ -474,7 +462,6 @@ public static class LevelBuilder
             FillObjects(slot, slot.transform);
             foreach (string visual in new[] { "normalSlot", "bigSlot" })
             {
-                // a tap on the slot's visual is the slot's
                 UIButtonMessage tap = ((GameObject)Get(Get(slot, visual), "root")).AddComponent<UIButtonMessage>();
                 tap.target = slot.gameObject;
                 tap.functionName = "OnSlotClick";
@@ -504,7 +491,6 @@ public static class LevelBuilder
         return frame;
     }
 
-    // The message box the HUD makes its own of: its buttons tell it which was pressed
     private static Component CreateMessageBox(Transform parent)
     {
         GameObject go = Child(parent, "messageBox");
@@ -555,7 +541,6 @@ public static class LevelBuilder
         }
     }
 
-    // Components named <prefix><index>, each with a UIButtonMessage sending its object to the HUD
     private static Array Buttons(Transform parent, Component gameUi, string typeName, string prefix, int count, string function, bool indexed)
     {
         Type type = Game.GetType(typeName);
@@ -676,7 +661,6 @@ public static class LevelBuilder
         return (string)path.Invoke(null, new object[] { unitDataId });
     }
 
-    // The prefab Resources keeps at that path, made a unit once
     private static void PrepareUnitPrefab(string path, int unitDataId)
     {
         GameObject prefab = Resources.Load<GameObject>(path);
@@ -729,7 +713,6 @@ public static class LevelBuilder
         return controller;
     }
 
-    // The component's lists, arrays and texts the scene left empty
     private static void FillEmpty(object target)
     {
         foreach (FieldInfo field in SerializedFields(target))
@@ -820,7 +803,6 @@ public static class LevelBuilder
         go.transform.parent = uiRoot;
         Component manager = Add(go, "TutorialManager");
 
-        // the hint window closes by a tap on its collider
         GameObject hint = Child(go.transform, "hintWindowPrefab");
         Component hintUi = Add(hint, "HintUI");
         GameObject closeCollider = Child(hint.transform, "closeCollider");
