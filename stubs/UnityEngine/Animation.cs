@@ -272,11 +272,7 @@ namespace UnityEngine
 
         public void AddClip(AnimationClip clip, string newName)
         {
-            AnimationState state = new AnimationState();
-            state.stateName = newName;
-            state.clip = clip;
-            state.length = clip.length;
-            states.Add(state);
+            states.Add(new AnimationState { stateName = newName, clip = clip, length = clip.length });
         }
 
         internal bool Advance()

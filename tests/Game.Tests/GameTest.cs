@@ -24,6 +24,15 @@ public abstract class GameTest : IDisposable
         return Program.Execute(command);
     }
 
+    // commands that each print nothing, as a tap or a frame does
+    protected static void RunAll(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            Assert.Equal("", Run(command));
+        }
+    }
+
     // what the game and the stand-ins log from now on: an ad network's ad shows only there
     protected static StringWriter CaptureLog()
     {

@@ -28,14 +28,6 @@ public class LobbyTests : GameTest
         return lobby;
     }
 
-    private static void RunAll(params string[] commands)
-    {
-        foreach (string command in commands)
-        {
-            Assert.Equal("", Run(command));
-        }
-    }
-
     private static AccountData SavedAccount()
     {
         return Utils.LoadAccount();

@@ -9,14 +9,6 @@ using TutorialIndex = TutorialManager.TutorialSequence.TutorialIndex;
 // then marked done in the saved account.
 public class LobbyTutorialTests : GameTest
 {
-    private static void RunAll(params string[] commands)
-    {
-        foreach (string command in commands)
-        {
-            Assert.Equal("", Run(command));
-        }
-    }
-
     // the lobby's tutorials in the order they come, one after the other, after the first mission
     private static readonly TutorialIndex[] Order = { TutorialIndex.StartMission, TutorialIndex.Disassemble, TutorialIndex.ForgePart1, TutorialIndex.ForgePart2,
         TutorialIndex.Evolve, TutorialIndex.DeckEditor, TutorialIndex.ArmorUpgrade };
