@@ -17,41 +17,26 @@ public class MissionEndTests : MissionTest
     private int qteTaps;
     private string popups = "";
 
-    // Frames until a unit of the player's waits for orders, or the mission has ended
-    protected override bool WaitForOrders(GameLogic game, int maxFrames = 3000)
+    // the popups an arena's waves show (the one of a beaten wave stays until tapped); a rage attack's window counts the taps
+    protected override void AnswerWhileWaiting(GameLogic game)
     {
-        for (int frame = 0; frame < maxFrames; frame += 5)
+        GameMessagesManager messages = game.gameUi.gameMessage;
+        if (messages.popupMessage.gameObject.activeSelf || messages.popupRewardMessage.gameObject.activeSelf)
         {
-            if (Ended(game) || WaitsForOrders(game))
-            {
-                return true;
-            }
-            // a hero's message waits for the player's tap; a rage attack's window counts the taps
-            if (game.gameUi.IsShowsGameMessage())
-            {
-                Run("send GameUI OnNextGameMessageClick");
-            }
-            // the popups an arena's waves show: the one of a beaten wave stays until tapped
-            GameMessagesManager messages = game.gameUi.gameMessage;
-            if (messages.popupMessage.gameObject.activeSelf || messages.popupRewardMessage.gameObject.activeSelf)
-            {
-                popups += Run("labels");
-            }
-            if (messages.popupRewardMessage.gameObject.activeSelf)
-            {
-                Run("click PopupRewardMessageUI");
-            }
-            if (SingletonOneScene<QuickTimeEventManager>.Instance().quickTimeEventUI.gameObject.activeSelf)
-            {
-                Run("click QuickTimeEventUI");
-                qteTaps++;
-            }
-            Run("frames 5");
+            popups += Run("labels");
         }
-        return false;
+        if (messages.popupRewardMessage.gameObject.activeSelf)
+        {
+            Run("click PopupRewardMessageUI");
+        }
+        if (SingletonOneScene<QuickTimeEventManager>.Instance().quickTimeEventUI.gameObject.activeSelf)
+        {
+            Run("click QuickTimeEventUI");
+            qteTaps++;
+        }
     }
 
-    private bool Ended(GameLogic game)
+    protected override bool Ended(GameLogic game)
     {
         return game.gameUi.victoryDialog.activeSelf || game.gameUi.defeatDialog.activeSelf;
     }

@@ -45,21 +45,34 @@ public abstract class MissionTest : GameTest
 
     // Frames until a unit of the player's waits for orders: its controls are shown and nothing plays; a
     // hero's message waits for the player's tap
-    protected virtual bool WaitForOrders(GameLogic game, int maxFrames = 3000)
+    protected bool WaitForOrders(GameLogic game, int maxFrames = 3000)
     {
         for (int frame = 0; frame < maxFrames; frame += 5)
         {
-            if (WaitsForOrders(game))
+            if (WaitsForOrders(game) || Ended(game))
             {
                 return true;
             }
+            // a hero's message waits for the player's tap
             if (game.gameUi.IsShowsGameMessage())
             {
                 Run("send GameUI OnNextGameMessageClick");
             }
+            AnswerWhileWaiting(game);
             Run("frames 5");
         }
         return false;
+    }
+
+    // whether the mission's end stops the waiting too
+    protected virtual bool Ended(GameLogic game)
+    {
+        return false;
+    }
+
+    // what else a test answers while it waits
+    protected virtual void AnswerWhileWaiting(GameLogic game)
+    {
     }
 
     protected static bool WaitsForOrders(GameLogic game)
