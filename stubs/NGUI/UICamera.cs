@@ -118,8 +118,6 @@ public class UICamera : MonoBehaviour
 
         try
         {
-            mLastObjectThatReceivedMessage = go;
-
             if (ownTouch)
             {
                 currentTouch = mTouch;
@@ -132,6 +130,7 @@ public class UICamera : MonoBehaviour
             }
 
             GameObject receiver = fixedInputHandler != null ? fixedInputHandler : go;
+            mLastObjectThatReceivedMessage = receiver;
             if (NGUITools.GetActive(receiver))
             {
                 receiver.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);

@@ -44,7 +44,7 @@ public class LobbyTutorialTests : GameTest
         Assert.Contains("text: Tap Missions", Run("labels"));
         RunAll("click MissionsButton", "frames 2");
         Assert.Contains("text: The Jungle Path is open", Run("labels"));
-        RunAll("click MissionButtonUI 1", "frames 1");
+        RunAll("click MissionButtonUI 0", "frames 1");   // beside the pointed mission: the tap goes to it
         Assert.Contains("text: Tap Select", Run("labels"));
         // the frame's Select, then its Play: a tap on the button's own object, inside the frame's reference to it
         RunAll("click rightButton 1", "frames 1");

@@ -161,7 +161,7 @@ public class MissionTests : MissionTest
                 case "Confirm the move": Run("tap " + move.fixedCell.i + " " + move.fixedCell.j); break;
                 case "Choose a facing": Run("tap " + move.fixedDirectionCell.i + " " + move.fixedDirectionCell.j); break;
                 case "Equip": Run("click equipButton"); break;
-                case "Choose a slot": Run("click normalSlot"); break;
+                case "Choose a slot": Run("click normalSlot 1"); break;   // beside the pointed slot: the tap goes to it
                 case "End the turn": Run("click endTurnButton"); turn++; break;
                 case "Use": Run("click useButton"); Run("click Target0"); Run("click Target0"); break;
                 case "Area": ThrowAtAnEnemy(game); break;
