@@ -194,6 +194,11 @@ public class GameUI : MonoBehaviour, SelroVan.QuestEvents.QuestEventManager.IQue
 		popupDefeatFx = Utils.InstatiateAndParent(popupDefeatFx, defeatDialog.transform, true);
 	}
 
+	void OnDestroy()
+	{
+		SingletonCrossScene<HardwareButtonController>.Instance().Reset();
+	}
+
 	public void Start()
 	{
 		_questManager = SingletonOneScene<GameLogic>.Instance().GetLevel().questEventManager;

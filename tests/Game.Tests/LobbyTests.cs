@@ -181,9 +181,10 @@ public class LobbyTests : GameTest
         RunAll("send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 2", "send MissionInfoUI OnSelectClick", "send MateSlot1 SelectMate 1",
             "send MissionConfigScreenUI OnPlayClick", "frames 30");
         Assert.Equal("1_01_jungle", ApplicationWrapper.loadedLevelName);
-        // leaving the mission sends the squad to rest
-        RunAll("send GameUI OnExitClick", "send MessageBox OnButtonClick leftButton", "frames 30", "key Escape", "frames 2");
+        // leaving the mission, a card chosen, sends the squad to rest
+        RunAll("click SmallCardContainer 0", "send GameUI OnExitClick", "send MessageBox OnButtonClick leftButton", "frames 30", "key Escape", "frames 2");
         Assert.Equal("Lobby", ApplicationWrapper.loadedLevelName);
+        Assert.Equal("_MainLobbyScreen", SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
 
         // the mission's squad shows his rest time while he is chosen, and none with no mate
         RunAll("send LobbyUI OnMissionsClick", "send MissionsMapScreenUI OnMissionClick 2", "send MissionInfoUI OnSelectClick");
