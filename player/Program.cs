@@ -182,6 +182,8 @@ public static class Program
             {
                 if (label.enabled && !string.IsNullOrEmpty(label.text)) text.Append(go.name).Append(": ").Append(label.text).Append('\n');
             }
+            // a gift box's wheel shows its letter as a sprite
+            foreach (GiftBoxButton wheel in go.GetComponents<GiftBoxButton>()) text.Append(go.name).Append(": ").Append(wheel.GetCharCode()).Append('\n');
         }
         MobileNativePopup dialog = MobileNativePopup.LastOpened;
         if (dialog != null)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using ExitGames.Client.Photon;
 using SelroVan.GameData;
@@ -129,17 +130,16 @@ public class OnlineTests : MissionTest
             Run("click giftBoxButton");
             Run("frames 2");
             Assert.Equal(lobby.screenGiftBox.name, lobby.GetCurrentScreenName());
-            GiftBoxButton[] wheels = lobby.screenGiftBox.GetComponentsInChildren<GiftBoxButton>();
-
-            while (wheels[0].GetCharCode() == 'S') wheels[0].Next();
+            // the wheels are turned to the code's letters as the screen shows them
+            Func<int, string> shown = wheel => Run("labels").Split('\n').Single(line => line.StartsWith("Wheel" + wheel + ": "));
+            while (shown(1) == "Wheel1: S") Run("send Wheel1 Next");
             Run("send GiftBoxMinigame OnSubmitClick");
             RunFor(500);
             Assert.Equal(credits, ServerRequest.account.cash[0]);
 
-            foreach (GiftBoxButton wheel in wheels)
+            for (int wheel = 1; wheel <= 8; wheel++)
             {
-                char code = "SELROVAN"[Array.IndexOf(wheels, wheel)];
-                while (wheel.GetCharCode() != code) wheel.Next();
+                while (shown(wheel) != "Wheel" + wheel + ": " + "SELROVAN"[wheel - 1]) Run("send Wheel" + wheel + " Next");
             }
             Run("send GiftBoxMinigame OnSubmitClick");
             RunUntil(() => Utils.LoadAccount().cash[0] != credits);
