@@ -86,6 +86,7 @@ public static class LevelBuilder
     private static readonly string[] PlayerUnits = { "Hero", "MATE_1", "MATE_2", "MATE_3", "MATE_4", "MATE_5", "MATE_6" };
 
     private static readonly Assembly Game = Assembly.Load("Game");
+    private static Component _statsPanel;
 
     public static void Build(string scene)
     {
@@ -122,6 +123,9 @@ public static class LevelBuilder
             }
         }
         SetSounds(roots.Find(root => root != null && root.GetType().Name == "SoundManager"));
+        Component materials = roots.Find(root => root != null && root.GetType().Name == "MaterialManager");
+        Set(materials, "highlightAlly", Resources.Load<Material>("Materials/HighlightAlly"));
+        Set(materials, "highlightEnemy", Resources.Load<Material>("Materials/HighlightEnemy"));
         CreateQuickTimeEventUi(uiRoot, roots.Find(root => root != null && root.GetType().Name == "QuickTimeEventManager"));
 
         Component gameUi = CreateGameUi(uiRoot);
@@ -672,7 +676,7 @@ public static class LevelBuilder
     }
 
     // A blank unit: its body has no model, so the animator animates the unit's own object. Its lists
-    // are empty and what it would show (a highlight, a stats panel, weapon bones) it has not.
+    // are empty and it has no weapon bones. Its HUD shows its stats panel while it has the highlight to turn.
     private static void ComposeUnit(GameObject go, int unitDataId)
     {
         Component unitParams = Add(go, "UnitParams");
@@ -684,7 +688,11 @@ public static class LevelBuilder
         Add(go, "Health");
         Add(go, "DamageTextSpawner");
         Add(go, "WeaponHolder");
-        Add(go, "UnitHUD");
+        Component hud = Add(go, "UnitHUD");
+        Set(hud, "statsUiPrefab", UnitStatsPanel());
+        GameObject highlight = Child(go.transform, "highlight");
+        highlight.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("Materials/UnitHighlight");
+        Set(hud, "highlight", highlight);
         go.AddComponent<Animator>().runtimeAnimatorController = UnitAnimatorController();
         Component animation = Add(go, "UnitMecanimAnimation");
         Set(animation, "mesh", go);
@@ -694,6 +702,30 @@ public static class LevelBuilder
         {
             FillEmpty(component);
         }
+    }
+
+    // The stats panel each unit's HUD copies: its health, effort, cards and defence; the effort's icon
+    // pulses while the tutorial points at it. Like the unit prefabs, it outlives the level's scene.
+    private static Component UnitStatsPanel()
+    {
+        if (_statsPanel != null)
+        {
+            return _statsPanel;
+        }
+
+        GameObject go = new GameObject("UnitStatsUI");
+        _statsPanel = Add(go, "UnitStatsUI");
+        foreach (string name in new[] { "Health", "Effort", "Cards", "Defence" })
+        {
+            Set(_statsPanel, name.ToLower(), Child(go.transform, name).AddComponent<UILabel>());
+        }
+        TweenScale pulse = go.transform.FindChild("Effort").gameObject.AddComponent<TweenScale>();
+        pulse.to = new Vector3(1.3f, 1.3f, 1f);
+        pulse.style = UITweener.Style.PingPong;
+        pulse.enabled = false;
+        go.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(go);
+        return _statsPanel;
     }
 
     // A unit's animator controller: the states the game asks for by their tags, each reached by its

@@ -107,6 +107,24 @@ public class MissionEndTests : MissionTest
     }
 
     [Fact]
+    public void UnitsStatsPanelShowsItsNumbersAndAHitChangesThem()
+    {
+        GameLogic game = StartMission("0_01_jungle");
+        Unit hero = game.GetCurrentUnit();
+        Run("frames 30");
+        Assert.Contains("Health: 12\nEffort: 0\nCards: 6\nDefence: 0\n", Run("labels"));
+
+        for (int turn = 0; turn < MAX_TURNS && hero.GetServerUnit().health == 12; turn++)
+        {
+            EndTurn(game);
+            Assert.True(WaitForOrders(game));
+        }
+        Run("frames 30");
+        Assert.NotEqual(12, hero.GetServerUnit().health);
+        Assert.Equal(hero.GetServerUnit().health.ToString(), hero.GetHUD().GetStatsInstance().health.text);
+    }
+
+    [Fact]
     public void HeroKilledOffersTheReviveAndTheRevivedHeroPlaysOn()
     {
         GameLogic game = StartMission("0_01_jungle");
