@@ -864,8 +864,8 @@ public static class LevelBuilder
         // on a later turn: before the first attack, the card whose effort is below the enemies' (the
         // effort step chooses it), the trigger card in hand, the use of an area card
         Component effort = Step(go, "EffortTutorial", "tutorial_effort", 0);
-        Component effortIcon = Step(go, "TapToContinueEffortIconAnimTutorial", "tutorial_effort", 2);
-        Component chooseAttack = Step(go, "ChooseCardTutorial", "tutorial_choose_card", 1);
+        Component effortIcon = Step(go, "TapToContinueEffortIconAnimTutorial", "tutorial_effort", 1);
+        Component chooseAttack = Step(go, "ChooseCardTutorial", "tutorial_choose_attack", 1);
         Component chooseUse = Step(go, "ChooseCardActionTutorial", "tutorial_choose_use", 1);
         SetEnum(chooseUse, "actionType", "Use");
         Component trigger = Step(go, "TriggerTutorial", "tutorial_trigger", 0);

@@ -153,9 +153,15 @@ public class MissionTests : MissionTest
             }
             AbstractTutorial step = tutorial.GetComponents<AbstractTutorial>().First(t => !t.IsComplete());
             MoveTutorial move = step as MoveTutorial;
+            if (hint == "Effort")
+            {
+                // the effort icon on the unit's stats panel pulses
+                Assert.True(UIUtils.IsTweensPlay(game.GetCurrentUnit().GetHUD().GetStatsInstance().transform.FindChild("Effort").gameObject));
+            }
             switch (hint)
             {
-                case "Choose a card": TapCard(game, ((ChooseCardTutorial)step).cardIndex); break;
+                case "Choose a card":
+                case "Strike first": TapCard(game, ((ChooseCardTutorial)step).cardIndex); break;
                 case "Move": Run("click useButton"); break;   // only the Move button takes a tap
                 case "Choose a cell":
                 case "Confirm the move": Run("tap " + move.fixedCell.i + " " + move.fixedCell.j); break;
@@ -184,7 +190,7 @@ public class MissionTests : MissionTest
         }
 
         Assert.Equal(new[] { "Welcome, Captain", "Cards", "Choose a card", "Move", "Choose a cell", "Confirm the move", "Choose a facing",
-            "Choose a card", "Equip", "Choose a slot", "End the turn", "Effort", "Strike first", "Choose a card", "Use", "Trigger cards", "Area" }, hints);
+            "Choose a card", "Equip", "Choose a slot", "End the turn", "Effort", "Strike first", "Use", "Trigger cards", "Area" }, hints);
         Assert.Empty(tutorial.tutorialSequences);
         Assert.False(SingletonCrossScene<HardwareButtonController>.Instance().isTutorial);
     }
