@@ -84,7 +84,7 @@ public class Health : MonoBehaviour, DamageTextSpawner.IListener
 
     public void BugHealthCheck() 
     {
-        var damnHealth = _hud != null ? _hud.GetStatsInstance() : null;
+        var damnHealth = (UnitStatsUI)FindObjectOfType(typeof(UnitStatsUI));
 
         if (damnHealth == null)
         {
