@@ -182,8 +182,12 @@ public class MissionEndTests : MissionTest
 
     private void EndTurnRevivingAFallenHero(GameLogic game)
     {
-        EndTurn(game);
-        Assert.True(WaitForOrders(game));
+        // the hero may have fallen in the enemies' turn that followed his last action
+        if (!game.gameUi.defeatDialog.activeSelf)
+        {
+            EndTurn(game);
+            Assert.True(WaitForOrders(game));
+        }
         if (game.gameUi.defeatDialog.activeSelf)
         {
             Run("click reviveButton");
@@ -274,6 +278,21 @@ public class MissionEndTests : MissionTest
         Assert.Equal(1f, Time.timeScale);
     }
 
+    // The enemies hit while the hand can, then again after a step toward them
+    private void HitInReach(GameLogic game, Func<bool> done)
+    {
+        for (int step = 0; step < 2 && !done(); step++)
+        {
+            while (!done() && HitAnEnemy(game, false) != null)
+            {
+            }
+            if (step == 0 && !done())
+            {
+                StepTowardTheEnemies(game);
+            }
+        }
+    }
+
     [Fact]
     public void EveryEnemyKilledWinsTheMissionWithItsRewardAndOpensTheNext()
     {
@@ -281,15 +300,14 @@ public class MissionEndTests : MissionTest
         AccountData before = Utils.LoadAccount();
         Assert.False(before.IsMissionAvailable(MissionsDB.Get(2)));
 
-        for (int turn = 0; turn < MAX_TURNS && !Ended(game); turn++)
+        for (int turn = 0; turn < MAX_TURNS && !game.gameUi.victoryDialog.activeSelf; turn++)
         {
             while (!Ended(game) && HitAnEnemy(game, false) != null)
             {
             }
-            if (!Ended(game))
+            if (!game.gameUi.victoryDialog.activeSelf)
             {
-                EndTurn(game);
-                Assert.True(WaitForOrders(game));
+                EndTurnRevivingAFallenHero(game);
             }
         }
         Assert.True(game.gameUi.victoryDialog.activeSelf, "the enemies outlived the hero's turns");
@@ -336,15 +354,15 @@ public class MissionEndTests : MissionTest
     {
         GameLogic game = StartMissionFromTheLobby(3, "p_arena_5");
         QuestEventManager quests = game.GetLevel().questEventManager;
+        // revive runes for as many revives as the first wave takes
+        ServerRequest.account.cash[2] = MAX_TURNS;
         int credits = Utils.LoadAccount().cash[0];
         Assert.True(game.gameUi.rewardButton.activeSelf);
         Assert.Equal(1, quests.GetGlobalParameterValueByName("ArenaWave"));
 
         for (int turn = 0; turn < MAX_TURNS && quests.GetGlobalParameterValueByName("ArenaWave") < 2; turn++)
         {
-            while (HitAnEnemy(game, false) != null && quests.GetGlobalParameterValueByName("ArenaWave") < 2)
-            {
-            }
+            HitInReach(game, () => Ended(game) || quests.GetGlobalParameterValueByName("ArenaWave") >= 2);
             if (quests.GetGlobalParameterValueByName("ArenaWave") < 2)
             {
                 EndTurnRevivingAFallenHero(game);

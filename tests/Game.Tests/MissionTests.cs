@@ -301,40 +301,6 @@ public class MissionTests : MissionTest
         Assert.True(hero.GetWeaponHolder().HasWeapon());
     }
 
-    // The unit steps with a move card of its hand to the free cell at most two steps away nearest the
-    // nearest enemy: the cell tapped twice, then its neighbour toward the enemy for the facing
-    private void StepTowardTheEnemies(GameLogic game)
-    {
-        Unit unit = game.GetCurrentUnit();
-        int index = unit.GetHand().FindIndex(card => card.CanBeUsedAsMove() && !card.IsJump());
-        if (index < 0)
-        {
-            return;
-        }
-        CellData from = unit.GetServerUnit().GetCell();
-        CellData enemy = game.GetUnits().Where(other => !game.IsOurTeam(other.team))
-            .Select(other => other.GetServerUnit().GetCell()).OrderBy(cell => AIUtils.Distance(from, cell)).First();
-        CellMapData map = game.GetLevel().map;
-        List<CellData> reached = new List<CellData> { from };
-        for (int step = 0; step < 2; step++)
-        {
-            reached = reached.Concat(reached.SelectMany(cell => new[] { map.GetCellData(cell.i - 1, cell.j), map.GetCellData(cell.i + 1, cell.j),
-                map.GetCellData(cell.i, cell.j - 1), map.GetCellData(cell.i, cell.j + 1) }).Where(cell => cell != null && !cell.isBusy)).Distinct().ToList();
-        }
-        CellData to = reached.Where(cell => cell != from).OrderBy(cell => AIUtils.Distance(cell, enemy)).First();
-
-        TapCard(game, index);
-        Run("send GameUI OnMoveClick");
-        Run("tap " + to.i + " " + to.j);
-        Run("tap " + to.i + " " + to.j);
-        Run("frames 60");
-        int di = Math.Abs(enemy.i - to.i) >= Math.Abs(enemy.j - to.j) ? Math.Sign(enemy.i - to.i) : 0;
-        string facing = "tap " + (to.i + di) + " " + (to.j + (di == 0 ? Math.Sign(enemy.j - to.j) : 0));
-        Run(facing);
-        Run(facing);
-        Assert.True(WaitForOrders(game));
-    }
-
     // The unit's first slot is fired at an enemy in range, then reloaded with a hand card of its ammo:
     // the unit steps toward the enemies until one is in range, and the turns go on until it has the card
     [Fact]
