@@ -883,7 +883,10 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 				break;
 			case OperationCodes.AbortGame:
 			case OperationCodes.RestartGame:
-				ServerRequest.DeleteSavedGame();
+				if (ServerRequest.isOfflinePlay)
+				{
+					ServerRequest.DeleteSavedGame();
+				}
 				break;
 			default:
 				PlayTriggeredEvents(response.triggeredEvents);
@@ -1146,7 +1149,10 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		Utils.SaveAccount();
-		ServerRequest.DeleteSavedGame();
+		if (ServerRequest.isOfflinePlay)
+		{
+			ServerRequest.DeleteSavedGame();
+		}
 
 		bool victory = quests.IsWonMission() || (e.reward != null && e.reward.cash != null);
 

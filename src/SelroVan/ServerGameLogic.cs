@@ -341,6 +341,24 @@ namespace SelroVan
             }
         }
 
+        // the team that leaves a PvP match loses it
+        public void LeaveGame(int team)
+        {
+            if (IsPvpGame && !_gameOver && _level.questEventManager != null)
+            {
+                foreach (int other in _teamsHumanity.Keys)
+                {
+                    if (other != team)
+                    {
+                        _level.questEventManager.WonMission(other);
+                        break;
+                    }
+                }
+                SendMissionEndEvents();
+            }
+            AbortGame();
+        }
+
         public void EndArenaGame()
         {
             if (_level == null || _gameOver || _level.questEventManager == null)

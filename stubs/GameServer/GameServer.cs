@@ -211,7 +211,7 @@ public class GameServer : IPhotonServer
                 StartMatch(peer, session, operation, match.GetMission(), match.IsPvpGame);
                 return null;
             case OperationCodes.AbortGame:
-                match.AbortGame();
+                match.LeaveGame(0);
                 session.match = null;
                 return new AbstractResponse(code);
             case OperationCodes.ClientReady:

@@ -113,6 +113,17 @@ public class OnlineTests : MissionTest
             Assert.True(SingletonOneScene<GameLogic>.Instance().GetCurrentUnit().IsMainHero());
             // the turn's time runs
             Assert.NotEqual("00:00", SingletonOneScene<GameLogic>.Instance().gameUi.timerLabel.text);
+
+            // leaving through the menu loses the match: the defeat, then its screen's Continue, back to the lobby
+            GameUI gameUi = SingletonOneScene<GameLogic>.Instance().gameUi;
+            RunAll("click menuButton", "click ButtonLobby", "send MessageBox OnButtonClick leftButton");
+            RunUntil(() => gameUi.defeatDialog.activeSelf || gameUi.victoryDialog.activeSelf);
+            Assert.True(gameUi.defeatDialog.activeSelf);
+            RunUntil(() => gameUi.victoryChallengeScreen.gameObject.activeSelf);
+            RunAll("click rightButton 1", "click rightButton 1");
+            RunUntil(() => ApplicationWrapper.loadedLevelName == LobbyLogic.SCENE_NAME);
+            Assert.Equal(LobbyLogic.SCENE_NAME, ApplicationWrapper.loadedLevelName);
+            Assert.Empty(EngineHost.Errors);
         });
     }
 
