@@ -11,12 +11,12 @@ public abstract class GameTest : IDisposable
     protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "selrovan-test-" + Guid.NewGuid().ToString("N"));
 
     // a start of the program: nothing of the last run is in memory
-    protected void StartGame(string scene)
+    protected void StartGame(string scene, bool online = false)
     {
         ServerRequest.account = null;
         ServerRequest.missionData = null;
         ServerRequest.isTutorial = false;
-        Program.Start(saveFolder, scene);
+        Program.Start(saveFolder, scene, online);
     }
 
     protected static string Run(string command)

@@ -22,7 +22,7 @@ public class OnlineTests : MissionTest
     {
         try
         {
-            Program.Start(saveFolder, Program.FIRST_SCENE, true);
+            StartGame(Program.FIRST_SCENE, true);
             Assert.False(ServerRequest.isOfflinePlay);
             if (connecting != null) connecting();
             RunUntil(() => ServerRequest.IsAuthorized() && ApplicationWrapper.loadedLevelName == LobbyLogic.SCENE_NAME);
