@@ -579,6 +579,15 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 	}
 
+	// only an offline game is saved
+	private void DeleteSavedGame()
+	{
+		if (ServerRequest.isOfflinePlay)
+		{
+			ServerRequest.DeleteSavedGame();
+		}
+	}
+
 	public bool IsGameFromSave()
 	{
 		return _isGameFromSave;
@@ -883,10 +892,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 				break;
 			case OperationCodes.AbortGame:
 			case OperationCodes.RestartGame:
-				if (ServerRequest.isOfflinePlay)
-				{
-					ServerRequest.DeleteSavedGame();
-				}
+				DeleteSavedGame();
 				break;
 			default:
 				PlayTriggeredEvents(response.triggeredEvents);
@@ -1149,10 +1155,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		Utils.SaveAccount();
-		if (ServerRequest.isOfflinePlay)
-		{
-			ServerRequest.DeleteSavedGame();
-		}
+		DeleteSavedGame();
 
 		bool victory = quests.IsWonMission() || (e.reward != null && e.reward.cash != null);
 

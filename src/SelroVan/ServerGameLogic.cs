@@ -346,17 +346,23 @@ namespace SelroVan
         {
             if (IsPvpGame && !_gameOver && _level.questEventManager != null)
             {
-                foreach (int other in _teamsHumanity.Keys)
-                {
-                    if (other != team)
-                    {
-                        _level.questEventManager.WonMission(other);
-                        break;
-                    }
-                }
+                OtherTeamWins(team);
                 SendMissionEndEvents();
             }
             AbortGame();
+        }
+
+        // in PvP the other human team wins the mission
+        private void OtherTeamWins(int team)
+        {
+            foreach (int other in _teamsHumanity.Keys)
+            {
+                if (other != team && _level.questEventManager != null)
+                {
+                    _level.questEventManager.WonMission(other);
+                    break;
+                }
+            }
         }
 
         public void EndArenaGame()
@@ -624,14 +630,7 @@ namespace SelroVan
                 }
                 if (IsPvpGame)
                 {
-                    foreach (int other in _teamsHumanity.Keys)
-                    {
-                        if (other != team.Key && _level.questEventManager != null)
-                        {
-                            _level.questEventManager.WonMission(other);
-                            break;
-                        }
-                    }
+                    OtherTeamWins(team.Key);
                 }
                 else if (_level.questEventManager != null)
                 {
