@@ -84,7 +84,13 @@ public static class Program
                     ? EngineHost.SceneObjects().Where(go => go != null && go.activeInHierarchy && Holds(go, arg1)).ElementAtOrDefault(int.Parse(rest))
                     : Find(arg1);
                 if (target == null) return "no active object holds " + arg1 + "\n";
-                if (words[0] == "click") UICamera.Notify(target, "OnClick", null);
+                if (words[0] == "click")
+                {
+                    // a tap as NGUI gives it: pressed, released, then clicked
+                    UICamera.Notify(target, "OnPress", true);
+                    UICamera.Notify(target, "OnPress", false);
+                    UICamera.Notify(target, "OnClick", null);
+                }
                 else if (rest == null) return "usage: send <component> <method> [argument]\n";
                 else
                 {
@@ -182,8 +188,12 @@ public static class Program
             {
                 if (label.enabled && !string.IsNullOrEmpty(label.text)) text.Append(go.name).Append(": ").Append(label.text).Append('\n');
             }
-            // a gift box's wheel shows its letter as a sprite
-            foreach (GiftBoxButton wheel in go.GetComponents<GiftBoxButton>()) text.Append(go.name).Append(": ").Append(wheel.GetCharCode()).Append('\n');
+            // a gift box's wheel shows its letter as a sprite, once the server's code has set one
+            foreach (GiftBoxButton wheel in go.GetComponents<GiftBoxButton>())
+            {
+                UISprite icon = wheel.GetComponentInChildren<UISprite>();
+                if (icon != null && !string.IsNullOrEmpty(icon.spriteName)) text.Append(go.name).Append(": ").Append(wheel.GetCharCode()).Append('\n');
+            }
         }
         MobileNativePopup dialog = MobileNativePopup.LastOpened;
         if (dialog != null)

@@ -36,7 +36,11 @@ public class LobbyTests : GameTest
     [Fact]
     public void LobbyOpensOfflineOnTheDayReward()
     {
-        LobbyUI lobby = StartLobby();
+        StartGame("Lobby");
+        // the screen's labels show before its first frame too
+        Assert.Contains("Label: Chapter I: The Jungle", Run("labels"));
+        Run("frames 3");
+        LobbyUI lobby = SingletonOneScene<LobbyUI>.Instance();
 
         Assert.Equal("Lobby\n", Run("scene"));
         Assert.Equal(lobby.screenDailyReward.name, lobby.GetCurrentScreenName());
@@ -100,14 +104,14 @@ public class LobbyTests : GameTest
 
         // the first deck of the row is the scout's; the first cell of the collection is Advance
         RunAll("send LobbyUI OnDecksClick", "send Deck(Clone) OnDeckClick", "frames 30", "send CollectionCell(Clone) OnClick", "frames 30");
-        // a tap on the open card puts it in the deck
-        RunAll("send CollectionCard(Clone) OnPress False", "send CollectionCard(Clone) OnPress False", "frames 2");
-        Assert.Contains("cardsNum: [FF0000]2[-]/30", Run("labels"));
-        Assert.Equal(2, SavedAccount().GetDeck(AccountData.ArmorType.Scout).ToCardsDictionary()[5000]);
+        // a tap on the open card puts it in the deck: the three owned, not a fourth
+        RunAll("click CollectionCard(Clone) 0", "click CollectionCard(Clone) 0", "click CollectionCard(Clone) 0", "click CollectionCard(Clone) 0", "frames 2");
+        Assert.Contains("cardsNum: [FF0000]3[-]/30", Run("labels"));
+        Assert.Equal(3, SavedAccount().GetDeck(AccountData.ArmorType.Scout).ToCardsDictionary()[5000]);
 
         // a tap on a card of the deck takes one back
         RunAll("send DeckCard(Clone) OnCardClick", "frames 2");
-        Assert.Equal(1, SavedAccount().GetDeck(AccountData.ArmorType.Scout).ToCardsDictionary()[5000]);
+        Assert.Equal(2, SavedAccount().GetDeck(AccountData.ArmorType.Scout).ToCardsDictionary()[5000]);
     }
 
     [Fact]
