@@ -890,7 +890,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 					gameUi.OnEndArenaGame();
 				}
 				break;
-			case OperationCodes.AbortGame:
 			case OperationCodes.RestartGame:
 				DeleteSavedGame();
 				break;

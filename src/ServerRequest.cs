@@ -478,6 +478,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
     public static void AbortGame() {
         SingletonCrossScene<AnalyticsHelper>.Instance().OnLevelAbort(!isPvp);
         _delayedRequests.Clear();        
+        if (isOfflinePlay) DeleteSavedGame();
         ExecuteGameOperation(new AbortGameRequest());
     }
 

@@ -439,5 +439,10 @@ public class MissionTests : MissionTest
         Run("key Escape");
         Run("frames 2");
         Assert.Equal("_MainLobbyScreen", SingletonOneScene<LobbyUI>.Instance().GetCurrentScreenName());
+
+        // the lost mission starts anew at its next start
+        GameLogic again = StartFirstMissionFromTheLobby();
+        Assert.False(again.IsGameFromSave());
+        Assert.Equal(1, again.GetLevel().currentTurn);
     }
 }
