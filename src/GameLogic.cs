@@ -579,15 +579,6 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 	}
 
-	// only an offline game is saved
-	private void DeleteSavedGame()
-	{
-		if (ServerRequest.isOfflinePlay)
-		{
-			ServerRequest.DeleteSavedGame();
-		}
-	}
-
 	public bool IsGameFromSave()
 	{
 		return _isGameFromSave;
@@ -891,7 +882,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 				}
 				break;
 			case OperationCodes.RestartGame:
-				DeleteSavedGame();
+				ServerRequest.DeleteSavedGame();
 				break;
 			default:
 				PlayTriggeredEvents(response.triggeredEvents);
@@ -1154,7 +1145,7 @@ public class GameLogic : SingletonOneScene<GameLogic>, IPhotonListener
 		}
 
 		Utils.SaveAccount();
-		DeleteSavedGame();
+		ServerRequest.DeleteSavedGame();
 
 		bool victory = quests.IsWonMission() || (e.reward != null && e.reward.cash != null);
 

@@ -252,6 +252,8 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
     }
 
     public static void DeleteSavedGame() {
+        // only an offline game is saved
+        if (!isOfflinePlay) return;
         Stream file = Utils.OpenPersistentFileInput(ApplicationWrapper.loadedLevelName + "_saved_game");
         if (file == null) {
             Debug.LogError("No saved game for level: " + ApplicationWrapper.loadedLevelName);
@@ -478,7 +480,7 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
     public static void AbortGame() {
         SingletonCrossScene<AnalyticsHelper>.Instance().OnLevelAbort(!isPvp);
         _delayedRequests.Clear();        
-        if (isOfflinePlay) DeleteSavedGame();
+        DeleteSavedGame();
         ExecuteGameOperation(new AbortGameRequest());
     }
 
