@@ -86,6 +86,9 @@ public static class Program
                 if (target == null) return "no active object holds " + arg1 + "\n";
                 if (words[0] == "click")
                 {
+                    // a placed button is tapped on the button its reference created, which holds the collider
+                    ButtonReference placed = rest == null ? target.GetComponent<ButtonReference>() : null;
+                    if (placed != null && placed.instance != null) target = placed.instance.gameObject;
                     // a tap as NGUI gives it: pressed, released, then clicked
                     UICamera.Notify(target, "OnPress", true);
                     UICamera.Notify(target, "OnPress", false);

@@ -108,7 +108,8 @@ public class UIScrollView : MonoBehaviour
     public void MoveRelative(Vector3 relative)
     {
         Move(relative);
-        NotifyScrollFinished(true);
+        // an inactive scroll view runs nothing, so no scroll of it ends
+        if (gameObject.activeInHierarchy) NotifyScrollFinished(true);
     }
 
     public void MoveRelative(Vector3 relative, float time)

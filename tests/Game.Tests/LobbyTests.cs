@@ -205,7 +205,7 @@ public class LobbyTests : GameTest
         Run("send Mate1 OnFinishClick");
         int[] price = OperationsCalculator.GetInstantRestPrice(1, SavedAccount().matesData[0].timeWhenRested);
         Assert.Contains("ready at once for " + Utils.CashToString(price), Run("labels"));
-        RunAll(CONFIRM, "frames 1");
+        RunAll("click MessageBoxLeftButton", "frames 1");
 
         AccountData saved = SavedAccount();
         Assert.Equal(0, saved.matesData[0].timeWhenRested);
@@ -217,6 +217,7 @@ public class LobbyTests : GameTest
         Assert.False(Program.Find("MateSlot2").GetComponent<SelectMateUI>().matesButtons[1].gameObject.activeSelf);
         RunAll("send MateSlot2 SelectMate 2", "send MissionConfigScreenUI OnPlayClick", "frames 30");
         Assert.Equal(new[] { AccountData.PlayerUnits.MATE_1, AccountData.PlayerUnits.MATE_2 }, SavedAccount().selectedMates);
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
