@@ -121,7 +121,9 @@ public static class Program
                 return "";
             }
             case "key":
-                EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg1));
+                KeyCode key;
+                if (!Enum.TryParse(arg1, out key)) return "usage: key <KeyCode>\n";
+                EngineHost.PressKey(key);
                 RunFrames(1);
                 return "";
             case "load":

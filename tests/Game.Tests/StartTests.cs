@@ -11,6 +11,7 @@ public class StartTests : GameTest
         StartGame(Program.FIRST_SCENE);
         Assert.Equal("Lobby\n", Run("scene"));
         Assert.Equal("", Run("frames 3"));
+        Assert.Equal("usage: key <KeyCode>\n", Run("key Escap"));
     }
 
     [Fact]
