@@ -56,7 +56,7 @@ public class AppsFlyerHelper
         Dictionary<string, string> eventValues = new Dictionary<string, string>();
         eventValues.Add("af_content_id", details.Sku);
         eventValues.Add("af_currency", details.CurrencyCode);
-        eventValues.Add("af_revenue", floatPrice.ToString()); 
+        eventValues.Add("af_revenue", floatPrice.ToString(System.Globalization.CultureInfo.InvariantCulture)); 
         eventValues.Add("af_quantity", 1.ToString());
         AppsFlyer.trackRichEvent("af_purchase", eventValues);
     }
