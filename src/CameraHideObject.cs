@@ -187,7 +187,7 @@ public class CameraHideObject : MonoBehaviour
         k2 = currentPlayer.position + currentPlayer.collider.center - new Vector3(0, currentPlayer.collider.radius, 0) + currentPlayer.collider.transform.up * currentPlayer.collider.height * 0.5f;
         k3 = currentPlayer.position + currentPlayer.collider.center;
         centr = mainCamera.WorldToScreenPoint(k3);
-        distance = (k3 - camera.ScreenToWorldPoint(new Vector3(centr.x, centr.y, 0))).magnitude - currentPlayer.collider.radius;
+        distance = (k3 - mainCamera.ScreenToWorldPoint(new Vector3(centr.x, centr.y, 0))).magnitude - currentPlayer.collider.radius;
         //Создаем луч из капсула-луча с коллайдерами
         RaycastHit[] hits;
         int mask1 = 1 << LayerMask.NameToLayer("Default");
