@@ -498,7 +498,10 @@ public class CameraMovement : MonoBehaviour
 					{
 						delta2 *= 20;
 					}
-					position /= (float)delta2;
+					if(delta2 > 0.0f)
+					{
+						position /= (float)delta2;
+					}
 				}
 
 				mainCamera.transform.position = mainCamera.transform.position - position;
@@ -633,7 +636,7 @@ public class CameraMovement : MonoBehaviour
 
 	private bool IsInsideZoomRange()
 	{
-		return mainCamera.transform.localPosition.y > minZoom && mainCamera.transform.localPosition.y < maxZoom;
+		return mainCamera.transform.localPosition.y > Mathf.Min(minZoom, maxZoom) && mainCamera.transform.localPosition.y < Mathf.Max(minZoom, maxZoom);
 	}
 
 	private void InputGoToPosition(Vector3 position, bool force)
