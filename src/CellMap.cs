@@ -101,7 +101,7 @@ public class CellMap : MonoBehaviour
     public bool IsExist(int i, int j)
     {
         if (_map == null || OutOfMap(i, j))
-            return true;
+            return false;
 
         return _map[i,j] != null;
     }
@@ -131,7 +131,7 @@ public class CellMap : MonoBehaviour
             if (OutOfMap(i, j))
             {
                 Debug.Log("Cell out of bound : " + cell.name);
-                break;
+                continue;
             }
             _map[i, j] = cell;
             cell.i = (byte)i;
