@@ -1169,7 +1169,7 @@ public class DeckCardsEditor2UI : SwitchableScreen
     }
 
     public void Update() {
-        if (Input.GetKey(KeyCode.Escape) && !SingletonCrossScene<HardwareButtonController>.Instance().isTutorial)
+        if (Input.GetKeyDown(KeyCode.Escape) && !SingletonCrossScene<HardwareButtonController>.Instance().isTutorial)
         {
             OnBackClick();
         }

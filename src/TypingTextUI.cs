@@ -107,7 +107,7 @@ public class TypingTextUI : MonoBehaviour
 
     public void Update()
     {
-        if (Input.GetKey(KeyCode.Escape))
+        if (Input.GetKeyDown(KeyCode.Escape))
         {
             Close();
             return;
