@@ -32,6 +32,7 @@ public class DisappearNecron : Disappear
 		enabled = true;
 		appear = true;
 		base.StartDisappear();
+		_timer = 0f;
 	}
 	
 	protected override void OnUpdate()
