@@ -181,8 +181,9 @@ public class FreeCamera : MonoBehaviour
             Vector3 directionToGo = myTarget.position + new Vector3(0, targetCorrect, 0) -
                                     transform.position;
             Quaternion lookRot = Quaternion.LookRotation(directionToGo);
-            rotationX = lookRot.eulerAngles.y;
-            rotationY = -lookRot.eulerAngles.x;
+            Quaternion relRot = Quaternion.Inverse(originalRotation) * lookRot;
+            rotationX = Mathf.DeltaAngle(0, relRot.eulerAngles.y);
+            rotationY = -Mathf.DeltaAngle(0, relRot.eulerAngles.x);
             transform.rotation = lookRot;
         }
     }

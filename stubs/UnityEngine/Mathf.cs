@@ -58,6 +58,21 @@ namespace UnityEngine
             return a + (b - a) * Clamp01(t);
         }
 
+        // the shortest difference between two angles in degrees, -180 to 180
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = (target - current) % 360f;
+            if (delta > 180f)
+            {
+                delta -= 360f;
+            }
+            else if (delta < -180f)
+            {
+                delta += 360f;
+            }
+            return delta;
+        }
+
         public static float PerlinNoise(float x, float y)
         {
             int xi = FloorToInt(x);
