@@ -16,6 +16,10 @@ public class GroundLoader : MonoBehaviour
 			_sceneLoadingOperation = ApplicationWrapper.LoadLevelAdditiveAsync(groundScene);
 			_onSceneLoadedCallback = callback;
 		}
+		else if (callback != null)
+		{
+			callback();
+		}
 	}
 
     private void Update()
