@@ -188,6 +188,14 @@ public class MissionsMapScreenUI : SwitchableScreen {
                 savedIndexes = new int[_account.randomMissions.Count];
             }
 
+            for (int i = 0; i < _account.randomMissions.Count; i++)
+            {
+                if (savedIndexes[i] != 0 && MissionsDB.Get(_account.randomMissions[i]).chapter - 1 == chapterIndex)
+                {
+                    placeIndexes.Remove(savedIndexes[i]);
+                }
+            }
+
             bool needToSaveIndexes = false;
             for (int i = 0; i < _account.randomMissions.Count; i++)
             {
