@@ -183,7 +183,7 @@ public class QuickTimeEventUI : MonoBehaviour
         float percentPerSector = 100.0f / percentSectors.Length;
         float sectorFill = ConvertPercent(_currentPercent) / percentPerSector;
         int oldReachedPercent = (int)_currentSectorPercent;
-        _currentSectorPercent = _minPercent + Mathf.FloorToInt(sectorFill) * (int)percentPerSector;
+        _currentSectorPercent = _minPercent + Mathf.FloorToInt(sectorFill) * percentPerSector * (_maxPercent - _minPercent) / 100.0f;
         if (percentSectorReachedLabel != null)
         {
             percentSectorReachedLabel.text = ((int)_currentSectorPercent).ToString();
