@@ -405,7 +405,9 @@ public class SelectMateUI : MonoBehaviour
 			for ( int i = 0; i < matesButtons.Length; i++ ) {
 				SetMateButtonEnabled( i, true );
 			}
-			RepositionButtons( true );
+			if ( _currentMateIndex != -1 ) {
+				RepositionButtons( true );
+			}
 			return;
 		} else {
 			scrollView.enabled = false;
