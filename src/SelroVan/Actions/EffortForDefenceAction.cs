@@ -43,7 +43,7 @@ namespace SelroVan.Actions
 
         protected virtual void ForDefence(ServerUnit unit, int amount)
         {
-            unit.DecreaseEffort(amount);
+            unit.AddEffort(amount);
         }
 
         protected override void OnSetData()
