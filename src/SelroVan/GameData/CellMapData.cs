@@ -63,7 +63,7 @@ namespace SelroVan.GameData
 
         public bool IsExistAndCanJumpOver(int i, int j)
         {
-            return this.IsExist(i, j) && this._map[i, j].canJumpOver;
+            return !this.OutOfMap(i, j) && this.IsExist(i, j) && this._map[i, j].canJumpOver;
         }
 
         public bool IsExist(int i, int j)
