@@ -48,6 +48,10 @@ namespace SelroVan.GameData
         void IDatabase.Clear()
         {
             _decks.Clear();
+            lock (_asAccountDecks)
+            {
+                _asAccountDecks.Clear();
+            }
             _accountFreeCards = null;
         }
 
