@@ -673,7 +673,7 @@ namespace SelroVan.QuestEvents
 				clone.parameters[item.Key] = item.Value;
 			}
 			
-			if (clone.parameters.ContainsKey( KEY_EVENT_ID ))
+			if (clone.parameters.ContainsKey( KEY_EVENT_ID ) && (type == Type.ActivateQuestEvent || type == Type.DeactivateQuestEvent))
 			{
 				clone.parameters[KEY_EVENT_ID] = -1;
 			}
