@@ -344,7 +344,7 @@ namespace SelroVan
         // the team that leaves a PvP match loses it
         public void LeaveGame(int team)
         {
-            if (IsPvpGame && !_gameOver && _level.questEventManager != null)
+            if (IsPvpGame && !_gameOver && _level != null && _level.questEventManager != null)
             {
                 OtherTeamWins(team);
                 SendMissionEndEvents();
@@ -372,6 +372,7 @@ namespace SelroVan
                 return;
             }
             _level.questEventManager.WonMission(GetFirstHumanTeam());
+            SendMissionEndEvents();
         }
 
         public void ReviveHero()
