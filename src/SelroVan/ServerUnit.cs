@@ -948,7 +948,7 @@ namespace SelroVan
             var cells = new CellData[scanSize*scanSize];
             for (int i = 0; i < scanSize; i++)
             {
-                for (int j = 0; j < size; j++)
+                for (int j = 0; j < scanSize; j++)
                 {
                     cells[index++] = _levelData.map.GetCellData(cell.i + i, cell.j + j);
                 }
