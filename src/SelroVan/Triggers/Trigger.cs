@@ -226,12 +226,15 @@ namespace SelroVan.Triggers {
 				break;
 			case Condition.Type.HealthPercentLessEqual:
 			case Condition.Type.HealthPercentGreaterEqual:
+				if (condition.param2 != 0 && targetUnit == null) {
+					break;
+				}
 				var health = condition.param2 == 0 ? _cardOwner.healthPercent : targetUnit.healthPercent;
 				result = (condition.type == Condition.Type.HealthPercentLessEqual && health <= condition.param1) ||
 					     (condition.type == Condition.Type.HealthPercentGreaterEqual && health >= condition.param1);
 				break;
 			case Condition.Type.HasDefence:
-				result = (targetUnit.HasDefence() && condition.param1 != 0) || (!targetUnit.HasDefence() && condition.param1 == 0);
+				result = targetUnit != null && ((targetUnit.HasDefence() && condition.param1 != 0) || (!targetUnit.HasDefence() && condition.param1 == 0));
 				break;
 			case Condition.Type.WeaponHandType:
 				result = userCard.handType == (CardData.HandType)condition.param1 && userCard.IsWeapon();
@@ -289,7 +292,7 @@ namespace SelroVan.Triggers {
 				_power = _cardOwner.defencePoints;
 				break;
 			case Condition.Type.HasEquipment:
-				result = (targetUnit.HasEquipment() && condition.param1 != 0) || (!targetUnit.HasEquipment() && condition.param1 == 0);
+				result = targetUnit != null && ((targetUnit.HasEquipment() && condition.param1 != 0) || (!targetUnit.HasEquipment() && condition.param1 == 0));
 				break;
 			}
 
