@@ -203,6 +203,10 @@ public class ServerRequest : SingletonCrossScene<ServerRequest>, IPhotonListener
         // LogEvent operation response must not be handled
         if (response.code == OperationCodes.LogEvent) return;
 
+        if (_isWaitingForResponse && response.code == _operationCode) {
+            _isWaitingForResponse = false;
+        }
+
         Action<AbstractResponse> callback = null;
         lock(_callbacksMap) {
             if (_callbacksMap.TryGetValue(response.requestUID, out callback)) {
