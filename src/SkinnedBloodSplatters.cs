@@ -105,7 +105,7 @@ public class SkinnedBloodSplatters : MonoBehaviour
 	public void RemoveBloodSplatters(UnitColliders reciever)
 	{
 		List<Edelweiss.DecalSystem.SkinnedDecalProjector> list;
-		if (_unitProjectors.TryGetValue(reciever, out list))
+		if (_unitProjectors != null && _unitProjectors.TryGetValue(reciever, out list))
 		{
 			foreach (var projector in list) 
 			{
