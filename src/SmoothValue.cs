@@ -49,7 +49,7 @@ public class SmoothValue : MonoBehaviour
                     }
                     else
                     {
-                        velocity = fixedVelocity;
+                        velocity = fixedVelocity * Mathf.Sign(_targetValue - _currentValue);
                     }
 
                     float newValue = _currentValue;
