@@ -477,7 +477,7 @@ public class SoundManager : SingletonOneScene<SoundManager> {
 		}
 
 		AudioClip clip = GetAudioClip(_clipName);
-		if (clip != null) {
+		if (clip != null && _oneShotSources.Count > 0) {
 			AudioSource source = _oneShotSources.Dequeue();
 			source.gameObject.transform.position = position;
 			source.clip = clip;
@@ -592,6 +592,7 @@ public class SoundManager : SingletonOneScene<SoundManager> {
 
 		AudioSource source = _audioSources.Peek();
 		if (source.isPlaying == false || crossfade == 0f) {
+			source.volume = _musicMuted ? 0f : volume;
 			PlayAudio(source, audio, loop);
 		}
 		else {
