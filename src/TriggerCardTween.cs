@@ -54,6 +54,7 @@ public class TriggerCardTween : MonoBehaviour
                 _timer += RealTime.deltaTime;
                 if (_timer > inCenterDelay)
                 {
+                    StartTween(centerPosition, centerScale, _endPosition, _endScale);
                     _state = State.LastTween;
                 }
                 break;
@@ -75,7 +76,7 @@ public class TriggerCardTween : MonoBehaviour
     {
         _endPosition = endPosition;
         _endScale = endScale;
-        StartTween(startPosition, startScale, _endPosition, _endScale);
+        StartTween(startPosition, startScale, centerPosition, centerScale);
         _state = State.FirstTween;
         _timer = 0f;
         _isEnd = false;
