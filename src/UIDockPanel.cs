@@ -301,7 +301,7 @@ public class UIDockPanel : MonoBehaviour
 					case UIDockPanelObject.AligmentDock.BottomLeft:
 						{
 							var objesctX = objectsTakes
-								.Where(t => t.dock == UIDockPanelObject.AligmentDock.Right || t.dock == UIDockPanelObject.AligmentDock.TopRight || (t.dock == UIDockPanelObject.AligmentDock.Top || t.dock == UIDockPanelObject.AligmentDock.TopRight || t.dock == UIDockPanelObject.AligmentDock.Right) && t.stretch == UIDockPanelObject.StretchDock.Horizontal).ToList();
+								.Where(t => t.dock == UIDockPanelObject.AligmentDock.TopLeft || t.dock == UIDockPanelObject.AligmentDock.Left || (t.dock == UIDockPanelObject.AligmentDock.Top || t.dock == UIDockPanelObject.AligmentDock.TopRight || t.dock == UIDockPanelObject.AligmentDock.Right) && t.stretch == UIDockPanelObject.StretchDock.Horizontal).ToList();
 							y2 = objesctX.Any() ? objesctX.Min(z => z.yMin) : baseSize.y / 2;
 							objesctX = objectsTakes
 								.Where(t => t.dock == UIDockPanelObject.AligmentDock.BottomLeft || (t.dock == UIDockPanelObject.AligmentDock.Bottom || t.dock == UIDockPanelObject.AligmentDock.BottomRight) && t.stretch == UIDockPanelObject.StretchDock.Horizontal).ToList();
