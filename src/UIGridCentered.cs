@@ -160,7 +160,7 @@ public class UIGridCentered : UIWidgetContainer
 		{
 			int diff = maxElementsCount - list.Count;
 			float kof = minScale;
-			if (diff > 0)
+			if (diff > 0 && list.Count > 0)
 			{
 				kof += (maxScale - kof) / (maxElementsCount - diff) ;
 			}
@@ -216,7 +216,7 @@ public class UIGridCentered : UIWidgetContainer
 		}
 
 		float rows = maxPerLine > 0 
-			? childCount / maxPerLine
+			? childCount / maxPerLine + 1
 			: 1;
 		
 		// var centered from center
