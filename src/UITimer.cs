@@ -15,6 +15,7 @@ public class UITimer : MonoBehaviour
         _callback = callback;
 
         gameObject.SetActive(true);
+        enabled = true;
     }
 
     public void Update()
