@@ -156,7 +156,7 @@ public class UnitAccessories : MonoBehaviour
 
     public void EquipAccessories(List<Type> accessoriesList)
     {
-        foreach (Type type in _equipped)
+        foreach (Type type in _equipped.ToArray())
         {
             RemoveAccessory(type);
         }
