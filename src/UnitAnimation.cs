@@ -238,6 +238,14 @@ public abstract class UnitAnimation
         }
 
         float angle = oldY - newY;
+        if (angle > 180.0f)
+        {
+            angle -= 360.0f;
+        }
+        else if (angle < -180.0f)
+        {
+            angle += 360.0f;
+        }
         float absAngle = Mathf.Abs(angle);
 
         if (absAngle >= 5.0f)
