@@ -66,7 +66,7 @@ public class UnitLegacyAnimation
 
     public override bool IsWalk()
     {
-        return !IsPlaying(walkAnimation);
+        return IsPlaying(walkAnimation);
     }
 
     public override void Jump()
