@@ -57,7 +57,8 @@ public abstract class UpgradeScreenUI : SwitchableScreen, UpgradeContainerUI.ILi
             return;
         }
 
-        _selectedUpgrades[_selectedSlot] = _selectedUpgrade;
+        _selectedUpgrades.Remove(container.GetUpgrade(!first));
+        if (!_selectedUpgrades.Contains(_selectedUpgrade)) _selectedUpgrades.Add(_selectedUpgrade);
         upgradeSlots[_selectedSlot].UpdateSelection(_selectedUpgrades);
         UpgradeSelected();
     }
