@@ -544,7 +544,8 @@ public  class UseCardLogic : AbstractLogic, QuickTimeEventManager.IListener
 
     private void UpdateWaitRageBarAnimation()
     {
-        if (SingletonOneScene<GameLogic>.Instance().gameUi.rageBar == null || 
+        if (SingletonOneScene<GameLogic>.Instance().gameUi == null ||
+            SingletonOneScene<GameLogic>.Instance().gameUi.rageBar == null || 
             !SingletonOneScene<GameLogic>.Instance().gameUi.rageBar.IsVisible())
         {
             _isEnd = true;
