@@ -75,6 +75,7 @@ public class UseEffectsController
         _targets.Clear();
         _targetCells.Clear();
         _finishedTargets.Clear();
+        _bulletTimers.Clear();
         _useActionFunction = null;
         _xRay = false;
         isPrepared = false;
