@@ -210,7 +210,7 @@ public class VictoryChallengeUI : MonoBehaviour {
 
 		RewardItemData[] rewards = questEvent.GetRewards();
 		foreach(var rui in rewardsUI) {
-			rui.SetRewards(rewards, questEvent.isReusable, questEvent.isReusable,
+			rui.SetRewards(rewards, isCompleteNow, questEvent.isReusable,
 			               eventManager != null ? eventManager.GetPrecalculatedChallengeRewarsdForUserAndChallenge(
 				               ServerRequest.account.id, questEvent.challengeId) : null);
 		}
