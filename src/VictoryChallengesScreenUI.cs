@@ -562,6 +562,7 @@ public class VictoryChallengesScreenUI : MonoBehaviour, CardUI.IListener
 		{
 			Destroy(cardsGrid.transform.parent.gameObject);
 			cardsGrid = null;
+			_cards.Clear();
 		}
 		
 		Transform scrollView = ((GameObject)Instantiate(cardsScrollViewPrefab)).transform;
