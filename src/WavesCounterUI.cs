@@ -48,6 +48,7 @@ public class WavesCounterUI : MonoBehaviour
 			_currentWave = wave;
 			if (_waveLabel != null)
 			{
+				_waveLabel.text = wave.ToString();
 				popupFx.gameObject.SetActive(true);
  			}
 		}

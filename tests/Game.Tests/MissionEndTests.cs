@@ -372,6 +372,8 @@ public class MissionEndTests : MissionTest
         Assert.Contains("textLabel: Wave I\n", popups);
         Assert.Contains("textLabel: Wave I complete\n", popups);
         Assert.Contains("textLabel: Wave II\n", popups);
+        // the waves counter's popup tells the new wave's number
+        Assert.Equal("2", ((WavesCounterUI)UnityEngine.Object.FindObjectOfType(typeof(WavesCounterUI))).popupFx.textLabel.text);
 
         Run("click rewardButton");
         Run("frames 30");
