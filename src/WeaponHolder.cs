@@ -88,6 +88,11 @@ public class WeaponHolder : MonoBehaviour
 	{
 		if (_usedWeaponIsTemporary && _usedWeapon != null)
 		{
+			UnitAnimation animation = _owner != null ? _owner.GetAnimation() : null;
+			if (animation != null && animation.mesh != null)
+			{
+				_usedWeapon.RemoveFromObject(animation.mesh);
+			}
 			Destroy(_usedWeapon.gameObject);
 		}
 		_usedWeapon = null;
