@@ -63,14 +63,14 @@ namespace SelroVan.GameData
 
         public bool IsExistAndCanJumpOver(int i, int j)
         {
-            return !this.OutOfMap(i, j) && this.IsExist(i, j) && this._map[i, j].canJumpOver;
+            return this.IsExist(i, j) && this._map[i, j].canJumpOver;
         }
 
         public bool IsExist(int i, int j)
         {
             if (this._map == null || this.OutOfMap(i, j))
             {
-                return true;
+                return false;
             }
             return this._map[i, j] != null;
         }
