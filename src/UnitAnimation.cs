@@ -237,15 +237,7 @@ public abstract class UnitAnimation
             newY = 360 + newY;
         }
 
-        float angle = oldY - newY;
-        if (angle > 180.0f)
-        {
-            angle -= 360.0f;
-        }
-        else if (angle < -180.0f)
-        {
-            angle += 360.0f;
-        }
+        float angle = Mathf.DeltaAngle(newY, oldY);
         float absAngle = Mathf.Abs(angle);
 
         if (absAngle >= 5.0f)
