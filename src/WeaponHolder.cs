@@ -88,12 +88,7 @@ public class WeaponHolder : MonoBehaviour
 	{
 		if (_usedWeaponIsTemporary && _usedWeapon != null)
 		{
-			UnitAnimation animation = _owner != null ? _owner.GetAnimation() : null;
-			if (animation != null && animation.mesh != null)
-			{
-				_usedWeapon.RemoveFromObject(animation.mesh);
-			}
-			Destroy(_usedWeapon.gameObject);
+			DestroyWeapon(_usedWeapon);
 		}
 		_usedWeapon = null;
 		_usedWeaponIsTemporary = false;
@@ -148,19 +143,25 @@ public class WeaponHolder : MonoBehaviour
 		Weapon weapon = _weapons[slot];
 		if (weapon != null)
 		{
-			UnitAnimation animation = _owner != null ? _owner.GetAnimation() : null;
-			if (animation != null && animation.mesh != null)
-			{
-				weapon.RemoveFromObject(animation.mesh);
-			}
 			if (weapon == _usedWeapon)
 			{
 				_usedWeapon = null;
 			}
-			Destroy(weapon.gameObject);
+			DestroyWeapon(weapon);
 		}
 		_weapons[slot] = null;
 		_cards[slot] = null;
+	}
+
+	// the weapon leaves the unit's mesh (the parts it hid or showed) before it is destroyed
+	private void DestroyWeapon(Weapon weapon)
+	{
+		UnitAnimation animation = _owner != null ? _owner.GetAnimation() : null;
+		if (animation != null && animation.mesh != null)
+		{
+			weapon.RemoveFromObject(animation.mesh);
+		}
+		Destroy(weapon.gameObject);
 	}
 
 	private void UpdateAnimationWeapons()
