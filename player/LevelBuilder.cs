@@ -124,8 +124,10 @@ public static class LevelBuilder
         }
         SetSounds(roots.Find(root => root != null && root.GetType().Name == "SoundManager"));
         Component materials = roots.Find(root => root != null && root.GetType().Name == "MaterialManager");
-        Set(materials, "highlightAlly", Resources.Load<Material>("Materials/HighlightAlly"));
-        Set(materials, "highlightEnemy", Resources.Load<Material>("Materials/HighlightEnemy"));
+        foreach (FieldInfo field in materials.GetType().GetFields().Where(field => field.FieldType == typeof(Material)))
+        {
+            field.SetValue(materials, Resources.Load<Material>("Materials/" + field.Name));
+        }
         CreateQuickTimeEventUi(uiRoot, roots.Find(root => root != null && root.GetType().Name == "QuickTimeEventManager"));
 
         Component gameUi = CreateGameUi(uiRoot);

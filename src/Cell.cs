@@ -186,6 +186,11 @@ public class Cell : MonoBehaviour, CellData.IListener
             case Materials.ArrowLeft: material = SingletonOneScene<MaterialManager>.Instance().cellArrowLeft; break;
             case Materials.ArrowLeftSelected: material = SingletonOneScene<MaterialManager>.Instance().cellArrowLeftSelected; break;
             case Materials.ExtendedRange: material = SingletonOneScene<MaterialManager>.Instance().cellExtendedRange; break;
+            case Materials.TargetAllyHover: material = SingletonOneScene<MaterialManager>.Instance().cellTargetSelectedFriend; break;
+            case Materials.TargetEnemyHover: material = SingletonOneScene<MaterialManager>.Instance().cellTargetSelected; break;
+            case Materials.TargetAllyRange: material = SingletonOneScene<MaterialManager>.Instance().cellTargetRadiusFriend; break;
+            case Materials.TargetEnemyRange: material = SingletonOneScene<MaterialManager>.Instance().cellTargetRadius; break;
+            case Materials.Walk3: material = SingletonOneScene<MaterialManager>.Instance().cellExtendedRange; break;
         }
         this.renderer.sharedMaterial = material;
 

@@ -260,6 +260,8 @@ public class MissionTests : MissionTest
             }
         }
         Assert.NotNull(target);
+        // the chosen enemy's cell shows the enemy card's hover
+        Assert.Equal("cellTargetSelected", target.cell.GetComponent<Renderer>().sharedMaterial.name);
 
         Unit unit = game.GetCurrentUnit();
         int health = target.GetServerUnit().health;
