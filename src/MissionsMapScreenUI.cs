@@ -183,6 +183,7 @@ public class MissionsMapScreenUI : SwitchableScreen {
                 placeIndexes.Add(index++);
             }
 
+            // each mission's place is saved as its index + 1, as 0 is a mission not placed yet
             int[] savedIndexes = Utils.StringToIntArray(PlayerPrefs.GetString("random_missions_list"));
             if (savedIndexes.Length != _account.randomMissions.Count) {
                 savedIndexes = new int[_account.randomMissions.Count];
@@ -192,7 +193,7 @@ public class MissionsMapScreenUI : SwitchableScreen {
             {
                 if (savedIndexes[i] != 0 && MissionsDB.Get(_account.randomMissions[i]).chapter - 1 == chapterIndex)
                 {
-                    placeIndexes.Remove(savedIndexes[i]);
+                    placeIndexes.Remove(savedIndexes[i] - 1);
                 }
             }
 
@@ -209,13 +210,13 @@ public class MissionsMapScreenUI : SwitchableScreen {
                     continue;
                 }
 
-                int placeIndex = savedIndexes[i];
-                if (placeIndex == 0)
+                int placeIndex = savedIndexes[i] - 1;
+                if (placeIndex < 0)
                 {
                     int placeIndexInPool = GameUtils.Random(placeIndexes.Count);
                     placeIndex = placeIndexes[placeIndexInPool];
                     placeIndexes.RemoveAt(placeIndexInPool);
-                    savedIndexes[i] = placeIndex;
+                    savedIndexes[i] = placeIndex + 1;
                     needToSaveIndexes = true;
                 }
 
