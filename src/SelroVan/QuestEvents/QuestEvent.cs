@@ -251,7 +251,7 @@ namespace SelroVan.QuestEvents
 				_isComplete = false;
 			}
 			
-			if ( _isComplete && IsChallenge() )
+			if ( isAllComplete && IsChallenge() )
 			{
 				_level.SendGameEvent( new GameRewardEvent( GameEventType.ChallengeComplete, -1, challengeId ) );
 			}
