@@ -1,6 +1,7 @@
 using UnityEngine;
 
-// An enemy's rage attack replayed from the server shows the slow motion only.
+// An enemy's rage attack replayed from the server shows the screen effects only: no window and no
+// slow motion, as that replay never reaches Unpause.
 public class QuickTimeEventManager : SingletonOneScene<QuickTimeEventManager>
 {
 	public interface IListener
